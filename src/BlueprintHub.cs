@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public abstract class BlueprintHub<T> : ScriptableObject, IAutomaticBlueprintHub where T : Blueprint, IAutomaticBlueprint
+{
+    [SerializeField]
+    protected List<T> _blueprints = new List<T>();
+
+    /// <summary>
+    /// Skips null entries; returns the first blueprint with a matching id, or null.
+    /// </summary>
+    public T IDToBlueprint(int id)
+    {
+        for (int i = 0; i < this._blueprints.Count; i++)
+        {
+            T t = this._blueprints[i];
+            if (t == null)
+            {
+                continue;
+            }
+            if (t.GetID() == id)
+            {
+                return t;
+            }
+        }
+        return default(T);
+    }
+
+    /// <summary>
+    /// Returns the live list, so changes made by callers alter the hub itself.
+    /// </summary>
+    public List<T> GetBlueprints()
+    {
+        return this._blueprints;
+    }
+}

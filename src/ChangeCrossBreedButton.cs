@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// Assumes the current scene controller is a CrossBreedController.
+/// </summary>
+public class ChangeCrossBreedButton : BasicButton
+{
+    public override void OnTap ()
+    {
+        var crossBreedController = GameManager.Instance.GetCurrentSceneController<CrossBreedController>();
+
+        crossBreedController.ToggleCrossBreedPlant();
+    }
+}

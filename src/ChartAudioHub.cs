@@ -1,0 +1,9 @@
+/// <summary>
+/// Sounds for the chart station.
+/// </summary>
+public class ChartAudioHub : SceneAudioHub
+{
+    public SAEffect chartPlantDown;
+
+    public SAEffect chartPlantUp;
+}

@@ -1,0 +1,7 @@
+[System.Serializable]
+public class PottedPlantSegmentStructure {
+	/// <summary>
+	/// Only holds a pattern string.
+	/// </summary>
+	public string pattern;
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Puts every collider under this object, itself included, on the floor layer.
+/// </summary>
+public class SetCollidersFloorable : MonoBehaviour
+{
+	void Start()
+	{
+		Collider[] componentsInChildren = base.GetComponentsInChildren<Collider>();
+		int floorLayer = SingleBehaviour<CollisionManager>.Instance.floorLayer;
+		for (int i = 0; i < componentsInChildren.Length; i++)
+		{
+			componentsInChildren[i].gameObject.layer = floorLayer;
+		}
+	}
+}
