@@ -1,0 +1,27 @@
+// The scenes as Unity would load them: only the objects that each scene's own code looks up,
+// with placeholders for art. A scene registered without a builder is not built yet.
+using StandIn;
+using UnityEngine;
+
+public static class Scenes
+{
+    public static void Register()
+    {
+        Engine.AddScene("IntroScene", Intro);
+        Engine.AddScene("TitleScene", null);
+        Engine.AddScene("LoaderScene", null);
+        Engine.AddScene("Lab", null);
+        Engine.AddScene("ChartScene", null);
+        Engine.AddScene("CrossBreedScene", null);
+        Engine.AddScene("CloningMachineScene", null);
+        Engine.AddScene("GrowLightScene", null);
+        Engine.AddScene("NutritionScene", null);
+        Engine.AddScene("WaterTankScene", null);
+    }
+
+    public static void Intro()
+    {
+        IntroController intro = new GameObject("IntroController").AddComponent<IntroController>();
+        intro.variantsCollection = new ShaderVariantCollection { name = "variantsCollection" };
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelreDor
+{
+	public static class Parents
+	{
+		public const string ParentsPrefsKey = "MelreDorParents";
+	}
+}

@@ -1,0 +1,7 @@
+namespace MelreDor
+{
+	public static class Promo
+	{
+		public const string PromoPrefsKey = "MelreDorPromo";
+	}
+}

@@ -1,0 +1,7 @@
+namespace MelreDor
+{
+	public enum ServiceMode
+	{
+		Local
+	}
+}

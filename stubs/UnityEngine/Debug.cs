@@ -1,0 +1,24 @@
+// Engine stand-in: the log, written to standard output.
+using System;
+using StandIn;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static void LogWarning(object message)
+        {
+            Output.Line("Warning: " + message);
+        }
+
+        public static void LogError(object message)
+        {
+            Output.Line("Error: " + message);
+        }
+
+        public static void LogException(Exception exception)
+        {
+            Output.Line("Exception: " + exception);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+// Engine stand-in: alpha key of a Gradient.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct GradientAlphaKey
+    {
+        public float alpha;
+        public float time;
+
+        public GradientAlphaKey(float alpha, float time)
+        {
+            this.alpha = alpha;
+            this.time = time;
+        }
+    }
+}
