@@ -76,6 +76,12 @@ namespace StandIn
             return SceneName(index) != null && _scenes[index].Value != null;
         }
 
+        /// <summary>Registers what Resources.Load returns for a path; it is made on the first load.</summary>
+        public static void AddResource(string path, Func<Object> make)
+        {
+            Resources.Add(path, make);
+        }
+
         /// <summary>Loads the first scene in build order, as the player does at its start.</summary>
         public static void LoadFirstScene()
         {
