@@ -125,7 +125,7 @@ namespace UnityEngine
                 }
                 else
                 {
-                    phase = position == g.Last ? TouchPhase.Stationary : TouchPhase.Moved;
+                    phase = (position - g.Last).sqrMagnitude < 1e-6f ? TouchPhase.Stationary : TouchPhase.Moved;
                 }
                 touches.Add(new Touch { fingerId = g.Finger, position = position, deltaPosition = position - g.Last, phase = phase });
                 g.Last = position;

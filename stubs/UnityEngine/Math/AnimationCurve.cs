@@ -32,8 +32,6 @@ namespace UnityEngine
 
         public int length => _keys.Length;
 
-        public Keyframe this[int index] => _keys[index];
-
         public float Evaluate(float time)
         {
             int count = _keys.Length;

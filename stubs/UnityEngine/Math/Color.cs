@@ -1,11 +1,10 @@
-// Engine stand-in: linear RGBA colour with float channels.
+// Engine stand-in: RGBA colour with float channels.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Color : IEquatable<Color>
+    public struct Color
     {
         public float r;
         public float g;
@@ -20,17 +19,7 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public Color(float r, float g, float b)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            a = 1f;
-        }
-
         public static Color white => new Color(1f, 1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
         public static Color red => new Color(1f, 0f, 0f, 1f);
         public static Color green => new Color(0f, 1f, 0f, 1f);
         public static Color blue => new Color(0f, 0f, 1f, 1f);
@@ -38,86 +27,8 @@ namespace UnityEngine
 
         public static Color Lerp(Color a, Color b, float t)
         {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Color LerpUnclamped(Color a, Color b, float t)
-        {
+            t = Mathf.Clamp01(t);
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
-
-        public static Color operator +(Color a, Color b)
-        {
-            return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-        }
-
-        public static Color operator -(Color a, Color b)
-        {
-            return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-        }
-
-        public static Color operator *(Color a, Color b)
-        {
-            return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-        }
-
-        public static Color operator *(Color a, float d)
-        {
-            return new Color(a.r * d, a.g * d, a.b * d, a.a * d);
-        }
-
-        public static Color operator *(float d, Color a)
-        {
-            return new Color(a.r * d, a.g * d, a.b * d, a.a * d);
-        }
-
-        public static Color operator /(Color a, float d)
-        {
-            return new Color(a.r / d, a.g / d, a.b / d, a.a / d);
-        }
-
-        public static bool operator ==(Color lhs, Color rhs)
-        {
-            float dr = lhs.r - rhs.r;
-            float dg = lhs.g - rhs.g;
-            float db = lhs.b - rhs.b;
-            float da = lhs.a - rhs.a;
-            return dr * dr + dg * dg + db * db + da * da < 1e-10f;
-        }
-
-        public static bool operator !=(Color lhs, Color rhs)
-        {
-            return !(lhs == rhs);
-        }
-
-        public static implicit operator Vector4(Color c)
-        {
-            return new Vector4(c.r, c.g, c.b, c.a);
-        }
-
-        public static implicit operator Color(Vector4 v)
-        {
-            return new Color(v.x, v.y, v.z, v.w);
-        }
-
-        public bool Equals(Color other)
-        {
-            return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Color color && Equals(color);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(r, g, b, a);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
         }
     }
 }

@@ -1,11 +1,10 @@
 // Engine stand-in: RGBA colour with byte channels.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Color32 : IEquatable<Color32>
+    public struct Color32
     {
         public byte r;
         public byte g;
@@ -38,26 +37,6 @@ namespace UnityEngine
         public static implicit operator Color(Color32 c)
         {
             return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        }
-
-        public bool Equals(Color32 other)
-        {
-            return r == other.r && g == other.g && b == other.b && a == other.a;
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Color32 color && Equals(color);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(r, g, b, a);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0}, {1}, {2}, {3})", r, g, b, a);
         }
 
         private static byte ToByte(float channel)

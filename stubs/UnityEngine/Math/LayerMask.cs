@@ -1,5 +1,4 @@
 // Engine stand-in: layer names, with each unknown name given the next free index from 8 on first use.
-
 namespace UnityEngine
 {
     public struct LayerMask
@@ -9,17 +8,6 @@ namespace UnityEngine
 
         private static readonly object _lock = new object();
         private static readonly string[] _names = BuildBuiltinNames();
-
-        private static string[] BuildBuiltinNames()
-        {
-            string[] names = new string[LayerCount];
-            names[0] = "Default";
-            names[1] = "TransparentFX";
-            names[2] = "Ignore Raycast";
-            names[4] = "Water";
-            names[5] = "UI";
-            return names;
-        }
 
         // Returns -1 for an empty name or when all 32 layers are taken.
         public static int NameToLayer(string layerName)
@@ -60,6 +48,17 @@ namespace UnityEngine
             {
                 return _names[layer] ?? string.Empty;
             }
+        }
+
+        private static string[] BuildBuiltinNames()
+        {
+            string[] names = new string[LayerCount];
+            names[0] = "Default";
+            names[1] = "TransparentFX";
+            names[2] = "Ignore Raycast";
+            names[4] = "Water";
+            names[5] = "UI";
+            return names;
         }
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
         public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = (float)(Math.PI / 180.0);
         public const float Rad2Deg = (float)(180.0 / Math.PI);
-        public static readonly float Epsilon = float.Epsilon;
 
         private static readonly int[] _permutation = BuildPermutation();
 
@@ -34,16 +33,6 @@ namespace UnityEngine
             return (float)Math.Asin(f);
         }
 
-        public static float Acos(float f)
-        {
-            return (float)Math.Acos(f);
-        }
-
-        public static float Atan(float f)
-        {
-            return (float)Math.Atan(f);
-        }
-
         public static float Atan2(float y, float x)
         {
             return (float)Math.Atan2(y, x);
@@ -57,16 +46,6 @@ namespace UnityEngine
         public static float Pow(float f, float p)
         {
             return (float)Math.Pow(f, p);
-        }
-
-        public static float Exp(float power)
-        {
-            return (float)Math.Exp(power);
-        }
-
-        public static float Log(float f)
-        {
-            return (float)Math.Log(f);
         }
 
         public static float Abs(float f)
@@ -138,21 +117,6 @@ namespace UnityEngine
             return f >= 0f ? 1f : -1f;
         }
 
-        public static float Floor(float f)
-        {
-            return (float)Math.Floor(f);
-        }
-
-        public static float Ceil(float f)
-        {
-            return (float)Math.Ceiling(f);
-        }
-
-        public static float Round(float f)
-        {
-            return (float)Math.Round(f, MidpointRounding.ToEven);
-        }
-
         public static int FloorToInt(float f)
         {
             return (int)Math.Floor(f);
@@ -169,15 +133,6 @@ namespace UnityEngine
         }
 
         public static float Clamp(float value, float min, float max)
-        {
-            if (value < min)
-            {
-                return min;
-            }
-            return value > max ? max : value;
-        }
-
-        public static int Clamp(int value, int min, int max)
         {
             if (value < min)
             {
@@ -228,49 +183,11 @@ namespace UnityEngine
             return current + Sign(target - current) * maxDelta;
         }
 
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta)
-            {
-                return target;
-            }
-            return MoveTowards(current, current + delta, maxDelta);
-        }
-
         public static float SmoothStep(float from, float to, float t)
         {
             t = Clamp01(t);
             t = t * t * (3f - 2f * t);
             return from + (to - from) * t;
-        }
-
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            // Critically damped spring, as a second-order approximation of exp(-omega * dt).
-            smoothTime = Math.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            float change = current - target;
-            float originalTarget = target;
-            float maxChange = maxSpeed * smoothTime;
-            change = Clamp(change, -maxChange, maxChange);
-            target = current - change;
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            float result = target + (change + temp) * exp;
-            if (originalTarget - current > 0f == result > originalTarget)
-            {
-                result = originalTarget;
-                currentVelocity = (result - originalTarget) / deltaTime;
-            }
-            return result;
-        }
-
-        public static float Repeat(float t, float length)
-        {
-            return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
         }
 
         public static float PingPong(float t, float length)
@@ -291,7 +208,7 @@ namespace UnityEngine
 
         public static bool Approximately(float a, float b)
         {
-            return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
+            return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
         }
 
         // Two-dimensional gradient noise, about 0.5 on whole coordinates, kept within [0, 1].
@@ -303,10 +220,10 @@ namespace UnityEngine
             float fracY = y - cellY;
             float fadeX = Fade(fracX);
             float fadeY = Fade(fracY);
-            float n00 = Gradient(cellX, cellY, fracX, fracY);
-            float n10 = Gradient(cellX + 1, cellY, fracX - 1f, fracY);
-            float n01 = Gradient(cellX, cellY + 1, fracX, fracY - 1f);
-            float n11 = Gradient(cellX + 1, cellY + 1, fracX - 1f, fracY - 1f);
+            float n00 = GradientDot(cellX, cellY, fracX, fracY);
+            float n10 = GradientDot(cellX + 1, cellY, fracX - 1f, fracY);
+            float n01 = GradientDot(cellX, cellY + 1, fracX, fracY - 1f);
+            float n11 = GradientDot(cellX + 1, cellY + 1, fracX - 1f, fracY - 1f);
             float bottom = n00 + (n10 - n00) * fadeX;
             float top = n01 + (n11 - n01) * fadeX;
             float noise = bottom + (top - bottom) * fadeY;
@@ -314,12 +231,17 @@ namespace UnityEngine
             return Clamp01(0.5f + noise * 0.7071f);
         }
 
+        private static float Repeat(float t, float length)
+        {
+            return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
+        }
+
         private static float Fade(float t)
         {
             return t * t * t * (t * (t * 6f - 15f) + 10f);
         }
 
-        private static float Gradient(int cellX, int cellY, float offsetX, float offsetY)
+        private static float GradientDot(int cellX, int cellY, float offsetX, float offsetY)
         {
             int hash = _permutation[(_permutation[cellX & 255] + cellY) & 255];
             double angle = (hash & 7) * (Math.PI / 4.0);

@@ -1,11 +1,10 @@
 // Engine stand-in: 4x4 transformation matrix.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Matrix4x4 : IEquatable<Matrix4x4>
+    public struct Matrix4x4
     {
         // Field names are row then column.
         public float m00;
@@ -25,19 +24,7 @@ namespace UnityEngine
         public float m23;
         public float m33;
 
-        public static Matrix4x4 identity
-        {
-            get
-            {
-                Matrix4x4 result = default;
-                result.m00 = 1f;
-                result.m11 = 1f;
-                result.m22 = 1f;
-                result.m33 = 1f;
-                return result;
-            }
-        }
-
+        // A singular matrix gives all zeros.
         public Matrix4x4 inverse
         {
             get
@@ -76,7 +63,8 @@ namespace UnityEngine
         // Translation, then rotation, then scale applied to a point: T * R * S.
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
-            Quaternion r = Quaternion.Normalize(q);
+            float length = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            Quaternion r = length > 1e-10f ? new Quaternion(q.x / length, q.y / length, q.z / length, q.w / length) : new Quaternion(0f, 0f, 0f, 1f);
             float xx = r.x * r.x, yy = r.y * r.y, zz = r.z * r.z;
             float xy = r.x * r.y, xz = r.x * r.z, yz = r.y * r.z;
             float wx = r.w * r.x, wy = r.w * r.y, wz = r.w * r.z;
@@ -98,47 +86,6 @@ namespace UnityEngine
             result.m23 = pos.z;
             result.m33 = 1f;
             return result;
-        }
-
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return lhs.Equals(rhs);
-        }
-
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return !lhs.Equals(rhs);
-        }
-
-        public bool Equals(Matrix4x4 other)
-        {
-            double[] a = ToRowMajor();
-            double[] b = other.ToRowMajor();
-            for (int i = 0; i < 16; i++)
-            {
-                if (!a[i].Equals(b[i]))
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Matrix4x4 matrix && Equals(matrix);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(HashCode.Combine(m00, m01, m02, m03, m10, m11, m12, m13), HashCode.Combine(m20, m21, m22, m23, m30, m31, m32, m33));
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture,
-                "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n{4:F5}\t{5:F5}\t{6:F5}\t{7:F5}\n{8:F5}\t{9:F5}\t{10:F5}\t{11:F5}\n{12:F5}\t{13:F5}\t{14:F5}\t{15:F5}\n",
-                m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
         }
 
         private double[] ToRowMajor()

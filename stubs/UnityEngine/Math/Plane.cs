@@ -1,7 +1,4 @@
-// Engine stand-in: infinite plane where Dot(normal, p) + distance == 0.
-using System;
-using System.Globalization;
-
+// Engine stand-in: infinite plane of the points p where Dot(normal, p) + distance is 0.
 namespace UnityEngine
 {
     public struct Plane
@@ -21,17 +18,7 @@ namespace UnityEngine
             _distance = d;
         }
 
-        public Vector3 normal
-        {
-            get => _normal;
-            set => _normal = value;
-        }
-
-        public float distance
-        {
-            get => _distance;
-            set => _distance = value;
-        }
+        public Vector3 normal => _normal;
 
         public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
         {
@@ -39,19 +26,10 @@ namespace UnityEngine
             _distance = -Vector3.Dot(_normal, inPoint);
         }
 
-        public float GetDistanceToPoint(Vector3 point)
-        {
-            return Vector3.Dot(_normal, point) + _distance;
-        }
-
+        // True on the side the normal points to.
         public bool GetSide(Vector3 point)
         {
-            return GetDistanceToPoint(point) > 0f;
-        }
-
-        public Vector3 ClosestPointOnPlane(Vector3 point)
-        {
-            return point - _normal * GetDistanceToPoint(point);
+            return Vector3.Dot(_normal, point) + _distance > 0f;
         }
 
         // False when parallel (enter 0) or when the plane is behind the ray (enter negative).
@@ -66,11 +44,6 @@ namespace UnityEngine
             }
             enter = toPlane / along;
             return enter > 0f;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "(normal:{0}, distance:{1:F2})", _normal, _distance);
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float x;
         public float y;
@@ -22,42 +22,7 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        public Vector3 eulerAngles
-        {
-            get => ToEulerDegrees(this);
-            set => this = Euler(value);
-        }
-
-        public Quaternion normalized => Normalize(this);
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            float halfAngle = (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f));
-            angle = halfAngle * 2f * Mathf.Rad2Deg;
-            float sinHalf = (float)Math.Sin(halfAngle);
-            axis = sinHalf > 1e-6f ? new Vector3(q.x / sinHalf, q.y / sinHalf, q.z / sinHalf) : Vector3.right;
-        }
-
-        public static Quaternion Normalize(Quaternion q)
-        {
-            float length = (float)Math.Sqrt(Dot(q, q));
-            if (length < Mathf.Epsilon)
-            {
-                return identity;
-            }
-            return new Quaternion(q.x / length, q.y / length, q.z / length, q.w / length);
-        }
-
-        public static float Dot(Quaternion a, Quaternion b)
-        {
-            return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        }
+        public Vector3 eulerAngles => ToEulerDegrees(this);
 
         public static Quaternion Euler(float x, float y, float z)
         {
@@ -84,17 +49,11 @@ namespace UnityEngine
         public static Quaternion Inverse(Quaternion rotation)
         {
             float sqrLength = Dot(rotation, rotation);
-            if (sqrLength < Mathf.Epsilon)
+            if (sqrLength < 1e-20f)
             {
                 return identity;
             }
             return new Quaternion(-rotation.x / sqrLength, -rotation.y / sqrLength, -rotation.z / sqrLength, rotation.w / sqrLength);
-        }
-
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return dot > 1f - 1e-6f ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
         }
 
         public static Quaternion LookRotation(Vector3 forward)
@@ -153,17 +112,6 @@ namespace UnityEngine
             return LerpUnclamped(a, b, Mathf.Clamp01(t));
         }
 
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            float sign = Dot(a, b) < 0f ? -1f : 1f;
-            float s = 1f - t;
-            return Normalize(new Quaternion(
-                a.x * s + b.x * sign * t,
-                a.y * s + b.y * sign * t,
-                a.z * s + b.z * sign * t,
-                a.w * s + b.w * sign * t));
-        }
-
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {
             return SlerpUnclamped(a, b, Mathf.Clamp01(t));
@@ -208,34 +156,43 @@ namespace UnityEngine
             return point + rotation.w * t + Vector3.Cross(axis, t);
         }
 
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return Dot(lhs, rhs) > 1f - 1e-6f;
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
-        }
-
-        public bool Equals(Quaternion other)
-        {
-            return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Quaternion quaternion && Equals(quaternion);
-        }
-
-        public override int GetHashCode()
-        {
-            return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        }
-
         public override string ToString()
         {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
+            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
+        }
+
+        private static float Dot(Quaternion a, Quaternion b)
+        {
+            return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+        }
+
+        private static Quaternion Normalize(Quaternion q)
+        {
+            float length = (float)Math.Sqrt(Dot(q, q));
+            if (length < 1e-20f)
+            {
+                return identity;
+            }
+            return new Quaternion(q.x / length, q.y / length, q.z / length, q.w / length);
+        }
+
+        // Angle in degrees between two rotations.
+        private static float Angle(Quaternion a, Quaternion b)
+        {
+            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
+            return dot > 1f - 1e-6f ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
+        }
+
+        // Normalized linear blend along the shorter arc.
+        private static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            float sign = Dot(a, b) < 0f ? -1f : 1f;
+            float s = 1f - t;
+            return Normalize(new Quaternion(
+                a.x * s + b.x * sign * t,
+                a.y * s + b.y * sign * t,
+                a.z * s + b.z * sign * t,
+                a.w * s + b.w * sign * t));
         }
 
         // Rotation whose columns are the given orthonormal right, up and forward axes.

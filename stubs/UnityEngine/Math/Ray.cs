@@ -1,7 +1,4 @@
 // Engine stand-in: ray with an origin and a unit direction.
-using System;
-using System.Globalization;
-
 namespace UnityEngine
 {
     public struct Ray
@@ -30,11 +27,6 @@ namespace UnityEngine
         public Vector3 GetPoint(float distance)
         {
             return _origin + _direction * distance;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", _origin, _direction);
         }
     }
 }

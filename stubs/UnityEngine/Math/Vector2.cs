@@ -1,11 +1,10 @@
 // Engine stand-in: 2D vector value type.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Vector2 : IEquatable<Vector2>
+    public struct Vector2
     {
         public float x;
         public float y;
@@ -18,32 +17,6 @@ namespace UnityEngine
 
         public static Vector2 zero => new Vector2(0f, 0f);
         public static Vector2 one => new Vector2(1f, 1f);
-        public static Vector2 up => new Vector2(0f, 1f);
-        public static Vector2 down => new Vector2(0f, -1f);
-        public static Vector2 left => new Vector2(-1f, 0f);
-        public static Vector2 right => new Vector2(1f, 0f);
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-                }
-            }
-        }
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
@@ -53,51 +26,15 @@ namespace UnityEngine
         {
             get
             {
-                Vector2 result = this;
-                result.Normalize();
-                return result;
+                float length = magnitude;
+                return length > 1e-5f ? this / length : zero;
             }
-        }
-
-        public void Normalize()
-        {
-            float length = magnitude;
-            if (length > 1e-5f)
-            {
-                this = this / length;
-            }
-            else
-            {
-                this = zero;
-            }
-        }
-
-        public void Set(float newX, float newY)
-        {
-            x = newX;
-            y = newY;
         }
 
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
         {
             t = Mathf.Clamp01(t);
             return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
-        public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t)
-        {
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
-        public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-        {
-            Vector2 delta = target - current;
-            float distance = delta.magnitude;
-            if (distance <= maxDistanceDelta || distance == 0f)
-            {
-                return target;
-            }
-            return current + delta / distance * maxDistanceDelta;
         }
 
         public static float Distance(Vector2 a, Vector2 b)
@@ -108,58 +45,6 @@ namespace UnityEngine
         public static float Dot(Vector2 lhs, Vector2 rhs)
         {
             return lhs.x * rhs.x + lhs.y * rhs.y;
-        }
-
-        public static float Angle(Vector2 from, Vector2 to)
-        {
-            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < 1e-15f)
-            {
-                return 0f;
-            }
-            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
-
-        public static float SignedAngle(Vector2 from, Vector2 to)
-        {
-            float sign = Mathf.Sign(from.x * to.y - from.y * to.x);
-            return Angle(from, to) * sign;
-        }
-
-        public static Vector2 Scale(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x * b.x, a.y * b.y);
-        }
-
-        public static Vector2 Min(Vector2 lhs, Vector2 rhs)
-        {
-            return new Vector2(Math.Min(lhs.x, rhs.x), Math.Min(lhs.y, rhs.y));
-        }
-
-        public static Vector2 Max(Vector2 lhs, Vector2 rhs)
-        {
-            return new Vector2(Math.Max(lhs.x, rhs.x), Math.Max(lhs.y, rhs.y));
-        }
-
-        public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
-        {
-            float sqrLength = vector.sqrMagnitude;
-            if (sqrLength > maxLength * maxLength)
-            {
-                return vector / (float)Math.Sqrt(sqrLength) * maxLength;
-            }
-            return vector;
-        }
-
-        public static Vector2 Perpendicular(Vector2 inDirection)
-        {
-            return new Vector2(-inDirection.y, inDirection.x);
-        }
-
-        public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal)
-        {
-            return inDirection - 2f * Dot(inDirection, inNormal) * inNormal;
         }
 
         public static Vector2 operator +(Vector2 a, Vector2 b)
@@ -177,22 +62,7 @@ namespace UnityEngine
             return new Vector2(-a.x, -a.y);
         }
 
-        public static Vector2 operator *(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x * b.x, a.y * b.y);
-        }
-
-        public static Vector2 operator /(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x / b.x, a.y / b.y);
-        }
-
         public static Vector2 operator *(Vector2 a, float d)
-        {
-            return new Vector2(a.x * d, a.y * d);
-        }
-
-        public static Vector2 operator *(float d, Vector2 a)
         {
             return new Vector2(a.x * d, a.y * d);
         }
@@ -200,18 +70,6 @@ namespace UnityEngine
         public static Vector2 operator /(Vector2 a, float d)
         {
             return new Vector2(a.x / d, a.y / d);
-        }
-
-        public static bool operator ==(Vector2 lhs, Vector2 rhs)
-        {
-            float dx = lhs.x - rhs.x;
-            float dy = lhs.y - rhs.y;
-            return dx * dx + dy * dy < 1e-10f;
-        }
-
-        public static bool operator !=(Vector2 lhs, Vector2 rhs)
-        {
-            return !(lhs == rhs);
         }
 
         public static implicit operator Vector2(Vector3 v)
@@ -222,36 +80,6 @@ namespace UnityEngine
         public static implicit operator Vector3(Vector2 v)
         {
             return new Vector3(v.x, v.y, 0f);
-        }
-
-        public static implicit operator Vector2(Vector4 v)
-        {
-            return new Vector2(v.x, v.y);
-        }
-
-        public static implicit operator Vector4(Vector2 v)
-        {
-            return new Vector4(v.x, v.y, 0f, 0f);
-        }
-
-        public bool Equals(Vector2 other)
-        {
-            return x.Equals(other.x) && y.Equals(other.y);
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Vector2 vector && Equals(vector);
-        }
-
-        public override int GetHashCode()
-        {
-            return x.GetHashCode() ^ (y.GetHashCode() << 2);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Vector3 : IEquatable<Vector3>
+    public struct Vector3
     {
         public float x;
         public float y;
@@ -33,66 +33,18 @@ namespace UnityEngine
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
         public static Vector3 back => new Vector3(0f, 0f, -1f);
-        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-        }
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
 
         public float sqrMagnitude => x * x + y * y + z * z;
 
-        public Vector3 normalized => Normalize(this);
-
-        public void Normalize()
+        public Vector3 normalized
         {
-            this = Normalize(this);
-        }
-
-        public void Set(float newX, float newY, float newZ)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-        }
-
-        public void Scale(Vector3 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-            z *= scale.z;
-        }
-
-        public static Vector3 Normalize(Vector3 value)
-        {
-            float length = value.magnitude;
-            if (length > 1e-5f)
+            get
             {
-                return value / length;
+                float length = magnitude;
+                return length > 1e-5f ? this / length : zero;
             }
-            return zero;
         }
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
@@ -125,7 +77,7 @@ namespace UnityEngine
             float dot = Mathf.Clamp(Dot(directionA, directionB), -1f, 1f);
             if (dot > 0.9999f)
             {
-                return Normalize(LerpUnclamped(directionA, directionB, t)) * length;
+                return LerpUnclamped(directionA, directionB, t).normalized * length;
             }
             Vector3 axis;
             if (dot < -0.9999f)
@@ -162,11 +114,6 @@ namespace UnityEngine
             return vector.sqrMagnitude;
         }
 
-        public static float Magnitude(Vector3 vector)
-        {
-            return vector.magnitude;
-        }
-
         public static float Dot(Vector3 lhs, Vector3 rhs)
         {
             return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
@@ -191,25 +138,9 @@ namespace UnityEngine
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
 
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float angle = Angle(from, to);
-            return Dot(axis, Cross(from, to)) < 0f ? -angle : angle;
-        }
-
         public static Vector3 Scale(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
-
-        public static Vector3 Min(Vector3 lhs, Vector3 rhs)
-        {
-            return new Vector3(Math.Min(lhs.x, rhs.x), Math.Min(lhs.y, rhs.y), Math.Min(lhs.z, rhs.z));
-        }
-
-        public static Vector3 Max(Vector3 lhs, Vector3 rhs)
-        {
-            return new Vector3(Math.Max(lhs.x, rhs.x), Math.Max(lhs.y, rhs.y), Math.Max(lhs.z, rhs.z));
         }
 
         public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
@@ -220,26 +151,6 @@ namespace UnityEngine
                 return vector / (float)Math.Sqrt(sqrLength) * maxLength;
             }
             return vector;
-        }
-
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqrLength = Dot(onNormal, onNormal);
-            if (sqrLength < Mathf.Epsilon)
-            {
-                return zero;
-            }
-            return onNormal * (Dot(vector, onNormal) / sqrLength);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            return vector - Project(vector, planeNormal);
-        }
-
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            return inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b)
@@ -282,14 +193,9 @@ namespace UnityEngine
             return !(lhs == rhs);
         }
 
-        public bool Equals(Vector3 other)
-        {
-            return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
-        }
-
         public override bool Equals(object other)
         {
-            return other is Vector3 vector && Equals(vector);
+            return other is Vector3 vector && x.Equals(vector.x) && y.Equals(vector.y) && z.Equals(vector.z);
         }
 
         public override int GetHashCode()
@@ -299,7 +205,7 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
+            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
         }
     }
 }

@@ -1,11 +1,10 @@
 // Engine stand-in: 4D vector value type.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Vector4 : IEquatable<Vector4>
+    public struct Vector4
     {
         public float x;
         public float y;
@@ -20,82 +19,16 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
         public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
-
-        public float sqrMagnitude => x * x + y * y + z * z + w * w;
-
-        public float magnitude => (float)Math.Sqrt(sqrMagnitude);
-
-        public static Vector4 Lerp(Vector4 a, Vector4 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector4(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-        }
-
-        public static Vector4 operator +(Vector4 a, Vector4 b)
-        {
-            return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-        }
-
-        public static Vector4 operator -(Vector4 a, Vector4 b)
-        {
-            return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-        }
 
         public static Vector4 operator *(Vector4 a, float d)
         {
             return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
         }
 
-        public static Vector4 operator *(float d, Vector4 a)
-        {
-            return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        }
-
-        public static Vector4 operator /(Vector4 a, float d)
-        {
-            return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
-        }
-
-        public static bool operator ==(Vector4 lhs, Vector4 rhs)
-        {
-            return (lhs - rhs).sqrMagnitude < 1e-10f;
-        }
-
-        public static bool operator !=(Vector4 lhs, Vector4 rhs)
-        {
-            return !(lhs == rhs);
-        }
-
         public static implicit operator Vector4(Vector3 v)
         {
             return new Vector4(v.x, v.y, v.z, 0f);
-        }
-
-        public static implicit operator Vector3(Vector4 v)
-        {
-            return new Vector3(v.x, v.y, v.z);
-        }
-
-        public bool Equals(Vector4 other)
-        {
-            return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Vector4 vector && Equals(vector);
-        }
-
-        public override int GetHashCode()
-        {
-            return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2}, {3:F2})", x, y, z, w);
         }
     }
 }
