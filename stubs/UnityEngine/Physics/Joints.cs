@@ -1,0 +1,29 @@
+// Engine stand-in: joints, plain: they keep their settings and pull nothing.
+
+namespace UnityEngine
+{
+    public struct JointLimits
+    {
+        public float min;
+        public float max;
+    }
+
+    public class Joint : Component
+    {
+        public Rigidbody connectedBody { get; set; }
+
+        public Vector3 anchor { get; set; }
+    }
+
+    public class HingeJoint : Joint
+    {
+        public JointLimits limits { get; set; }
+    }
+
+    public class SpringJoint : Joint
+    {
+        public float spring { get; set; } = 2f;
+
+        public float damper { get; set; } = 0.2f;
+    }
+}
