@@ -1,0 +1,60 @@
+// Engine stand-in: what an animator reports about a state it plays.
+namespace UnityEngine
+{
+    public struct AnimatorStateInfo
+    {
+        private readonly int _shortNameHash;
+        private readonly int _fullPathHash;
+        private readonly float _normalizedTime;
+        private readonly float _length;
+        private readonly float _speed;
+        private readonly bool _loop;
+
+        internal AnimatorStateInfo(int shortNameHash, int fullPathHash, float normalizedTime, float length, float speed, bool loop)
+        {
+            _shortNameHash = shortNameHash;
+            _fullPathHash = fullPathHash;
+            _normalizedTime = normalizedTime;
+            _length = length;
+            _speed = speed;
+            _loop = loop;
+        }
+
+        public int shortNameHash
+        {
+            get { return _shortNameHash; }
+        }
+
+        public int fullPathHash
+        {
+            get { return _fullPathHash; }
+        }
+
+        /// <summary>Time in the state over its length: the integer part counts the loops.</summary>
+        public float normalizedTime
+        {
+            get { return _normalizedTime; }
+        }
+
+        public float length
+        {
+            get { return _length; }
+        }
+
+        public float speed
+        {
+            get { return _speed; }
+        }
+
+        public bool loop
+        {
+            get { return _loop; }
+        }
+
+        public bool IsName(string name)
+        {
+            int hash = Animator.StringToHash(name);
+            return hash == _shortNameHash || hash == _fullPathHash;
+        }
+    }
+}

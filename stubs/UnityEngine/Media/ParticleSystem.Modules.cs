@@ -1,0 +1,169 @@
+// Engine stand-in: the particle system's modules, views that read and write the system's settings.
+namespace UnityEngine
+{
+    public partial class ParticleSystem
+    {
+        public struct MainModule
+        {
+            private readonly ParticleSystem _system;
+
+            internal MainModule(ParticleSystem system)
+            {
+                _system = system;
+            }
+
+            public MinMaxGradient startColor
+            {
+                get { return _system._startColor; }
+                set { _system._startColor = value; }
+            }
+
+            public MinMaxCurve startSize
+            {
+                get { return _system._startSize; }
+                set { _system._startSize = value; }
+            }
+
+            public MinMaxCurve startSpeed
+            {
+                get { return _system._startSpeed; }
+                set { _system._startSpeed = value; }
+            }
+        }
+
+        public struct EmissionModule
+        {
+            private readonly ParticleSystem _system;
+
+            internal EmissionModule(ParticleSystem system)
+            {
+                _system = system;
+            }
+
+            public bool enabled
+            {
+                get { return _system._emissionEnabled; }
+                set { _system._emissionEnabled = value; }
+            }
+
+            public MinMaxCurve rateOverTime
+            {
+                get { return _system._rateOverTime; }
+                set { _system._rateOverTime = value; }
+            }
+
+            public float rateOverTimeMultiplier
+            {
+                get { return _system._rateOverTime.Multiplier; }
+                set { _system._rateOverTime.Multiplier = value; }
+            }
+
+            public MinMaxCurve rateOverDistance
+            {
+                get { return _system._rateOverDistance; }
+                set { _system._rateOverDistance = value; }
+            }
+
+            public float rateOverDistanceMultiplier
+            {
+                get { return _system._rateOverDistance.Multiplier; }
+                set { _system._rateOverDistance.Multiplier = value; }
+            }
+
+            public int burstCount
+            {
+                get { return _system._bursts.Count; }
+            }
+
+            /// <summary>Copies as many bursts as fit into the array and returns how many it copied.</summary>
+            public int GetBursts(Burst[] bursts)
+            {
+                int count = Mathf.Min(bursts.Length, _system._bursts.Count);
+                _system._bursts.CopyTo(0, bursts, 0, count);
+                return count;
+            }
+
+            public void SetBursts(Burst[] bursts)
+            {
+                SetBursts(bursts, bursts.Length);
+            }
+
+            public void SetBursts(Burst[] bursts, int size)
+            {
+                _system._bursts.Clear();
+                for (int i = 0; i < size; i++)
+                {
+                    _system._bursts.Add(bursts[i]);
+                }
+            }
+        }
+
+        public struct ShapeModule
+        {
+            private readonly ParticleSystem _system;
+
+            internal ShapeModule(ParticleSystem system)
+            {
+                _system = system;
+            }
+
+            public bool enabled
+            {
+                get { return _system._shapeEnabled; }
+                set { _system._shapeEnabled = value; }
+            }
+
+            public float radius
+            {
+                get { return _system._shapeRadius; }
+                set { _system._shapeRadius = value; }
+            }
+        }
+
+        public struct SubEmittersModule
+        {
+            private readonly ParticleSystem _system;
+
+            internal SubEmittersModule(ParticleSystem system)
+            {
+                _system = system;
+            }
+
+            public int subEmittersCount
+            {
+                get { return _system._subEmitters.Count; }
+            }
+
+            public ParticleSystem GetSubEmitterSystem(int index)
+            {
+                return _system._subEmitters[index].system;
+            }
+
+            public void AddSubEmitter(ParticleSystem subEmitter, ParticleSystemSubEmitterType type, ParticleSystemSubEmitterProperties properties)
+            {
+                _system._subEmitters.Add(new SubEmitter { system = subEmitter, type = type, properties = properties });
+            }
+        }
+
+        public struct Burst
+        {
+            public Burst(float time, short count)
+                : this(time, count, count)
+            {
+            }
+
+            public Burst(float time, short minCount, short maxCount)
+            {
+                this.time = time;
+                this.minCount = minCount;
+                this.maxCount = maxCount;
+            }
+
+            public float time { get; set; }
+
+            public short minCount { get; set; }
+
+            public short maxCount { get; set; }
+        }
+    }
+}

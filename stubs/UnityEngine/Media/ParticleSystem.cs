@@ -1,0 +1,123 @@
+// Engine stand-in: a particle system: it keeps its settings, counts the particles emitted and
+// reports playing between Play and Stop; it simulates and draws nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public partial class ParticleSystem : Component
+    {
+        private MinMaxGradient _startColor = Color.white;
+        private MinMaxCurve _startSize = 1f;
+        private MinMaxCurve _startSpeed = 5f;
+        private bool _emissionEnabled = true;
+        private MinMaxCurve _rateOverTime = 10f;
+        private MinMaxCurve _rateOverDistance = 0f;
+        private List<Burst> _bursts = new List<Burst>();
+        private bool _shapeEnabled = true;
+        private float _shapeRadius = 1f;
+        private List<SubEmitter> _subEmitters = new List<SubEmitter>();
+        private bool _playing;
+        private int _particleCount;
+
+        private struct SubEmitter
+        {
+            public ParticleSystem system;
+            public ParticleSystemSubEmitterType type;
+            public ParticleSystemSubEmitterProperties properties;
+        }
+
+        public MainModule main
+        {
+            get { return new MainModule(this); }
+        }
+
+        public EmissionModule emission
+        {
+            get { return new EmissionModule(this); }
+        }
+
+        public ShapeModule shape
+        {
+            get { return new ShapeModule(this); }
+        }
+
+        public SubEmittersModule subEmitters
+        {
+            get { return new SubEmittersModule(this); }
+        }
+
+        public bool isPlaying
+        {
+            get { return _playing; }
+        }
+
+        public bool isStopped
+        {
+            get { return !_playing; }
+        }
+
+        /// <summary>The particles emitted since the last Clear; none of them ever dies here.</summary>
+        public int particleCount
+        {
+            get { return _particleCount; }
+        }
+
+        public void Play()
+        {
+            Play(true);
+        }
+
+        public void Play(bool withChildren)
+        {
+            foreach (ParticleSystem system in Systems(withChildren))
+            {
+                system._playing = true;
+            }
+        }
+
+        public void Stop()
+        {
+            Stop(true, ParticleSystemStopBehavior.StopEmitting);
+        }
+
+        public void Stop(bool withChildren)
+        {
+            Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
+        }
+
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        {
+            foreach (ParticleSystem system in Systems(withChildren))
+            {
+                system._playing = false;
+                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
+                {
+                    system._particleCount = 0;
+                }
+            }
+        }
+
+        public void Clear()
+        {
+            Clear(true);
+        }
+
+        public void Clear(bool withChildren)
+        {
+            foreach (ParticleSystem system in Systems(withChildren))
+            {
+                system._particleCount = 0;
+            }
+        }
+
+        public void Emit(int count)
+        {
+            _particleCount += count;
+        }
+
+        private ParticleSystem[] Systems(bool withChildren)
+        {
+            return withChildren && gameObject != null ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+        }
+    }
+}
