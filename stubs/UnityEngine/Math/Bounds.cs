@@ -27,7 +27,11 @@ namespace UnityEngine
             set => _extents = value * 0.5f;
         }
 
-        public Vector3 extents => _extents;
+        public Vector3 extents
+        {
+            get => _extents;
+            set => _extents = value;
+        }
 
         public Vector3 min => _center - _extents;
 
@@ -52,6 +56,18 @@ namespace UnityEngine
         public void Expand(Vector3 amount)
         {
             _extents += amount * 0.5f;
+        }
+
+        public void Expand(float amount)
+        {
+            Expand(new Vector3(amount, amount, amount));
+        }
+
+        public Vector3 ClosestPoint(Vector3 point)
+        {
+            Vector3 lower = min;
+            Vector3 upper = max;
+            return new Vector3(Mathf.Clamp(point.x, lower.x, upper.x), Mathf.Clamp(point.y, lower.y, upper.y), Mathf.Clamp(point.z, lower.z, upper.z));
         }
 
         public bool Contains(Vector3 point)

@@ -19,6 +19,8 @@ namespace UnityEngine
             this.w = w;
         }
 
+        public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
+
         public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
 
         public static Vector4 operator *(Vector4 a, float d)
@@ -29,6 +31,16 @@ namespace UnityEngine
         public static implicit operator Vector4(Vector3 v)
         {
             return new Vector4(v.x, v.y, v.z, 0f);
+        }
+
+        public static implicit operator Vector4(Color c)
+        {
+            return new Vector4(c.r, c.g, c.b, c.a);
+        }
+
+        public static implicit operator Color(Vector4 v)
+        {
+            return new Color(v.x, v.y, v.z, v.w);
         }
     }
 }

@@ -51,6 +51,7 @@ namespace StandIn
             QuitRequested = false;
             Time.Reset();
             Input.Reset();
+            RenderState.Reset();
             SceneManager.SetActive(new Scene(null, -1));
         }
 
