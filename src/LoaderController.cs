@@ -27,7 +27,8 @@ public class LoaderController : MonoBehaviour
 	{
 		_startID = Animator.StringToHash("IntroStart");
 		_fadeQuad = FadeQuad.Instance;
-		_fadeQuad.FadeInWhite(instant: true);
+		// FadeQuad names this flag stopDrawAfterFade; the call named it instant, which did not build.
+		_fadeQuad.FadeInWhite(stopDrawAfterFade: true);
 		state = IntroStates.FadeIn;
 		SelectLoader();
 		SceneController.previousLoadedScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex;
@@ -95,7 +96,8 @@ public class LoaderController : MonoBehaviour
 			// normalizedTime of 1 means the current loader state has played through once.
 			if (currentAnimatorStateInfo.normalizedTime >= 1f)
 			{
-				_fadeQuad.FadeOutLoading(animateColor: false);
+				// FadeQuad names this flag stopDrawAfterFade; the call named it animateColor.
+				_fadeQuad.FadeOutLoading(stopDrawAfterFade: false);
 				state = IntroStates.FadeOut;
 			}
 			break;

@@ -90,6 +90,25 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The first live component of the type on an active object, or null.</summary>
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            foreach (GameObject go in Engine.LiveObjects())
+            {
+                if (!go._destroyed && go.activeInHierarchy)
+                {
+                    foreach (Component c in go._components)
+                    {
+                        if (!c._destroyed && c is T found)
+                        {
+                            return found;
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+
         internal virtual void OnDestroyed()
         {
         }
