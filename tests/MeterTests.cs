@@ -1,0 +1,25 @@
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+public class MeterTests : Game
+{
+    [Fact]
+    public void NeedlesTiltWithTheFrameRateAndTheMemoryInUse()
+    {
+        Engine.AddScene("Meters", () =>
+        {
+            new GameObject("FPSMeter").AddComponent<FPSMeter>();
+            new GameObject("MemoryMeter").AddComponent<MemoryMeter>();
+        });
+        Engine.LoadFirstScene();
+        Engine.Run(2f);
+
+        // At 60 frames a second the needle stands 71 degrees (give or take its wobble of 5) off rest.
+        float fpsAngle = Object.FindObjectOfType<FPSMeter>().transform.eulerAngles.z;
+        Assert.InRange(fpsAngle, 65f, 77f);
+        // 180 degrees for a full heap: somewhere between, as the heap is partly used.
+        float memoryAngle = Object.FindObjectOfType<MemoryMeter>().transform.eulerAngles.z;
+        Assert.InRange(memoryAngle, 1f, 185f);
+    }
+}
