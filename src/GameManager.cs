@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// The game's core, made on first use and kept across scene loads.
 /// </summary>
-public class GameManager : MonoBehaviour
+public partial class GameManager : MonoBehaviour
 {
 	private static GameManager _instance;
 
@@ -21,6 +21,10 @@ public class GameManager : MonoBehaviour
 		}
 	}
 
+	public ApplicationDataManager applicationDataManager;
+
+	public VoiceToMouthAnimationBlueprint voiceToMouthAnimationBlueprint;
+
 	/// <summary>
 	/// The music setting registered by the intro; on when it was never set.
 	/// </summary>
@@ -28,4 +32,17 @@ public class GameManager : MonoBehaviour
 	{
 		return PlayerPrefs.GetInt("music_enabled", 1) != 0;
 	}
+
+	private void Awake()
+	{
+		voiceToMouthAnimationBlueprint = Resources.Load<VoiceToMouthAnimationBlueprint>(VoiceToMouthAnimationBlueprint.RESOURCE_PATH);
+		applicationDataManager = new ApplicationDataManager();
+		SetupPlants();
+	}
+
+	/// <summary>
+	/// The hubs and the plant manager, in GameManagerPlants.cs, which is out of the build until
+	/// the plant's files enter it.
+	/// </summary>
+	partial void SetupPlants();
 }

@@ -1,0 +1,4 @@
+public enum BottleTargetEnum
+{
+	None
+}

@@ -1,0 +1,6 @@
+public enum CharacterMaskType
+{
+	None,
+	BodyOnly,
+	Off
+}

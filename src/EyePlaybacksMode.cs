@@ -1,0 +1,7 @@
+public enum EyePlaybacksMode
+{
+	FullRandom,
+	RandomButKeepSegmentSynced,
+	VerticalOffset,
+	Individual
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A blueprint that its hub finds by id.
+/// </summary>
+public interface IAutomaticBlueprint
+{
+	int GetID();
+}

@@ -1,0 +1,7 @@
+public enum NurtureEffectType
+{
+	None,
+	Fast,
+	Warm,
+	Wet
+}

@@ -1,0 +1,6 @@
+public enum PlantCareIconType
+{
+	Light,
+	Water,
+	Nutrition
+}

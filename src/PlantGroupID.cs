@@ -1,0 +1,9 @@
+public enum PlantGroupID
+{
+	Fern,
+	Algae,
+	Moss,
+	Tree,
+	Flower,
+	Seedling
+}

@@ -1,0 +1,47 @@
+/// <summary>
+/// Saved as an int and used as an array index (ChartPoseMeshHub), so values run from 0 without gaps
+/// in this order.
+/// </summary>
+public enum PlantTypeID
+{
+	None,
+	FernJapanese,
+	FernMaidenHair,
+	FernSkeletonFork,
+	FernHorsetail,
+	FernAutumn,
+	FernOstrich,
+	FernAmaumau,
+	AlgaeWaterMelonSnow,
+	AlgaeSeaLettuce,
+	AlgaeMarimo,
+	MossAndreaea,
+	MossPeat,
+	MossGlittering,
+	MossHypnum,
+	MossRedBog,
+	TreePine,
+	TreeLarch,
+	TreeBaobab,
+	TreeWillow,
+	TreeCoconut,
+	TreeBamboo,
+	TreeOak,
+	TreeYucca,
+	TreeBirch,
+	FlowerCactus,
+	FlowerThistle,
+	FlowerDandelion,
+	FlowerLily,
+	FlowerLupine,
+	FlowerSun,
+	FlowerDaisy,
+	FlowerPassion,
+	FlowerRafflesia,
+	FlowerDrosera,
+	FlowerOrchid,
+	SeedlingFern,
+	SeedlingTree,
+	SeedlingFlower,
+	CrossBreed
+}
