@@ -23,6 +23,8 @@ public partial class GameManager : MonoBehaviour
 
 	public ApplicationDataManager applicationDataManager;
 
+	public PlantManager plantManager;
+
 	public VoiceToMouthAnimationBlueprint voiceToMouthAnimationBlueprint;
 
 	/// <summary>
@@ -37,6 +39,7 @@ public partial class GameManager : MonoBehaviour
 	{
 		voiceToMouthAnimationBlueprint = Resources.Load<VoiceToMouthAnimationBlueprint>(VoiceToMouthAnimationBlueprint.RESOURCE_PATH);
 		applicationDataManager = new ApplicationDataManager();
+		plantManager = new PlantManager();
 		SetupPlants();
 	}
 

@@ -6,8 +6,6 @@ public partial class GameManager
 
 	public AccessoryHub accessoryHub;
 
-	public PlantManager plantManager;
-
 	public SceneController currentSceneController;
 
 	/// <summary>
@@ -22,6 +20,5 @@ public partial class GameManager
 	{
 		plantHub = Resources.Load<PlantHub>(PlantHub.RESOURCE_PATH);
 		accessoryHub = Resources.Load<AccessoryHub>(AccessoryHub.RESOURCE_PATH);
-		plantManager = new PlantManager();
 	}
 }

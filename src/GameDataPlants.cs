@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static partial class GameData
+{
+	static partial void AddPlants(Dictionary<string, Func<Object>> resources)
+	{
+		resources[PlantHub.RESOURCE_PATH] = Plants;
+		resources[AccessoryHub.RESOURCE_PATH] = Accessories;
+		resources["PottedPlants/PottedSegmentAnimations"] = PottedSegmentAnimations;
+	}
+
+	/// <summary>
+	/// A blueprint for each plant type; a seedling evolves into the first plants of its family.
+	/// </summary>
+	private static Object Plants()
+	{
+		PlantHub hub = ScriptableObject.CreateInstance<PlantHub>();
+		foreach (PlantTypeID type in Enum.GetValues(typeof(PlantTypeID)))
+		{
+			if (type == PlantTypeID.None || type == PlantTypeID.CrossBreed)
+			{
+				continue;
+			}
+			PlantBlueprint blueprint = ScriptableObject.CreateInstance<PlantBlueprint>();
+			string name = type.ToString();
+			blueprint.name = name;
+			blueprint.plantName = name;
+			blueprint.type = type;
+			blueprint.isSeedling = name.StartsWith("Seedling", StringComparison.Ordinal);
+			blueprint.group = blueprint.isSeedling ? PlantGroupID.Seedling : (PlantGroupID)Enum.Parse(typeof(PlantGroupID), name.StartsWith("Fern", StringComparison.Ordinal) ? "Fern" : name.StartsWith("Algae", StringComparison.Ordinal) ? "Algae" : name.StartsWith("Moss", StringComparison.Ordinal) ? "Moss" : name.StartsWith("Tree", StringComparison.Ordinal) ? "Tree" : "Flower");
+			blueprint.seedlingType = blueprint.group == PlantGroupID.Tree ? PlantTypeID.SeedlingTree : blueprint.group == PlantGroupID.Flower ? PlantTypeID.SeedlingFlower : PlantTypeID.SeedlingFern;
+			blueprint.weight = 4;
+			blueprint.likedNutrients = new NutrientType[0];
+			blueprint.dislikedNutriens = new NutrientType[0];
+			blueprint.evolutions = new EvolutionInfo[0];
+			blueprint.breedConstraints = new BreedConstraintsContainer { attributeModificables = new AttributeModificationInfo[0] };
+			blueprint.breedAttributes = new BreedAttributesContainer();
+			blueprint.animationCurveBlueprint = ScriptableObject.CreateInstance<CharacterAnimationCurvesBlueprint>();
+			hub.GetBlueprints().Add(blueprint);
+		}
+		Evolve(hub, PlantTypeID.SeedlingFern, PlantTypeID.FernJapanese, PlantTypeID.FernMaidenHair, PlantTypeID.FernSkeletonFork);
+		Evolve(hub, PlantTypeID.SeedlingTree, PlantTypeID.TreePine, PlantTypeID.TreeLarch, PlantTypeID.TreeBaobab);
+		Evolve(hub, PlantTypeID.SeedlingFlower, PlantTypeID.FlowerCactus, PlantTypeID.FlowerThistle, PlantTypeID.FlowerDandelion);
+		return hub;
+	}
+
+	private static void Evolve(PlantHub hub, PlantTypeID seedling, PlantTypeID fast, PlantTypeID warm, PlantTypeID wet)
+	{
+		hub.IDToBlueprint(seedling, true).evolutions = new[]
+		{
+			new EvolutionInfo { trigger = NurtureEffectType.Fast, evolvesTo = fast },
+			new EvolutionInfo { trigger = NurtureEffectType.Warm, evolvesTo = warm },
+			new EvolutionInfo { trigger = NurtureEffectType.Wet, evolvesTo = wet }
+		};
+	}
+
+	private static Object Accessories()
+	{
+		AccessoryHub hub = ScriptableObject.CreateInstance<AccessoryHub>();
+		foreach (AccessoryID id in Enum.GetValues(typeof(AccessoryID)))
+		{
+			if (id == AccessoryID.None)
+			{
+				continue;
+			}
+			AccessoryBlueprint blueprint = ScriptableObject.CreateInstance<AccessoryBlueprint>();
+			blueprint.name = id.ToString();
+			blueprint.id = id;
+			blueprint.attachmentPointType = AccessoryIDUtil.AccessoryIDToAttachmentPointType(id);
+			hub.GetBlueprints().Add(blueprint);
+		}
+		return hub;
+	}
+
+	private static Object PottedSegmentAnimations()
+	{
+		PottedPlantSegmentAnimations animations = ScriptableObject.CreateInstance<PottedPlantSegmentAnimations>();
+		animations.growAnimation = new AnimationClip { name = "growAnimation" };
+		animations.growReactionAnimation = new AnimationClip { name = "growReactionAnimation" };
+		animations.prepareGrowLoopAnimation = new AnimationClip { name = "prepareGrowLoopAnimation" };
+		animations.prepareGrowStartAnimation = new AnimationClip { name = "prepareGrowStartAnimation" };
+		animations.pokeAnimation = new AnimationClip { name = "pokeAnimation" };
+		return animations;
+	}
+}

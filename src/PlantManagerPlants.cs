@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class PlantManager
+{
+	public PlantBlueprint GetBlueprintFromID(int plantId)
+	{
+		PlantSaveData plant = GameManager.Instance.applicationDataManager.GetDataForPlantId(plantId);
+		return GameManager.Instance.plantHub.IDToBlueprint(plant.baseType, true);
+	}
+
+	/// <summary>
+	/// In the hub's order; a new list each call.
+	/// </summary>
+	public List<PlantBlueprint> GetBlueprintsOfUnlockedPlants()
+	{
+		List<PlantBlueprint> unlocked = new List<PlantBlueprint>();
+		List<PlantBlueprint> blueprints = GameManager.Instance.plantHub.GetBlueprints();
+		for (int i = 0; i < blueprints.Count; i++)
+		{
+			if (IsPlantTypeUnlocked(blueprints[i].type))
+			{
+				unlocked.Add(blueprints[i]);
+			}
+		}
+		return unlocked;
+	}
+
+	/// <summary>
+	/// A new unlocked plant of the base plant's type, with both parents' attributes combined, a
+	/// random colour set, either parent's eye and mouth where the base type allows them, and the
+	/// base plant's blob and the other's branch accessories. Saves, and returns its id.
+	/// </summary>
+	public int CreateNewCrossBreedFromData(CharacterPlant basePlant, CharacterPlant crossBreedPlant)
+	{
+		System.Random random = new System.Random();
+		ApplicationDataManager applicationDataManager = GameManager.Instance.applicationDataManager;
+		PlantSaveData plant = applicationDataManager.AddPlant(basePlant.saveData.baseType);
+		plant.isCrossBred = true;
+		plant.isUnlocked = true;
+		plant.breedAttributes = BreedAttributesContainer.Combine(basePlant, crossBreedPlant, random);
+		plant.colorSetIndex = random.Next(COLOR_SETS.Length);
+		plant.personality = random.Next(2) == 0 ? basePlant.GetPersonality() : crossBreedPlant.GetPersonality();
+		plant.SetAccessoriesOfType(AccessoriesOfType(basePlant, AttachmentPointType.Blob), AttachmentPointType.Blob);
+		plant.SetAccessoriesOfType(AccessoriesOfType(crossBreedPlant, AttachmentPointType.Branch), AttachmentPointType.Branch);
+		AttachmentPointType[] faceTypes = { AttachmentPointType.Eye, AttachmentPointType.Mouth };
+		for (int i = 0; i < faceTypes.Length; i++)
+		{
+			AccessoryID own = AccessoriesOfType(basePlant, faceTypes[i])[0];
+			AccessoryID other = AccessoriesOfType(crossBreedPlant, faceTypes[i])[0];
+			bool takeOther = random.Next(2) == 0 && basePlant.blueprint.CanUseAccessoryOfType(other, faceTypes[i]);
+			plant.SetAccessoriesOfType(new List<AccessoryID> { takeOther ? other : own }, faceTypes[i]);
+		}
+		applicationDataManager.SaveData();
+		return plant.id;
+	}
+
+	/// <summary>
+	/// A cross-bred plant's saved accessories, else its blueprint's (without None).
+	/// </summary>
+	private static List<AccessoryID> AccessoriesOfType(CharacterPlant plant, AttachmentPointType type)
+	{
+		if (plant.saveData.isCrossBred)
+		{
+			return new List<AccessoryID>(plant.saveData.GetAccessoriesOfType(type));
+		}
+		List<AccessoryID> accessories = new List<AccessoryID>();
+		AccessoryID id = plant.blueprint.GetAccessoryOfType(type);
+		if (id != AccessoryID.None || type == AttachmentPointType.Eye || type == AttachmentPointType.Mouth)
+		{
+			accessories.Add(id);
+		}
+		return accessories;
+	}
+}
