@@ -46,6 +46,7 @@ public static class Program
             }
         }
         Scenes.Register();
+        Scenes.Resources();
         Engine.LoadFirstScene();
         Engine.Run(seconds);
         return 0;

@@ -19,6 +19,15 @@ public static class Scenes
         Engine.AddScene("WaterTankScene", null);
     }
 
+    /// <summary>The data assets that Resources.Load returns, as the game ships them.</summary>
+    public static void Resources()
+    {
+        foreach (System.Collections.Generic.KeyValuePair<string, System.Func<Object>> resource in GameData.Resources())
+        {
+            Engine.AddResource(resource.Key, resource.Value);
+        }
+    }
+
     public static void Intro()
     {
         IntroController intro = new GameObject("IntroController").AddComponent<IntroController>();

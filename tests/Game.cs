@@ -19,6 +19,7 @@ public abstract class Game : IDisposable
         Engine.Reset();
         Engine.ThrowExceptions = true;
         Output.Sink = Lines.Add;
+        Scenes.Resources();
     }
 
     protected bool Printed(string text)

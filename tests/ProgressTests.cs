@@ -109,10 +109,26 @@ public class ProgressTests : Game
     }
 
     [Fact]
-    public void LookUpsByIdMissWithNull()
+    public void LookUpsMissWithNullOrZero()
     {
-        ApplicationDataManager data = GameManager.Instance.applicationDataManager;
-        Assert.Null(data.GetDataForPlantId(999));
-        Assert.Same(data.GetDataForPotID(7), data.GetDataForPotID(7));
+        Assert.Null(GameManager.Instance.applicationDataManager.GetDataForPlantId(999));
+        VoiceToMouthAnimationBlueprint voices = GameManager.Instance.voiceToMouthAnimationBlueprint;
+        Assert.Equal(1, voices.MouthAnimationForVoice("yummy"));
+        Assert.Equal(0, voices.MouthAnimationForVoice("Yummy"));
+    }
+
+    [Fact]
+    public void PlantIdForATypeIsItsPlainPlantOrANewLockedOne()
+    {
+        PlantManager plants = GameManager.Instance.plantManager;
+        PlantSaveData bred = GameManager.Instance.applicationDataManager.AddPlant(PlantTypeID.TreeWillow);
+        bred.isCrossBred = true;
+        bred.isUnlocked = true;
+
+        int id = plants.GetPlantIdForType(PlantTypeID.TreeWillow);
+        Assert.NotEqual(bred.id, id);
+        Assert.Equal(id, plants.GetPlantIdForType(PlantTypeID.TreeWillow));
+        Assert.False(plants.IsPlantTypeUnlocked(PlantTypeID.TreeWillow));
+        Assert.True(plants.IsPlantTypeUnlocked(ApplicationDataManager.STARTING_PLANT));
     }
 }
