@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Offers each new touch, every frame until one takes it, to its receivers from the highest
+/// Offers each touch not yet taken, every frame while held, to its receivers from the highest
 /// priority down (the first added first among equals); the first whose ShouldReceiveTouch accepts
 /// it receives it, and it is marked used. Touches already used are not offered. It keeps the
 /// retained touch states up to date, and gives out again those unretained. Made by its first user

@@ -14,6 +14,11 @@ public class UiAnimationCurveButton : UiButton
 
 	protected override void SetScale(float scale, bool instant)
 	{
+		// Asked each frame while held: a change already under way goes on.
+		if (!instant && scale == _targetScale)
+		{
+			return;
+		}
 		_fromScale = _scale;
 		_changeTime = instant ? float.NegativeInfinity : Time.time;
 		base.SetScale(scale, instant);

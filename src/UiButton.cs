@@ -80,7 +80,10 @@ public class UiButton : MonoBehaviour
 
 	public void UpdateOnButton(bool onButton)
 	{
-		SetScale(onButton && _isPressed ? PRESSED_SCALE : 1f, false);
+		if (_isShowing)
+		{
+			SetScale(onButton && _isPressed ? PRESSED_SCALE : 1f, false);
+		}
 	}
 
 	public void Appear()

@@ -41,6 +41,7 @@ public class TitleTests : Game
         Engine.PressKey(KeyCode.Escape, 4f);
         Engine.Run(3.5f);
         Assert.False(Printed("Sound: playButtonSound"));
+        Assert.Equal(Vector3.one, Object.FindObjectOfType<UiAnimationCurveButton>().transform.localScale);
         Assert.False(Engine.QuitRequested);
 
         Engine.Run(1f);
