@@ -46,7 +46,7 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int sceneBuildIndex)
         {
-            LoadScene(sceneBuildIndex, "#" + sceneBuildIndex);
+            LoadScene(sceneBuildIndex, Engine.SceneName(sceneBuildIndex) ?? "#" + sceneBuildIndex);
         }
 
         private static void LoadScene(int index, string asked)
@@ -65,7 +65,7 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
         {
-            return LoadSceneAsync(sceneBuildIndex, "#" + sceneBuildIndex);
+            return LoadSceneAsync(sceneBuildIndex, Engine.SceneName(sceneBuildIndex) ?? "#" + sceneBuildIndex);
         }
 
         private static AsyncOperation LoadSceneAsync(int index, string asked)
