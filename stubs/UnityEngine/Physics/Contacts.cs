@@ -1,4 +1,4 @@
-// Engine stand-in: the driver's way to make two colliders touch, since nothing here simulates: it sends the OnCollisionEnter and OnTriggerEnter messages.
+// Engine stand-in: the contact messages, OnCollisionEnter and OnTriggerEnter, sent by the physics step.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -6,10 +6,10 @@ using UnityEngine;
 
 namespace StandIn
 {
-    public static class Contacts
+    internal static class Contacts
     {
         /// <summary>Sends OnCollisionEnter to both sides, each told of the other, unless the pair is ignored or a body's detectCollisions is off.</summary>
-        public static void Collide(Collider a, Collider b, Vector3 point, Vector3 relativeVelocity)
+        internal static void Collide(Collider a, Collider b, Vector3 point, Vector3 relativeVelocity)
         {
             if (!Touchable(a, b))
             {
@@ -21,7 +21,7 @@ namespace StandIn
         }
 
         /// <summary>Sends OnTriggerEnter to both sides, each given the other collider, unless the pair is ignored or a body's detectCollisions is off.</summary>
-        public static void Trigger(Collider trigger, Collider other)
+        internal static void Trigger(Collider trigger, Collider other)
         {
             if (!Touchable(trigger, other))
             {

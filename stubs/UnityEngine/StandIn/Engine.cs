@@ -52,6 +52,7 @@ namespace StandIn
             Time.Reset();
             Input.Reset();
             RenderState.Reset();
+            Simulation.Reset();
             SceneManager.SetActive(new Scene(null, -1));
         }
 
@@ -114,7 +115,7 @@ namespace StandIn
             }
         }
 
-        /// <summary>One frame: input, loads, Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, destroys.</summary>
+        /// <summary>One frame: input, loads, Start, FixedUpdate with the physics step, Update, coroutines, LateUpdate, end of frame, destroys.</summary>
         public static void Step()
         {
             Time.Advance(FrameTime);
@@ -126,6 +127,7 @@ namespace StandIn
             {
                 _fixedTime -= Time.fixedDeltaTime;
                 CallAll("FixedUpdate");
+                Simulation.Step(Time.fixedDeltaTime);
             }
             CallAll("Update");
             ResumeCoroutines(Coroutine.Wait.Frame);
