@@ -75,4 +75,12 @@ public static class Vector3Extensions
         vec.z = Mathf.Min(vec.z, a.z);
         return vec;
     }
+
+    /// <summary>
+    /// Each axis is drawn between minus and plus its value.
+    /// </summary>
+    public static Vector3 RandomRange(this Vector3 vec)
+    {
+        return new Vector3(Random.Range(-vec.x, vec.x), Random.Range(-vec.y, vec.y), Random.Range(-vec.z, vec.z));
+    }
 }

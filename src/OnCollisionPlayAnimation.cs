@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Plays its animation from the start when something hits its collider, or when asked.
+/// </summary>
+public class OnCollisionPlayAnimation : MonoBehaviour
+{
+	public Animation animationToPlay;
+
+	private void OnCollisionEnter(Collision collision)
+	{
+		PlayAnimation();
+	}
+
+	public void PlayAnimation()
+	{
+		animationToPlay.Stop();
+		animationToPlay.Play();
+	}
+}

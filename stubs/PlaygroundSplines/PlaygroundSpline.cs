@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace PlaygroundSplines
+{
+	public class PlaygroundSpline : MonoBehaviour
+	{
+	}
+}
