@@ -1426,7 +1426,8 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 					body.ApplyPushForce(pushForce);
 				}
 				TransitionToState(State.Walking);
-				_stateSoundController.Landed(Mathf.Abs(pushForce.y), ignoreVoice: false, NurtureEffects.SavedType == NurtureEffectType.Wet);
+				// Fault: the argument was named ignoreVoice; Landed names it hurtLanding.
+				_stateSoundController.Landed(Mathf.Abs(pushForce.y), hurtLanding: false, NurtureEffects.SavedType == NurtureEffectType.Wet);
 			}
 			else if (!_locomotionTarget.followingTarget)
 			{
@@ -1959,7 +1960,8 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		{
 			legs.ForceStep();
 		}
-		CharacterVoice.VoiceEffect effect = (playUniqueCall ? CharacterVoice.VoiceEffect.uniqueCall : CharacterVoice.VoiceEffect.eatOrTalk);
+		// Fault: the effect was named eatOrTalk; VoiceEffect names it eating.
+		CharacterVoice.VoiceEffect effect = (playUniqueCall ? CharacterVoice.VoiceEffect.uniqueCall : CharacterVoice.VoiceEffect.eating);
 		if (!characterVoice.IsPlaying())
 		{
 			characterVoice.PlayVoice(effect);

@@ -59,13 +59,14 @@ public class CutSceneLocomotion : CharacterLocomotionController
 
         if (curAction.lookAt)
         {
+            // Fault: the argument was named autoStopInXSeconds; LookAtThenReact names it autoStopAfterXSeconds.
             plant.characterReactor.LookAtThenReact(
                     curAction.lookAt.position + curAction.lookAtOffset
                     , ReactionEnum.None
                     , 0f
                     , 200f
                     , curAction.lookAtWeight
-                    , autoStopInXSeconds: -1f);
+                    , autoStopAfterXSeconds: -1f);
         }
 
         // Walks the spline for walkingTime seconds. Without a spline, or once the time is up, it
@@ -95,7 +96,8 @@ public class CutSceneLocomotion : CharacterLocomotionController
             if (curAction.reachEndBeforeNext && !HasReachedEnd(curAction.spline.GetPoint(0.999f), plant.transform.position))
                 return;
             if (curAction.reaction != ReactionEnum.None)
-                plant.characterReactor.React(curAction.reaction, timeOffset: 0f, duration: curAction.reactionTime);
+                // Fault: the arguments were named timeOffset and duration; React names them initialDelay and autoStopAfterXSeconds.
+                plant.characterReactor.React(curAction.reaction, initialDelay: 0f, autoStopAfterXSeconds: curAction.reactionTime);
             NextAction();
         }
     }

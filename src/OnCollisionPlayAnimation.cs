@@ -7,6 +7,8 @@ public class OnCollisionPlayAnimation : MonoBehaviour
 {
 	public Animation animationToPlay;
 
+	public string clipName;
+
 	private void OnCollisionEnter(Collision collision)
 	{
 		PlayAnimation();
@@ -15,6 +17,6 @@ public class OnCollisionPlayAnimation : MonoBehaviour
 	public void PlayAnimation()
 	{
 		animationToPlay.Stop();
-		animationToPlay.Play();
+		animationToPlay.Play(clipName);
 	}
 }

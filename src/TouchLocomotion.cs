@@ -269,7 +269,8 @@ public class TouchLocomotion : CharacterLocomotionController, ITouchReceiver
 			controller.labCameraController.ForceFollow(0);
 		}
 			
-		plant.OnTouchStart(panState, inComputerLabCage: false);
+		// Fault: the argument was named inComputerLabCage; OnTouchStart names it playUniqueCall.
+		plant.OnTouchStart(panState, playUniqueCall: false);
 		OnTouchStart(panState);
 	}
 

@@ -126,4 +126,20 @@ public static class Utils
 		}
 		return Mathf.Clamp(value, range.x, range.y);
 	}
+
+	/// <summary>
+	/// The box's twelve edges as debug lines, shown for duration seconds.
+	/// </summary>
+	public static void DrawWireCube(Vector3 center, Vector3 size, Color color, float duration)
+	{
+		Vector3 h = size * 0.5f;
+		for (int i = 0; i < 4; i++)
+		{
+			float x = (i & 1) == 0 ? -h.x : h.x;
+			float y = (i & 2) == 0 ? -h.y : h.y;
+			Debug.DrawLine(center + new Vector3(x, y, -h.z), center + new Vector3(x, y, h.z), color, duration);
+			Debug.DrawLine(center + new Vector3(x, -h.y, y / h.y * h.z), center + new Vector3(x, h.y, y / h.y * h.z), color, duration);
+			Debug.DrawLine(center + new Vector3(-h.x, x / h.x * h.y, y / h.y * h.z), center + new Vector3(h.x, x / h.x * h.y, y / h.y * h.z), color, duration);
+		}
+	}
 }

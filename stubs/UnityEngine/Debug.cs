@@ -16,6 +16,11 @@ namespace UnityEngine
             Output.Line("Error: " + message);
         }
 
+        // Lines show in the editor's scene view only; nothing is drawn here.
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f)
+        {
+        }
+
         public static void LogException(Exception exception)
         {
             Output.Line("Exception: " + exception);

@@ -157,6 +157,18 @@ namespace UnityEngine
             return index >= 0 && _values[index].Array != null ? (Vector4[])_values[index].Array.Clone() : null;
         }
 
+        // Kept as its four columns.
+        public void SetMatrix(int nameID, Matrix4x4 value)
+        {
+            SetVectorArray(nameID, new[]
+            {
+                new Vector4(value.m00, value.m10, value.m20, value.m30),
+                new Vector4(value.m01, value.m11, value.m21, value.m31),
+                new Vector4(value.m02, value.m12, value.m22, value.m32),
+                new Vector4(value.m03, value.m13, value.m23, value.m33)
+            });
+        }
+
         public bool SetPass(int pass)
         {
             return true;
