@@ -32,4 +32,8 @@ public class Accessory : UpdateManagedBehaviour
 	public virtual void SetMaterials(Material material, Material secondaryMaterial)
 	{
 	}
+
+	protected override void Destroy()
+	{
+	}
 }

@@ -210,7 +210,8 @@ public class CharacterWaterTankController : CharacterSceneController
                 , 0
                 , 0.4f
                 , autoStopInXSeconds
-                , force: false);    
+                // Fault: the argument was named force; LookAtThenReact names it lockMovement.
+                , lockMovement: false);    
             return;
         }
 
@@ -223,7 +224,8 @@ public class CharacterWaterTankController : CharacterSceneController
                , 0.5f
                , 0.4f
                , autoStopInXSeconds
-               , force: false);
+               // Fault: the argument was named force; LookAtThenReact names it lockMovement.
+               , lockMovement: false);
     }
 
     /// <summary>
