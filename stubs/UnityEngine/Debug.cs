@@ -20,5 +20,10 @@ namespace UnityEngine
         {
             Output.Line("Exception: " + exception);
         }
+
+        /// <summary>Draws nothing: debug lines are seen only in the editor.</summary>
+        public static void DrawLine(Vector3 start, Vector3 end, Color color)
+        {
+        }
     }
 }
