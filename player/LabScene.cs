@@ -1,0 +1,273 @@
+// The Lab scene as Unity would load it: the floor, walls and shelves the plant walks on, pots on
+// the shelves, the five work stations, toys, the cistern and watering can, the chart opener and
+// the GUI. Empty art fields are filled by Art.Fill with placeholders named after the field.
+using StandIn;
+using UnityEngine;
+
+public static class LabScene
+{
+    public static readonly string[] StationScenes = { "CrossBreedScene", "CloningMachineScene", "GrowLightScene", "NutritionScene", "WaterTankScene" };
+
+    public static void Build()
+    {
+        // The main camera looks at the lab from the front; the GUI camera holds the fade.
+        GameObject cameraObject = new GameObject("LabCamera");
+        cameraObject.transform.position = new Vector3(0f, 5f, -20f);
+        Camera camera = cameraObject.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = 7f;
+        LabCamera labCamera = cameraObject.AddComponent<LabCamera>();
+        labCamera.camera = camera;
+        labCamera.sceneBounds = new Rect(-24f, -2f, 48f, 18f);
+        labCamera.maxFollowOffset = 2f;
+        labCamera.velocityToFollowOffsetMultiplier = 0.2f;
+        LabCameraController cameraController = cameraObject.AddComponent<LabCameraController>();
+        cameraController.labCamera = labCamera;
+
+        GameObject guiCameraObject = new GameObject("GUICamera");
+        guiCameraObject.transform.position = new Vector3(0f, 0f, -100f);
+        Camera guiCamera = guiCameraObject.AddComponent<Camera>();
+        guiCamera.orthographic = true;
+        guiCamera.orthographicSize = 7f;
+        FadeQuad fade = Art.Fill(guiCameraObject.AddComponent<FadeQuad>());
+        fade.loadingColor = new Color(0f, 0f, 0f, 1f);
+
+        AnimationCurveManager curves = Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
+        ShadowManagerFor();
+
+        // The room: walls to the sides and back, the floor, the ceiling and three shelves on the
+        // back wall, each holding a pot.
+        CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
+        collision.center = Place(null, "center", new Vector3(0f, 3f, 5f));
+        Box("LeftWall", "Wall", new Vector3(-22f, 6f, 5f), new Vector3(1f, 20f, 20f));
+        Box("RightWall", "Wall", new Vector3(22f, 6f, 5f), new Vector3(1f, 20f, 20f));
+        Box("BackWall", "Wall", new Vector3(0f, 6f, 12f), new Vector3(46f, 20f, 1f));
+        Box("FrontWall", "Wall", new Vector3(0f, 6f, -1f), new Vector3(46f, 20f, 1f));
+        BoxCollider floor = Box("Floor", "Floor", new Vector3(0f, -0.5f, 5f), new Vector3(46f, 1f, 14f));
+        Box("Ceiling", "Floor", new Vector3(0f, 14.5f, 5f), new Vector3(46f, 1f, 14f));
+
+        GameObject potsObject = new GameObject("PottedPlantManager");
+        PottedPlantManager pottedPlantManager = potsObject.AddComponent<PottedPlantManager>();
+        pottedPlantManager.particleCollisionPlane = Place(potsObject.transform, "particleCollisionPlane", Vector3.zero);
+        Collider[] shelfColliders = new Collider[3];
+        LabShelf[] shelves = new LabShelf[3];
+        for (int i = 0; i < 3; i++)
+        {
+            float x = -8f + 8f * i;
+            BoxCollider shelfCollider = Box("Shelf" + i, "Floor", new Vector3(x, 5f, 10f), new Vector3(6f, 0.4f, 2f));
+            shelfColliders[i] = shelfCollider;
+            LabShelf shelf = shelfCollider.gameObject.AddComponent<LabShelf>();
+            shelf.collider = shelfCollider;
+            shelf.rotationPivot = Place(shelfCollider.transform, "rotationPivot", shelfCollider.transform.position);
+            shelves[i] = shelf;
+
+            GameObject potObject = new GameObject("Pot" + i);
+            potObject.transform.SetParent(potsObject.transform, false);
+            potObject.transform.position = new Vector3(x, 5.2f, 10f);
+            Pot pot = potObject.AddComponent<Pot>();
+            BoxCollider potCollider = potObject.AddComponent<BoxCollider>();
+            potCollider.size = new Vector3(1.5f, 1.5f, 1.5f);
+            pot.collider = potCollider;
+            PottedPlant pottedPlant = Art.Fill(potObject.AddComponent<PottedPlant>());
+            pottedPlant.potID = i;
+            pottedPlant.growingPivot = Place(potObject.transform, "growingPivot", potObject.transform.position + Vector3.up);
+            pottedPlant.pushZRenderers = new Renderer[0];
+            GameObject halo = new GameObject("halo");
+            halo.transform.SetParent(potObject.transform, false);
+            pottedPlant.halo = new PottedPlantHalo
+            {
+                animation = halo.AddComponent<Animation>(),
+                particles = halo.AddComponent<ParticleSystem>(),
+                haloRenderer = Art.Renderer(halo, "haloRenderer")
+            };
+            pottedPlant.halo.animation.AddClip(Art.Clip("idle", 1f), "idle");
+            pottedPlant.halo.animation.AddClip(Art.Clip("end", 0.5f), "end");
+            halo.SetActive(false);
+            pot.pottedPlant = pottedPlant;
+        }
+        collision.shelfs = shelfColliders;
+        collision.pushingShelfs = shelfColliders;
+
+        // The five work stations stand on the floor, two left and three right of the shelves.
+        LabWorkStation[] stations = new LabWorkStation[StationScenes.Length];
+        for (int i = 0; i < stations.Length; i++)
+        {
+            float x = i < 2 ? -18f + 5f * i : 13f + 3.5f * (i - 2);
+            GameObject stationObject = new GameObject(StationScenes[i]);
+            stationObject.transform.position = new Vector3(x, 1.5f, 8f);
+            Place(stationObject.transform, "scalingPivot", stationObject.transform.position);
+            LabWorkStation station = stationObject.AddComponent<LabWorkStation>();
+            station.toolScene = StationScenes[i];
+            BoxCollider stationCollider = stationObject.AddComponent<BoxCollider>();
+            stationCollider.size = new Vector3(3f, 3f, 2f);
+            station.collider = stationCollider;
+            station.shelf = shelves[Mathf.Min(i, shelves.Length - 1)];
+            stations[i] = station;
+        }
+
+        GameObject deformerObject = new GameObject("GroundDeformer");
+        GroundDeformer groundDeformer = Art.Fill(deformerObject.AddComponent<GroundDeformer>());
+        groundDeformer.affectedRenderers = new[] { Art.Renderer(floor.gameObject, "floorRenderer") };
+
+        // The watering can rests on the left shelf, under the cistern that drips into it.
+        GameObject canObject = new GameObject("WateringCan");
+        canObject.transform.position = new Vector3(-14f, 5.5f, 10f);
+        WateringCan can = Art.Fill(canObject.AddComponent<WateringCan>());
+        BoxCollider canCollider = canObject.AddComponent<BoxCollider>();
+        canCollider.size = new Vector3(1.5f, 1.5f, 1.5f);
+        can.collider = canCollider;
+        can.waterLevelParent = Place(canObject.transform, "waterLevelParent", canObject.transform.position);
+        can.emptyWaterLevelY = -0.5f;
+        can.fullWaterLevelY = 0.5f;
+        GameObject canWater = new GameObject("WateringCanWater");
+        canWater.transform.SetParent(canObject.transform, false);
+        can.waterParticles = canWater.AddComponent<ParticleSystem>();
+        canWater.AddComponent<WateringCanParticles>().can = can;
+
+        GameObject cisternObject = new GameObject("Cistern");
+        cisternObject.transform.position = new Vector3(-14f, 13f, 10f);
+        cisternObject.AddComponent<ParticleSystem>();
+        Cistern cistern = Art.Fill(cisternObject.AddComponent<Cistern>());
+        cistern.can = can;
+        cistern.particleHitPlane = Place(cisternObject.transform, "particleHitPlane", canObject.transform.position);
+
+        // Toys: three mushrooms, flowers and the potato ball, made from their prefabs.
+        ToyManager toys = Art.Fill(new GameObject("ToyManager").AddComponent<ToyManager>());
+        toys.minMaxToySpawnX = new Vector2(-15f, 15f);
+        toys.minMaxToySpawnY = new Vector2(2f, 9f);
+        toys.smallMushroom = Mushroom(ExplodingMushroom.Size.Small);
+        toys.mediumMushroom = Mushroom(ExplodingMushroom.Size.Medium);
+        toys.largeMushroom = Mushroom(ExplodingMushroom.Size.Large);
+        toys.attachingFlower = Flower();
+        toys.ball = Ball();
+        toys.cistern = cistern;
+
+        // The chart hangs from the ceiling, its handle pulled down to open it.
+        GameObject chartObject = new GameObject("ChartOpener");
+        chartObject.transform.position = new Vector3(4f, 9f, 0f);
+        ChartOpener chartOpener = Art.Fill(chartObject.AddComponent<ChartOpener>());
+        chartOpener.chartRigidBody = Body(chartObject.transform, "chart", new Vector3(4f, 9f, 0f));
+        chartOpener.connectorRigidBody = Body(chartObject.transform, "connector", new Vector3(4f, 8f, 0f));
+        chartOpener.handleRigidBody = Body(chartObject.transform, "handle", new Vector3(4f, 7.5f, 0f));
+        chartOpener.handleCollider = chartOpener.handleRigidBody.gameObject.AddComponent<BoxCollider>();
+        chartOpener.handleRootTransform = Place(chartObject.transform, "handleRoot", new Vector3(4f, 7.5f, 0f));
+        chartOpener.chartDivisions = new[] { Place(chartObject.transform, "division", new Vector3(4f, 9f, 0f)) };
+        chartOpener.screenshotRenderer = Art.Renderer(chartObject, "screenshotRenderer");
+        chartOpener.screenshotTransform = chartOpener.screenshotRenderer.transform;
+
+        // The GUI: the home button at the top left of the GUI camera's view.
+        GameObject guiObject = new GameObject("GUIController");
+        GUIController gui = guiObject.AddComponent<GUIController>();
+        GameObject backObject = new GameObject("BackButton");
+        backObject.transform.SetParent(guiCameraObject.transform, false);
+        backObject.transform.localPosition = new Vector3(-4f, 6f, 10f);
+        backObject.AddComponent<BoxCollider>().size = new Vector3(1.5f, 1.5f, 1f);
+        gui.backButton = Art.Fill(backObject.AddComponent<UiButton>());
+        BackButton back = backObject.AddComponent<BackButton>();
+        back.homeButton = Art.Renderer(backObject, "homeButton");
+        back.goBackButton = Art.Renderer(new GameObject("goBackButton"), "goBackButton");
+        back.goBackButton.transform.SetParent(backObject.transform, false);
+
+        GameObject clockObject = new GameObject("Clock");
+        Clock clock = Art.Fill(clockObject.AddComponent<Clock>());
+        clock.hoursTrans = Place(clockObject.transform, "hours", Vector3.zero);
+        clock.minutesTrans = Place(clockObject.transform, "minutes", Vector3.zero);
+        clock.secondsTrans = Place(clockObject.transform, "seconds", Vector3.zero);
+
+        GameObject hubs = new GameObject("Hubs");
+        LabAudioHub audioHub = Art.Fill(hubs.AddComponent<LabAudioHub>());
+        audioHub.labStationPresented = new SAEffect[stations.Length];
+        for (int i = 0; i < stations.Length; i++)
+        {
+            audioHub.labStationPresented[i] = Art.Effect<SAEffect>("labStationPresented" + i, 1f);
+        }
+        audioHub.general = Art.Fill(hubs.AddComponent<AudioHub>());
+        ParticleSystemHub particles = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
+
+        // The controller comes first among the lab's parts in Setup, since they read its plant.
+        GameObject labObject = new GameObject("LabController");
+        LabController lab = Art.Fill(labObject.AddComponent<LabController>());
+        lab.labCameraController = cameraController;
+        lab.groundDeformer = groundDeformer;
+        lab.wateringCan = can;
+        lab.workStations = stations;
+        lab.guiController = gui;
+        lab.chartOpener = chartOpener;
+        lab.guiCamera = guiCamera;
+        lab.audioHub = audioHub;
+        lab.particleSystemHub = particles;
+        lab.currentCharacterAttachPoint = Place(labObject.transform, "currentCharacterAttachPoint", new Vector3(0f, 0f, 5f));
+        lab.seedlingManager.spawnPoints = new[] { Place(labObject.transform, "spawnPoint0", new Vector3(-2f, 0f, 4f)), Place(labObject.transform, "spawnPoint1", new Vector3(2f, 0f, 4f)) };
+        lab.seedlingManager.pottingSplinePrefab = Engine.Asset(() => new GameObject("pottingSpline").AddComponent<PlaygroundSplines.PlaygroundSpline>());
+        labObject.transform.SetAsFirstSibling();
+    }
+
+    private static void ShadowManagerFor()
+    {
+        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+    }
+
+    private static Transform Place(Transform parent, string name, Vector3 position)
+    {
+        Transform transform = new GameObject(name).transform;
+        transform.SetParent(parent, false);
+        transform.position = position;
+        return transform;
+    }
+
+    private static BoxCollider Box(string name, string layer, Vector3 position, Vector3 size)
+    {
+        GameObject go = new GameObject(name);
+        go.layer = LayerMask.NameToLayer(layer);
+        go.transform.position = position;
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.size = size;
+        return box;
+    }
+
+    private static Rigidbody Body(Transform parent, string name, Vector3 position)
+    {
+        Rigidbody body = Place(parent, name, position).gameObject.AddComponent<Rigidbody>();
+        body.isKinematic = true;
+        return body;
+    }
+
+    private static GameObject Mushroom(ExplodingMushroom.Size size)
+    {
+        return Engine.Asset(() =>
+        {
+            GameObject go = new GameObject(size + "Mushroom");
+            ExplodingMushroom mushroom = Art.Fill(go.AddComponent<ExplodingMushroom>());
+            mushroom.size = size;
+            mushroom.toyAnimator = go.AddComponent<ToyAnimator>();
+            mushroom.toyAnimator.animator = go.AddComponent<Animator>();
+            return go;
+        });
+    }
+
+    private static GameObject Flower()
+    {
+        return Engine.Asset(() =>
+        {
+            GameObject go = new GameObject("AttachingFlower");
+            Art.Fill(go.AddComponent<AttachingFlower>());
+            return go;
+        });
+    }
+
+    private static GameObject Ball()
+    {
+        return Engine.Asset(() =>
+        {
+            GameObject go = new GameObject("PotatoBall");
+            go.layer = LayerMask.NameToLayer("Plant");
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<SphereCollider>().radius = 0.6f;
+            PotatoBall ball = Art.Fill(go.AddComponent<PotatoBall>());
+            ball.graphicsTransform = Place(go.transform, "graphics", Vector3.zero);
+            ball.meshFilter = ball.graphicsTransform.gameObject.AddComponent<MeshFilter>();
+            ball.meshes = new[] { new Mesh { name = "meshes" } };
+            return go;
+        });
+    }
+}
