@@ -114,6 +114,24 @@ public class ApplicationDataManager
 		return _sceneData.currentPlantId;
 	}
 
+	public void SetCurrentPlantId(int id)
+	{
+		_sceneData.currentPlantId = id;
+	}
+
+	/// <summary>
+	/// When the watering can was, or would have been, empty; its level grows from there.
+	/// </summary>
+	public long GetWateringCanTimeReference()
+	{
+		return _sceneData.wateringCanTimeReference;
+	}
+
+	public void SetWateringCanTimeReference(long timestamp)
+	{
+		_sceneData.wateringCanTimeReference = timestamp;
+	}
+
 	public PlantSaveData GetDataForPlantId(int id)
 	{
 		for (int i = 0; i < _plants.Count; i++)
