@@ -14,7 +14,7 @@ public static class Scenes
         Engine.AddScene("ChartScene", null);
         Engine.AddScene("CrossBreedScene", null);
         Engine.AddScene("CloningMachineScene", null);
-        Engine.AddScene("GrowLightScene", null);
+        Engine.AddScene("GrowLightScene", GrowLightScene.Build);
         Engine.AddScene("NutritionScene", null);
         Engine.AddScene("WaterTankScene", null);
     }

@@ -1,0 +1,135 @@
+// The grow light station as Unity would load it: the camera that zooms in, the floor the plant
+// stands on, the lamp hanging above it with its cable, the power lever beside it with three
+// levels, and the GUI with the back button. Empty art fields are filled by Art.Fill.
+using UnityEngine;
+
+public static class GrowLightScene
+{
+    public static void Build()
+    {
+        // The main camera comes first: Camera.main is the first camera, and the zoom reads its
+        // start position once the camera has run its setup.
+        GameObject cameraObject = new GameObject("StationCamera");
+        cameraObject.transform.position = new Vector3(0f, 4f, -15f);
+        Camera camera = cameraObject.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = 7f;
+        LabCamera labCamera = cameraObject.AddComponent<LabCamera>();
+        labCamera.camera = camera;
+        labCamera.sceneBounds = new Rect(-8f, -3f, 16f, 16f);
+        WorkStationCameraController cameraController = cameraObject.AddComponent<WorkStationCameraController>();
+        cameraController.labCamera = labCamera;
+
+        GameObject guiCameraObject = new GameObject("GUICamera");
+        guiCameraObject.transform.position = new Vector3(0f, 0f, -100f);
+        Camera guiCamera = guiCameraObject.AddComponent<Camera>();
+        guiCamera.orthographic = true;
+        guiCamera.orthographicSize = 7f;
+        Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
+
+        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
+        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
+        collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
+        GameObject floor = new GameObject("Floor");
+        floor.layer = LayerMask.NameToLayer("Floor");
+        floor.transform.position = new Vector3(0f, -0.5f, 0f);
+        floor.AddComponent<BoxCollider>().size = new Vector3(16f, 1f, 8f);
+
+        GameObject hubs = new GameObject("Hubs");
+        GrowLightAudioHub audioHub = Art.Fill(hubs.AddComponent<GrowLightAudioHub>());
+        audioHub.general = Art.Fill(hubs.AddComponent<AudioHub>());
+        ParticleSystemHub particles = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
+
+        // The GUI: the back button at the top left of the view.
+        GameObject guiObject = new GameObject("GUIController");
+        GUIController gui = guiObject.AddComponent<GUIController>();
+        GameObject backObject = new GameObject("BackButton");
+        backObject.transform.position = new Vector3(-3.5f, 10f, 0f);
+        backObject.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.2f, 1f);
+        gui.backButton = Art.Fill(backObject.AddComponent<UiButton>());
+        BackButton back = backObject.AddComponent<BackButton>();
+        back.homeButton = Art.Renderer(backObject, "homeButton");
+        back.goBackButton = Art.Renderer(new GameObject("goBackButton"), "goBackButton");
+        back.goBackButton.transform.SetParent(backObject.transform, false);
+
+        // The controller sets up before the lamp and the lever, which read its plant and material.
+        GameObject controllerObject = new GameObject("GrowLightController");
+        GrowLightController controller = Art.Fill(controllerObject.AddComponent<GrowLightController>());
+        controller.cameraController = cameraController;
+        controller.guiController = gui;
+        controller.guiCamera = guiCamera;
+        controller.audioHub = audioHub;
+        controller.particleSystemHub = particles;
+        controller.currentCharacterAttachPoint = Place(controllerObject.transform, "currentCharacterAttachPoint", Vector3.zero);
+        controller.spotLitRenderers = new Renderer[] { Art.Renderer(floor, "spotLitFloor") };
+
+        // The lamp hangs from one hinge, six units above the plant, pointing down.
+        GameObject lampObject = new GameObject("Lamp");
+        lampObject.transform.position = new Vector3(0f, 6f, 0f);
+        GrowLightLamp lamp = Art.Fill(lampObject.AddComponent<GrowLightLamp>());
+        lamp.lampTransform = lampObject.transform;
+        lamp.lampRigidbody = lampObject.AddComponent<Rigidbody>();
+        lamp.lampRigidbody.useGravity = false;
+        BoxCollider lampCollider = lampObject.AddComponent<BoxCollider>();
+        lampCollider.size = new Vector3(2f, 1f, 1f);
+        lamp.lampCollider = lampCollider;
+        HingeJoint hinge = lampObject.AddComponent<HingeJoint>();
+        hinge.limits = new JointLimits { min = -60f, max = 60f };
+        lamp.lampJoints = new[] { hinge };
+        lamp.introDuration = 1.5f;
+        GameObject ray = new GameObject("LightRay");
+        ray.transform.SetParent(lampObject.transform, false);
+        lamp.lightRayRenderer = Art.Renderer(ray, "lightRayRenderer");
+        ray.SetActive(false);
+        GameObject bulbOff = new GameObject("BulbOff");
+        bulbOff.transform.SetParent(lampObject.transform, false);
+        lamp.lightOnObjects = new[] { ray };
+        lamp.lightOffObjects = new[] { bulbOff };
+        controller.lamp = lamp;
+
+        GameObject cableObject = new GameObject("SideCable");
+        LampCable cable = cableObject.AddComponent<LampCable>();
+        cable.cableDataCollection = new LampCable.CableData[3];
+        for (int i = 0; i < cable.cableDataCollection.Length; i++)
+        {
+            cable.cableDataCollection[i] = new LampCable.CableData { transform = Place(cableObject.transform, "link" + i, new Vector3(3f, 12f - i, 0f)) };
+        }
+        lamp.sideCable = cable;
+
+        // The lever stands right of the plant; its notches go up from low to high.
+        GameObject leverRoot = new GameObject("LeverRoot");
+        leverRoot.transform.position = new Vector3(3f, 1f, 0f);
+        GameObject leverObject = new GameObject("Lever");
+        leverObject.transform.SetParent(leverRoot.transform, false);
+        LampPowerLever lever = Art.Fill(leverObject.AddComponent<LampPowerLever>());
+        lever.leverRootTransform = leverRoot.transform;
+        lever.leverTransform = leverObject.transform;
+        BoxCollider leverCollider = leverObject.AddComponent<BoxCollider>();
+        leverCollider.size = new Vector3(1.2f, 1.2f, 1f);
+        lever.collider = leverCollider;
+        lever.animator = leverObject.AddComponent<Animator>();
+        lever.levelSettings = new[]
+        {
+            Level(new Color32(255, 220, 150, 90), 1f, 0.1f, 1f),
+            Level(new Color32(255, 230, 170, 150), 2f, 0.2f, 2f),
+            Level(new Color32(255, 240, 200, 220), 3f, 0.3f, 3f)
+        };
+    }
+
+    private static LampPowerLever.LevelSettings Level(Color32 color, float frequence, float strength, float speed)
+    {
+        return new LampPowerLever.LevelSettings
+        {
+            lightWiggleSettings = new LightWiggleSettings { color = color, frequence = frequence, strength = strength, speed = speed }
+        };
+    }
+
+    private static Transform Place(Transform parent, string name, Vector3 position)
+    {
+        Transform transform = new GameObject(name).transform;
+        transform.SetParent(parent, false);
+        transform.position = position;
+        return transform;
+    }
+}
