@@ -33,6 +33,8 @@ public static partial class GameData
 			blueprint.group = blueprint.isSeedling ? PlantGroupID.Seedling : (PlantGroupID)Enum.Parse(typeof(PlantGroupID), name.StartsWith("Fern", StringComparison.Ordinal) ? "Fern" : name.StartsWith("Algae", StringComparison.Ordinal) ? "Algae" : name.StartsWith("Moss", StringComparison.Ordinal) ? "Moss" : name.StartsWith("Tree", StringComparison.Ordinal) ? "Tree" : "Flower");
 			blueprint.seedlingType = blueprint.group == PlantGroupID.Tree ? PlantTypeID.SeedlingTree : blueprint.group == PlantGroupID.Flower ? PlantTypeID.SeedlingFlower : PlantTypeID.SeedlingFern;
 			blueprint.weight = 4;
+			// Flowers like the grow light; the other groups avoid it.
+			blueprint.likesLight = blueprint.group == PlantGroupID.Flower;
 			blueprint.likedNutrients = new NutrientType[0];
 			blueprint.dislikedNutriens = new NutrientType[0];
 			blueprint.evolutions = new EvolutionInfo[0];
