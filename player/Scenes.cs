@@ -15,7 +15,7 @@ public static class Scenes
         Engine.AddScene("CrossBreedScene", null);
         Engine.AddScene("CloningMachineScene", null);
         Engine.AddScene("GrowLightScene", null);
-        Engine.AddScene("NutritionScene", null);
+        Engine.AddScene("NutritionScene", NutritionScene.Build);
         Engine.AddScene("WaterTankScene", null);
     }
 

@@ -44,7 +44,45 @@ public static partial class GameData
 		Evolve(hub, PlantTypeID.SeedlingFern, PlantTypeID.FernJapanese, PlantTypeID.FernMaidenHair, PlantTypeID.FernSkeletonFork);
 		Evolve(hub, PlantTypeID.SeedlingTree, PlantTypeID.TreePine, PlantTypeID.TreeLarch, PlantTypeID.TreeBaobab);
 		Evolve(hub, PlantTypeID.SeedlingFlower, PlantTypeID.FlowerCactus, PlantTypeID.FlowerThistle, PlantTypeID.FlowerDandelion);
+		Nutrients(hub);
 		return hub;
+	}
+
+	/// <summary>
+	/// What each group likes and dislikes at the nutrition station; seedlings like pellets only.
+	/// </summary>
+	private static void Nutrients(PlantHub hub)
+	{
+		foreach (PlantBlueprint blueprint in hub.GetBlueprints())
+		{
+			switch (blueprint.group)
+			{
+				case PlantGroupID.Fern:
+					Nutrients(blueprint, new[] { NutrientType.Pellets, NutrientType.Syrup }, NutrientType.Flakes);
+					break;
+				case PlantGroupID.Algae:
+					Nutrients(blueprint, new[] { NutrientType.Syrup }, NutrientType.Pellets);
+					break;
+				case PlantGroupID.Moss:
+					Nutrients(blueprint, new[] { NutrientType.Flakes }, NutrientType.Syrup);
+					break;
+				case PlantGroupID.Tree:
+					Nutrients(blueprint, new[] { NutrientType.Pellets, NutrientType.Flakes }, NutrientType.Syrup);
+					break;
+				case PlantGroupID.Flower:
+					Nutrients(blueprint, new[] { NutrientType.Flakes, NutrientType.Syrup }, NutrientType.Pellets);
+					break;
+				default:
+					blueprint.likedNutrients = new[] { NutrientType.Pellets };
+					break;
+			}
+		}
+	}
+
+	private static void Nutrients(PlantBlueprint blueprint, NutrientType[] liked, NutrientType disliked)
+	{
+		blueprint.likedNutrients = liked;
+		blueprint.dislikedNutriens = new[] { disliked };
 	}
 
 	private static void Evolve(PlantHub hub, PlantTypeID seedling, PlantTypeID fast, PlantTypeID warm, PlantTypeID wet)

@@ -1,3 +1,6 @@
 public enum NutrientType
 {
+	Pellets,
+	Flakes,
+	Syrup
 }
