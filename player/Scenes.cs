@@ -14,8 +14,13 @@ public static class Scenes
         Engine.AddScene("ChartScene", null);
         Engine.AddScene("CrossBreedScene", null);
         Engine.AddScene("CloningMachineScene", null);
+<<<<<<< HEAD
         Engine.AddScene("GrowLightScene", GrowLightScene.Build);
         Engine.AddScene("NutritionScene", null);
+=======
+        Engine.AddScene("GrowLightScene", null);
+        Engine.AddScene("NutritionScene", NutritionScene.Build);
+>>>>>>> i10
         Engine.AddScene("WaterTankScene", null);
     }
 
