@@ -79,9 +79,9 @@ public static class NutritionScene
         controller.potTransform = pot.transform;
         controller.containers = new[]
         {
-            Container(shelf, -2.5f, NutrientType.Pellets, 1, new Color(0.5f, 0.3f, 0.1f)),
-            Container(shelf, 0f, NutrientType.Flakes, 2, new Color(0.4f, 0.7f, 0.2f)),
-            Container(shelf, 2.5f, NutrientType.Syrup, 3, new Color(0.9f, 0.6f, 0.1f))
+            Container(shelf, -2.5f, NutrientType.Pellets, 1, new Color(0.5f, 0.3f, 0.1f, 1f)),
+            Container(shelf, 0f, NutrientType.Flakes, 2, new Color(0.4f, 0.7f, 0.2f, 1f)),
+            Container(shelf, 2.5f, NutrientType.Syrup, 3, new Color(0.9f, 0.6f, 0.1f, 1f))
         };
         // The syrup bottle's liquid sways inside it.
         GameObject liquid = new GameObject("Liquid");

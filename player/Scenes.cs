@@ -10,17 +10,12 @@ public static class Scenes
         Engine.AddScene("IntroScene", Intro);
         Engine.AddScene("TitleScene", Title);
         Engine.AddScene("LoaderScene", Loader);
-        Engine.AddScene("Lab", null);
+        Engine.AddScene("Lab", LabScene.Build);
         Engine.AddScene("ChartScene", null);
         Engine.AddScene("CrossBreedScene", null);
         Engine.AddScene("CloningMachineScene", null);
-<<<<<<< HEAD
         Engine.AddScene("GrowLightScene", GrowLightScene.Build);
-        Engine.AddScene("NutritionScene", null);
-=======
-        Engine.AddScene("GrowLightScene", null);
         Engine.AddScene("NutritionScene", NutritionScene.Build);
->>>>>>> i10
         Engine.AddScene("WaterTankScene", null);
     }
 

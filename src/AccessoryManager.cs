@@ -23,6 +23,20 @@ public class AccessoryManager : SingleBehaviour<AccessoryManager>
 
 	public TransformOverride[] transformOverrides = new TransformOverride[0];
 
+	public PlantTypeID[] originalColorMouthPlants = new PlantTypeID[0];
+
+	public AccessoryID[] colorSwappedAccessories = new AccessoryID[0];
+
+	public bool ShouldUseOriginalColorOnMouth(PlantBlueprint blueprint)
+	{
+		return Array.IndexOf(originalColorMouthPlants, blueprint.type) >= 0;
+	}
+
+	public bool ShouldColorSwapAccessory(AccessoryID id, PlantBlueprint blueprint)
+	{
+		return Array.IndexOf(colorSwappedAccessories, id) >= 0;
+	}
+
 	public Accessory Instantiate(AccessoryID id, PlantTypeID plantTypeID)
 	{
 		AccessoryBlueprint blueprint = GameManager.Instance.accessoryHub.IDToBlueprint((int)id);

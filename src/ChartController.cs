@@ -928,7 +928,7 @@ public class ChartController : SceneController, ITickable, ILateSetuppable, IUpd
 
 		for (int i = 0; i < plant.connectionSplines.Length; i++)
 		{
-			SplinePath spline = plant.connectionSplines[i];
+			PlaygroundSplines.PlaygroundSpline spline = plant.connectionSplines[i];
 			ChartLine line = _linePool.GetRetainedReusable();
 			line.SetPositionsFromSpline(spline);
 			line.gameObject.SetActive(true);

@@ -57,6 +57,14 @@ public static partial class CrossBreedManager
 	}
 
 	/// <summary>
+	/// A cross-bred potted plant's segments take its saved size.
+	/// </summary>
+	public static void LoadPottedPlantBreedData(PottedPlantSegment segment, int segmentIndex, PlantSaveData saveData, PlantBlueprint blueprint)
+	{
+		segment.MultiplyScale(GetSizeChangeBasedOnInfluenceType(saveData, InfluenceType.Size, -1f, -1f));
+	}
+
+	/// <summary>
 	/// A plant grown from another (a seedling) moves with its parent's curves.
 	/// </summary>
 	public static void SetupBreedCurves(CharacterPlant plant)

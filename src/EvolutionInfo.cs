@@ -8,4 +8,5 @@ public class EvolutionInfo
 {
 	public NurtureEffectType trigger;
 	public PlantTypeID evolvesTo;
+	public Seed.SeedType seed;
 }

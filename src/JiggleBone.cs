@@ -66,8 +66,15 @@ public class JiggleBone : MonoBehaviour
 		_started = true;
 	}
 
-	public void Stop()
+	/// <summary>
+	/// Ends the motion; with resetToRest the point is put back on the bone's axis first.
+	/// </summary>
+	public void Stop(bool resetToRest)
 	{
+		if (resetToRest)
+		{
+			Restart();
+		}
 		_velocity = Vector3.zero;
 		_started = false;
 	}

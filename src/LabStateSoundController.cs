@@ -63,7 +63,7 @@ public class LabStateSoundController
             return;
 
         _pendingSFX = impactMagnitude > 20 ? AudioHub.general.plantLandsHard : AudioHub.general.plantLandsSoft;
-        _pendingVoice = hurtLanding ? CharacterVoice.VoiceEffect.landingHurt : CharacterVoice.VoiceEffect.none;
+        _pendingVoice = hurtLanding ? CharacterVoice.VoiceEffect.hurtGrunt : CharacterVoice.VoiceEffect.none;
         
         SetState(CharacterPlant.State.Idle);
         _lastLandingTime = Time.time;
@@ -79,7 +79,7 @@ public class LabStateSoundController
             return;
 
         _pendingSFX = AudioHub.general.plantPickUp;
-        _pendingVoice = UnityEngine.Random.value > 0.8f ? CharacterVoice.VoiceEffect.standUpGrunt : CharacterVoice.VoiceEffect.none;
+        _pendingVoice = UnityEngine.Random.value > 0.8f ? CharacterVoice.VoiceEffect.annoyedGrunt : CharacterVoice.VoiceEffect.none;
         SetState(CharacterPlant.State.Flying, voiceDelay: 0.2f);
     }
 

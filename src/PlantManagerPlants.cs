@@ -3,6 +3,37 @@ using UnityEngine;
 
 public partial class PlantManager
 {
+	/// <summary>
+	/// The plain character that every plant is made from; its blueprint gives it its kind.
+	/// </summary>
+	public const string CHARACTER_PREFAB_PATH = "Character";
+
+	/// <summary>
+	/// A plant made from its saved record and blueprint, at the pivot. It sets itself up on its
+	/// first frame, so callers can still give it a parent plant or a locomotion.
+	/// </summary>
+	public CharacterPlant InstantiatePlant(int plantId, Transform pivot)
+	{
+		CharacterPlant plant = InstantiatePlant(plantId, pivot.position);
+		plant.transform.rotation = pivot.rotation;
+		return plant;
+	}
+
+	public CharacterPlant InstantiatePlant(int plantId, Vector3 position)
+	{
+		GameObject prefab = Resources.Load<GameObject>(CHARACTER_PREFAB_PATH);
+		CharacterPlant plant = Object.Instantiate(prefab, position, Quaternion.identity).GetComponent<CharacterPlant>();
+		plant.saveData = GameManager.Instance.applicationDataManager.GetDataForPlantId(plantId);
+		plant.blueprint = GetBlueprintFromID(plantId);
+		plant.name = plant.blueprint.plantName;
+		return plant;
+	}
+
+	public CharacterPlant InstantiatePlant(PlantTypeID type)
+	{
+		return InstantiatePlant(GetPlantIdForType(type), Vector3.zero);
+	}
+
 	public PlantBlueprint GetBlueprintFromID(int plantId)
 	{
 		PlantSaveData plant = GameManager.Instance.applicationDataManager.GetDataForPlantId(plantId);

@@ -287,7 +287,7 @@ public class SeedlingManager : ITickable, ITouchReceiver, IUpdateManaged
 				startedFollow = true;
 
 				float jumpDuration = 1f;
-				seedling.characterReactor.React(ReactionEnum.Jump, 0, jumpDuration, forceReaction: true);
+				seedling.characterReactor.React(ReactionEnum.Jump, 0, jumpDuration, lockMovement: true);
 				seedlingInfo.stopTime = Time.time;
 				seedlingInfo.stopDuration = jumpDuration;
 				
@@ -356,7 +356,7 @@ public class SeedlingManager : ITickable, ITouchReceiver, IUpdateManaged
 
 
 		lab.currentPlant.characterReactor.LookAtThenReact(lookAtPoint, lvpReaction, 0, 4.3f, 
-			turnToLookAt:Mathf.Lerp(0.5f, 0.1f, (xDistToPlayer-3)/4f), stopTime:10);
+			totalLookAtWeight:Mathf.Lerp(0.5f, 0.1f, (xDistToPlayer-3)/4f), autoStopAfterXSeconds:10);
 
 		// Resets the static count so the next lab visit spawns no seedlings.
 		ClearSeedlings();

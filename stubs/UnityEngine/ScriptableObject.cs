@@ -9,7 +9,12 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            T instance = (T)Activator.CreateInstance(typeof(T), true);
+            return (T)CreateInstance(typeof(T));
+        }
+
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
             instance.name = string.Empty;
             return instance;
         }
