@@ -10,6 +10,11 @@ public static class LabScene
 
     public static void Build()
     {
+        // The controller wakes first, as the script execution order sets it, so that it sets up
+        // first: the lab's parts read its plant in their setup.
+        GameObject labObject = new GameObject("LabController");
+        LabController lab = labObject.AddComponent<LabController>();
+
         // The main camera looks at the lab from the front; the GUI camera holds the fade.
         GameObject cameraObject = new GameObject("LabCamera");
         cameraObject.transform.position = new Vector3(0f, 5f, -20f);
@@ -184,9 +189,7 @@ public static class LabScene
         audioHub.general = Art.Fill(hubs.AddComponent<AudioHub>());
         ParticleSystemHub particles = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
 
-        // The controller comes first among the lab's parts in Setup, since they read its plant.
-        GameObject labObject = new GameObject("LabController");
-        LabController lab = Art.Fill(labObject.AddComponent<LabController>());
+        Art.Fill(lab);
         lab.labCameraController = cameraController;
         lab.groundDeformer = groundDeformer;
         lab.wateringCan = can;
@@ -199,7 +202,6 @@ public static class LabScene
         lab.currentCharacterAttachPoint = Place(labObject.transform, "currentCharacterAttachPoint", new Vector3(0f, 0f, 5f));
         lab.seedlingManager.spawnPoints = new[] { Place(labObject.transform, "spawnPoint0", new Vector3(-2f, 0f, 4f)), Place(labObject.transform, "spawnPoint1", new Vector3(2f, 0f, 4f)) };
         lab.seedlingManager.pottingSplinePrefab = Engine.Asset(() => new GameObject("pottingSpline").AddComponent<PlaygroundSplines.PlaygroundSpline>());
-        labObject.transform.SetAsFirstSibling();
     }
 
     private static void ShadowManagerFor()

@@ -41,6 +41,7 @@ public static partial class GameData
 			blueprint.breedConstraints = new BreedConstraintsContainer { attributeModificables = new AttributeModificationInfo[0] };
 			blueprint.breedAttributes = new BreedAttributesContainer();
 			blueprint.animationCurveBlueprint = ScriptableObject.CreateInstance<CharacterAnimationCurvesBlueprint>();
+			blueprint.pottedPlantBlueprint = PottedPlant(name);
 			hub.GetBlueprints().Add(blueprint);
 		}
 		Evolve(hub, PlantTypeID.SeedlingFern, PlantTypeID.FernJapanese, PlantTypeID.FernMaidenHair, PlantTypeID.FernSkeletonFork);
