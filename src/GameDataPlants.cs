@@ -9,6 +9,7 @@ public static partial class GameData
 	{
 		resources[PlantHub.RESOURCE_PATH] = Plants;
 		resources[AccessoryHub.RESOURCE_PATH] = Accessories;
+		resources[PlantManager.CHARACTER_PREFAB_PATH] = Character;
 		resources["PottedPlants/PottedSegmentAnimations"] = PottedSegmentAnimations;
 	}
 
@@ -18,6 +19,7 @@ public static partial class GameData
 	private static Object Plants()
 	{
 		PlantHub hub = ScriptableObject.CreateInstance<PlantHub>();
+		CharacterAudioHub voice = Voice();
 		foreach (PlantTypeID type in Enum.GetValues(typeof(PlantTypeID)))
 		{
 			if (type == PlantTypeID.None || type == PlantTypeID.CrossBreed)
@@ -40,7 +42,8 @@ public static partial class GameData
 			blueprint.evolutions = new EvolutionInfo[0];
 			blueprint.breedConstraints = new BreedConstraintsContainer { attributeModificables = new AttributeModificationInfo[0] };
 			blueprint.breedAttributes = new BreedAttributesContainer();
-			blueprint.animationCurveBlueprint = ScriptableObject.CreateInstance<CharacterAnimationCurvesBlueprint>();
+			blueprint.animationCurveBlueprint = CharacterAnimationCurves(() => new AnimationCurve());
+			blueprint.audioHub = voice;
 			hub.GetBlueprints().Add(blueprint);
 		}
 		Evolve(hub, PlantTypeID.SeedlingFern, PlantTypeID.FernJapanese, PlantTypeID.FernMaidenHair, PlantTypeID.FernSkeletonFork);
@@ -110,6 +113,7 @@ public static partial class GameData
 			blueprint.name = id.ToString();
 			blueprint.id = id;
 			blueprint.attachmentPointType = AccessoryIDUtil.AccessoryIDToAttachmentPointType(id);
+			blueprint.basePrefab = AccessoryPrefab(id);
 			hub.GetBlueprints().Add(blueprint);
 		}
 		return hub;

@@ -1,0 +1,59 @@
+using StandIn;
+using UnityEngine;
+
+/// <summary>
+/// A room for the plant alone: a floor 20 wide between walls, a shelf floating above its left
+/// half, the camera in front, and the parts that a plant reads from its scene. The controller
+/// places the current plant at the centre of the floor and lets touch steer it.
+/// </summary>
+public static class PlantScene
+{
+    public class Controller : SceneController
+    {
+        protected override void SetCurrentPlant(int plantId)
+        {
+            currentPlant = GameManager.Instance.plantManager.InstantiatePlant(plantId, currentCharacterAttachPoint);
+            currentPlant.SetLocomotion(new TouchLocomotion());
+        }
+    }
+
+    public static void Build()
+    {
+        Controller controller = new GameObject("Controller").AddComponent<Controller>();
+        controller.currentCharacterAttachPoint = new GameObject("currentCharacterAttachPoint").transform;
+        GameObject hubs = new GameObject("Hubs");
+        AudioHub audioHub = Art.Fill(hubs.AddComponent<AudioHub>());
+        ((SceneAudioHub)audioHub).general = audioHub;
+        controller.audioHub = audioHub;
+        controller.particleSystemHub = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
+
+        GameObject camera = new GameObject("Main Camera");
+        camera.transform.position = new Vector3(0f, 2f, -15f);
+        camera.AddComponent<Camera>().orthographic = true;
+        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        AnimationCurveManager curves = Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
+        curves.defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
+        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
+        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
+
+        CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
+        collision.center = new GameObject("center").transform;
+        collision.center.position = new Vector3(0f, 2f, 0f);
+        collision.shelfs = new Collider[] { Box("Shelf", "Floor", new Vector3(-5f, 3f, 0f), new Vector3(6f, 0.4f, 4f)) };
+        collision.pushingShelfs = new Collider[0];
+        Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 8f));
+        Box("LeftWall", "Wall", new Vector3(-10.5f, 5f, 0f), new Vector3(1f, 12f, 8f));
+        Box("RightWall", "Wall", new Vector3(10.5f, 5f, 0f), new Vector3(1f, 12f, 8f));
+    }
+
+    private static Collider Box(string name, string layer, Vector3 position, Vector3 size)
+    {
+        GameObject go = new GameObject(name);
+        go.layer = LayerMask.NameToLayer(layer);
+        go.transform.position = position;
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.size = size;
+        return box;
+    }
+}
