@@ -23,7 +23,9 @@ public static partial class GameData
 	{
 		GameObject root = new GameObject("Character");
 		root.layer = LayerMask.NameToLayer("Plant");
-		root.AddComponent<CapsuleCollider>();
+		CapsuleCollider collider = root.AddComponent<CapsuleCollider>();
+		collider.height = 1f;
+		collider.center = new Vector3(0f, 0.5f, 0f);
 		Rigidbody rigidbody = root.AddComponent<Rigidbody>();
 		rigidbody.isKinematic = true;
 		Animator animator = root.AddComponent<Animator>();
@@ -143,12 +145,12 @@ public static partial class GameData
 		curves.name = "defaultCharacterAnimationBlueprint";
 		curves.decelerationCurve = Line(1f, 0f);
 		curves.velocityDampeningAtTargetPosition = Line(0f, 1f);
-		curves.flyingStartSpeedFactor = Line(0f, 1f);
+		curves.flyingStartSpeedFactor = Line(1f, 1f);
 		curves.fallingStartSpeedFactor = Line(0f, 1f);
 		curves.jumpStartAnticipationOffset = Line(0f, 1f);
 		curves.footRaiseCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.125f, 0.3f), new Keyframe(0.25f, 0f));
-		curves.speedFootRaiseDurationModifierCurve = Line(1f, 1f);
-		curves.footStepCooldownBasedOnSpeed = Line(0.3f, 0.1f);
+		curves.speedFootRaiseDurationModifierCurve = Line(1f, 0.5f);
+		curves.footStepCooldownBasedOnSpeed = Line(0.2f, 0.05f);
 		curves.distanceToTriggerFootStep = Line(0.5f, 0.5f);
 		curves.speedToFootHorizontalDisplacement = Line(0f, 0.5f);
 		curves.speedToMaxFootstepStartPerFrame = Line(1f, 1f);

@@ -2,7 +2,7 @@ using StandIn;
 using UnityEngine;
 
 /// <summary>
-/// A room for the plant alone: a floor 20 wide between walls, a shelf floating above its left
+/// A room for the plant alone: a floor 10 wide between walls, a shelf floating above its left
 /// half, the camera in front, and the parts that a plant reads from its scene. The controller
 /// places the current plant at the centre of the floor and lets touch steer it.
 /// </summary>
@@ -13,7 +13,7 @@ public static class PlantScene
         protected override void SetCurrentPlant(int plantId)
         {
             currentPlant = GameManager.Instance.plantManager.InstantiatePlant(plantId, currentCharacterAttachPoint);
-            currentPlant.SetLocomotion(new TouchLocomotion());
+            currentPlant.SetLocomotion(new LabLocomotion());
         }
     }
 
@@ -28,9 +28,11 @@ public static class PlantScene
         controller.particleSystemHub = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
 
         GameObject camera = new GameObject("Main Camera");
-        camera.transform.position = new Vector3(0f, 2f, -15f);
+        camera.transform.position = new Vector3(0f, 6f, -15f);
         camera.AddComponent<Camera>().orthographic = true;
+        camera.GetComponent<Camera>().orthographicSize = 8f;
         Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
         AnimationCurveManager curves = Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
         curves.defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
         ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
@@ -40,11 +42,11 @@ public static class PlantScene
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = new GameObject("center").transform;
         collision.center.position = new Vector3(0f, 2f, 0f);
-        collision.shelfs = new Collider[] { Box("Shelf", "Floor", new Vector3(-5f, 3f, 0f), new Vector3(6f, 0.4f, 4f)) };
+        collision.shelfs = new Collider[] { Box("Shelf", "Floor", new Vector3(-2.5f, 4f, 0f), new Vector3(4f, 0.4f, 4f)) };
         collision.pushingShelfs = new Collider[0];
-        Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 8f));
-        Box("LeftWall", "Wall", new Vector3(-10.5f, 5f, 0f), new Vector3(1f, 12f, 8f));
-        Box("RightWall", "Wall", new Vector3(10.5f, 5f, 0f), new Vector3(1f, 12f, 8f));
+        Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(10f, 1f, 8f));
+        Box("LeftWall", "Wall", new Vector3(-5.5f, 6f, 0f), new Vector3(1f, 14f, 8f));
+        Box("RightWall", "Wall", new Vector3(5.5f, 6f, 0f), new Vector3(1f, 14f, 8f));
     }
 
     private static Collider Box(string name, string layer, Vector3 position, Vector3 size)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -9,6 +10,11 @@ public class PlantTests : Game
         return GameManager.Instance.currentSceneController.currentPlant;
     }
 
+    private static Vector2 OnScreen(Vector3 position)
+    {
+        return Camera.main.WorldToScreenPoint(position);
+    }
+
     private static void Start()
     {
         Engine.AddScene("PlantScene", PlantScene.Build);
@@ -17,13 +23,77 @@ public class PlantTests : Game
     }
 
     [Fact]
-    public void PlantStandsOnTheFloorWithItsEyesAndMouth()
+    public void PlantDraggedByTouchWalksToThePointWithFootsteps()
     {
         Start();
+        Vector3 target = Plant().transform.position + Vector3.right * 3f;
+        Engine.Drag(OnScreen(Plant().GetCenterPosition()), OnScreen(target + Vector3.up * 0.5f), Time.time);
+        for (int frame = 0; frame < 120 && Plant().transform.position.x < target.x; frame++)
+        {
+            Engine.Step();
+        }
 
-        Assert.Equal(CharacterPlant.State.Idle, Plant().state);
+        Assert.Equal(target.x, Plant().transform.position.x, 0);
         Assert.Equal(0f, Plant().transform.position.y, 3);
-        Assert.Equal(2, Plant().attachmentPoints.GetAccessories<EyeAccessory>().Count);
-        Assert.Single(Plant().attachmentPoints.GetAccessories<MouthAccessory>());
+        Assert.Equal(CharacterPlant.State.Walking, Plant().state);
+        Assert.True(Printed("Sound: eating"));
+        Assert.True(Lines.FindAll(line => line.EndsWith("Sound: plantFootstepsHeavy")).Count >= 3);
+    }
+
+    [Fact]
+    public void CrossBredPlantTakesItsSizeSpeedAndVoiceFromItsSaveData()
+    {
+        ApplicationDataManager data = GameManager.Instance.applicationDataManager;
+        PlantSaveData saved = data.AddPlant(PlantTypeID.FernJapanese);
+        saved.isCrossBred = true;
+        saved.breedAttributes = new BreedAttributesContainer { size = 1f, walkingSpeed = -1f, animationSpeed = 0f, combinedPitchValue = 1.3f, plantIdVoiceHub = PlantTypeID.TreePine };
+        data.SetCurrentPlantId(saved.id);
+        Start();
+
+        Assert.Equal(1.5f, Plant().transform.localScale.y, 3);
+        Assert.Equal(2.5f, Plant().maxSpeed, 3);
+        Assert.Equal(1.3f, Plant().characterVoice.GetPitch(), 3);
+        Assert.Equal(8f, Plant().weight, 3);
+    }
+
+    [Fact]
+    public void EyesAndMouthTakeThePointsOfTheirTypeAndLeaveTheOthersFree()
+    {
+        Start();
+        CharacterAttachmentPoints points = Plant().attachmentPoints;
+        points.Attach(AccessoryID.Eye01);
+
+        List<EyeAccessory> eyes = points.GetAccessories<EyeAccessory>();
+        Assert.Equal(new[] { "eye_l", "eye_r" }, eyes.ConvertAll(eye => eye.transform.parent.name));
+        Assert.Equal("mouth", points.GetAccessories<MouthAccessory>()[0].transform.parent.name);
+        Assert.Null(points.GetRandomAvailableAttachmentPointForType(AttachmentPointType.Eye));
+        Assert.Equal("branch", points.GetRandomAvailableAttachmentPointForType(AttachmentPointType.Branch).name);
+        // The highest free point is kept for a picked accessory, such as a flower.
+        Assert.Null(points.GetRandomAvailableAttachmentPointForType(AttachmentPointType.Blob));
+        Assert.Equal("blob", points.GetRandomAvailableAttachmentPointForType(AttachmentPointType.Blob, true).name);
+        Assert.Equal(2, Plant().saveData.totalAttachmentPointsCount);
+    }
+
+    [Fact]
+    public void PlantFallsOntoTheShelfAndASwipeDownDropsItToTheFloor()
+    {
+        Start();
+        Plant().transform.position = new Vector3(-2.5f, 7f, 0f);
+        Plant().ForceJumpState();
+        Engine.Run(1f);
+
+        Assert.Equal("Shelf", Plant().floorInfo.collider.name);
+        Assert.Equal(4.2f, Plant().transform.position.y, 3);
+        Assert.False(Plant().IsInAirState());
+
+        Vector2 plantPoint = OnScreen(Plant().GetCenterPosition());
+        Engine.Drag(plantPoint, plantPoint + new Vector2(0f, -100f), Time.time);
+        Engine.Run(0.6f);
+        Assert.Equal(CharacterPlant.State.Jumping, Plant().state);
+        Engine.Run(1.5f);
+
+        Assert.Equal("Floor", Plant().floorInfo.collider.name);
+        Assert.Equal(0f, Plant().transform.position.y, 3);
+        Assert.True(Printed("Sound: plantJump"));
     }
 }
