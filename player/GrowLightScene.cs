@@ -64,13 +64,15 @@ public static class GrowLightScene
         controller.currentCharacterAttachPoint = Place(controllerObject.transform, "currentCharacterAttachPoint", Vector3.zero);
         controller.spotLitRenderers = new Renderer[] { Art.Renderer(floor, "spotLitFloor") };
 
-        // The lamp hangs from one hinge, six units above the plant, pointing down.
+        // The lamp hangs from one hinge, six units above the plant and a little right of it, pointing
+        // down.
         GameObject lampObject = new GameObject("Lamp");
-        lampObject.transform.position = new Vector3(0f, 6f, 0f);
+        lampObject.transform.position = new Vector3(1f, 6f, 0f);
         GrowLightLamp lamp = Art.Fill(lampObject.AddComponent<GrowLightLamp>());
         lamp.lampTransform = lampObject.transform;
+        // The stand-in has no joints to hold the lamp against its pushes, so it hangs still.
         lamp.lampRigidbody = lampObject.AddComponent<Rigidbody>();
-        lamp.lampRigidbody.useGravity = false;
+        lamp.lampRigidbody.isKinematic = true;
         BoxCollider lampCollider = lampObject.AddComponent<BoxCollider>();
         lampCollider.size = new Vector3(2f, 1f, 1f);
         lamp.lampCollider = lampCollider;
