@@ -10,12 +10,12 @@ public static class Scenes
         Engine.AddScene("IntroScene", Intro);
         Engine.AddScene("TitleScene", Title);
         Engine.AddScene("LoaderScene", Loader);
-        Engine.AddScene("Lab", null);
+        Engine.AddScene("Lab", LabScene.Build);
         Engine.AddScene("ChartScene", null);
         Engine.AddScene("CrossBreedScene", null);
         Engine.AddScene("CloningMachineScene", null);
         Engine.AddScene("GrowLightScene", GrowLightScene.Build);
-        Engine.AddScene("NutritionScene", null);
+        Engine.AddScene("NutritionScene", NutritionScene.Build);
         Engine.AddScene("WaterTankScene", null);
     }
 
