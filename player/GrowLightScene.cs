@@ -1,6 +1,7 @@
 // The grow light station as Unity would load it: the camera that zooms in, the floor the plant
 // stands on, the lamp hanging above it with its cable, the power lever beside it with three
 // levels, and the GUI with the back button. Empty art fields are filled by Art.Fill.
+using StandIn;
 using UnityEngine;
 
 public static class GrowLightScene
@@ -27,10 +28,17 @@ public static class GrowLightScene
         guiCamera.orthographicSize = 7f;
         Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
 
+        // What the plant reads from its scene.
+        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
         Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
+        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
+        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
+        collision.shelfs = new Collider[0];
+        collision.pushingShelfs = new Collider[0];
         GameObject floor = new GameObject("Floor");
         floor.layer = LayerMask.NameToLayer("Floor");
         floor.transform.position = new Vector3(0f, -0.5f, 0f);
@@ -102,8 +110,12 @@ public static class GrowLightScene
         // The lever stands right of the plant; its notches go up from low to high.
         GameObject leverRoot = new GameObject("LeverRoot");
         leverRoot.transform.position = new Vector3(3f, 1f, 0f);
+        // The handle sits at the end of the arm, where the lever's notches are, tilted down so that
+        // the notches lie below, at and above the arm's middle as it turns up.
         GameObject leverObject = new GameObject("Lever");
         leverObject.transform.SetParent(leverRoot.transform, false);
+        leverObject.transform.localRotation = Quaternion.Euler(30f, 0f, 0f);
+        leverObject.transform.localPosition = leverObject.transform.localRotation * Vector3.forward * 1.9f;
         LampPowerLever lever = Art.Fill(leverObject.AddComponent<LampPowerLever>());
         lever.leverRootTransform = leverRoot.transform;
         lever.leverTransform = leverObject.transform;

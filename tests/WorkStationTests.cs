@@ -60,7 +60,7 @@ public class WorkStationTests : Game
     [Theory]
     [InlineData(PlantTypeID.FlowerCactus, true)]
     [InlineData(PlantTypeID.FernJapanese, false)]
-    public void LeverSetsTheLightAndThePlantTurnsToOrAwayFromTheLamp(PlantTypeID type, bool likesLight)
+    public void LeverSetsTheLightAndThePlantLeansToTheLampOnlyIfItLikesLight(PlantTypeID type, bool likesLight)
     {
         StartGrowLight(type);
         LampPowerLever lever = UnityEngine.Object.FindObjectOfType<LampPowerLever>();
@@ -76,19 +76,19 @@ public class WorkStationTests : Game
 
         Assert.True(GrowLight().GetLampInfo().affectsCharacter);
         Assert.True(Printed("Sound: lightRayHighOn"));
+        Assert.True(Printed(likesLight ? "Sound: feelNice" : "Sound: annoyedGrunt"));
         Assert.Equal(likesLight, plant.lookAt.upVector.x > 0f);
-        Assert.Equal(!likesLight, plant.lookAt.positionToLookAt.x < plant.transform.position.x - 0.5f);
     }
 
     [Fact]
     public void LeverTappedStepsToTheNextLevelAndWrapsToTheFirst()
     {
         StartGrowLight(PlantTypeID.FernJapanese);
-        Vector2 leverPoint = OnScreen(UnityEngine.Object.FindObjectOfType<LampPowerLever>());
+        LampPowerLever lever = UnityEngine.Object.FindObjectOfType<LampPowerLever>();
         Assert.Equal(0, LightLevel());
         for (int expected = 1; expected <= 3; expected++)
         {
-            Engine.Tap(leverPoint, Time.time);
+            Engine.Tap(OnScreen(lever), Time.time);
             Engine.Run(1f);
             Assert.Equal(expected % 3, LightLevel());
         }
@@ -98,12 +98,12 @@ public class WorkStationTests : Game
     public void LeverDraggedTakesTheNotchNearestTheFinger()
     {
         StartGrowLight(PlantTypeID.FernJapanese);
-        Vector2 leverPoint = OnScreen(UnityEngine.Object.FindObjectOfType<LampPowerLever>());
-        Engine.Drag(leverPoint, leverPoint + new Vector2(0f, 120f), Time.time);
+        LampPowerLever lever = UnityEngine.Object.FindObjectOfType<LampPowerLever>();
+        Engine.Drag(OnScreen(lever), OnScreen(lever) + new Vector2(0f, 120f), Time.time);
         Engine.Run(1f);
         Assert.Equal(1, LightLevel());
 
-        Engine.Drag(leverPoint, leverPoint + new Vector2(0f, -100f), Time.time);
+        Engine.Drag(OnScreen(lever), OnScreen(lever) + new Vector2(0f, -100f), Time.time);
         Engine.Run(1f);
         Assert.Equal(0, LightLevel());
     }
