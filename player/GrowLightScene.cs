@@ -129,6 +129,7 @@ public static class GrowLightScene
             Level(new Color32(255, 230, 170, 150), 2f, 0.2f, 2f),
             Level(new Color32(255, 240, 200, 220), 3f, 0.3f, 3f)
         };
+        EvolutionSetup.Join(controller);
     }
 
     private static LampPowerLever.LevelSettings Level(Color32 color, float frequence, float strength, float speed)

@@ -94,6 +94,7 @@ public static class NutritionScene
             receiver.AddComponent<BoxCollider>().isTrigger = true;
             return receiver.AddComponent<MouthReceiver>();
         });
+        EvolutionSetup.Join(controller);
     }
 
     /// <summary>A container on the shelf at x, its pieces of the given type shaken out of its top.</summary>

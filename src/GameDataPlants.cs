@@ -50,6 +50,8 @@ public static partial class GameData
 		Evolve(hub, PlantTypeID.SeedlingFern, PlantTypeID.FernJapanese, PlantTypeID.FernMaidenHair, PlantTypeID.FernSkeletonFork);
 		Evolve(hub, PlantTypeID.SeedlingTree, PlantTypeID.TreePine, PlantTypeID.TreeLarch, PlantTypeID.TreeBaobab);
 		Evolve(hub, PlantTypeID.SeedlingFlower, PlantTypeID.FlowerCactus, PlantTypeID.FlowerThistle, PlantTypeID.FlowerDandelion);
+		// The starting fern evolves in the grow light's warmth.
+		hub.IDToBlueprint(ApplicationDataManager.STARTING_PLANT, true).evolutions = new[] { new EvolutionInfo { trigger = NurtureEffectType.Warm, evolvesTo = PlantTypeID.FernAutumn, seed = Seed.SeedType.B } };
 		Nutrients(hub);
 		return hub;
 	}
@@ -95,9 +97,9 @@ public static partial class GameData
 	{
 		hub.IDToBlueprint(seedling, true).evolutions = new[]
 		{
-			new EvolutionInfo { trigger = NurtureEffectType.Fast, evolvesTo = fast },
-			new EvolutionInfo { trigger = NurtureEffectType.Warm, evolvesTo = warm },
-			new EvolutionInfo { trigger = NurtureEffectType.Wet, evolvesTo = wet }
+			new EvolutionInfo { trigger = NurtureEffectType.Fast, evolvesTo = fast, seed = Seed.SeedType.A },
+			new EvolutionInfo { trigger = NurtureEffectType.Warm, evolvesTo = warm, seed = Seed.SeedType.B },
+			new EvolutionInfo { trigger = NurtureEffectType.Wet, evolvesTo = wet, seed = Seed.SeedType.C }
 		};
 	}
 

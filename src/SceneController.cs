@@ -112,6 +112,12 @@ public abstract class SceneController : UpdateManagedBehaviour, ISetuppable
 
 	public virtual void LoadScene(string sceneToLoad)
 	{
+		// The chart opener asks again on every physics step while its chart rests at the bottom;
+		// the first ask starts the delay.
+		if (IsLoadingScene())
+		{
+			return;
+		}
 		PrepareSceneLoad();
 		_sceneToLoad = sceneToLoad;
 		_loadSceneStartTime = Time.time;
