@@ -28,7 +28,7 @@ public static class NutritionScene
         guiCamera.orthographicSize = 7f;
         Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
 
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
+        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
         Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));

@@ -59,7 +59,7 @@ public class WorkStationTests : Game
 
     [Theory]
     [InlineData(PlantTypeID.FlowerCactus, true)]
-    [InlineData(PlantTypeID.FernJapanese, false)]
+    [InlineData(PlantTypeID.FernMaidenHair, false)]
     public void LeverSetsTheLightAndThePlantLeansToTheLampOnlyIfItLikesLight(PlantTypeID type, bool likesLight)
     {
         StartGrowLight(type);

@@ -33,11 +33,19 @@ namespace StandIn
 
         public static void Reset()
         {
-            foreach (GameObject go in new List<GameObject>(_objects))
+            // Objects that an OnDestroy makes while the others go (a singleton looked up again) go
+            // too, in a further pass.
+            bool destroyed = true;
+            while (destroyed)
             {
-                if (go.transform.parent == null)
+                destroyed = false;
+                foreach (GameObject go in new List<GameObject>(_objects))
                 {
-                    DestroyNow(go);
+                    if (go.transform.parent == null && !go._destroyed)
+                    {
+                        DestroyNow(go);
+                        destroyed = true;
+                    }
                 }
             }
             _objects.Clear();
