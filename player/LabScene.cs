@@ -38,7 +38,15 @@ public static class LabScene
         fade.loadingColor = new Color(0f, 0f, 0f, 1f);
 
         AnimationCurveManager curves = Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        ShadowManagerFor();
+        curves.defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
+        // A pressed pot squashes from its own scale; the idle pulse adds a little to it and back.
+        curves.onPressScaleCurve = new TranslationXYZAnimationCurves { translationX = Line(1f, 1.1f), translationY = Line(1f, 0.9f), translationZ = Line(1f, 1.1f) };
+        curves.idlePulsationScaleCurve = new TranslationXYZAnimationCurves { translationX = Line(0f, 0f), translationY = Line(0f, 0.05f), translationZ = Line(0f, 0f) };
+        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
+        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
+        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
 
         // The room: walls to the sides and back, the floor, the ceiling and three shelves on the
         // back wall, each holding a pot.
@@ -138,7 +146,8 @@ public static class LabScene
 
         // Toys: three mushrooms, flowers and the potato ball, made from their prefabs.
         ToyManager toys = Art.Fill(new GameObject("ToyManager").AddComponent<ToyManager>());
-        toys.minMaxToySpawnX = new Vector2(-15f, 15f);
+        // The toys lie on the floor just right of where the plant starts, in view.
+        toys.minMaxToySpawnX = new Vector2(2.5f, 3.5f);
         toys.minMaxToySpawnY = new Vector2(2f, 9f);
         toys.smallMushroom = Mushroom(ExplodingMushroom.Size.Small);
         toys.mediumMushroom = Mushroom(ExplodingMushroom.Size.Medium);
@@ -204,9 +213,9 @@ public static class LabScene
         lab.seedlingManager.pottingSplinePrefab = Engine.Asset(() => new GameObject("pottingSpline").AddComponent<PlaygroundSplines.PlaygroundSpline>());
     }
 
-    private static void ShadowManagerFor()
+    private static AnimationCurve Line(float from, float to)
     {
-        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        return new AnimationCurve(new Keyframe(0f, from, to - from, to - from), new Keyframe(1f, to, to - from, to - from));
     }
 
     private static Transform Place(Transform parent, string name, Vector3 position)
@@ -252,7 +261,12 @@ public static class LabScene
         return Engine.Asset(() =>
         {
             GameObject go = new GameObject("AttachingFlower");
-            Art.Fill(go.AddComponent<AttachingFlower>());
+            AttachingFlower flower = Art.Fill(go.AddComponent<AttachingFlower>());
+            flower.branchMeshes = new[] { new Mesh { name = "branchMeshes" } };
+            flower.blobMeshes = new[] { new Mesh { name = "blobMeshes" } };
+            Transform mesh = Place(go.transform, "mesh", Vector3.zero);
+            mesh.gameObject.AddComponent<MeshFilter>();
+            Art.Renderer(mesh.gameObject, "flower");
             return go;
         });
     }
@@ -264,9 +278,12 @@ public static class LabScene
             GameObject go = new GameObject("PotatoBall");
             go.layer = LayerMask.NameToLayer("Plant");
             go.AddComponent<Rigidbody>();
-            go.AddComponent<SphereCollider>().radius = 0.6f;
+            // The ball's origin is where it touches the floor, as the toys are placed by floor points.
+            SphereCollider sphere = go.AddComponent<SphereCollider>();
+            sphere.radius = 0.6f;
+            sphere.center = new Vector3(0f, 0.6f, 0f);
             PotatoBall ball = Art.Fill(go.AddComponent<PotatoBall>());
-            ball.graphicsTransform = Place(go.transform, "graphics", Vector3.zero);
+            ball.graphicsTransform = Place(go.transform, "graphics", sphere.center);
             ball.meshFilter = ball.graphicsTransform.gameObject.AddComponent<MeshFilter>();
             ball.meshes = new[] { new Mesh { name = "meshes" } };
             return go;

@@ -5,7 +5,7 @@ using UnityEngine;
 /// The lab: places the current plant and its seedlings, lets them walk where touched, shows the
 /// tutorial on the first launch and makes a tapped potted plant the current plant.
 /// </summary>
-public class LabController : SceneController, ITickable, ITouchReceiver
+public class LabController : SceneController, ILateSetuppable, ITickable, ITouchReceiver
 {
 	[Header("Lab")]
 	public LabCameraController labCameraController;
@@ -42,6 +42,13 @@ public class LabController : SceneController, ITickable, ITouchReceiver
 		tutorialManager.Init(this);
 		FadeQuad.Instance.FadeInLoading();
 		guiController.AppearGUI();
+	}
+
+	/// <summary>
+	/// The tutorial queues its camera moves once the camera has set up.
+	/// </summary>
+	public void LateSetup()
+	{
 		if (tutorialManager.ShouldShowTutorial())
 		{
 			tutorialManager.ShowTutorial();
@@ -85,6 +92,10 @@ public class LabController : SceneController, ITickable, ITouchReceiver
 		}
 		currentPlant.transform.position = previousPlant.transform.position;
 		allPlants[allPlants.IndexOf(previousPlant)] = currentPlant;
+		// The graph's nodes hold the plants it was made with.
+		vicinityGraph.Destroy();
+		vicinityGraph = new VicinityGraph();
+		vicinityGraph.Init(allPlants);
 		poofParticles.Get().Play(previousPlant.transform.position, Quaternion.identity, 1f);
 		Destroy(previousPlant.gameObject);
 		// The deformer keeps the plant it bulges around from its setup.
@@ -148,7 +159,7 @@ public class LabController : SceneController, ITickable, ITouchReceiver
 	/// </summary>
 	public bool ShouldReceiveTouch(STTouch touch)
 	{
-		if (touch.State != STTouchState.Touched || IsPreparingSceneLoad() || seedlingManager.IsActive())
+		if (touch.State != STTouchState.Press || IsPreparingSceneLoad() || seedlingManager.IsActive())
 		{
 			return false;
 		}

@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Drives the update managed objects of the scene. It is made by the first Add of a scene. An added
-/// object gets Setup, then LateSetup, on the next frame before its first Tick; Tick and FixedTick
-/// then follow Unity's Update and FixedUpdate, and LateTick its LateUpdate.
+/// object gets Setup, then LateSetup, on the next frame before its first FixedTick or Tick; Tick
+/// and FixedTick then follow Unity's Update and FixedUpdate, and LateTick its LateUpdate.
 /// </summary>
 public class UpdateManager : MonoBehaviour
 {
@@ -42,6 +42,19 @@ public class UpdateManager : MonoBehaviour
 
 	private void Update()
 	{
+		SetupAdded();
+		foreach (IUpdateManaged managed in _managed.ToArray())
+		{
+			ITickable tickable = managed as ITickable;
+			if (tickable != null && IsRunning(managed))
+			{
+				tickable.Tick();
+			}
+		}
+	}
+
+	private void SetupAdded()
+	{
 		if (_added.Count > 0)
 		{
 			List<IUpdateManaged> added = _added;
@@ -64,14 +77,6 @@ public class UpdateManager : MonoBehaviour
 			}
 			_managed.AddRange(added);
 		}
-		foreach (IUpdateManaged managed in _managed.ToArray())
-		{
-			ITickable tickable = managed as ITickable;
-			if (tickable != null && IsRunning(managed))
-			{
-				tickable.Tick();
-			}
-		}
 	}
 
 	private void LateUpdate()
@@ -88,6 +93,8 @@ public class UpdateManager : MonoBehaviour
 
 	private void FixedUpdate()
 	{
+		// Objects added in the last frame set up before the physics step that touches them.
+		SetupAdded();
 		foreach (IUpdateManaged managed in _managed.ToArray())
 		{
 			IFixedTickable fixedTickable = managed as IFixedTickable;
