@@ -23,12 +23,6 @@ public static partial class GameData
 		return resources;
 	}
 
-	/// <summary>
-	/// The plant and accessory hubs and the potted segment animations, in GameDataPlants.cs,
-	/// which is out of the build until the plant's files enter it.
-	/// </summary>
-	static partial void AddPlants(Dictionary<string, Func<Object>> resources);
-
 	private static Object VoiceToMouthAnimations()
 	{
 		VoiceToMouthAnimationBlueprint blueprint = ScriptableObject.CreateInstance<VoiceToMouthAnimationBlueprint>();

@@ -5,7 +5,11 @@ using Object = UnityEngine.Object;
 
 public static partial class GameData
 {
-	static partial void AddPlants(Dictionary<string, Func<Object>> resources)
+	/// <summary>
+	/// The plant and accessory hubs, the character they are made from and the potted segment
+	/// animations.
+	/// </summary>
+	private static void AddPlants(Dictionary<string, Func<Object>> resources)
 	{
 		resources[PlantHub.RESOURCE_PATH] = Plants;
 		resources[AccessoryHub.RESOURCE_PATH] = Accessories;

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// The game's core, made on first use and kept across scene loads.
 /// </summary>
-public partial class GameManager : MonoBehaviour
+public class GameManager : MonoBehaviour
 {
 	private static GameManager _instance;
 
@@ -27,6 +27,12 @@ public partial class GameManager : MonoBehaviour
 
 	public VoiceToMouthAnimationBlueprint voiceToMouthAnimationBlueprint;
 
+	public PlantHub plantHub;
+
+	public AccessoryHub accessoryHub;
+
+	public SceneController currentSceneController;
+
 	/// <summary>
 	/// The music setting registered by the intro; on when it was never set.
 	/// </summary>
@@ -40,12 +46,15 @@ public partial class GameManager : MonoBehaviour
 		voiceToMouthAnimationBlueprint = Resources.Load<VoiceToMouthAnimationBlueprint>(VoiceToMouthAnimationBlueprint.RESOURCE_PATH);
 		applicationDataManager = new ApplicationDataManager();
 		plantManager = new PlantManager();
-		SetupPlants();
+		plantHub = Resources.Load<PlantHub>(PlantHub.RESOURCE_PATH);
+		accessoryHub = Resources.Load<AccessoryHub>(AccessoryHub.RESOURCE_PATH);
 	}
 
 	/// <summary>
-	/// The hubs and the plant manager, in GameManagerPlants.cs, which is out of the build until
-	/// the plant's files enter it.
+	/// Null when the current scene's controller is not a T.
 	/// </summary>
-	partial void SetupPlants();
+	public T GetCurrentSceneController<T>() where T : SceneController
+	{
+		return currentSceneController as T;
+	}
 }

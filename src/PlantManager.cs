@@ -2,10 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Plants by type and id over the saved progress. The members that need the plant hub and the
-/// plant character are in PlantManagerPlants.cs, out of the build until those files enter it.
+/// Plants by type and id over the saved progress, and the plant characters made from them.
 /// </summary>
-public partial class PlantManager
+public class PlantManager
 {
 	/// <summary>
 	/// Four colours a set; plain plants use the set their blueprint names, cross-breeds any.
@@ -51,5 +50,106 @@ public partial class PlantManager
 			}
 		}
 		return applicationDataManager.AddPlant(type).id;
+	}
+
+	/// <summary>
+	/// The plain character that every plant is made from; its blueprint gives it its kind.
+	/// </summary>
+	public const string CHARACTER_PREFAB_PATH = "Character";
+
+	/// <summary>
+	/// A plant made from its saved record and blueprint, at the pivot. It sets itself up on its
+	/// first frame, so callers can still give it a parent plant or a locomotion.
+	/// </summary>
+	public CharacterPlant InstantiatePlant(int plantId, Transform pivot)
+	{
+		CharacterPlant plant = InstantiatePlant(plantId, pivot.position);
+		plant.transform.rotation = pivot.rotation;
+		return plant;
+	}
+
+	public CharacterPlant InstantiatePlant(int plantId, Vector3 position)
+	{
+		GameObject prefab = Resources.Load<GameObject>(CHARACTER_PREFAB_PATH);
+		CharacterPlant plant = Object.Instantiate(prefab, position, Quaternion.identity).GetComponent<CharacterPlant>();
+		plant.saveData = GameManager.Instance.applicationDataManager.GetDataForPlantId(plantId);
+		plant.blueprint = GetBlueprintFromID(plantId);
+		plant.name = plant.blueprint.plantName;
+		return plant;
+	}
+
+	public CharacterPlant InstantiatePlant(PlantTypeID type)
+	{
+		return InstantiatePlant(GetPlantIdForType(type), Vector3.zero);
+	}
+
+	public PlantBlueprint GetBlueprintFromID(int plantId)
+	{
+		PlantSaveData plant = GameManager.Instance.applicationDataManager.GetDataForPlantId(plantId);
+		return GameManager.Instance.plantHub.IDToBlueprint(plant.baseType, true);
+	}
+
+	/// <summary>
+	/// In the hub's order; a new list each call.
+	/// </summary>
+	public List<PlantBlueprint> GetBlueprintsOfUnlockedPlants()
+	{
+		List<PlantBlueprint> unlocked = new List<PlantBlueprint>();
+		List<PlantBlueprint> blueprints = GameManager.Instance.plantHub.GetBlueprints();
+		for (int i = 0; i < blueprints.Count; i++)
+		{
+			if (IsPlantTypeUnlocked(blueprints[i].type))
+			{
+				unlocked.Add(blueprints[i]);
+			}
+		}
+		return unlocked;
+	}
+
+	/// <summary>
+	/// A new unlocked plant of the base plant's type, with both parents' attributes combined, a
+	/// random colour set, either parent's eye and mouth where the base type allows them, and the
+	/// base plant's blob and the other's branch accessories. Saves, and returns its id.
+	/// </summary>
+	public int CreateNewCrossBreedFromData(CharacterPlant basePlant, CharacterPlant crossBreedPlant)
+	{
+		System.Random random = new System.Random();
+		ApplicationDataManager applicationDataManager = GameManager.Instance.applicationDataManager;
+		PlantSaveData plant = applicationDataManager.AddPlant(basePlant.saveData.baseType);
+		plant.isCrossBred = true;
+		plant.isUnlocked = true;
+		plant.breedAttributes = BreedAttributesContainer.Combine(basePlant, crossBreedPlant, random);
+		plant.colorSetIndex = random.Next(COLOR_SETS.Length);
+		plant.personality = random.Next(2) == 0 ? basePlant.GetPersonality() : crossBreedPlant.GetPersonality();
+		plant.SetAccessoriesOfType(AccessoriesOfType(basePlant, AttachmentPointType.Blob), AttachmentPointType.Blob);
+		plant.SetAccessoriesOfType(AccessoriesOfType(crossBreedPlant, AttachmentPointType.Branch), AttachmentPointType.Branch);
+		AttachmentPointType[] faceTypes = { AttachmentPointType.Eye, AttachmentPointType.Mouth };
+		for (int i = 0; i < faceTypes.Length; i++)
+		{
+			AccessoryID own = AccessoriesOfType(basePlant, faceTypes[i])[0];
+			AccessoryID other = AccessoriesOfType(crossBreedPlant, faceTypes[i])[0];
+			bool takeOther = random.Next(2) == 0 && basePlant.blueprint.CanUseAccessoryOfType(other, faceTypes[i]);
+			plant.SetAccessoriesOfType(new List<AccessoryID> { takeOther ? other : own }, faceTypes[i]);
+		}
+		applicationDataManager.SaveData();
+		return plant.id;
+	}
+
+	/// <summary>
+	/// A cross-bred plant's saved accessories, else its blueprint's (without None).
+	/// </summary>
+	private static List<AccessoryID> AccessoriesOfType(CharacterPlant plant, AttachmentPointType type)
+	{
+		if (plant.saveData.isCrossBred)
+		{
+			return new List<AccessoryID>(plant.saveData.GetAccessoriesOfType(type));
+		}
+		List<AccessoryID> accessories = new List<AccessoryID>();
+		AccessoryID id = plant.blueprint.GetAccessoryOfType(type);
+		if (id != AccessoryID.None || type == AttachmentPointType.Eye || type == AttachmentPointType.Mouth)
+		{
+			accessories.Add(id);
+		}
+		return accessories;
 	}
 }
