@@ -33,9 +33,12 @@ namespace StandIn
 
         public static void Reset()
         {
-            foreach (GameObject go in new List<GameObject>(_objects))
+            // Objects made while others are destroyed (a manager looked up in an OnDestroy) are
+            // destroyed in turn, so that none outlives the reset.
+            List<GameObject> roots;
+            while ((roots = _objects.FindAll(go => go.transform.parent == null)).Count > 0)
             {
-                if (go.transform.parent == null)
+                foreach (GameObject go in roots)
                 {
                     DestroyNow(go);
                 }
