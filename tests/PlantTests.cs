@@ -33,7 +33,7 @@ public class PlantTests : Game
             Engine.Step();
         }
 
-        Assert.Equal(target.x, Plant().transform.position.x, 0);
+        Assert.InRange(Plant().transform.position.x, target.x, target.x + 0.5f);
         Assert.Equal(0f, Plant().transform.position.y, 3);
         Assert.Equal(CharacterPlant.State.Walking, Plant().state);
         Assert.True(Printed("Sound: eating"));
