@@ -30,7 +30,7 @@ public static class GrowLightScene
 
         // What the plant reads from its scene.
         Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
+        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
         ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
         shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
         shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
