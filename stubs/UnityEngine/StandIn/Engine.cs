@@ -33,19 +33,14 @@ namespace StandIn
 
         public static void Reset()
         {
-            // Objects that an OnDestroy makes while the others go (a singleton looked up again) go
-            // too, in a further pass.
-            bool destroyed = true;
-            while (destroyed)
+            // Objects made while others are destroyed (a manager looked up in an OnDestroy) are
+            // destroyed in turn, so that none outlives the reset.
+            List<GameObject> roots;
+            while ((roots = _objects.FindAll(go => go.transform.parent == null)).Count > 0)
             {
-                destroyed = false;
-                foreach (GameObject go in new List<GameObject>(_objects))
+                foreach (GameObject go in roots)
                 {
-                    if (go.transform.parent == null && !go._destroyed)
-                    {
-                        DestroyNow(go);
-                        destroyed = true;
-                    }
+                    DestroyNow(go);
                 }
             }
             _objects.Clear();
