@@ -29,9 +29,14 @@ public static class NutritionScene
         Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
 
         Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
+        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
+        collision.shelfs = new Collider[0];
+        collision.pushingShelfs = new Collider[0];
         GameObject floor = new GameObject("Floor");
         floor.layer = LayerMask.NameToLayer("Floor");
         floor.transform.position = new Vector3(0f, -0.5f, 0f);
@@ -40,6 +45,9 @@ public static class NutritionScene
         GameObject tiles = new GameObject("Tiles");
         tiles.transform.position = new Vector3(0f, -0.5f, 4.5f);
         tiles.AddComponent<BoxCollider>().size = new Vector3(16f, 1f, 1f);
+
+        // The plant's eating asks the evolution manager whether it will evolve.
+        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
 
         GameObject hubs = new GameObject("Hubs");
         NutritionAudioHub audioHub = Art.Fill(hubs.AddComponent<NutritionAudioHub>());
@@ -79,9 +87,9 @@ public static class NutritionScene
         controller.potTransform = pot.transform;
         controller.containers = new[]
         {
-            Container(shelf, -2.5f, NutrientType.Pellets, 1, new Color(0.5f, 0.3f, 0.1f, 1f)),
+            Container(shelf, -1.1f, NutrientType.Pellets, 1, new Color(0.5f, 0.3f, 0.1f, 1f)),
             Container(shelf, 0f, NutrientType.Flakes, 2, new Color(0.4f, 0.7f, 0.2f, 1f)),
-            Container(shelf, 2.5f, NutrientType.Syrup, 3, new Color(0.9f, 0.6f, 0.1f, 1f))
+            Container(shelf, 1.1f, NutrientType.Syrup, 3, new Color(0.9f, 0.6f, 0.1f, 1f))
         };
         // The syrup bottle's liquid sways inside it.
         GameObject liquid = new GameObject("Liquid");
@@ -116,11 +124,14 @@ public static class NutritionScene
         return container;
     }
 
+    /// <summary>A piece that stays still and untouchable until the pool hands it out.</summary>
     private static GameObject Piece(NutrientType type, Color color)
     {
         GameObject go = new GameObject(type + "Piece");
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<SphereCollider>().radius = 0.15f;
+        go.AddComponent<Rigidbody>().isKinematic = true;
+        SphereCollider collider = go.AddComponent<SphereCollider>();
+        collider.radius = 0.15f;
+        collider.enabled = false;
         NutrientPiece piece = go.AddComponent<NutrientPiece>();
         piece.particleColors = new[] { color };
         piece.fallingGraphics = Place(go.transform, "fallingGraphics", Vector3.zero).gameObject;
