@@ -113,6 +113,8 @@ public static class NutritionScene
         ShakeableContainer container = Art.Fill(go.AddComponent<ShakeableContainer>());
         container.nutrientType = type;
         container.audioIndex = audioIndex;
+        // The intro hop comes back down where it started.
+        container.yIntroMove = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 0.3f), new Keyframe(1f, 0f));
         BoxCollider touchCollider = go.AddComponent<BoxCollider>();
         touchCollider.size = new Vector3(1f, 1.4f, 1f);
         container.touchCollider = touchCollider;
