@@ -28,11 +28,14 @@ public static class NutritionScene
         guiCamera.orthographicSize = 7f;
         Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
 
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
+        // What the plant reads from its scene; its eating asks the evolution manager whether it will
+        // evolve.
         Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
         ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
         shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
         shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
+        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
         collision.shelfs = new Collider[0];
@@ -45,9 +48,6 @@ public static class NutritionScene
         GameObject tiles = new GameObject("Tiles");
         tiles.transform.position = new Vector3(0f, -0.5f, 4.5f);
         tiles.AddComponent<BoxCollider>().size = new Vector3(16f, 1f, 1f);
-
-        // The plant's eating asks the evolution manager whether it will evolve.
-        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
 
         GameObject hubs = new GameObject("Hubs");
         NutritionAudioHub audioHub = Art.Fill(hubs.AddComponent<NutritionAudioHub>());
