@@ -211,6 +211,8 @@ public static class LabScene
         lab.currentCharacterAttachPoint = Place(labObject.transform, "currentCharacterAttachPoint", new Vector3(0f, 0f, 5f));
         lab.seedlingManager.spawnPoints = new[] { Place(labObject.transform, "spawnPoint0", new Vector3(-2f, 0f, 4f)), Place(labObject.transform, "spawnPoint1", new Vector3(2f, 0f, 4f)) };
         lab.seedlingManager.pottingSplinePrefab = Engine.Asset(() => new GameObject("pottingSpline").AddComponent<PlaygroundSplines.PlaygroundSpline>());
+        // From the seedling (0) up over the pot (3) and down into it (6), in the pot's space.
+        lab.seedlingManager.pottingSplinePrefab.controlPoints = new[] { new Vector3(0f, 0f, -4f), new Vector3(0f, 3f, -4f), new Vector3(0f, 5f, -2f), new Vector3(0f, 4f, -2f), new Vector3(0f, 5f, -1f), new Vector3(0f, 3f, 0f), Vector3.zero };
     }
 
     private static AnimationCurve Line(float from, float to)

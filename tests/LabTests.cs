@@ -1,0 +1,168 @@
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+public class LabTests : Game
+{
+    public LabTests()
+    {
+        // A launch starts with no seedlings brought from the cloning machine, and with its own game
+        // manager: the last test's scene, destroyed by the engine's reset after its game manager,
+        // made a new one that the reset left alive.
+        SeedlingManager.ClearSeedlings();
+        Object.DestroyImmediate(GameManager.Instance.gameObject);
+    }
+
+    private static LabController Lab()
+    {
+        return GameManager.Instance.GetCurrentSceneController<LabController>();
+    }
+
+    private static Vector2 OnScreen(Vector3 position)
+    {
+        return Lab().camera.WorldToScreenPoint(position);
+    }
+
+    private static void StartLab()
+    {
+        Engine.AddScene("Lab", LabScene.Build);
+        Engine.LoadFirstScene();
+        Engine.Run(1f);
+    }
+
+    /// <summary>A seen tutorial and the given plant in the middle pot, grown as far as the progress and the time since it last grew say.</summary>
+    private static int PotPlant(PlantTypeID type, int growthProgress, long secondsSinceGrown)
+    {
+        ApplicationDataManager data = GameManager.Instance.applicationDataManager;
+        data.SetHasSeenTutorial(true);
+        data.UnlockPlant(type, false);
+        int id = data.GetPlants().Find(p => p.baseType == type).id;
+        PotSaveData pot = data.GetDataForPotID(1);
+        pot.plantID = id;
+        pot.growthProgress = growthProgress;
+        pot.lastGrownTimestamp = Timestamp.Now() - secondsSinceGrown;
+        return id;
+    }
+
+    private static PottedPlant MiddlePot()
+    {
+        return Lab().pottedPlantManager.GetPottedPlants()[1];
+    }
+
+    [Fact]
+    public void FirstLaunchShowsTheTutorialThenThePlantWalksWhereTappedAndTheCameraFollows()
+    {
+        StartLab();
+        Assert.True(Lab().tutorialManager.IsPlayingTutorial());
+        Assert.True(new ApplicationDataManager().HasSeenTutorial());
+
+        for (int frame = 0; frame < 60 * 25 && Lab().tutorialManager.IsPlayingTutorial(); frame++)
+        {
+            Engine.Step();
+        }
+        Assert.False(Lab().tutorialManager.IsPlayingTutorial());
+        Assert.True(Printed("Sound: labStationPresented4"));
+        Engine.Run(1.5f);
+        CharacterPlant plant = Lab().currentPlant;
+        float startX = plant.transform.position.x;
+        float cameraX = Lab().camera.transform.position.x;
+                // Left, away from the toys that lie to the right.
+        Engine.Tap(OnScreen(plant.transform.position + Vector3.left * 3f), Time.time);
+        Engine.Run(3f);
+
+        Assert.InRange(plant.transform.position.x, startX - 3.5f, startX - 2f);
+        Assert.True(Lab().camera.transform.position.x < cameraX - 1.5f);
+        Assert.True(Printed("Sound: plantFootstepsHeavy"));
+    }
+
+    [Fact]
+    public void TappedPottedPlantBecomesTheCurrentPlantAndStaysSoOnTheNextLaunch()
+    {
+        int pine = PotPlant(PlantTypeID.TreePine, 2, 0);
+        StartLab();
+        Engine.Tap(OnScreen(MiddlePot().segments[0].GetCenterPosition()), Time.time);
+        Engine.Run(1f);
+        Assert.Equal(pine, Lab().currentPlant.saveData.id);
+        Assert.Single(Lab().allPlants);
+
+        Engine.Reset();
+        Scenes.Resources();
+        StartLab();
+        Assert.Equal(PlantTypeID.TreePine, Lab().currentPlant.blueprint.type);
+    }
+
+    [Theory]
+    [InlineData(1, 29, 1)]
+    [InlineData(1, 61, 2)]
+    [InlineData(1, 60 + 120 + 1, 3)]
+    [InlineData(11, 100000, 12)]
+    public void PottedPlantGrowsOneSegmentForEachGrowthTimePassedSinceItLastGrew(int progress, long seconds, int segments)
+    {
+        PotPlant(PlantTypeID.TreePine, progress, seconds);
+        StartLab();
+        Assert.Equal(segments, MiddlePot().segments.Count);
+        Assert.Equal(12, MiddlePot().maxPottedPlantGrowHeight);
+    }
+
+    [Fact]
+    public void WhileTheTutorialPlaysItTakesEveryTouch()
+    {
+        StartLab();
+        Vector3 floor = Lab().currentCharacterAttachPoint.position + Vector3.left * 3f;
+        Engine.Tap(OnScreen(floor), Time.time);
+        Engine.Run(0.5f);
+        Assert.False(Lab().currentPlant.HasTouch());
+        Assert.False(Printed("Sound: labDirtTouch"));
+        Assert.True(Lab().tutorialManager.IsPlayingTutorial());
+    }
+
+    [Fact]
+    public void SeedlingsDroppedOnAPotFlyIntoItAndPotTheCurrentPlantInsteadOfSwitching()
+    {
+        PotPlant(PlantTypeID.TreePine, 2, 0);
+        SeedlingManager.IncrementSeedlings();
+        SeedlingManager.IncrementSeedlings();
+        StartLab();
+        int fern = Lab().currentPlant.saveData.id;
+        Assert.Equal(3, Lab().allPlants.Count);
+        Vector2 pot = OnScreen(MiddlePot().transform.position);
+        Engine.Drag(pot, pot + new Vector2(0f, 5f), Time.time);
+        Engine.Run(6f);
+
+        Assert.Equal(fern, Lab().currentPlant.saveData.id);
+        Assert.Equal(fern, GameManager.Instance.applicationDataManager.GetDataForPotID(1).plantID);
+        Assert.Equal(2, GameManager.Instance.applicationDataManager.GetDataForPotID(1).growthProgress);
+        Assert.False(SeedlingManager.HasSeedlings());
+        Assert.True(Printed("Sound: labPottedPlantAppears"));
+    }
+
+    [Fact]
+    public void RunSimmulatorWalksAPlantAlongItsLanesWaypointsAndBack()
+    {
+        GameManager.Instance.applicationDataManager.SetHasSeenTutorial(true);
+        StartLab();
+        // Put away, so that the plant found is the runner.
+        Lab().currentPlant.gameObject.SetActive(false);
+        GameObject lane = new GameObject("Lane");
+        foreach (float x in new[] { -6f, 6f })
+        {
+            Transform waypoint = new GameObject("waypoint").transform;
+            waypoint.SetParent(lane.transform, false);
+            waypoint.position = new Vector3(x, 0f, 5f);
+        }
+        lane.AddComponent<Lane>();
+        lane.AddComponent<RunSimmulator>();
+        Engine.Run(0.1f);
+        CharacterPlant runner = Object.FindObjectOfType<CharacterPlant>();
+        Assert.Equal(-6f, runner.transform.position.x, 1);
+
+        float maxX = -6f;
+        for (int frame = 0; frame < 360; frame++)
+        {
+            Engine.Step();
+            maxX = Mathf.Max(maxX, runner.transform.position.x);
+        }
+        Assert.True(maxX > 5f);
+        Assert.True(runner.transform.position.x < maxX - 1f);
+    }
+}
