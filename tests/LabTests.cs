@@ -6,11 +6,8 @@ public class LabTests : Game
 {
     public LabTests()
     {
-        // A launch starts with no seedlings brought from the cloning machine, and with its own game
-        // manager: the last test's scene, destroyed by the engine's reset after its game manager,
-        // made a new one that the reset left alive.
+        // A launch starts with no seedlings brought from the cloning machine.
         SeedlingManager.ClearSeedlings();
-        Object.DestroyImmediate(GameManager.Instance.gameObject);
     }
 
     private static LabController Lab()
