@@ -11,7 +11,7 @@ public static class Scenes
         Engine.AddScene("TitleScene", Title);
         Engine.AddScene("LoaderScene", Loader);
         Engine.AddScene("Lab", LabScene.Build);
-        Engine.AddScene("ChartScene", null);
+        Engine.AddScene("ChartScene", ChartScene.Build);
         Engine.AddScene("CrossBreedScene", null);
         Engine.AddScene("CloningMachineScene", null);
         Engine.AddScene("GrowLightScene", GrowLightScene.Build);

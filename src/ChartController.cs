@@ -271,6 +271,7 @@ public class ChartController : SceneController, ITickable, ILateSetuppable, IUpd
 	public override void LoadScene(string sceneToLoad)
 	{
 		base.LoadScene(sceneToLoad);
+		SaveScreenshot();
 
 		ChartBetweenScenesData.shouldMoveUpCurtain = true;
 		DropPlant();
@@ -294,6 +295,17 @@ public class ChartController : SceneController, ITickable, ILateSetuppable, IUpd
 			ChartPlant fader = _fading[i];
 			fader.tintAnimationInfo.StartTintTo(1f, -1f, null);
 		}
+	}
+
+	/// <summary>
+	/// The chart as it is left, drawn by the screenshot camera into the file that the lab's chart
+	/// opener shows.
+	/// </summary>
+	private void SaveScreenshot()
+	{
+		Texture2D texture = new Texture2D(512, 512);
+		ScreenshotManager.TakeScreenshot(screenshotCamera, texture, new Vector2i(Mathf.Min(512, 512 * Screen.width / Screen.height), 512));
+		System.IO.File.WriteAllBytes(FilePaths.ChartScreenshot(), texture.EncodeToPNG());
 	}
 
 	private void SetCurrentPlant(ChartPlant plant)

@@ -28,6 +28,12 @@ public class ChartOpener : UpdateManagedBehaviour, ITouchReceiver, IFixedTickabl
 			// after releaseDelay.
 			this.MoveToBottom();
 		}
+		// The chart scene leaves its screenshot in this file when it is left; the chart shows it.
+		if (System.IO.File.Exists(FilePaths.ChartScreenshot())) {
+			Texture2D screenshot = new Texture2D(2, 2);
+			screenshot.LoadImage(System.IO.File.ReadAllBytes(FilePaths.ChartScreenshot()));
+			this.screenshotRenderer.material.mainTexture = screenshot;
+		}
 	}
 
 	public void MoveToBottom() {

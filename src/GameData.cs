@@ -19,6 +19,8 @@ public static partial class GameData
 		Dictionary<string, Func<Object>> resources = new Dictionary<string, Func<Object>>();
 		resources[VoiceToMouthAnimationBlueprint.RESOURCE_PATH] = VoiceToMouthAnimations;
 		resources[NurtureEffectsConfiguration.RESOURCE_PATH] = NurtureEffects;
+		resources[Telvelix.Locale.TABLE_PATH] = Localization;
+		resources["ChartPoseHub"] = ChartPoses;
 		AddPlants(resources);
 		return resources;
 	}

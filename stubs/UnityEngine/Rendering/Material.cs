@@ -22,6 +22,7 @@ namespace UnityEngine
             name = source.name;
             shader = source.shader;
             _renderQueue = source._renderQueue;
+            mainTexture = source.mainTexture;
             _values = new List<MaterialValue>(source._values);
         }
 
@@ -39,6 +40,8 @@ namespace UnityEngine
             get { return GetColor("_Color"); }
             set { SetColor("_Color", value); }
         }
+
+        public Texture mainTexture { get; set; }
 
         public bool HasProperty(string name)
         {

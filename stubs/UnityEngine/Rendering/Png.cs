@@ -1,4 +1,4 @@
-// Engine stand-in: a PNG encoder for textures (8-bit RGBA, rows stored top first).
+// Engine stand-in: a PNG encoder and decoder for textures (8-bit RGBA, rows stored top first).
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -50,6 +50,97 @@ namespace StandIn
                 WriteChunk(png, "IEND", new byte[0]);
                 return png.ToArray();
             }
+        }
+
+        // Reads what Encode writes (8-bit RGBA, any row filter); false for anything else.
+        internal static bool Decode(byte[] data, out int width, out int height, out Color[] pixels)
+        {
+            width = 0;
+            height = 0;
+            pixels = null;
+            if (data == null || data.Length < 8 || data[0] != 0x89 || data[1] != 0x50)
+            {
+                return false;
+            }
+            MemoryStream idat = new MemoryStream();
+            bool rgba = false;
+            for (int at = 8; at + 8 <= data.Length;)
+            {
+                int length = (int)ReadBigEndian(data, at);
+                string type = Encoding.ASCII.GetString(data, at + 4, 4);
+                if (type == "IHDR")
+                {
+                    width = (int)ReadBigEndian(data, at + 8);
+                    height = (int)ReadBigEndian(data, at + 12);
+                    rgba = data[at + 16] == 8 && data[at + 17] == 6 && data[at + 20] == 0;
+                }
+                else if (type == "IDAT")
+                {
+                    idat.Write(data, at + 8, length);
+                }
+                at += 12 + length;
+            }
+            if (!rgba || width <= 0 || height <= 0)
+            {
+                return false;
+            }
+            int stride = width * 4;
+            byte[] raw = new byte[height * (1 + stride)];
+            idat.Position = 0;
+            using (ZLibStream zlib = new ZLibStream(idat, CompressionMode.Decompress))
+            {
+                int read = 0;
+                int n;
+                while (read < raw.Length && (n = zlib.Read(raw, read, raw.Length - read)) > 0)
+                {
+                    read += n;
+                }
+            }
+            byte[] previous = new byte[stride];
+            byte[] row = new byte[stride];
+            pixels = new Color[width * height];
+            for (int r = 0; r < height; r++)
+            {
+                int filter = raw[r * (1 + stride)];
+                for (int i = 0; i < stride; i++)
+                {
+                    int left = i >= 4 ? row[i - 4] : 0;
+                    int up = previous[i];
+                    int upLeft = i >= 4 ? previous[i - 4] : 0;
+                    int value = raw[r * (1 + stride) + 1 + i];
+                    switch (filter)
+                    {
+                        case 1: value += left; break;
+                        case 2: value += up; break;
+                        case 3: value += (left + up) / 2; break;
+                        case 4: value += Paeth(left, up, upLeft); break;
+                    }
+                    row[i] = (byte)value;
+                }
+                int y = height - 1 - r;
+                for (int x = 0; x < width; x++)
+                {
+                    pixels[y * width + x] = new Color32(row[x * 4], row[x * 4 + 1], row[x * 4 + 2], row[x * 4 + 3]);
+                }
+                byte[] swap = previous;
+                previous = row;
+                row = swap;
+            }
+            return true;
+        }
+
+        private static int Paeth(int a, int b, int c)
+        {
+            int p = a + b - c;
+            int pa = Math.Abs(p - a);
+            int pb = Math.Abs(p - b);
+            int pc = Math.Abs(p - c);
+            return pa <= pb && pa <= pc ? a : pb <= pc ? b : c;
+        }
+
+        private static uint ReadBigEndian(byte[] buffer, int offset)
+        {
+            return (uint)(buffer[offset] << 24 | buffer[offset + 1] << 16 | buffer[offset + 2] << 8 | buffer[offset + 3]);
         }
 
         private static void WriteChunk(Stream stream, string type, byte[] data)

@@ -142,5 +142,18 @@ namespace UnityEngine
         {
             return Png.Encode(width, height, _pixels);
         }
+
+        // Takes the size and pixels of a PNG image; false, and unchanged, for other data.
+        public bool LoadImage(byte[] data)
+        {
+            if (!Png.Decode(data, out int w, out int h, out Color[] pixels))
+            {
+                return false;
+            }
+            width = w;
+            height = h;
+            _pixels = pixels;
+            return true;
+        }
     }
 }
