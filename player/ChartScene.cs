@@ -14,7 +14,12 @@ public static class ChartScene
 
     public static void Build()
     {
-        // The main camera comes first: Camera.main is the first camera.
+        // The controller wakes first, as the script execution order sets it, so that it sets up
+        // first.
+        GameObject controllerObject = new GameObject("ChartController");
+        ChartController controller = controllerObject.AddComponent<ChartController>();
+
+        // The main camera is the first camera, which Camera.main finds.
         GameObject cameraObject = new GameObject("ChartCamera");
         cameraObject.transform.position = new Vector3(0f, 2f, -20f);
         Camera camera = cameraObject.AddComponent<Camera>();
@@ -130,11 +135,12 @@ public static class ChartScene
             line.lineRenderer.sharedMaterial = new Material(Shader.Find("evolutionLine")) { name = "evolutionLine" };
             line.arrow = new GameObject("arrow");
             line.arrow.transform.SetParent(go.transform, false);
+            // Pooled lines wait inactive until the chart draws one.
+            go.SetActive(false);
             return line;
         });
 
-        GameObject controllerObject = new GameObject("ChartController");
-        ChartController controller = Art.Fill(controllerObject.AddComponent<ChartController>());
+        Art.Fill(controller);
         controller.guiController = gui;
         controller.guiCamera = guiCamera;
         controller.audioHub = audioHub;
@@ -155,7 +161,6 @@ public static class ChartScene
         controller.particleStateInfo.duration = 1f;
         controller.particleStateInfo.bigPoofParticles = new GameObject("bigPoofParticles").AddComponent<ParticleSystem>();
         controller.particleStateInfo.smallPoofParticles = new GameObject("smallPoofParticles").AddComponent<ParticleSystem>();
-        controllerObject.transform.SetAsFirstSibling();
     }
 
     private static ChartPlant ChartPlant(Transform parent, PlantTypeID id, Vector3 position)
