@@ -43,8 +43,11 @@ public static class ChartScene
         screenshotCamera.orthographicSize = 13f;
         screenshotCamera.enabled = false;
 
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
+        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
+        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = Place(null, "center", new Vector3(0f, -6f, 0f));
         GameObject floor = new GameObject("Floor");

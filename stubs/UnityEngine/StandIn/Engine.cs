@@ -33,11 +33,15 @@ namespace StandIn
 
         public static void Reset()
         {
-            foreach (GameObject go in new List<GameObject>(_objects))
+            // Again while the OnDestroy calls made new objects (a singleton asked for on the way).
+            while (_objects.Exists(go => !go._destroyed && go.transform.parent == null))
             {
-                if (go.transform.parent == null)
+                foreach (GameObject go in new List<GameObject>(_objects))
                 {
-                    DestroyNow(go);
+                    if (go.transform.parent == null)
+                    {
+                        DestroyNow(go);
+                    }
                 }
             }
             _objects.Clear();
