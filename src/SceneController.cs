@@ -110,8 +110,16 @@ public abstract class SceneController : UpdateManagedBehaviour, ISetuppable
 	{
 	}
 
+	/// <summary>
+	/// Loads sceneToLoad after the delay; once a load is coming, later calls (the chart opener
+	/// asks on every physics step) leave it be.
+	/// </summary>
 	public virtual void LoadScene(string sceneToLoad)
 	{
+		if (IsLoadingScene())
+		{
+			return;
+		}
 		PrepareSceneLoad();
 		_sceneToLoad = sceneToLoad;
 		_loadSceneStartTime = Time.time;
