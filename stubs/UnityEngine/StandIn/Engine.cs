@@ -33,15 +33,14 @@ namespace StandIn
 
         public static void Reset()
         {
-            // Again while the OnDestroy calls made new objects (a singleton asked for on the way).
-            while (_objects.Exists(go => !go._destroyed && go.transform.parent == null))
+            // Objects made while others are destroyed (a manager looked up in an OnDestroy) are
+            // destroyed in turn, so that none outlives the reset.
+            List<GameObject> roots;
+            while ((roots = _objects.FindAll(go => go.transform.parent == null)).Count > 0)
             {
-                foreach (GameObject go in new List<GameObject>(_objects))
+                foreach (GameObject go in roots)
                 {
-                    if (go.transform.parent == null)
-                    {
-                        DestroyNow(go);
-                    }
+                    DestroyNow(go);
                 }
             }
             _objects.Clear();
