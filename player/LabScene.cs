@@ -156,17 +156,23 @@ public static class LabScene
         toys.ball = Ball();
         toys.cistern = cistern;
 
-        // The chart hangs from the ceiling, its handle pulled down to open it.
+        // The chart hangs at the top of the GUI camera's view, pulled down by its handle to open
+        // it: one free body carries the chart, its handle and the screenshot, below a fixed
+        // connector.
         GameObject chartObject = new GameObject("ChartOpener");
-        chartObject.transform.position = new Vector3(4f, 9f, 0f);
+        chartObject.transform.position = new Vector3(3f, 5.5f, -90f);
         ChartOpener chartOpener = Art.Fill(chartObject.AddComponent<ChartOpener>());
-        chartOpener.chartRigidBody = Body(chartObject.transform, "chart", new Vector3(4f, 9f, 0f));
-        chartOpener.connectorRigidBody = Body(chartObject.transform, "connector", new Vector3(4f, 8f, 0f));
-        chartOpener.handleRigidBody = Body(chartObject.transform, "handle", new Vector3(4f, 7.5f, 0f));
-        chartOpener.handleCollider = chartOpener.handleRigidBody.gameObject.AddComponent<BoxCollider>();
-        chartOpener.handleRootTransform = Place(chartObject.transform, "handleRoot", new Vector3(4f, 7.5f, 0f));
-        chartOpener.chartDivisions = new[] { Place(chartObject.transform, "division", new Vector3(4f, 9f, 0f)) };
-        chartOpener.screenshotRenderer = Art.Renderer(chartObject, "screenshotRenderer");
+        chartOpener.chartRigidBody = Body(chartObject.transform, "chart", new Vector3(3f, 5.5f, -90f));
+        chartOpener.chartRigidBody.isKinematic = false;
+        chartOpener.chartRigidBody.useGravity = false;
+        chartOpener.handleRigidBody = chartOpener.chartRigidBody;
+        chartOpener.connectorRigidBody = Body(chartObject.transform, "connector", new Vector3(3f, 7.5f, -90f));
+        BoxCollider handleCollider = chartOpener.chartRigidBody.gameObject.AddComponent<BoxCollider>();
+        handleCollider.size = new Vector3(2f, 2f, 1f);
+        chartOpener.handleCollider = handleCollider;
+        chartOpener.handleRootTransform = Place(chartObject.transform, "handleRoot", new Vector3(3f, 5.5f, -90f));
+        chartOpener.chartDivisions = new[] { Place(chartObject.transform, "division", new Vector3(3f, 5.5f, -90f)) };
+        chartOpener.screenshotRenderer = Art.Renderer(chartOpener.chartRigidBody.gameObject, "screenshotRenderer");
         chartOpener.screenshotTransform = chartOpener.screenshotRenderer.transform;
 
         // The GUI: the home button at the top left of the GUI camera's view.
