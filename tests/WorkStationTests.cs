@@ -53,7 +53,7 @@ public class WorkStationTests : Game
         Engine.Run(3f);
 
         Assert.Equal("Lab", SceneManager.GetActiveScene().name);
-        Assert.Single(Lines.FindAll(line => line == "Sound: backButton"));
+        Assert.Single(Lines.FindAll(line => line.EndsWith("] Sound: backButton")));
         Assert.True(GameManager.Instance.currentSceneController.guiController.backButton.GetComponent<BackButton>().homeButton.enabled);
     }
 
