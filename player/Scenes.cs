@@ -16,7 +16,7 @@ public static class Scenes
         Engine.AddScene("CloningMachineScene", null);
         Engine.AddScene("GrowLightScene", null);
         Engine.AddScene("NutritionScene", null);
-        Engine.AddScene("WaterTankScene", null);
+        Engine.AddScene("WaterTankScene", WaterTankScene.Build);
     }
 
     /// <summary>The data assets that Resources.Load returns, as the game ships them.</summary>

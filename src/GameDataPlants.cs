@@ -39,6 +39,8 @@ public static partial class GameData
 			blueprint.breedConstraints = new BreedConstraintsContainer { attributeModificables = new AttributeModificationInfo[0] };
 			blueprint.breedAttributes = new BreedAttributesContainer();
 			blueprint.animationCurveBlueprint = ScriptableObject.CreateInstance<CharacterAnimationCurvesBlueprint>();
+			// Algae and moss like the water tank's water; the other groups dislike it.
+			blueprint.likesWater = blueprint.group == PlantGroupID.Algae || blueprint.group == PlantGroupID.Moss;
 			hub.GetBlueprints().Add(blueprint);
 		}
 		Evolve(hub, PlantTypeID.SeedlingFern, PlantTypeID.FernJapanese, PlantTypeID.FernMaidenHair, PlantTypeID.FernSkeletonFork);

@@ -1,0 +1,110 @@
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+public class WaterTankTests : Game
+{
+    private static WaterTankController Tank()
+    {
+        return GameManager.Instance.GetCurrentSceneController<WaterTankController>();
+    }
+
+    private static Vector2 OnScreen(Vector3 position)
+    {
+        return Camera.main.WorldToScreenPoint(position);
+    }
+
+    private static CharacterPlant StartTank(PlantTypeID type)
+    {
+        ApplicationDataManager data = GameManager.Instance.applicationDataManager;
+        data.UnlockPlant(type, false);
+        data.SetCurrentPlantId(data.GetPlants().Find(p => p.baseType == type).id);
+        Engine.AddScene("WaterTankScene", WaterTankScene.Build);
+        Engine.LoadFirstScene();
+        Engine.Run(1f);
+        return Tank().currentPlant;
+    }
+
+    /// <summary>Holds the hose over the tank's left side for the given number of half-second drags.</summary>
+    private static void Spray(float x, int drags)
+    {
+        for (int i = 0; i < drags; i++)
+        {
+            Vector3 hose = Tank().hose.transform.position;
+            Engine.Drag(OnScreen(hose), OnScreen(new Vector3(x, hose.y, 0f)), Time.time);
+            Engine.Run(0.5f);
+        }
+    }
+
+    [Fact]
+    public void PlantSwimsWhereDraggedAndTheHoseWetsIt()
+    {
+        CharacterPlant plant = StartTank(PlantTypeID.AlgaeMarimo);
+        Assert.True(Tank().waterTank.tankBounds.Contains(plant.transform.position));
+        Assert.True(plant.flyingState.simmulatingSwimming);
+
+        Vector3 start = plant.transform.position;
+        Engine.Drag(OnScreen(plant.collider.bounds.center), OnScreen(plant.collider.bounds.center + new Vector3(-2f, 1f, 0f)), Time.time);
+        Engine.Run(1f);
+        Assert.True(plant.transform.position.x < start.x - 1f);
+
+        float level = Tank().waterTank.waterLevel;
+        Spray(plant.transform.position.x, 8);
+        Assert.True(Tank().waterTank.waterLevel > level);
+        Assert.True(plant.GetCharacterSceneController<CharacterWaterTankController>().wetFactor > 0.5f);
+        Engine.Run(2f);
+        Assert.True(plant.nurtureEffects.HasNurtureEffect(NurtureEffectType.Wet));
+    }
+
+    [Fact]
+    public void StreamPushesFloatingObjectsNearWhereItLandsOnly()
+    {
+        StartTank(PlantTypeID.FernJapanese);
+        Rigidbody[] objects = Tank().waterTank.waterSimmulator.objects;
+        Rigidbody near = objects[1];
+        Rigidbody far = objects[2];
+        Vector3 farStart = far.position;
+        Spray(near.position.x + 0.5f, 2);
+        Assert.True(near.velocity.sqrMagnitude > 0.01f);
+        Assert.Equal(farStart.x, far.position.x, 2);
+    }
+
+    [Fact]
+    public void WaterLevelFallsSlowlyAndFastThroughTheOpenSink()
+    {
+        StartTank(PlantTypeID.FernJapanese);
+        WaterTank tank = Tank().waterTank;
+        float level = tank.waterLevel;
+        Engine.Run(1f);
+        Assert.Equal(level - 0.05f, tank.waterLevel, 2);
+
+        Engine.Tap(OnScreen(tank.sink.sinkCollider.bounds.center), Time.time);
+        Engine.Run(0.5f);
+        Assert.True(tank.sink.IsOpen());
+        Assert.Equal(0f, tank.waterLevel);
+        Assert.True(Printed("Sound: waterDrainStart"));
+    }
+
+    [Fact]
+    public void PlantStopsSwimmingOnceTheWaterIsBelowItsLegs()
+    {
+        CharacterPlant plant = StartTank(PlantTypeID.FernJapanese);
+        WaterTankLocomotion swimming = (WaterTankLocomotion)plant.locomotion;
+        Assert.True(swimming.IsSwimming());
+
+        Tank().waterTank.waterLevel = 0f;
+        Engine.Run(1f);
+        Assert.False(swimming.IsSwimming());
+        Assert.False(plant.flyingState.simmulatingSwimming);
+    }
+
+    [Fact]
+    public void FloatingObjectRestsNearTheSurfaceAndNotOnTheFloor()
+    {
+        StartTank(PlantTypeID.FernJapanese);
+        Rigidbody toy = Tank().waterTank.waterSimmulator.objects[1];
+        Engine.Run(4f);
+        float surface = Tank().waterTank.waterLevelPosition.y;
+        Assert.InRange(toy.position.y, surface - 1f, surface + 2f);
+    }
+}
