@@ -2,6 +2,7 @@
 // and eight high with its water, floor, walls and sink plug, the plant's floating proxy and two
 // floating toys, the hose hanging from its rope above the tank, the tank's particles and the GUI
 // with the back button. Empty art fields are filled by Art.Fill.
+using StandIn;
 using UnityEngine;
 
 public static class WaterTankScene
@@ -28,9 +29,17 @@ public static class WaterTankScene
         Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
 
         Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        shadows.shadowPrefab = Engine.Asset(() =>
+        {
+            GameObject shadow = new GameObject("shadowPrefab");
+            shadow.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadowMesh" };
+            Art.Renderer(shadow, "shadowMaterial");
+            return shadow;
+        });
         Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
-        CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
+        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        CollisionManager collision = Art.Fill(new GameObject("CollisionManager").AddComponent<CollisionManager>());
         collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
         Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(8f, 1f, 4f));
         Box("LeftWall", "Wall", new Vector3(-4.5f, 4f, 0f), new Vector3(1f, 8f, 4f));
@@ -88,10 +97,11 @@ public static class WaterTankScene
         WaterSimmulator simmulator = Art.Fill(tankObject.AddComponent<WaterSimmulator>());
         simmulator.objects = new Rigidbody[]
         {
-            Floating("PlantProxy", null, Vector3.zero, 1f),
+            Floating("PlantProxy", null, new Vector3(0f, 0.5f, 0f), 1f),
             Floating("RubberDuck", "WaterObject", new Vector3(-2f, 5f, 0f), 0.5f),
             Floating("FloatingBall", "WaterObject", new Vector3(2f, 5f, 0f), 0.6f)
         };
+        simmulator.floatHeight = 0.5f;
         simmulator.bounceDamp = 0.2f;
         tank.waterSimmulator = simmulator;
         controller.waterTank = tank;
@@ -129,8 +139,11 @@ public static class WaterTankScene
         hose.rope = rope;
         // The stream's gravity is a change of speed each frame, and a new drop leaves every
         // waterPeriod seconds, so the line holds several drops at once.
-        hose.gravity = -0.4f;
+        hose.gravity = -1.5f;
         hose.waterPeriod = 0.05f;
+        hose.waterStreamStrengthBasedOnTime = Art.Curve(0.25f);
+        // The pressure shake ping-pongs within this offset, which is never zero.
+        hose.hoseOffsetDueToStreamStrength = new AnimationCurve(new Keyframe(0f, 0.01f), new Keyframe(1f, 0.05f));
         BoxCollider touchCollider = hoseObject.AddComponent<BoxCollider>();
         touchCollider.size = new Vector3(1.5f, 1.5f, 1.5f);
         hose.touchCollider = touchCollider;

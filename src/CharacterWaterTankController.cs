@@ -320,6 +320,8 @@ public class CharacterWaterTankController : CharacterSceneController
     /// </summary>
     public void WetPlant(float direction = 1)
     {
-        wetFactor = Mathf.MoveTowards(wetFactor, 1, direction * Time.deltaTime);
+        // Fault: a negative step moved wetFactor on below 0 without end, so a plant long dry took
+        // as long to wet again; it stops at 0.
+        wetFactor = Mathf.Max(0f, Mathf.MoveTowards(wetFactor, 1, direction * Time.deltaTime));
     }
 }

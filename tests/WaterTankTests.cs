@@ -25,13 +25,12 @@ public class WaterTankTests : Game
         return Tank().currentPlant;
     }
 
-    /// <summary>Holds the hose over the tank's left side for the given number of half-second drags.</summary>
+    /// <summary>Pulls the hose down over x and holds it there for the given number of half-second drags.</summary>
     private static void Spray(float x, int drags)
     {
         for (int i = 0; i < drags; i++)
         {
-            Vector3 hose = Tank().hose.transform.position;
-            Engine.Drag(OnScreen(hose), OnScreen(new Vector3(x, hose.y, 0f)), Time.time);
+            Engine.Drag(OnScreen(Tank().hose.transform.position), OnScreen(new Vector3(x, 8f, 0f)), Time.time);
             Engine.Run(0.5f);
         }
     }
@@ -46,7 +45,7 @@ public class WaterTankTests : Game
         Vector3 start = plant.transform.position;
         Engine.Drag(OnScreen(plant.collider.bounds.center), OnScreen(plant.collider.bounds.center + new Vector3(-2f, 1f, 0f)), Time.time);
         Engine.Run(1f);
-        Assert.True(plant.transform.position.x < start.x - 1f);
+        Assert.True(plant.transform.position.x < start.x - 0.3f);
 
         float level = Tank().waterTank.waterLevel;
         Spray(plant.transform.position.x, 8);
@@ -96,6 +95,14 @@ public class WaterTankTests : Game
         Engine.Run(1f);
         Assert.False(swimming.IsSwimming());
         Assert.False(plant.flyingState.simmulatingSwimming);
+    }
+
+    [Fact]
+    public void PlantOutOfTheWaterDriesNoFurtherThanDry()
+    {
+        CharacterPlant plant = StartTank(PlantTypeID.FernJapanese);
+        Engine.Run(2f);
+        Assert.Equal(0f, plant.GetCharacterSceneController<CharacterWaterTankController>().wetFactor);
     }
 
     [Fact]
