@@ -10,6 +10,11 @@ public static class LabScene
 
     public static void Build()
     {
+        // The controller wakes first, as the script execution order sets it, so that it sets up
+        // first: the lab's parts read its plant in their setup.
+        GameObject labObject = new GameObject("LabController");
+        LabController lab = labObject.AddComponent<LabController>();
+
         // The main camera looks at the lab from the front; the GUI camera holds the fade.
         GameObject cameraObject = new GameObject("LabCamera");
         cameraObject.transform.position = new Vector3(0f, 5f, -20f);
@@ -33,7 +38,15 @@ public static class LabScene
         fade.loadingColor = new Color(0f, 0f, 0f, 1f);
 
         AnimationCurveManager curves = Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        ShadowManagerFor();
+        curves.defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
+        // A pressed pot squashes from its own scale; the idle pulse adds a little to it and back.
+        curves.onPressScaleCurve = new TranslationXYZAnimationCurves { translationX = Line(1f, 1.1f), translationY = Line(1f, 0.9f), translationZ = Line(1f, 1.1f) };
+        curves.idlePulsationScaleCurve = new TranslationXYZAnimationCurves { translationX = Line(0f, 0f), translationY = Line(0f, 0.05f), translationZ = Line(0f, 0f) };
+        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
+        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
+        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
 
         // The room: walls to the sides and back, the floor, the ceiling and three shelves on the
         // back wall, each holding a pot.
@@ -133,7 +146,8 @@ public static class LabScene
 
         // Toys: three mushrooms, flowers and the potato ball, made from their prefabs.
         ToyManager toys = Art.Fill(new GameObject("ToyManager").AddComponent<ToyManager>());
-        toys.minMaxToySpawnX = new Vector2(-15f, 15f);
+        // The toys lie on the floor just right of where the plant starts, in view.
+        toys.minMaxToySpawnX = new Vector2(2.5f, 3.5f);
         toys.minMaxToySpawnY = new Vector2(2f, 9f);
         toys.smallMushroom = Mushroom(ExplodingMushroom.Size.Small);
         toys.mediumMushroom = Mushroom(ExplodingMushroom.Size.Medium);
@@ -184,9 +198,7 @@ public static class LabScene
         audioHub.general = Art.Fill(hubs.AddComponent<AudioHub>());
         ParticleSystemHub particles = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
 
-        // The controller comes first among the lab's parts in Setup, since they read its plant.
-        GameObject labObject = new GameObject("LabController");
-        LabController lab = Art.Fill(labObject.AddComponent<LabController>());
+        Art.Fill(lab);
         lab.labCameraController = cameraController;
         lab.groundDeformer = groundDeformer;
         lab.wateringCan = can;
@@ -199,12 +211,11 @@ public static class LabScene
         lab.currentCharacterAttachPoint = Place(labObject.transform, "currentCharacterAttachPoint", new Vector3(0f, 0f, 5f));
         lab.seedlingManager.spawnPoints = new[] { Place(labObject.transform, "spawnPoint0", new Vector3(-2f, 0f, 4f)), Place(labObject.transform, "spawnPoint1", new Vector3(2f, 0f, 4f)) };
         lab.seedlingManager.pottingSplinePrefab = Engine.Asset(() => new GameObject("pottingSpline").AddComponent<PlaygroundSplines.PlaygroundSpline>());
-        labObject.transform.SetAsFirstSibling();
     }
 
-    private static void ShadowManagerFor()
+    private static AnimationCurve Line(float from, float to)
     {
-        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        return new AnimationCurve(new Keyframe(0f, from, to - from, to - from), new Keyframe(1f, to, to - from, to - from));
     }
 
     private static Transform Place(Transform parent, string name, Vector3 position)
@@ -250,7 +261,12 @@ public static class LabScene
         return Engine.Asset(() =>
         {
             GameObject go = new GameObject("AttachingFlower");
-            Art.Fill(go.AddComponent<AttachingFlower>());
+            AttachingFlower flower = Art.Fill(go.AddComponent<AttachingFlower>());
+            flower.branchMeshes = new[] { new Mesh { name = "branchMeshes" } };
+            flower.blobMeshes = new[] { new Mesh { name = "blobMeshes" } };
+            Transform mesh = Place(go.transform, "mesh", Vector3.zero);
+            mesh.gameObject.AddComponent<MeshFilter>();
+            Art.Renderer(mesh.gameObject, "flower");
             return go;
         });
     }
@@ -262,9 +278,12 @@ public static class LabScene
             GameObject go = new GameObject("PotatoBall");
             go.layer = LayerMask.NameToLayer("Plant");
             go.AddComponent<Rigidbody>();
-            go.AddComponent<SphereCollider>().radius = 0.6f;
+            // The ball's origin is where it touches the floor, as the toys are placed by floor points.
+            SphereCollider sphere = go.AddComponent<SphereCollider>();
+            sphere.radius = 0.6f;
+            sphere.center = new Vector3(0f, 0.6f, 0f);
             PotatoBall ball = Art.Fill(go.AddComponent<PotatoBall>());
-            ball.graphicsTransform = Place(go.transform, "graphics", Vector3.zero);
+            ball.graphicsTransform = Place(go.transform, "graphics", sphere.center);
             ball.meshFilter = ball.graphicsTransform.gameObject.AddComponent<MeshFilter>();
             ball.meshes = new[] { new Mesh { name = "meshes" } };
             return go;
