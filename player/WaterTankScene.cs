@@ -28,7 +28,8 @@ public static class WaterTankScene
         guiCamera.orthographicSize = 8f;
         Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
 
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
+        AnimationCurveManager curves = Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
+        curves.defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
         ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
         shadows.shadowPrefab = Engine.Asset(() =>
         {
