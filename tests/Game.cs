@@ -7,7 +7,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>A fresh engine for each test: no objects, a new data folder, exceptions thrown, output kept.</summary>
+/// <summary>A fresh engine for each test: no objects, no saved nurture effect, a new data folder, exceptions thrown, output kept.</summary>
 public abstract class Game : IDisposable
 {
     protected readonly List<string> Lines = new List<string>();
@@ -17,6 +17,8 @@ public abstract class Game : IDisposable
     {
         Environment.SetEnvironmentVariable(Application.DataPathVariable, DataPath);
         Engine.Reset();
+        // The saved nurture effect is the game's own static state, which the engine's reset does not reach.
+        NurtureEffects.Reset();
         Engine.ThrowExceptions = true;
         Output.Sink = Lines.Add;
         Scenes.Resources();
