@@ -16,7 +16,7 @@ public static class Scenes
         Engine.AddScene("CloningMachineScene", null);
         Engine.AddScene("GrowLightScene", GrowLightScene.Build);
         Engine.AddScene("NutritionScene", NutritionScene.Build);
-        Engine.AddScene("WaterTankScene", null);
+        Engine.AddScene("WaterTankScene", WaterTankScene.Build);
     }
 
     /// <summary>The data assets that Resources.Load returns, as the game ships them.</summary>
