@@ -11,12 +11,12 @@ public static class Scenes
         Engine.AddScene("TitleScene", Title);
         Engine.AddScene("LoaderScene", Loader);
         Engine.AddScene("Lab", LabScene.Build);
-        Engine.AddScene("ChartScene", null);
+        Engine.AddScene("ChartScene", ChartScene.Build);
         Engine.AddScene("CrossBreedScene", null);
         Engine.AddScene("CloningMachineScene", null);
         Engine.AddScene("GrowLightScene", GrowLightScene.Build);
         Engine.AddScene("NutritionScene", NutritionScene.Build);
-        Engine.AddScene("WaterTankScene", null);
+        Engine.AddScene("WaterTankScene", WaterTankScene.Build);
     }
 
     /// <summary>The data assets that Resources.Load returns, as the game ships them.</summary>

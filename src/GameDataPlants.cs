@@ -49,6 +49,8 @@ public static partial class GameData
 			blueprint.animationCurveBlueprint = CharacterAnimationCurves(() => new AnimationCurve());
 			blueprint.audioHub = voice;
 			blueprint.pottedPlantBlueprint = PottedPlant(name);
+			// Algae and moss like the water tank's water; the other groups dislike it.
+			blueprint.likesWater = blueprint.group == PlantGroupID.Algae || blueprint.group == PlantGroupID.Moss;
 			hub.GetBlueprints().Add(blueprint);
 		}
 		Evolve(hub, PlantTypeID.SeedlingFern, PlantTypeID.FernJapanese, PlantTypeID.FernMaidenHair, PlantTypeID.FernSkeletonFork);

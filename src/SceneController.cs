@@ -110,10 +110,12 @@ public abstract class SceneController : UpdateManagedBehaviour, ISetuppable
 	{
 	}
 
+	/// <summary>
+	/// Loads sceneToLoad after the delay; once a load is coming, later calls (the chart opener
+	/// asks on every physics step) leave it be.
+	/// </summary>
 	public virtual void LoadScene(string sceneToLoad)
 	{
-		// The chart opener asks again on every physics step while its chart rests at the bottom;
-		// the first ask starts the delay.
 		if (IsLoadingScene())
 		{
 			return;

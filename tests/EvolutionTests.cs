@@ -69,8 +69,6 @@ public class EvolutionTests : Game
         Assert.False(Printed("Sound: happyEvolution"));
         Assert.False(Printed("Sound: evoStartAnticipation"));
         Assert.Equal(PlantTypeID.FlowerCactus, GrowLight().currentPlant.blueprint.type);
-        // The effect is kept for the session, past this test.
-        NurtureEffects.Reset();
     }
 
     [Fact]
