@@ -156,7 +156,9 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 		AppearStart();
 	}
 
-	public void Release(bool fall = false)
+	// Fault: the default was false, so the box's ReleaseSeed hid the seed it meant to drop;
+	// HideSeed passes false itself.
+	public void Release(bool fall = true)
 	{
 		if (fall)
 		{

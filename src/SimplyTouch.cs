@@ -71,16 +71,16 @@ public class SimplyTouch : SingleBehaviour<SimplyTouch>
 	}
 
 	/// <summary>
-	/// The point at depth z under a screen position, seen through the camera (the main one by
-	/// default).
+	/// The point at depth z (0 by default) under a screen position, seen through the camera (the
+	/// main one by default).
 	/// </summary>
-	public static Vector3 PositionAtZPerspective(Vector2 screenPosition, float z, Camera camera = null)
+	public static Vector3 PositionAtZPerspective(Vector2 screenPosition, float z = 0f, Camera cam = null)
 	{
-		if (camera == null)
+		if (cam == null)
 		{
-			camera = Camera.main;
+			cam = Camera.main;
 		}
-		Ray ray = camera.ScreenPointToRay(screenPosition);
+		Ray ray = cam.ScreenPointToRay(screenPosition);
 		float distance;
 		new Plane(Vector3.forward, new Vector3(0f, 0f, z)).Raycast(ray, out distance);
 		return ray.GetPoint(distance);
