@@ -33,6 +33,8 @@ public static partial class GameData
 			blueprint.group = blueprint.isSeedling ? PlantGroupID.Seedling : (PlantGroupID)Enum.Parse(typeof(PlantGroupID), name.StartsWith("Fern", StringComparison.Ordinal) ? "Fern" : name.StartsWith("Algae", StringComparison.Ordinal) ? "Algae" : name.StartsWith("Moss", StringComparison.Ordinal) ? "Moss" : name.StartsWith("Tree", StringComparison.Ordinal) ? "Tree" : "Flower");
 			blueprint.seedlingType = blueprint.group == PlantGroupID.Tree ? PlantTypeID.SeedlingTree : blueprint.group == PlantGroupID.Flower ? PlantTypeID.SeedlingFlower : PlantTypeID.SeedlingFern;
 			blueprint.weight = 4;
+			// Flowers like the grow light; the other groups avoid it.
+			blueprint.likesLight = blueprint.group == PlantGroupID.Flower;
 			blueprint.likedNutrients = new NutrientType[0];
 			blueprint.dislikedNutriens = new NutrientType[0];
 			blueprint.evolutions = new EvolutionInfo[0];
@@ -44,7 +46,45 @@ public static partial class GameData
 		Evolve(hub, PlantTypeID.SeedlingFern, PlantTypeID.FernJapanese, PlantTypeID.FernMaidenHair, PlantTypeID.FernSkeletonFork);
 		Evolve(hub, PlantTypeID.SeedlingTree, PlantTypeID.TreePine, PlantTypeID.TreeLarch, PlantTypeID.TreeBaobab);
 		Evolve(hub, PlantTypeID.SeedlingFlower, PlantTypeID.FlowerCactus, PlantTypeID.FlowerThistle, PlantTypeID.FlowerDandelion);
+		Nutrients(hub);
 		return hub;
+	}
+
+	/// <summary>
+	/// What each group likes and dislikes at the nutrition station; seedlings like pellets only.
+	/// </summary>
+	private static void Nutrients(PlantHub hub)
+	{
+		foreach (PlantBlueprint blueprint in hub.GetBlueprints())
+		{
+			switch (blueprint.group)
+			{
+				case PlantGroupID.Fern:
+					Nutrients(blueprint, new[] { NutrientType.Pellets, NutrientType.Syrup }, NutrientType.Flakes);
+					break;
+				case PlantGroupID.Algae:
+					Nutrients(blueprint, new[] { NutrientType.Syrup }, NutrientType.Pellets);
+					break;
+				case PlantGroupID.Moss:
+					Nutrients(blueprint, new[] { NutrientType.Flakes }, NutrientType.Syrup);
+					break;
+				case PlantGroupID.Tree:
+					Nutrients(blueprint, new[] { NutrientType.Pellets, NutrientType.Flakes }, NutrientType.Syrup);
+					break;
+				case PlantGroupID.Flower:
+					Nutrients(blueprint, new[] { NutrientType.Flakes, NutrientType.Syrup }, NutrientType.Pellets);
+					break;
+				default:
+					blueprint.likedNutrients = new[] { NutrientType.Pellets };
+					break;
+			}
+		}
+	}
+
+	private static void Nutrients(PlantBlueprint blueprint, NutrientType[] liked, NutrientType disliked)
+	{
+		blueprint.likedNutrients = liked;
+		blueprint.dislikedNutriens = new[] { disliked };
 	}
 
 	private static void Evolve(PlantHub hub, PlantTypeID seedling, PlantTypeID fast, PlantTypeID warm, PlantTypeID wet)
