@@ -1,8 +1,8 @@
 // The cross-breed station as Unity would load it: the camera on its rig, the current plant's
 // bottle on the left and the partner's on the right, the selector's rope of seed bags above them
-// with the rail that leads the seeds into the partner's bottle, the machine below with its lever,
-// and the result's bottle at the bottom where the camera pans for the reveal. Empty art fields are
-// filled by Art.Fill.
+// with the rail that rolls a dropped seed right, into the receiver over the partner's bottle, the
+// machine below with its lever, and the result's bottle at the bottom where the camera pans for
+// the reveal. Empty art fields are filled by Art.Fill.
 using System.Reflection;
 using PlaygroundSplines;
 using StandIn;
@@ -20,7 +20,7 @@ public static class CrossBreedScene
         cameraObject.transform.SetParent(rig.transform, false);
         Camera camera = cameraObject.AddComponent<Camera>();
         camera.orthographic = true;
-        camera.orthographicSize = 10f;
+        camera.orthographicSize = 12f;
         LabCamera labCamera = cameraObject.AddComponent<LabCamera>();
         labCamera.camera = camera;
         labCamera.sceneBounds = new Rect(-12f, -8f, 24f, 22f);
@@ -100,23 +100,28 @@ public static class CrossBreedScene
     private static CrossBreedSelector Selector()
     {
         GameObject selectorObject = new GameObject("CrossBreedSelector");
-        selectorObject.transform.position = new Vector3(2f, 8f, 0f);
+        selectorObject.transform.position = new Vector3(6f, 9f, 0f);
         CrossBreedSelector selector = selectorObject.AddComponent<CrossBreedSelector>();
         selector.introDelay = 0.5f;
         selector.selectorBoxParent = Place(selectorObject.transform, "selectorBoxParent", selectorObject.transform.position);
-        selector.rope = Art.Fill(selectorObject.AddComponent<CrossBreedSelectorRope>());
-        selector.seedTarget = Place(selectorObject.transform, "seedTarget", new Vector3(4f, 4f, 0f));
+        selector.rope = selectorObject.AddComponent<CrossBreedSelectorRope>();
+        // A grabbed bag follows the finger as it is, without the lift of a touch.
+        selector.rope.onTouchCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
+        selector.rope.horizontalDragMoveDampenCurve = Linear();
+        selector.rope.verticalDragMoveDampenCurve = Linear();
+        Art.Fill(selector.rope);
+        selector.seedTarget = Place(selectorObject.transform, "seedTarget", new Vector3(7f, 4f, 0f));
         selector.selectorBoxPrefab = Engine.Asset(SelectorBox);
         selector.seedPrefab = Engine.Asset(Seed);
 
         GameObject rail = new GameObject("Rail");
-        rail.transform.position = new Vector3(-4f, 5f, 0f);
+        rail.transform.position = new Vector3(-0.5f, 5f, 0f);
         BoxCollider railCollider = rail.AddComponent<BoxCollider>();
-        railCollider.size = new Vector3(20f, 0.5f, 1f);
+        railCollider.size = new Vector3(19f, 0.5f, 1f);
         selector.railColliders = new[] { railCollider };
 
         GameObject receiverObject = new GameObject("SeedBottleReceiver");
-        receiverObject.transform.position = new Vector3(4f, 5.5f, 0f);
+        receiverObject.transform.position = new Vector3(7f, 5.5f, 0f);
         CrossBreedSeedReceiver receiver = receiverObject.AddComponent<CrossBreedSeedReceiver>();
         receiver.receiverCollider = receiverObject.AddComponent<BoxCollider>();
         receiver.receiverCollider.size = new Vector3(2f, 2f, 2f);
@@ -204,7 +209,7 @@ public static class CrossBreedScene
         machine.splineB = Spline("splineB", new Vector3(4f, -1f, 0f), new Vector3(0f, -10f, 0f));
 
         GameObject leverObject = new GameObject("CrossBreedLever");
-        leverObject.transform.position = new Vector3(7f, -2f, 0f);
+        leverObject.transform.position = new Vector3(5f, -3f, 0f);
         CrossBreedLever lever = Art.Fill(leverObject.AddComponent<CrossBreedLever>());
         BoxCollider leverCollider = leverObject.AddComponent<BoxCollider>();
         leverCollider.size = new Vector3(2f, 2f, 1f);
@@ -212,6 +217,14 @@ public static class CrossBreedScene
         lever.baseHoldScale = Vector3.one;
         machine.lever = lever;
         return machine;
+    }
+
+    /// <summary>
+    /// The same value out as in.
+    /// </summary>
+    private static AnimationCurve Linear()
+    {
+        return new AnimationCurve(new Keyframe(-10f, -10f, 1f, 1f), new Keyframe(10f, 10f, 1f, 1f));
     }
 
     /// <summary>
