@@ -12,7 +12,7 @@ public static class Scenes
         Engine.AddScene("LoaderScene", Loader);
         Engine.AddScene("Lab", LabScene.Build);
         Engine.AddScene("ChartScene", null);
-        Engine.AddScene("CrossBreedScene", null);
+        Engine.AddScene("CrossBreedScene", CrossBreedScene.Build);
         Engine.AddScene("CloningMachineScene", null);
         Engine.AddScene("GrowLightScene", GrowLightScene.Build);
         Engine.AddScene("NutritionScene", NutritionScene.Build);
