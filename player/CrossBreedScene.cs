@@ -34,11 +34,22 @@ public static class CrossBreedScene
         guiCamera.orthographicSize = 7f;
         Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
 
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        // What the plants read from their scene.
         Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
+        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
+        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
+        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = Place(null, "center", new Vector3(0f, -25f, 0f));
+        collision.shelfs = new Collider[0];
+        collision.pushingShelfs = new Collider[0];
+        // The floor of the result's room, where the new plant walks out of its bottle.
+        GameObject floor = new GameObject("Floor");
+        floor.layer = LayerMask.NameToLayer("Floor");
+        floor.transform.position = new Vector3(0f, -25.5f, 0f);
+        floor.AddComponent<BoxCollider>().size = new Vector3(16f, 1f, 8f);
 
         GameObject hubs = new GameObject("Hubs");
         CrossBreedAudioHub audioHub = Art.Fill(hubs.AddComponent<CrossBreedAudioHub>());

@@ -58,13 +58,15 @@ public class PlantManager
 	public const string CHARACTER_PREFAB_PATH = "Character";
 
 	/// <summary>
-	/// A plant made from its saved record and blueprint, at the pivot. It sets itself up on its
-	/// first frame, so callers can still give it a parent plant or a locomotion.
+	/// A plant made from its saved record and blueprint, at the pivot and under it, so that it
+	/// moves with it (the cross-breed station moves and spins its attach points). It sets itself up
+	/// on its first frame, so callers can still give it a parent plant or a locomotion.
 	/// </summary>
 	public CharacterPlant InstantiatePlant(int plantId, Transform pivot)
 	{
 		CharacterPlant plant = InstantiatePlant(plantId, pivot.position);
 		plant.transform.rotation = pivot.rotation;
+		plant.transform.SetParent(pivot, true);
 		return plant;
 	}
 
