@@ -120,6 +120,10 @@ public static class CrossBreedScene
         selector.rope.onTouchCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
         selector.rope.horizontalDragMoveDampenCurve = Linear();
         selector.rope.verticalDragMoveDampenCurve = Linear();
+        // A released bag springs back to its place on the rope within about a second, and the
+        // rope is taut enough that its bags hang above the rail.
+        selector.rope.releaseToTarget = 150f;
+        selector.rope.stiffness = 20f;
         Art.Fill(selector.rope);
         selector.seedTarget = Place(selectorObject.transform, "seedTarget", new Vector3(7f, 4f, 0f));
         selector.selectorBoxPrefab = Engine.Asset(SelectorBox);
