@@ -13,7 +13,7 @@ public static class Scenes
         Engine.AddScene("Lab", null);
         Engine.AddScene("ChartScene", null);
         Engine.AddScene("CrossBreedScene", null);
-        Engine.AddScene("CloningMachineScene", null);
+        Engine.AddScene("CloningMachineScene", CloningMachineScene.Build);
         Engine.AddScene("GrowLightScene", null);
         Engine.AddScene("NutritionScene", null);
         Engine.AddScene("WaterTankScene", null);

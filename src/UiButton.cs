@@ -10,6 +10,7 @@ public class UiButton : MonoBehaviour
 {
 	private const float PRESSED_SCALE = 0.9f;
 	private const float EASE_SPEED = 15f;
+	private const float HINT_SCALE = 1.2f;
 
 	public STTouch touch;
 	private Collider _collider;
@@ -97,6 +98,18 @@ public class UiButton : MonoBehaviour
 		_isShowing = false;
 		_isPressed = false;
 		SetScale(0f, false);
+	}
+
+	/// <summary>
+	/// A shown button that is not held swells and settles back, to catch the eye.
+	/// </summary>
+	public void DoHint()
+	{
+		if (_isShowing && !_isPressed)
+		{
+			SetScale(HINT_SCALE, true);
+			SetScale(1f, false);
+		}
 	}
 
 	protected virtual void SetScale(float scale, bool instant)

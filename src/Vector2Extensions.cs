@@ -11,6 +11,14 @@ public static class Vector2Extensions
         return vec.x + (vec.y - vec.x) * l;
     }
 
+    /// <summary>
+    /// The point at depth z under this screen position, seen through the main camera.
+    /// </summary>
+    public static Vector3 PositionAtZPerspective(this Vector2 screenPosition, float z)
+    {
+        return SimplyTouch.PositionAtZPerspective(screenPosition, z);
+    }
+
     public static Vector2 ComponentWiseMin(this Vector2 vec, Vector2 a)
     {
         vec.x = Mathf.Min(vec.x, a.x);
