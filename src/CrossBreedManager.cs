@@ -1,11 +1,11 @@
 using UnityEngine;
 
 /// <summary>
-/// Applies a cross-bred plant's breed attributes. LoadBreedData, SetupBreedCurves and ApplyLimits
-/// (on CharacterPlant) and LoadPottedPlantBreedData (on PottedPlantSegment) belong with those
-/// files and are not written yet.
+/// Applies a cross-bred plant's breed attributes. The members on CharacterPlant are in
+/// CrossBreedManagerPlants.cs; LoadPottedPlantBreedData (on PottedPlantSegment) belongs with that
+/// file and is not written yet.
 /// </summary>
-public static class CrossBreedManager
+public static partial class CrossBreedManager
 {
 	private const float DEFAULT_MIN_SCALE = 0.5f;
 	private const float DEFAULT_MAX_SCALE = 1.5f;

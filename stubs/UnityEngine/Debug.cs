@@ -16,9 +16,19 @@ namespace UnityEngine
             Output.Line("Error: " + message);
         }
 
+        // Lines show in the editor's scene view only; nothing is drawn here.
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f)
+        {
+        }
+
         public static void LogException(Exception exception)
         {
             Output.Line("Exception: " + exception);
+        }
+
+        /// <summary>Draws nothing: debug lines are seen only in the editor.</summary>
+        public static void DrawLine(Vector3 start, Vector3 end, Color color)
+        {
         }
     }
 }
