@@ -31,8 +31,10 @@ public static class CloningMachineScene
         guiCamera.orthographicSize = 9f;
         Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
 
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
+        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
         Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        // The controller turns off the evolution's seed spawning here.
+        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
         GameObject floor = new GameObject("Floor");
