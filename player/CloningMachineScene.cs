@@ -32,11 +32,16 @@ public static class CloningMachineScene
         Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
 
         Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
-        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
+        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
         // The controller turns off the evolution's seed spawning here.
         Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
+        collision.shelfs = new Collider[0];
+        collision.pushingShelfs = new Collider[0];
         GameObject floor = new GameObject("Floor");
         floor.layer = LayerMask.NameToLayer("Floor");
         floor.transform.position = new Vector3(0f, -0.5f, 0f);
@@ -139,8 +144,8 @@ public static class CloningMachineScene
         GameObject hoseObject = new GameObject("WateringHose");
         hoseObject.transform.position = new Vector3(0f, 3f, 0f);
         CloningMachineWateringHose hose = Art.Fill(hoseObject.AddComponent<CloningMachineWateringHose>());
-        hose.wateringSeedlingsSrength = 4f;
-        hose.spinsForMaxStrength = 6f;
+        hose.wateringSeedlingsSrength = 6f;
+        hose.spinsForMaxStrength = 4f;
         hose.vibrationPivot = Place(hoseObject.transform, "vibrationPivot", hoseObject.transform.position);
         hose.wateringPoints = new Transform[Patches];
         for (int i = 0; i < Patches; i++)

@@ -22,6 +22,7 @@ public class CloningMachineTests : Game
         data.UnlockPlant(type, false);
         data.SetCurrentPlantId(data.GetPlants().Find(p => p.baseType == type).id);
         Engine.AddScene("CloningMachineScene", CloningMachineScene.Build);
+        Engine.AddScene("Lab", LabScene.Build);
         Engine.LoadFirstScene();
         Engine.Run(1f);
     }
@@ -34,16 +35,16 @@ public class CloningMachineTests : Game
         return patches;
     }
 
-    /// <summary>Drags across the top of the wheel, left to right (forward) or right to left.</summary>
-    private static void Spin(int drags, bool forward = true)
+    /// <summary>Drags across the top of the wheel, left to right (clockwise) or right to left.</summary>
+    private static void Spin(int drags, bool clockwise = true)
     {
         Vector3 centre = Machine().wheel.transform.position;
         Vector2 left = OnScreen(centre + new Vector3(-4f, 1f, 0f));
         Vector2 right = OnScreen(centre + new Vector3(4f, 1f, 0f));
         for (int i = 0; i < drags; i++)
         {
-            Engine.Drag(forward ? left : right, forward ? right : left, Time.time);
-            Engine.Run(0.6f);
+            Engine.Drag(clockwise ? left : right, clockwise ? right : left, Time.time);
+            Engine.Run(0.5f);
         }
     }
 
@@ -51,7 +52,6 @@ public class CloningMachineTests : Game
     public void SpunWheelGrowsTheSeedlingsWhichLeaveAndWaitInTheLab()
     {
         GameManager.Instance.applicationDataManager.SetHasSeenTutorial(true);
-        Engine.AddScene("Lab", LabScene.Build);
         StartMachine(PlantTypeID.TreeOak);
         CharacterPlant plant = Machine().currentPlant;
         Assert.Equal(PlantTypeID.TreeOak, plant.GetPlantType());
@@ -63,11 +63,14 @@ public class CloningMachineTests : Game
         Assert.Equal(Patches().Length, SeedlingManager.GetNumberOfSeedlings());
         Assert.True(Printed("Sound: cloningSeedlingFinish"));
 
-        Vector3 seedlingStart = Patches()[0].GetPlant().transform.position;
+        CharacterPlant seedling = Patches()[3].GetPlant();
+        Vector3 seedlingStart = seedling.transform.position;
+        Vector3 plantStart = plant.transform.position;
         Machine().guiController.PressBackButton();
-        Engine.Run(0.9f);
-        Assert.True(Patches()[0].GetPlant().transform.position.x < seedlingStart.x - 1f);
-        Engine.Run(3f);
+        Engine.Run(2f);
+        Assert.True(seedling.transform.position.x < seedlingStart.x - 1f);
+        Assert.True(plant.transform.position.x < plantStart.x - 1f);
+        Engine.Run(1.5f);
 
         Assert.Equal("Lab", SceneManager.GetActiveScene().name);
         LabController lab = GameManager.Instance.GetCurrentSceneController<LabController>();
@@ -131,31 +134,31 @@ public class CloningMachineTests : Game
     }
 
     [Theory]
-    [InlineData(true, 0)]
-    [InlineData(false, 3)]
-    public void WheelSpunWaysWatersFromItsEndOfTheHose(bool forward, int first)
+    [InlineData(true, 3)]
+    [InlineData(false, 0)]
+    public void WheelSpunEitherWayWatersFromItsOwnEndOfTheHose(bool clockwise, int first)
     {
         StartMachine(PlantTypeID.FernJapanese);
-        Spin(2, forward);
+        Spin(3, clockwise);
 
-        Assert.Equal(forward, Machine().wheel.GetAngularSpeed() < 0f);
-        Assert.Same(Patches()[first], Machine().patchManager.GetLastInteractedSeedling());
-        Assert.False(Patches()[3 - first].HasPopped());
+        Assert.Equal(clockwise, Machine().wheel.GetAngularSpeed() < 0f);
+        Assert.True(Patches()[first].LastInteractionTime() > 0f);
+        Assert.Equal(0f, Patches()[3 - first].LastInteractionTime());
     }
 
     [Fact]
     public void NozzleHeldPassesItsWaterToTheNext()
     {
         StartMachine(PlantTypeID.FernJapanese);
-        Vector2 nozzle = OnScreen(Patches()[0].transform.position + Vector3.up * 3f);
-        for (int i = 0; i < 6; i++)
+        Vector2 nozzle = OnScreen(Patches()[3].transform.position + Vector3.up * 3f);
+        for (int i = 0; i < 3; i++)
         {
-            Engine.Drag(nozzle, nozzle, Time.time + 0.3f);
+            Engine.Drag(nozzle, nozzle, Time.time);
             Spin(1);
         }
 
-        Assert.Equal(0f, Patches()[0].LastInteractionTime());
-        Assert.True(Patches()[1].LastInteractionTime() > 0f);
+        Assert.Equal(0f, Patches()[3].LastInteractionTime());
+        Assert.True(Patches()[2].LastInteractionTime() > 0f);
     }
 
     [Fact]
