@@ -53,9 +53,12 @@ public class UpdateManager : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Objects added by another's Setup (a controller's plant) set up in the same pass.
+	/// </summary>
 	private void SetupAdded()
 	{
-		if (_added.Count > 0)
+		while (_added.Count > 0)
 		{
 			List<IUpdateManaged> added = _added;
 			_added = new List<IUpdateManaged>();
