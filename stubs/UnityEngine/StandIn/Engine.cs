@@ -33,11 +33,16 @@ namespace StandIn
 
         public static void Reset()
         {
-            foreach (GameObject go in new List<GameObject>(_objects))
+            // Objects that OnDestroy calls make (a controller asking for the game manager after it
+            // went) go in a second pass, so that none outlives the reset.
+            for (int pass = 0; pass < 3 && _objects.Count > 0; pass++)
             {
-                if (go.transform.parent == null)
+                foreach (GameObject go in new List<GameObject>(_objects))
                 {
-                    DestroyNow(go);
+                    if (go.transform.parent == null)
+                    {
+                        DestroyNow(go);
+                    }
                 }
             }
             _objects.Clear();
