@@ -1,6 +1,7 @@
 // The grow light station as Unity would load it: the camera that zooms in, the floor the plant
 // stands on, the lamp hanging above it with its cable, the power lever beside it with three
 // levels, and the GUI with the back button. Empty art fields are filled by Art.Fill.
+using StandIn;
 using UnityEngine;
 
 public static class GrowLightScene
@@ -27,10 +28,17 @@ public static class GrowLightScene
         guiCamera.orthographicSize = 7f;
         Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
 
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        // What the plant reads from its scene.
+        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
+        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
+        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
+        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
+        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
+        collision.shelfs = new Collider[0];
+        collision.pushingShelfs = new Collider[0];
         GameObject floor = new GameObject("Floor");
         floor.layer = LayerMask.NameToLayer("Floor");
         floor.transform.position = new Vector3(0f, -0.5f, 0f);
@@ -64,13 +72,15 @@ public static class GrowLightScene
         controller.currentCharacterAttachPoint = Place(controllerObject.transform, "currentCharacterAttachPoint", Vector3.zero);
         controller.spotLitRenderers = new Renderer[] { Art.Renderer(floor, "spotLitFloor") };
 
-        // The lamp hangs from one hinge, six units above the plant, pointing down.
+        // The lamp hangs from one hinge, six units above the plant and a little right of it, pointing
+        // down.
         GameObject lampObject = new GameObject("Lamp");
-        lampObject.transform.position = new Vector3(0f, 6f, 0f);
+        lampObject.transform.position = new Vector3(1f, 6f, 0f);
         GrowLightLamp lamp = Art.Fill(lampObject.AddComponent<GrowLightLamp>());
         lamp.lampTransform = lampObject.transform;
+        // The stand-in has no joints to hold the lamp against its pushes, so it hangs still.
         lamp.lampRigidbody = lampObject.AddComponent<Rigidbody>();
-        lamp.lampRigidbody.useGravity = false;
+        lamp.lampRigidbody.isKinematic = true;
         BoxCollider lampCollider = lampObject.AddComponent<BoxCollider>();
         lampCollider.size = new Vector3(2f, 1f, 1f);
         lamp.lampCollider = lampCollider;
@@ -100,8 +110,12 @@ public static class GrowLightScene
         // The lever stands right of the plant; its notches go up from low to high.
         GameObject leverRoot = new GameObject("LeverRoot");
         leverRoot.transform.position = new Vector3(3f, 1f, 0f);
+        // The handle sits at the end of the arm, where the lever's notches are, tilted down so that
+        // the notches lie below, at and above the arm's middle as it turns up.
         GameObject leverObject = new GameObject("Lever");
         leverObject.transform.SetParent(leverRoot.transform, false);
+        leverObject.transform.localRotation = Quaternion.Euler(30f, 0f, 0f);
+        leverObject.transform.localPosition = leverObject.transform.localRotation * Vector3.forward * 1.9f;
         LampPowerLever lever = Art.Fill(leverObject.AddComponent<LampPowerLever>());
         lever.leverRootTransform = leverRoot.transform;
         lever.leverTransform = leverObject.transform;

@@ -33,16 +33,14 @@ namespace StandIn
 
         public static void Reset()
         {
-            // Objects that OnDestroy calls make (a controller asking for the game manager after it
-            // went) go in a second pass, so that none outlives the reset.
-            for (int pass = 0; pass < 3 && _objects.Count > 0; pass++)
+            // Objects made while others are destroyed (a manager looked up in an OnDestroy) are
+            // destroyed in turn, so that none outlives the reset.
+            List<GameObject> roots;
+            while ((roots = _objects.FindAll(go => go.transform.parent == null)).Count > 0)
             {
-                foreach (GameObject go in new List<GameObject>(_objects))
+                foreach (GameObject go in roots)
                 {
-                    if (go.transform.parent == null)
-                    {
-                        DestroyNow(go);
-                    }
+                    DestroyNow(go);
                 }
             }
             _objects.Clear();
