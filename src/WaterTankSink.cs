@@ -22,11 +22,10 @@ public class WaterTankSink
         _evacuateWaterFx = waterTankController.waterTankParticlesHub.sinkEvacuateWaterParticles;
     }
 
+    /// <summary>
+    /// Nothing to release: the drain loop stops by itself once it is no longer kept playing.
+    /// </summary>
     public void Destroy() {
-        if(_drainLoopSource != null) {
-            _drainLoopSource.Stop();
-            _drainLoopSource = null;
-        }
     }
 
     public bool IsOpen() {
