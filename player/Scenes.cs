@@ -13,7 +13,7 @@ public static class Scenes
         Engine.AddScene("Lab", LabScene.Build);
         Engine.AddScene("ChartScene", ChartScene.Build);
         Engine.AddScene("CrossBreedScene", null);
-        Engine.AddScene("CloningMachineScene", null);
+        Engine.AddScene("CloningMachineScene", CloningMachineScene.Build);
         Engine.AddScene("GrowLightScene", GrowLightScene.Build);
         Engine.AddScene("NutritionScene", NutritionScene.Build);
         Engine.AddScene("WaterTankScene", WaterTankScene.Build);
