@@ -215,7 +215,11 @@ public static class LabScene
         lab.audioHub = audioHub;
         lab.particleSystemHub = particles;
         lab.currentCharacterAttachPoint = Place(labObject.transform, "currentCharacterAttachPoint", new Vector3(0f, 0f, 5f));
-        lab.seedlingManager.spawnPoints = new[] { Place(labObject.transform, "spawnPoint0", new Vector3(-2f, 0f, 4f)), Place(labObject.transform, "spawnPoint1", new Vector3(2f, 0f, 4f)) };
+        lab.seedlingManager.spawnPoints = new Transform[5];
+        for (int i = 0; i < lab.seedlingManager.spawnPoints.Length; i++)
+        {
+            lab.seedlingManager.spawnPoints[i] = Place(labObject.transform, "spawnPoint" + i, new Vector3(-3f + 1.5f * i, 0f, 4f));
+        }
         lab.seedlingManager.pottingSplinePrefab = Engine.Asset(() => new GameObject("pottingSpline").AddComponent<PlaygroundSplines.PlaygroundSpline>());
         // From the seedling (0) up over the pot (3) and down into it (6), in the pot's space.
         lab.seedlingManager.pottingSplinePrefab.controlPoints = new[] { new Vector3(0f, 0f, -4f), new Vector3(0f, 3f, -4f), new Vector3(0f, 5f, -2f), new Vector3(0f, 4f, -2f), new Vector3(0f, 5f, -1f), new Vector3(0f, 3f, 0f), Vector3.zero };
