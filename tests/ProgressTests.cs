@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -115,6 +116,18 @@ public class ProgressTests : Game
         VoiceToMouthAnimationBlueprint voices = GameManager.Instance.voiceToMouthAnimationBlueprint;
         Assert.Equal(1, voices.MouthAnimationForVoice("yummy"));
         Assert.Equal(0, voices.MouthAnimationForVoice("Yummy"));
+    }
+
+    [Fact]
+    public void HubsFindBlueprintsByIdAndMissWithNull()
+    {
+        PlantHub plants = GameManager.Instance.plantHub;
+        Assert.Equal(PlantTypeID.TreeWillow, plants.IDToBlueprint(PlantTypeID.TreeWillow).type);
+        Assert.Null(plants.IDToBlueprint(PlantTypeID.CrossBreed, false));
+        List<PlantBlueprint> all = plants.GetBlueprints();
+        Assert.Equal(all[0].type, plants.GetNextPlantType(all[all.Count - 1].type));
+        Assert.Equal(AccessoryID.Eye01, GameManager.Instance.accessoryHub.IDToBlueprint((int)AccessoryID.Eye01).id);
+        Assert.Null(GameManager.Instance.accessoryHub.IDToBlueprint(-1));
     }
 
     [Fact]
