@@ -119,7 +119,7 @@ namespace StandIn
 
         private static bool IsSerialized(FieldInfo field)
         {
-            if (field.IsInitOnly || field.IsNotSerialized)
+            if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false))
             {
                 return false;
             }
@@ -141,7 +141,7 @@ namespace StandIn
                 return IsSerializableType(type.GetGenericArguments()[0]);
             }
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
-                || (IsEngineType(type) && !type.IsAbstract) || (type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && !type.IsGenericType);
+                || (IsEngineType(type) && !type.IsAbstract) || (type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && !type.IsGenericType);
         }
 
         private static object CopyValue(object value, Dictionary<object, object> map, int depth, bool engine)
