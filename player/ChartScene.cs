@@ -29,12 +29,7 @@ public static class ChartScene
         labCamera.camera = camera;
         labCamera.sceneBounds = new Rect(-17f, -9f, 35f, 23f);
 
-        GameObject guiCameraObject = new GameObject("GUICamera");
-        guiCameraObject.transform.position = new Vector3(0f, 0f, -100f);
-        Camera guiCamera = guiCameraObject.AddComponent<Camera>();
-        guiCamera.orthographic = true;
-        guiCamera.orthographicSize = 7f;
-        Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
+        Camera guiCamera = SceneParts.GuiCamera(7f);
 
         GameObject screenshotObject = new GameObject("ScreenshotCamera");
         screenshotObject.transform.position = new Vector3(0f, 2f, -20f);
@@ -43,18 +38,13 @@ public static class ChartScene
         screenshotCamera.orthographicSize = 13f;
         screenshotCamera.enabled = false;
 
-        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
-        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
-        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
-        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
+        SceneParts.Materials();
+        SceneParts.Curves();
+        SceneParts.Shadows();
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
-        collision.center = Place(null, "center", new Vector3(0f, -6f, 0f));
-        GameObject floor = new GameObject("Floor");
-        floor.layer = LayerMask.NameToLayer("Floor");
-        floor.transform.position = new Vector3(0f, -8.5f, 0f);
-        floor.AddComponent<BoxCollider>().size = new Vector3(35f, 1f, 8f);
-        Transform ground = Place(null, "Ground", new Vector3(0f, -8.5f, 0f));
+        collision.center = SceneParts.Place(null, "center", new Vector3(0f, -6f, 0f));
+        GameObject floor = SceneParts.Floor(new Vector3(0f, -8.5f, 0f), new Vector3(35f, 1f, 8f));
+        Transform ground = SceneParts.Place(null, "Ground", new Vector3(0f, -8.5f, 0f));
 
         GameObject hubs = new GameObject("Hubs");
         ChartAudioHub audioHub = Art.Fill(hubs.AddComponent<ChartAudioHub>());
@@ -62,21 +52,11 @@ public static class ChartScene
         ParticleSystemHub particles = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
 
         // The GUI: the back button at the top left of the GUI camera's view.
-        GameObject guiObject = new GameObject("GUIController");
-        GUIController gui = guiObject.AddComponent<GUIController>();
-        GameObject backObject = new GameObject("BackButton");
-        backObject.transform.SetParent(guiCameraObject.transform, false);
-        backObject.transform.localPosition = new Vector3(-3.5f, 6f, 10f);
-        backObject.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.2f, 1f);
-        gui.backButton = Art.Fill(backObject.AddComponent<UiButton>());
-        BackButton back = backObject.AddComponent<BackButton>();
-        back.homeButton = Art.Renderer(backObject, "homeButton");
-        back.goBackButton = Art.Renderer(new GameObject("goBackButton"), "goBackButton");
-        back.goBackButton.transform.SetParent(backObject.transform, false);
+        GUIController gui = SceneParts.Gui(guiCamera.transform, new Vector3(-3.5f, 6f, 10f), 1.2f);
 
         // The info box sits below the GUI camera's view and slides up into it.
         GameObject boxObject = new GameObject("ChartInfoBox");
-        boxObject.transform.SetParent(guiCameraObject.transform, false);
+        boxObject.transform.SetParent(guiCamera.transform, false);
         boxObject.transform.localPosition = new Vector3(0f, -8f, 10f);
         ChartInfoBox infoBox = Art.Fill(boxObject.AddComponent<ChartInfoBox>());
         infoBox.offsetY = 2.5f;
@@ -148,7 +128,7 @@ public static class ChartScene
         controller.guiCamera = guiCamera;
         controller.audioHub = audioHub;
         controller.particleSystemHub = particles;
-        controller.currentCharacterAttachPoint = Place(controllerObject.transform, "currentCharacterAttachPoint", new Vector3(0f, -8f, -2f));
+        controller.currentCharacterAttachPoint = SceneParts.Place(controllerObject.transform, "currentCharacterAttachPoint", new Vector3(0f, -8f, -2f));
         controller.infoBox = infoBox;
         controller.chartPlants = chartPlants.ToArray();
         controller.xBreedChartPlant = xBreed;
@@ -168,7 +148,7 @@ public static class ChartScene
 
     private static ChartPlant ChartPlant(Transform parent, PlantTypeID id, Vector3 position)
     {
-        Transform transform = Place(parent, id.ToString(), position);
+        Transform transform = SceneParts.Place(parent, id.ToString(), position);
         ChartPlant plant = transform.gameObject.AddComponent<ChartPlant>();
         plant.id = id;
         plant.tintAnimationInfo = new TintAnimationInfo();
@@ -181,7 +161,7 @@ public static class ChartScene
     // A curve from one chart plant to the other, bowing up between them.
     private static PlaygroundSpline Spline(Transform parent, ChartPlant from, ChartPlant to)
     {
-        PlaygroundSpline spline = Place(parent, from.id + "To" + to.id, Vector3.zero).gameObject.AddComponent<PlaygroundSpline>();
+        PlaygroundSpline spline = SceneParts.Place(parent, from.id + "To" + to.id, Vector3.zero).gameObject.AddComponent<PlaygroundSpline>();
         Vector3 a = from.transform.position;
         Vector3 b = to.transform.position;
         spline.controlPoints = new[] { a, Vector3.Lerp(a, b, 1f / 3f) + Vector3.up, Vector3.Lerp(a, b, 2f / 3f) + Vector3.up, b };
@@ -203,13 +183,5 @@ public static class ChartScene
         go.transform.SetParent(parent, false);
         go.transform.localPosition = new Vector3(0f, y, 0f);
         return new ChartInfoBox.TextBox { textMesh = go.AddComponent<TextMesh>(), renderer = go.AddComponent<MeshRenderer>(), size = 6f };
-    }
-
-    private static Transform Place(Transform parent, string name, Vector3 position)
-    {
-        Transform transform = new GameObject(name).transform;
-        transform.SetParent(parent, false);
-        transform.position = position;
-        return transform;
     }
 }

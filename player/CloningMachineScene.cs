@@ -13,39 +13,17 @@ public static class CloningMachineScene
     public static void Build()
     {
         // The main camera comes first: Camera.main is the first camera.
-        GameObject cameraObject = new GameObject("StationCamera");
-        cameraObject.transform.position = new Vector3(0f, 5f, -15f);
-        Camera camera = cameraObject.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 9f;
-        LabCamera labCamera = cameraObject.AddComponent<LabCamera>();
-        labCamera.camera = camera;
-        labCamera.sceneBounds = new Rect(-8f, -4f, 16f, 18f);
-        WorkStationCameraController cameraController = cameraObject.AddComponent<WorkStationCameraController>();
-        cameraController.labCamera = labCamera;
+        WorkStationCameraController cameraController = SceneParts.StationCamera(null, new Vector3(0f, 5f, -15f), 9f, new Rect(-8f, -4f, 16f, 18f));
 
-        GameObject guiCameraObject = new GameObject("GUICamera");
-        guiCameraObject.transform.position = new Vector3(0f, 0f, -100f);
-        Camera guiCamera = guiCameraObject.AddComponent<Camera>();
-        guiCamera.orthographic = true;
-        guiCamera.orthographicSize = 9f;
-        Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
+        Camera guiCamera = SceneParts.GuiCamera(9f);
 
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
-        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
-        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
-        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
-        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
+        SceneParts.Curves();
+        SceneParts.Materials();
+        SceneParts.Shadows();
         // The controller turns off the evolution's seed spawning here.
-        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
-        CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
-        collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
-        collision.shelfs = new Collider[0];
-        collision.pushingShelfs = new Collider[0];
-        GameObject floor = new GameObject("Floor");
-        floor.layer = LayerMask.NameToLayer("Floor");
-        floor.transform.position = new Vector3(0f, -0.5f, 0f);
-        floor.AddComponent<BoxCollider>().size = new Vector3(30f, 1f, 8f);
+        SceneParts.Evolution();
+        SceneParts.Collision(new Vector3(0f, 3f, 0f));
+        SceneParts.Floor(new Vector3(0f, -0.5f, 0f), new Vector3(30f, 1f, 8f));
 
         GameObject hubs = new GameObject("Hubs");
         CloningMachineAudioHub audioHub = Art.Fill(hubs.AddComponent<CloningMachineAudioHub>());
@@ -53,16 +31,7 @@ public static class CloningMachineScene
         ParticleSystemHub particles = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
 
         // The GUI: the back button at the top left of the view.
-        GameObject guiObject = new GameObject("GUIController");
-        GUIController gui = guiObject.AddComponent<GUIController>();
-        GameObject backObject = new GameObject("BackButton");
-        backObject.transform.position = new Vector3(-4.5f, 12.5f, 0f);
-        backObject.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.2f, 1f);
-        gui.backButton = Art.Fill(backObject.AddComponent<UiButton>());
-        BackButton back = backObject.AddComponent<BackButton>();
-        back.homeButton = Art.Renderer(backObject, "homeButton");
-        back.goBackButton = Art.Renderer(new GameObject("goBackButton"), "goBackButton");
-        back.goBackButton.transform.SetParent(backObject.transform, false);
+        GUIController gui = SceneParts.Gui(null, new Vector3(-4.5f, 12.5f, 0f), 1.2f);
 
         // The controller sets up first: the patches, the wheel and the hose read its plant and
         // its parts. The plant stands in the machine at the left and walks out left through the
@@ -74,13 +43,13 @@ public static class CloningMachineScene
         controller.guiCamera = guiCamera;
         controller.audioHub = audioHub;
         controller.particleSystemHub = particles;
-        controller.currentCharacterAttachPoint = Place(controllerObject.transform, "currentCharacterAttachPoint", new Vector3(-3f, 0f, 0f));
+        controller.currentCharacterAttachPoint = SceneParts.Place(controllerObject.transform, "currentCharacterAttachPoint", new Vector3(-3f, 0f, 0f));
         GameObject gate = new GameObject("Gate");
         gate.transform.position = new Vector3(-5f, 0f, 0f);
         controller.bridgeAnimation = gate.AddComponent<Animation>();
         controller.bridgeAnimation.AddClip(Art.Clip("station_cloningmachine_gate_open", 1f), "station_cloningmachine_gate_open");
         controller.mainPlantExitPath = Path("mainPlantExitPath", new Vector3(-3f, 0f, 0f), new Vector3(-12f, 0f, 2f));
-        controller.exitPathLookAtTransform = Place(gate.transform, "exitPathLookAtTransform", new Vector3(-12f, 1f, 4f));
+        controller.exitPathLookAtTransform = SceneParts.Place(gate.transform, "exitPathLookAtTransform", new Vector3(-12f, 1f, 4f));
         BoxCollider extraCollider = new GameObject("mainPlantExitPathExtraCollider").AddComponent<BoxCollider>();
         extraCollider.transform.position = new Vector3(-7f, 0f, 1f);
         extraCollider.size = new Vector3(8f, 1f, 3f);
@@ -96,24 +65,24 @@ public static class CloningMachineScene
         wheel.maxSpeed = 1080f;
         wheel.speed = 60f;
         wheel.pumpFactor = 1f / 360f;
-        wheel.rotationPivot = Place(wheelObject.transform, "rotationPivot", wheelObject.transform.position);
-        wheel.cogRotationPivot = Place(wheelObject.transform, "cogRotationPivot", wheelObject.transform.position);
-        Place(wheel.cogRotationPivot, "cog", wheelObject.transform.position);
-        wheel.rubberBandPivot = Place(wheelObject.transform, "rubberBandPivot", wheelObject.transform.position);
+        wheel.rotationPivot = SceneParts.Place(wheelObject.transform, "rotationPivot", wheelObject.transform.position);
+        wheel.cogRotationPivot = SceneParts.Place(wheelObject.transform, "cogRotationPivot", wheelObject.transform.position);
+        SceneParts.Place(wheel.cogRotationPivot, "cog", wheelObject.transform.position);
+        wheel.rubberBandPivot = SceneParts.Place(wheelObject.transform, "rubberBandPivot", wheelObject.transform.position);
         MeshRenderer rubber = Art.Renderer(wheel.rubberBandPivot.gameObject, "rubberRenderer");
         rubber.sharedMaterial.SetFloat("_Intensity", 1f);
         wheel.rubberRenderers = new Renderer[] { rubber };
         wheel.blurredRenderers = new Renderer[3];
         for (int i = 0; i < wheel.blurredRenderers.Length; i++)
         {
-            wheel.blurredRenderers[i] = Art.Renderer(Place(wheel.rotationPivot, "blurredWheel" + i, wheelObject.transform.position).gameObject, "blurredRenderer");
+            wheel.blurredRenderers[i] = Art.Renderer(SceneParts.Place(wheel.rotationPivot, "blurredWheel" + i, wheelObject.transform.position).gameObject, "blurredRenderer");
         }
-        Transform pump = Place(wheelObject.transform, "pumpVibratorPivot", new Vector3(5f, 7f, 0f));
+        Transform pump = SceneParts.Place(wheelObject.transform, "pumpVibratorPivot", new Vector3(5f, 7f, 0f));
         wheel.pumpVibratorPivot = pump;
-        wheel.pumpTransform = Place(pump, "pumpTransform", pump.position);
-        wheel.waterInPumpTransform = Place(pump, "waterInPumpTransform", pump.position);
+        wheel.pumpTransform = SceneParts.Place(pump, "pumpTransform", pump.position);
+        wheel.waterInPumpTransform = SceneParts.Place(pump, "waterInPumpTransform", pump.position);
         wheel.waterInPumpRenderer = Art.Renderer(wheel.waterInPumpTransform.gameObject, "waterInPumpRenderer");
-        wheel.waterbubblesPivot = Place(pump, "waterbubblesPivot", pump.position);
+        wheel.waterbubblesPivot = SceneParts.Place(pump, "waterbubblesPivot", pump.position);
         wheel.timeToSpeedMultiplierCurve = Art.Curve(1f);
         wheel.timeToBreakForceMultiplierCurve = Art.Curve(1f);
         controller.wheel = wheel;
@@ -134,9 +103,9 @@ public static class CloningMachineScene
             patchObject.transform.SetParent(patchesObject.transform, false);
             patchObject.transform.position = new Vector3(x, 0f, 0f);
             CloningMachineSeedlingPatch patch = patchObject.AddComponent<CloningMachineSeedlingPatch>();
-            patch.inTransform = Place(patchObject.transform, "inTransform", new Vector3(x, -1f, 0f));
-            patch.outTransform = Place(patchObject.transform, "outTransform", new Vector3(x, 0f, 0f));
-            patch.legGrowingTransform = Place(patchObject.transform, "legGrowingTransform", new Vector3(x, -0.5f, 0f));
+            patch.inTransform = SceneParts.Place(patchObject.transform, "inTransform", new Vector3(x, -1f, 0f));
+            patch.outTransform = SceneParts.Place(patchObject.transform, "outTransform", new Vector3(x, 0f, 0f));
+            patch.legGrowingTransform = SceneParts.Place(patchObject.transform, "legGrowingTransform", new Vector3(x, -0.5f, 0f));
             patch.exitPath = Path("exitPath" + i, new Vector3(x, 0f, 0f), new Vector3(-12f, 0f, 3f));
         }
 
@@ -146,13 +115,13 @@ public static class CloningMachineScene
         CloningMachineWateringHose hose = Art.Fill(hoseObject.AddComponent<CloningMachineWateringHose>());
         hose.wateringSeedlingsSrength = 6f;
         hose.spinsForMaxStrength = 4f;
-        hose.vibrationPivot = Place(hoseObject.transform, "vibrationPivot", hoseObject.transform.position);
+        hose.vibrationPivot = SceneParts.Place(hoseObject.transform, "vibrationPivot", hoseObject.transform.position);
         hose.wateringPoints = new Transform[Patches];
         for (int i = 0; i < Patches; i++)
         {
             Vector3 over = new Vector3(-1f + 1.6f * i, 3f, 0f);
-            Transform nozzle = Place(hose.vibrationPivot, "nozzle" + i, over);
-            hose.wateringPoints[i] = Place(nozzle, "wateringPoint" + i, over);
+            Transform nozzle = SceneParts.Place(hose.vibrationPivot, "nozzle" + i, over);
+            hose.wateringPoints[i] = SceneParts.Place(nozzle, "wateringPoint" + i, over);
         }
         hose.hosePath.path = Path("hosePath", pump.position, new Vector3(4f, 3f, 0f));
         hose.hosePath.hoseRenderer = Art.Renderer(hose.vibrationPivot.gameObject, "hoseRenderer");
@@ -179,13 +148,5 @@ public static class CloningMachineScene
     private static TranslationXYZAnimationCurves Curves(AnimationCurve curve)
     {
         return new TranslationXYZAnimationCurves { translationX = curve, translationY = curve, translationZ = curve };
-    }
-
-    private static Transform Place(Transform parent, string name, Vector3 position)
-    {
-        Transform transform = new GameObject(name).transform;
-        transform.SetParent(parent, false);
-        transform.position = position;
-        return transform;
     }
 }

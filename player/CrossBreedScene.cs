@@ -16,57 +16,22 @@ public static class CrossBreedScene
         // walking target.
         GameObject rig = new GameObject("CameraRig");
         rig.transform.position = new Vector3(0f, 3f, -20f);
-        GameObject cameraObject = new GameObject("StationCamera");
-        cameraObject.transform.SetParent(rig.transform, false);
-        Camera camera = cameraObject.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 12f;
-        LabCamera labCamera = cameraObject.AddComponent<LabCamera>();
-        labCamera.camera = camera;
-        labCamera.sceneBounds = new Rect(-12f, -8f, 24f, 22f);
-        WorkStationCameraController cameraController = cameraObject.AddComponent<WorkStationCameraController>();
-        cameraController.labCamera = labCamera;
+        WorkStationCameraController cameraController = SceneParts.StationCamera(rig.transform, Vector3.zero, 12f, new Rect(-12f, -8f, 24f, 22f));
 
-        GameObject guiCameraObject = new GameObject("GUICamera");
-        guiCameraObject.transform.position = new Vector3(0f, 0f, -100f);
-        Camera guiCamera = guiCameraObject.AddComponent<Camera>();
-        guiCamera.orthographic = true;
-        guiCamera.orthographicSize = 7f;
-        Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
+        Camera guiCamera = SceneParts.GuiCamera(7f);
 
         // What the plants read from their scene.
-        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
-        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
-        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
-        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
-        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
-        CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
-        collision.center = Place(null, "center", new Vector3(0f, -25f, 0f));
-        collision.shelfs = new Collider[0];
-        collision.pushingShelfs = new Collider[0];
+        SceneParts.PlantParts(new Vector3(0f, -25f, 0f));
         // The floor of the result's room, where the new plant walks out of its bottle.
-        GameObject floor = new GameObject("Floor");
-        floor.layer = LayerMask.NameToLayer("Floor");
-        floor.transform.position = new Vector3(0f, -25.5f, 0f);
-        floor.AddComponent<BoxCollider>().size = new Vector3(16f, 1f, 8f);
+        SceneParts.Floor(new Vector3(0f, -25.5f, 0f), new Vector3(16f, 1f, 8f));
 
         GameObject hubs = new GameObject("Hubs");
         CrossBreedAudioHub audioHub = Art.Fill(hubs.AddComponent<CrossBreedAudioHub>());
         audioHub.general = Art.Fill(hubs.AddComponent<AudioHub>());
         ParticleSystemHub particles = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
 
-        GameObject guiObject = new GameObject("GUIController");
-        GUIController gui = guiObject.AddComponent<GUIController>();
-        GameObject backObject = new GameObject("BackButton");
-        backObject.transform.position = new Vector3(-3.5f, 10f, 0f);
-        backObject.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.2f, 1f);
-        gui.backButton = Art.Fill(backObject.AddComponent<UiButton>());
-        BackButton back = backObject.AddComponent<BackButton>();
-        back.homeButton = Art.Renderer(backObject, "homeButton");
-        back.goBackButton = Art.Renderer(new GameObject("goBackButton"), "goBackButton");
-        back.goBackButton.transform.SetParent(backObject.transform, false);
-        back.goBackButton.gameObject.AddComponent<Animation>().AddClip(Art.Clip("ButtonFlipAnimation", 0.5f), "ButtonFlipAnimation");
+        GUIController gui = SceneParts.Gui(null, new Vector3(-3.5f, 10f, 0f), 1.2f);
+        gui.backButton.GetComponent<BackButton>().goBackButton.gameObject.AddComponent<Animation>().AddClip(Art.Clip("ButtonFlipAnimation", 0.5f), "ButtonFlipAnimation");
 
         // The controller sets up before the selector and the machine, which read its plants.
         GameObject controllerObject = new GameObject("CrossBreedController");
@@ -79,7 +44,7 @@ public static class CrossBreedScene
         controller.currentCharacterAttachPoint = Bottle("CurrentBottle", new Vector3(-4f, 0f, 0f));
         controller.crossBreedCharacterAttachPoint = Bottle("PartnerBottle", new Vector3(4f, 0f, 0f));
         controller.resultCharacterAttachPoint = Bottle("ResultBottle", new Vector3(0f, -25f, 0f));
-        controller.cameraWalkingTarget = Place(rig.transform, "cameraWalkingTarget", rig.transform.position + new Vector3(0f, -24f, 0f));
+        controller.cameraWalkingTarget = SceneParts.Place(rig.transform, "cameraWalkingTarget", rig.transform.position + new Vector3(0f, -24f, 0f));
         controller.revealWalkingSpline = Spline("revealWalkingSpline", new Vector3(0f, -25f, 0f), new Vector3(0f, -25f, -3f));
         controller.cutsceneColliders = new GameObject("cutsceneColliders");
         controller.controllableColliders = new GameObject("controllableColliders");
@@ -96,10 +61,10 @@ public static class CrossBreedScene
     {
         GameObject bottle = new GameObject(name);
         bottle.transform.position = position;
-        Transform attachPoint = Place(bottle.transform, name + "AttachPoint", position);
+        Transform attachPoint = SceneParts.Place(bottle.transform, name + "AttachPoint", position);
         CrossBreedContainer container = bottle.AddComponent<CrossBreedContainer>();
-        container.topOfContainerPivot = Place(bottle.transform, "topOfContainerPivot", position + Vector3.up * 2f);
-        container.topOfContainerMask = Place(bottle.transform, "topOfContainerMask", position + Vector3.up * 2f);
+        container.topOfContainerPivot = SceneParts.Place(bottle.transform, "topOfContainerPivot", position + Vector3.up * 2f);
+        container.topOfContainerMask = SceneParts.Place(bottle.transform, "topOfContainerMask", position + Vector3.up * 2f);
         container.collider = bottle.AddComponent<CapsuleCollider>();
         return attachPoint;
     }
@@ -114,7 +79,7 @@ public static class CrossBreedScene
         selectorObject.transform.position = new Vector3(6f, 9f, 0f);
         CrossBreedSelector selector = selectorObject.AddComponent<CrossBreedSelector>();
         selector.introDelay = 0.5f;
-        selector.selectorBoxParent = Place(selectorObject.transform, "selectorBoxParent", selectorObject.transform.position);
+        selector.selectorBoxParent = SceneParts.Place(selectorObject.transform, "selectorBoxParent", selectorObject.transform.position);
         selector.rope = selectorObject.AddComponent<CrossBreedSelectorRope>();
         // A grabbed bag follows the finger as it is, without the lift of a touch.
         selector.rope.onTouchCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
@@ -125,7 +90,7 @@ public static class CrossBreedScene
         selector.rope.releaseToTarget = 150f;
         selector.rope.stiffness = 20f;
         Art.Fill(selector.rope);
-        selector.seedTarget = Place(selectorObject.transform, "seedTarget", new Vector3(7f, 4f, 0f));
+        selector.seedTarget = SceneParts.Place(selectorObject.transform, "seedTarget", new Vector3(7f, 4f, 0f));
         selector.selectorBoxPrefab = Engine.Asset(SelectorBox);
         selector.seedPrefab = Engine.Asset(Seed);
 
@@ -141,7 +106,7 @@ public static class CrossBreedScene
         receiver.receiverCollider = receiverObject.AddComponent<BoxCollider>();
         receiver.receiverCollider.size = new Vector3(2f, 2f, 2f);
         receiver.receiverCollider.isTrigger = true;
-        receiver.targetPositionForSeed = Place(receiverObject.transform, "targetPositionForSeed", new Vector3(4f, 2f, 0f));
+        receiver.targetPositionForSeed = SceneParts.Place(receiverObject.transform, "targetPositionForSeed", new Vector3(4f, 2f, 0f));
         selector.seedBottleReceiver = receiver;
 
         GameObject tap = new GameObject("BottleTap");
@@ -167,10 +132,10 @@ public static class CrossBreedScene
         GameObject ropeMesh = new GameObject("RopeMesh");
         CrossBreedSelectorRopeMesh mesh = ropeMesh.AddComponent<CrossBreedSelectorRopeMesh>();
         mesh.rope = selector.rope;
-        mesh.rootTrans = Place(ropeMesh.transform, "rootTrans", selectorObject.transform.position);
+        mesh.rootTrans = SceneParts.Place(ropeMesh.transform, "rootTrans", selectorObject.transform.position);
         for (int i = 0; i < 10; i++)
         {
-            Place(mesh.rootTrans, "bone" + i, selectorObject.transform.position);
+            SceneParts.Place(mesh.rootTrans, "bone" + i, selectorObject.transform.position);
         }
         return selector;
     }
@@ -179,11 +144,11 @@ public static class CrossBreedScene
     {
         GameObject box = new GameObject("SelectorBox");
         CrossBreedSelectorBox selectorBox = Art.Fill(box.AddComponent<CrossBreedSelectorBox>());
-        Place(box.transform, "jiggleBone", Vector3.zero).gameObject.AddComponent<JiggleBone>();
+        SceneParts.Place(box.transform, "jiggleBone", Vector3.zero).gameObject.AddComponent<JiggleBone>();
         selectorBox.stickerRenderer = Drawn("stickerRenderer", new Vector3(1.5f, 2f, 0.1f));
         selectorBox.stickerRenderer.transform.SetParent(box.transform, false);
-        selectorBox.poseHolder = Place(box.transform, "poseHolder", Vector3.zero);
-        selectorBox.seedSpawnPosition = Place(box.transform, "seedSpawnPosition", Vector3.down * 1.5f);
+        selectorBox.poseHolder = SceneParts.Place(box.transform, "poseHolder", Vector3.zero);
+        selectorBox.seedSpawnPosition = SceneParts.Place(box.transform, "seedSpawnPosition", Vector3.down * 1.5f);
         return box;
     }
 
@@ -211,15 +176,15 @@ public static class CrossBreedScene
         GameObject machineObject = new GameObject("CrossBreedMachine");
         machineObject.transform.position = new Vector3(0f, -8f, 0f);
         CrossBreedMachine machine = Art.Fill(machineObject.AddComponent<CrossBreedMachine>());
-        machine.grinder = Place(machineObject.transform, "grinder", new Vector3(0f, -10f, 0f));
-        machine.oscilloscopeRenderers = new Renderer[] { Art.Renderer(Place(machineObject.transform, "oscilloscope", new Vector3(3f, -8f, 0f)).gameObject, "oscilloscopeRenderers") };
+        machine.grinder = SceneParts.Place(machineObject.transform, "grinder", new Vector3(0f, -10f, 0f));
+        machine.oscilloscopeRenderers = new Renderer[] { Art.Renderer(SceneParts.Place(machineObject.transform, "oscilloscope", new Vector3(3f, -8f, 0f)).gameObject, "oscilloscopeRenderers") };
         machine.oscilloscopeRenderers[0].sharedMaterial.SetFloat("_Speed", 1f);
         machine.oscilloscopeRenderers[0].sharedMaterial.SetFloat("_Frequency", 2f);
-        machine.litDoor = Place(machineObject.transform, "litDoor", new Vector3(0f, -14f, 0f));
-        machine.unlitDoor = Place(machineObject.transform, "unlitDoor", new Vector3(0f, -14f, 0f));
+        machine.litDoor = SceneParts.Place(machineObject.transform, "litDoor", new Vector3(0f, -14f, 0f));
+        machine.unlitDoor = SceneParts.Place(machineObject.transform, "unlitDoor", new Vector3(0f, -14f, 0f));
         machine.unlitDoor.gameObject.SetActive(false);
-        machine.deformRenderersA = new Renderer[] { Art.Renderer(Place(machineObject.transform, "pipeA", new Vector3(-3f, -5f, 0f)).gameObject, "deformRenderersA") };
-        machine.deformRenderersB = new Renderer[] { Art.Renderer(Place(machineObject.transform, "pipeB", new Vector3(3f, -5f, 0f)).gameObject, "deformRenderersB") };
+        machine.deformRenderersA = new Renderer[] { Art.Renderer(SceneParts.Place(machineObject.transform, "pipeA", new Vector3(-3f, -5f, 0f)).gameObject, "deformRenderersA") };
+        machine.deformRenderersB = new Renderer[] { Art.Renderer(SceneParts.Place(machineObject.transform, "pipeB", new Vector3(3f, -5f, 0f)).gameObject, "deformRenderersB") };
         machine.splineA = Spline("splineA", new Vector3(-4f, -1f, 0f), new Vector3(0f, -10f, 0f));
         machine.splineB = Spline("splineB", new Vector3(4f, -1f, 0f), new Vector3(0f, -10f, 0f));
 
@@ -261,13 +226,5 @@ public static class CrossBreedScene
         GameObject go = new GameObject(name);
         go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name, bounds = new Bounds(Vector3.zero, size) };
         return Art.Renderer(go, name);
-    }
-
-    private static Transform Place(Transform parent, string name, Vector3 position)
-    {
-        Transform transform = new GameObject(name).transform;
-        transform.SetParent(parent, false);
-        transform.position = position;
-        return transform;
     }
 }

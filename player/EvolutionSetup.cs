@@ -17,8 +17,8 @@ public static class EvolutionSetup
         }
         Vector3 plant = controller.currentCharacterAttachPoint.position;
         float cameraZ = Camera.main.transform.position.z;
-        evolution.cameraZoomInTarget = Place(evolution.transform, "cameraZoomInTarget", new Vector3(plant.x, plant.y + 2f, cameraZ + 5f));
-        evolution.cameraZoomInTargetSeedFlyDown = Place(evolution.transform, "cameraZoomInTargetSeedFlyDown", new Vector3(plant.x, plant.y + 1f, cameraZ + 5f));
+        evolution.cameraZoomInTarget = SceneParts.Place(evolution.transform, "cameraZoomInTarget", new Vector3(plant.x, plant.y + 2f, cameraZ + 5f));
+        evolution.cameraZoomInTargetSeedFlyDown = SceneParts.Place(evolution.transform, "cameraZoomInTargetSeedFlyDown", new Vector3(plant.x, plant.y + 1f, cameraZ + 5f));
 
         // Spline points are relative to the plant's x, which the manager adds when the seed spawns;
         // the first point of each is set to where the flight starts.
@@ -47,7 +47,7 @@ public static class EvolutionSetup
     {
         EvolutionManager.SeedFlyingSpline flight = Art.Fill(new EvolutionManager.SeedFlyingSpline());
         flight.rotationAngle = Vector3.forward;
-        flight.spline = Place(evolution.transform, name, Vector3.zero).gameObject.AddComponent<PlaygroundSplines.PlaygroundSpline>();
+        flight.spline = SceneParts.Place(evolution.transform, name, Vector3.zero).gameObject.AddComponent<PlaygroundSplines.PlaygroundSpline>();
         flight.spline.controlPoints = points;
         return flight;
     }
@@ -129,20 +129,12 @@ public static class EvolutionSetup
         chartOpener.connectorRigidBody = body;
         chartOpener.handleRigidBody = body;
         chartOpener.handleCollider = body.gameObject.AddComponent<BoxCollider>();
-        chartOpener.handleRootTransform = Place(chartObject.transform, "handleRoot", top);
-        chartOpener.chartDivisions = new[] { Place(chartObject.transform, "division", top) };
+        chartOpener.handleRootTransform = SceneParts.Place(chartObject.transform, "handleRoot", top);
+        chartOpener.chartDivisions = new[] { SceneParts.Place(chartObject.transform, "division", top) };
         chartOpener.screenshotRenderer = Art.Renderer(chartObject, "screenshotRenderer");
         chartOpener.screenshotTransform = chartOpener.screenshotRenderer.transform;
         chartObject.SetActive(false);
         return chartOpener;
-    }
-
-    private static Transform Place(Transform parent, string name, Vector3 position)
-    {
-        Transform transform = new GameObject(name).transform;
-        transform.SetParent(parent, false);
-        transform.position = position;
-        return transform;
     }
 
     /// <summary>A curve that holds one value for a second.</summary>

@@ -1,7 +1,6 @@
 // The grow light station as Unity would load it: the camera that zooms in, the floor the plant
 // stands on, the lamp hanging above it with its cable, the power lever beside it with three
 // levels, and the GUI with the back button. Empty art fields are filled by Art.Fill.
-using StandIn;
 using UnityEngine;
 
 public static class GrowLightScene
@@ -10,39 +9,13 @@ public static class GrowLightScene
     {
         // The main camera comes first: Camera.main is the first camera, and the zoom reads its
         // start position once the camera has run its setup.
-        GameObject cameraObject = new GameObject("StationCamera");
-        cameraObject.transform.position = new Vector3(0f, 4f, -15f);
-        Camera camera = cameraObject.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 7f;
-        LabCamera labCamera = cameraObject.AddComponent<LabCamera>();
-        labCamera.camera = camera;
-        labCamera.sceneBounds = new Rect(-8f, -3f, 16f, 16f);
-        WorkStationCameraController cameraController = cameraObject.AddComponent<WorkStationCameraController>();
-        cameraController.labCamera = labCamera;
+        WorkStationCameraController cameraController = SceneParts.StationCamera(null, new Vector3(0f, 4f, -15f), 7f, new Rect(-8f, -3f, 16f, 16f));
 
-        GameObject guiCameraObject = new GameObject("GUICamera");
-        guiCameraObject.transform.position = new Vector3(0f, 0f, -100f);
-        Camera guiCamera = guiCameraObject.AddComponent<Camera>();
-        guiCamera.orthographic = true;
-        guiCamera.orthographicSize = 7f;
-        Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
+        Camera guiCamera = SceneParts.GuiCamera(7f);
 
         // What the plant reads from its scene.
-        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
-        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
-        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
-        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
-        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
-        CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
-        collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
-        collision.shelfs = new Collider[0];
-        collision.pushingShelfs = new Collider[0];
-        GameObject floor = new GameObject("Floor");
-        floor.layer = LayerMask.NameToLayer("Floor");
-        floor.transform.position = new Vector3(0f, -0.5f, 0f);
-        floor.AddComponent<BoxCollider>().size = new Vector3(16f, 1f, 8f);
+        SceneParts.PlantParts(new Vector3(0f, 3f, 0f));
+        GameObject floor = SceneParts.Floor(new Vector3(0f, -0.5f, 0f), new Vector3(16f, 1f, 8f));
 
         GameObject hubs = new GameObject("Hubs");
         GrowLightAudioHub audioHub = Art.Fill(hubs.AddComponent<GrowLightAudioHub>());
@@ -50,16 +23,7 @@ public static class GrowLightScene
         ParticleSystemHub particles = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
 
         // The GUI: the back button at the top left of the view.
-        GameObject guiObject = new GameObject("GUIController");
-        GUIController gui = guiObject.AddComponent<GUIController>();
-        GameObject backObject = new GameObject("BackButton");
-        backObject.transform.position = new Vector3(-3.5f, 10f, 0f);
-        backObject.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.2f, 1f);
-        gui.backButton = Art.Fill(backObject.AddComponent<UiButton>());
-        BackButton back = backObject.AddComponent<BackButton>();
-        back.homeButton = Art.Renderer(backObject, "homeButton");
-        back.goBackButton = Art.Renderer(new GameObject("goBackButton"), "goBackButton");
-        back.goBackButton.transform.SetParent(backObject.transform, false);
+        GUIController gui = SceneParts.Gui(null, new Vector3(-3.5f, 10f, 0f), 1.2f);
 
         // The controller sets up before the lamp and the lever, which read its plant and material.
         GameObject controllerObject = new GameObject("GrowLightController");
@@ -69,7 +33,7 @@ public static class GrowLightScene
         controller.guiCamera = guiCamera;
         controller.audioHub = audioHub;
         controller.particleSystemHub = particles;
-        controller.currentCharacterAttachPoint = Place(controllerObject.transform, "currentCharacterAttachPoint", Vector3.zero);
+        controller.currentCharacterAttachPoint = SceneParts.Place(controllerObject.transform, "currentCharacterAttachPoint", Vector3.zero);
         controller.spotLitRenderers = new Renderer[] { Art.Renderer(floor, "spotLitFloor") };
 
         // The lamp hangs from one hinge, six units above the plant and a little right of it, pointing
@@ -103,7 +67,7 @@ public static class GrowLightScene
         cable.cableDataCollection = new LampCable.CableData[3];
         for (int i = 0; i < cable.cableDataCollection.Length; i++)
         {
-            cable.cableDataCollection[i] = new LampCable.CableData { transform = Place(cableObject.transform, "link" + i, new Vector3(3f, 12f - i, 0f)) };
+            cable.cableDataCollection[i] = new LampCable.CableData { transform = SceneParts.Place(cableObject.transform, "link" + i, new Vector3(3f, 12f - i, 0f)) };
         }
         lamp.sideCable = cable;
 
@@ -138,13 +102,5 @@ public static class GrowLightScene
         {
             lightWiggleSettings = new LightWiggleSettings { color = color, frequence = frequence, strength = strength, speed = speed }
         };
-    }
-
-    private static Transform Place(Transform parent, string name, Vector3 position)
-    {
-        Transform transform = new GameObject(name).transform;
-        transform.SetParent(parent, false);
-        transform.position = position;
-        return transform;
     }
 }

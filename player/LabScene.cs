@@ -29,49 +29,40 @@ public static class LabScene
         LabCameraController cameraController = cameraObject.AddComponent<LabCameraController>();
         cameraController.labCamera = labCamera;
 
-        GameObject guiCameraObject = new GameObject("GUICamera");
-        guiCameraObject.transform.position = new Vector3(0f, 0f, -100f);
-        Camera guiCamera = guiCameraObject.AddComponent<Camera>();
-        guiCamera.orthographic = true;
-        guiCamera.orthographicSize = 7f;
-        FadeQuad fade = Art.Fill(guiCameraObject.AddComponent<FadeQuad>());
-        fade.loadingColor = new Color(0f, 0f, 0f, 1f);
+        Camera guiCamera = SceneParts.GuiCamera(7f);
 
-        AnimationCurveManager curves = Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        curves.defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
+        AnimationCurveManager curves = SceneParts.Curves();
         // A pressed pot squashes from its own scale; the idle pulse adds a little to it and back.
         curves.onPressScaleCurve = new TranslationXYZAnimationCurves { translationX = Line(1f, 1.1f), translationY = Line(1f, 0.9f), translationZ = Line(1f, 1.1f) };
         curves.idlePulsationScaleCurve = new TranslationXYZAnimationCurves { translationX = Line(0f, 0f), translationY = Line(0f, 0.05f), translationZ = Line(0f, 0f) };
-        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
-        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
-        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
-        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
-        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
+        SceneParts.Materials();
+        SceneParts.Evolution();
+        SceneParts.Shadows();
 
         // The room: walls to the sides and back, the floor, the ceiling and three shelves on the
         // back wall, each holding a pot.
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
-        collision.center = Place(null, "center", new Vector3(0f, 3f, 5f));
-        Box("LeftWall", "Wall", new Vector3(-22f, 6f, 5f), new Vector3(1f, 20f, 20f));
-        Box("RightWall", "Wall", new Vector3(22f, 6f, 5f), new Vector3(1f, 20f, 20f));
-        Box("BackWall", "Wall", new Vector3(0f, 6f, 12f), new Vector3(46f, 20f, 1f));
-        Box("FrontWall", "Wall", new Vector3(0f, 6f, -1f), new Vector3(46f, 20f, 1f));
-        BoxCollider floor = Box("Floor", "Floor", new Vector3(0f, -0.5f, 5f), new Vector3(46f, 1f, 14f));
-        Box("Ceiling", "Floor", new Vector3(0f, 14.5f, 5f), new Vector3(46f, 1f, 14f));
+        collision.center = SceneParts.Place(null, "center", new Vector3(0f, 3f, 5f));
+        SceneParts.Box("LeftWall", "Wall", new Vector3(-22f, 6f, 5f), new Vector3(1f, 20f, 20f));
+        SceneParts.Box("RightWall", "Wall", new Vector3(22f, 6f, 5f), new Vector3(1f, 20f, 20f));
+        SceneParts.Box("BackWall", "Wall", new Vector3(0f, 6f, 12f), new Vector3(46f, 20f, 1f));
+        SceneParts.Box("FrontWall", "Wall", new Vector3(0f, 6f, -1f), new Vector3(46f, 20f, 1f));
+        BoxCollider floor = SceneParts.Box("Floor", "Floor", new Vector3(0f, -0.5f, 5f), new Vector3(46f, 1f, 14f));
+        SceneParts.Box("Ceiling", "Floor", new Vector3(0f, 14.5f, 5f), new Vector3(46f, 1f, 14f));
 
         GameObject potsObject = new GameObject("PottedPlantManager");
         PottedPlantManager pottedPlantManager = potsObject.AddComponent<PottedPlantManager>();
-        pottedPlantManager.particleCollisionPlane = Place(potsObject.transform, "particleCollisionPlane", Vector3.zero);
+        pottedPlantManager.particleCollisionPlane = SceneParts.Place(potsObject.transform, "particleCollisionPlane", Vector3.zero);
         Collider[] shelfColliders = new Collider[3];
         LabShelf[] shelves = new LabShelf[3];
         for (int i = 0; i < 3; i++)
         {
             float x = -8f + 8f * i;
-            BoxCollider shelfCollider = Box("Shelf" + i, "Floor", new Vector3(x, 5f, 10f), new Vector3(6f, 0.4f, 2f));
+            BoxCollider shelfCollider = SceneParts.Box("Shelf" + i, "Floor", new Vector3(x, 5f, 10f), new Vector3(6f, 0.4f, 2f));
             shelfColliders[i] = shelfCollider;
             LabShelf shelf = shelfCollider.gameObject.AddComponent<LabShelf>();
             shelf.collider = shelfCollider;
-            shelf.rotationPivot = Place(shelfCollider.transform, "rotationPivot", shelfCollider.transform.position);
+            shelf.rotationPivot = SceneParts.Place(shelfCollider.transform, "rotationPivot", shelfCollider.transform.position);
             shelves[i] = shelf;
 
             GameObject potObject = new GameObject("Pot" + i);
@@ -83,7 +74,7 @@ public static class LabScene
             pot.collider = potCollider;
             PottedPlant pottedPlant = Art.Fill(potObject.AddComponent<PottedPlant>());
             pottedPlant.potID = i;
-            pottedPlant.growingPivot = Place(potObject.transform, "growingPivot", potObject.transform.position + Vector3.up);
+            pottedPlant.growingPivot = SceneParts.Place(potObject.transform, "growingPivot", potObject.transform.position + Vector3.up);
             pottedPlant.pushZRenderers = new Renderer[0];
             GameObject halo = new GameObject("halo");
             halo.transform.SetParent(potObject.transform, false);
@@ -108,7 +99,7 @@ public static class LabScene
             float x = i < 2 ? -18f + 5f * i : 13f + 3.5f * (i - 2);
             GameObject stationObject = new GameObject(StationScenes[i]);
             stationObject.transform.position = new Vector3(x, 1.5f, 8f);
-            Place(stationObject.transform, "scalingPivot", stationObject.transform.position);
+            SceneParts.Place(stationObject.transform, "scalingPivot", stationObject.transform.position);
             LabWorkStation station = stationObject.AddComponent<LabWorkStation>();
             station.toolScene = StationScenes[i];
             BoxCollider stationCollider = stationObject.AddComponent<BoxCollider>();
@@ -129,7 +120,7 @@ public static class LabScene
         BoxCollider canCollider = canObject.AddComponent<BoxCollider>();
         canCollider.size = new Vector3(1.5f, 1.5f, 1.5f);
         can.collider = canCollider;
-        can.waterLevelParent = Place(canObject.transform, "waterLevelParent", canObject.transform.position);
+        can.waterLevelParent = SceneParts.Place(canObject.transform, "waterLevelParent", canObject.transform.position);
         can.emptyWaterLevelY = -0.5f;
         can.fullWaterLevelY = 0.5f;
         GameObject canWater = new GameObject("WateringCanWater");
@@ -142,7 +133,7 @@ public static class LabScene
         cisternObject.AddComponent<ParticleSystem>();
         Cistern cistern = Art.Fill(cisternObject.AddComponent<Cistern>());
         cistern.can = can;
-        cistern.particleHitPlane = Place(cisternObject.transform, "particleHitPlane", canObject.transform.position);
+        cistern.particleHitPlane = SceneParts.Place(cisternObject.transform, "particleHitPlane", canObject.transform.position);
 
         // Toys: three mushrooms, flowers and the potato ball, made from their prefabs.
         ToyManager toys = Art.Fill(new GameObject("ToyManager").AddComponent<ToyManager>());
@@ -170,29 +161,19 @@ public static class LabScene
         BoxCollider handleCollider = chartOpener.chartRigidBody.gameObject.AddComponent<BoxCollider>();
         handleCollider.size = new Vector3(2f, 2f, 1f);
         chartOpener.handleCollider = handleCollider;
-        chartOpener.handleRootTransform = Place(chartObject.transform, "handleRoot", new Vector3(3f, 5.5f, -90f));
-        chartOpener.chartDivisions = new[] { Place(chartObject.transform, "division", new Vector3(3f, 5.5f, -90f)) };
+        chartOpener.handleRootTransform = SceneParts.Place(chartObject.transform, "handleRoot", new Vector3(3f, 5.5f, -90f));
+        chartOpener.chartDivisions = new[] { SceneParts.Place(chartObject.transform, "division", new Vector3(3f, 5.5f, -90f)) };
         chartOpener.screenshotRenderer = Art.Renderer(chartOpener.chartRigidBody.gameObject, "screenshotRenderer");
         chartOpener.screenshotTransform = chartOpener.screenshotRenderer.transform;
 
         // The GUI: the home button at the top left of the GUI camera's view.
-        GameObject guiObject = new GameObject("GUIController");
-        GUIController gui = guiObject.AddComponent<GUIController>();
-        GameObject backObject = new GameObject("BackButton");
-        backObject.transform.SetParent(guiCameraObject.transform, false);
-        backObject.transform.localPosition = new Vector3(-4f, 6f, 10f);
-        backObject.AddComponent<BoxCollider>().size = new Vector3(1.5f, 1.5f, 1f);
-        gui.backButton = Art.Fill(backObject.AddComponent<UiButton>());
-        BackButton back = backObject.AddComponent<BackButton>();
-        back.homeButton = Art.Renderer(backObject, "homeButton");
-        back.goBackButton = Art.Renderer(new GameObject("goBackButton"), "goBackButton");
-        back.goBackButton.transform.SetParent(backObject.transform, false);
+        GUIController gui = SceneParts.Gui(guiCamera.transform, new Vector3(-4f, 6f, 10f), 1.5f);
 
         GameObject clockObject = new GameObject("Clock");
         Clock clock = Art.Fill(clockObject.AddComponent<Clock>());
-        clock.hoursTrans = Place(clockObject.transform, "hours", Vector3.zero);
-        clock.minutesTrans = Place(clockObject.transform, "minutes", Vector3.zero);
-        clock.secondsTrans = Place(clockObject.transform, "seconds", Vector3.zero);
+        clock.hoursTrans = SceneParts.Place(clockObject.transform, "hours", Vector3.zero);
+        clock.minutesTrans = SceneParts.Place(clockObject.transform, "minutes", Vector3.zero);
+        clock.secondsTrans = SceneParts.Place(clockObject.transform, "seconds", Vector3.zero);
 
         GameObject hubs = new GameObject("Hubs");
         LabAudioHub audioHub = Art.Fill(hubs.AddComponent<LabAudioHub>());
@@ -214,11 +195,11 @@ public static class LabScene
         lab.guiCamera = guiCamera;
         lab.audioHub = audioHub;
         lab.particleSystemHub = particles;
-        lab.currentCharacterAttachPoint = Place(labObject.transform, "currentCharacterAttachPoint", new Vector3(0f, 0f, 5f));
+        lab.currentCharacterAttachPoint = SceneParts.Place(labObject.transform, "currentCharacterAttachPoint", new Vector3(0f, 0f, 5f));
         lab.seedlingManager.spawnPoints = new Transform[5];
         for (int i = 0; i < lab.seedlingManager.spawnPoints.Length; i++)
         {
-            lab.seedlingManager.spawnPoints[i] = Place(labObject.transform, "spawnPoint" + i, new Vector3(-3f + 1.5f * i, 0f, 4f));
+            lab.seedlingManager.spawnPoints[i] = SceneParts.Place(labObject.transform, "spawnPoint" + i, new Vector3(-3f + 1.5f * i, 0f, 4f));
         }
         lab.seedlingManager.pottingSplinePrefab = Engine.Asset(() => new GameObject("pottingSpline").AddComponent<PlaygroundSplines.PlaygroundSpline>());
         // From the seedling (0) up over the pot (3) and down into it (6), in the pot's space.
@@ -230,27 +211,9 @@ public static class LabScene
         return new AnimationCurve(new Keyframe(0f, from, to - from, to - from), new Keyframe(1f, to, to - from, to - from));
     }
 
-    private static Transform Place(Transform parent, string name, Vector3 position)
-    {
-        Transform transform = new GameObject(name).transform;
-        transform.SetParent(parent, false);
-        transform.position = position;
-        return transform;
-    }
-
-    private static BoxCollider Box(string name, string layer, Vector3 position, Vector3 size)
-    {
-        GameObject go = new GameObject(name);
-        go.layer = LayerMask.NameToLayer(layer);
-        go.transform.position = position;
-        BoxCollider box = go.AddComponent<BoxCollider>();
-        box.size = size;
-        return box;
-    }
-
     private static Rigidbody Body(Transform parent, string name, Vector3 position)
     {
-        Rigidbody body = Place(parent, name, position).gameObject.AddComponent<Rigidbody>();
+        Rigidbody body = SceneParts.Place(parent, name, position).gameObject.AddComponent<Rigidbody>();
         body.isKinematic = true;
         return body;
     }
@@ -276,7 +239,7 @@ public static class LabScene
             AttachingFlower flower = Art.Fill(go.AddComponent<AttachingFlower>());
             flower.branchMeshes = new[] { new Mesh { name = "branchMeshes" } };
             flower.blobMeshes = new[] { new Mesh { name = "blobMeshes" } };
-            Transform mesh = Place(go.transform, "mesh", Vector3.zero);
+            Transform mesh = SceneParts.Place(go.transform, "mesh", Vector3.zero);
             mesh.gameObject.AddComponent<MeshFilter>();
             Art.Renderer(mesh.gameObject, "flower");
             return go;
@@ -295,7 +258,7 @@ public static class LabScene
             sphere.radius = 0.6f;
             sphere.center = new Vector3(0f, 0.6f, 0f);
             PotatoBall ball = Art.Fill(go.AddComponent<PotatoBall>());
-            ball.graphicsTransform = Place(go.transform, "graphics", sphere.center);
+            ball.graphicsTransform = SceneParts.Place(go.transform, "graphics", sphere.center);
             ball.meshFilter = ball.graphicsTransform.gameObject.AddComponent<MeshFilter>();
             ball.meshes = new[] { new Mesh { name = "meshes" } };
             return go;

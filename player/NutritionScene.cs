@@ -10,40 +10,14 @@ public static class NutritionScene
     public static void Build()
     {
         // The main camera comes first: Camera.main is the first camera.
-        GameObject cameraObject = new GameObject("StationCamera");
-        cameraObject.transform.position = new Vector3(0f, 4f, -15f);
-        Camera camera = cameraObject.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 7f;
-        LabCamera labCamera = cameraObject.AddComponent<LabCamera>();
-        labCamera.camera = camera;
-        labCamera.sceneBounds = new Rect(-8f, -3f, 16f, 16f);
-        WorkStationCameraController cameraController = cameraObject.AddComponent<WorkStationCameraController>();
-        cameraController.labCamera = labCamera;
+        WorkStationCameraController cameraController = SceneParts.StationCamera(null, new Vector3(0f, 4f, -15f), 7f, new Rect(-8f, -3f, 16f, 16f));
 
-        GameObject guiCameraObject = new GameObject("GUICamera");
-        guiCameraObject.transform.position = new Vector3(0f, 0f, -100f);
-        Camera guiCamera = guiCameraObject.AddComponent<Camera>();
-        guiCamera.orthographic = true;
-        guiCamera.orthographicSize = 7f;
-        Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
+        Camera guiCamera = SceneParts.GuiCamera(7f);
 
         // What the plant reads from its scene; its eating asks the evolution manager whether it will
         // evolve.
-        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
-        Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>()).defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
-        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
-        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
-        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
-        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
-        CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
-        collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
-        collision.shelfs = new Collider[0];
-        collision.pushingShelfs = new Collider[0];
-        GameObject floor = new GameObject("Floor");
-        floor.layer = LayerMask.NameToLayer("Floor");
-        floor.transform.position = new Vector3(0f, -0.5f, 0f);
-        floor.AddComponent<BoxCollider>().size = new Vector3(16f, 1f, 8f);
+        SceneParts.PlantParts(new Vector3(0f, 3f, 0f));
+        SceneParts.Floor(new Vector3(0f, -0.5f, 0f), new Vector3(16f, 1f, 8f));
         // Pieces that miss the mouth land on the tiles in front, on the default layer, and decay.
         GameObject tiles = new GameObject("Tiles");
         tiles.transform.position = new Vector3(0f, -0.5f, 4.5f);
@@ -55,24 +29,15 @@ public static class NutritionScene
         ParticleSystemHub particles = Art.Fill(hubs.AddComponent<ParticleSystemHub>());
 
         // The GUI: the back button at the top left of the view.
-        GameObject guiObject = new GameObject("GUIController");
-        GUIController gui = guiObject.AddComponent<GUIController>();
-        GameObject backObject = new GameObject("BackButton");
-        backObject.transform.position = new Vector3(-3.5f, 10f, 0f);
-        backObject.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.2f, 1f);
-        gui.backButton = Art.Fill(backObject.AddComponent<UiButton>());
-        BackButton back = backObject.AddComponent<BackButton>();
-        back.homeButton = Art.Renderer(backObject, "homeButton");
-        back.goBackButton = Art.Renderer(new GameObject("goBackButton"), "goBackButton");
-        back.goBackButton.transform.SetParent(backObject.transform, false);
+        GUIController gui = SceneParts.Gui(null, new Vector3(-3.5f, 10f, 0f), 1.2f);
 
         // The pot light under the plant, and the fridge shelf above it: the shelf shakes inside its
         // frame, and the containers stand on it.
         GameObject pot = new GameObject("Pot");
         pot.transform.position = new Vector3(0f, -0.2f, 0f);
         Art.Renderer(pot, "potLight");
-        Transform frame = Place(null, "FridgeFrame", new Vector3(0f, 8f, 5f));
-        Transform shelf = Place(frame, "Shelf", frame.position);
+        Transform frame = SceneParts.Place(null, "FridgeFrame", new Vector3(0f, 8f, 5f));
+        Transform shelf = SceneParts.Place(frame, "Shelf", frame.position);
         Art.Renderer(shelf.gameObject, "shelf");
 
         GameObject controllerObject = new GameObject("NutritionController");
@@ -82,7 +47,7 @@ public static class NutritionScene
         controller.guiCamera = guiCamera;
         controller.audioHub = audioHub;
         controller.particleSystemHub = particles;
-        controller.currentCharacterAttachPoint = Place(controllerObject.transform, "currentCharacterAttachPoint", Vector3.zero);
+        controller.currentCharacterAttachPoint = SceneParts.Place(controllerObject.transform, "currentCharacterAttachPoint", Vector3.zero);
         controller.shelfTransform = shelf;
         controller.potTransform = pot.transform;
         controller.containers = new[]
@@ -119,10 +84,10 @@ public static class NutritionScene
         BoxCollider touchCollider = go.AddComponent<BoxCollider>();
         touchCollider.size = new Vector3(1f, 1.4f, 1f);
         container.touchCollider = touchCollider;
-        container.meshTransform = Place(go.transform, "mesh", go.transform.position);
+        container.meshTransform = SceneParts.Place(go.transform, "mesh", go.transform.position);
         container.meshTransform.gameObject.AddComponent<Animator>();
         container.zPushRenderers = new Renderer[] { Art.Renderer(container.meshTransform.gameObject, type + "Container") };
-        container.nutrientSpawnPositions = new[] { Place(go.transform, "spawn", go.transform.position + Vector3.up * 0.7f) };
+        container.nutrientSpawnPositions = new[] { SceneParts.Place(go.transform, "spawn", go.transform.position + Vector3.up * 0.7f) };
         container.nutrientPrefab = Engine.Asset(() => Piece(type, color));
         return container;
     }
@@ -137,17 +102,9 @@ public static class NutritionScene
         collider.enabled = false;
         NutrientPiece piece = go.AddComponent<NutrientPiece>();
         piece.particleColors = new[] { color };
-        piece.fallingGraphics = Place(go.transform, "fallingGraphics", Vector3.zero).gameObject;
-        piece.destroyedGraphics = Place(go.transform, "destroyedGraphics", Vector3.zero).gameObject;
-        piece.decayGraphics = Place(go.transform, "decayGraphics", Vector3.zero).gameObject;
+        piece.fallingGraphics = SceneParts.Place(go.transform, "fallingGraphics", Vector3.zero).gameObject;
+        piece.destroyedGraphics = SceneParts.Place(go.transform, "destroyedGraphics", Vector3.zero).gameObject;
+        piece.decayGraphics = SceneParts.Place(go.transform, "decayGraphics", Vector3.zero).gameObject;
         return go;
-    }
-
-    private static Transform Place(Transform parent, string name, Vector3 position)
-    {
-        Transform transform = new GameObject(name).transform;
-        transform.SetParent(parent, false);
-        transform.position = position;
-        return transform;
     }
 }

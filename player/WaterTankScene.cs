@@ -10,26 +10,11 @@ public static class WaterTankScene
     public static void Build()
     {
         // The main camera comes first: Camera.main is the first camera.
-        GameObject cameraObject = new GameObject("StationCamera");
-        cameraObject.transform.position = new Vector3(0f, 6f, -15f);
-        Camera camera = cameraObject.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 8f;
-        LabCamera labCamera = cameraObject.AddComponent<LabCamera>();
-        labCamera.camera = camera;
-        labCamera.sceneBounds = new Rect(-8f, -2f, 16f, 18f);
-        WorkStationCameraController cameraController = cameraObject.AddComponent<WorkStationCameraController>();
-        cameraController.labCamera = labCamera;
+        WorkStationCameraController cameraController = SceneParts.StationCamera(null, new Vector3(0f, 6f, -15f), 8f, new Rect(-8f, -2f, 16f, 18f));
 
-        GameObject guiCameraObject = new GameObject("GUICamera");
-        guiCameraObject.transform.position = new Vector3(0f, 0f, -100f);
-        Camera guiCamera = guiCameraObject.AddComponent<Camera>();
-        guiCamera.orthographic = true;
-        guiCamera.orthographicSize = 8f;
-        Art.Fill(guiCameraObject.AddComponent<FadeQuad>()).loadingColor = new Color(0f, 0f, 0f, 1f);
+        Camera guiCamera = SceneParts.GuiCamera(8f);
 
-        AnimationCurveManager curves = Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        curves.defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
+        AnimationCurveManager curves = SceneParts.Curves();
         ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
         shadows.shadowPrefab = Engine.Asset(() =>
         {
@@ -38,10 +23,10 @@ public static class WaterTankScene
             Art.Renderer(shadow, "shadowMaterial");
             return shadow;
         });
-        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
-        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
+        SceneParts.Evolution();
+        SceneParts.Materials();
         CollisionManager collision = Art.Fill(new GameObject("CollisionManager").AddComponent<CollisionManager>());
-        collision.center = Place(null, "center", new Vector3(0f, 3f, 0f));
+        collision.center = SceneParts.Place(null, "center", new Vector3(0f, 3f, 0f));
         Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(8f, 1f, 4f));
         Box("LeftWall", "Wall", new Vector3(-4.5f, 4f, 0f), new Vector3(1f, 8f, 4f));
         Box("RightWall", "Wall", new Vector3(4.5f, 4f, 0f), new Vector3(1f, 8f, 4f));
@@ -54,16 +39,7 @@ public static class WaterTankScene
         tankParticles.tankAmbientBubbles = new GameObject("tankAmbientBubbles").AddComponent<ParticleSystem>();
 
         // The GUI: the back button at the top left of the view.
-        GameObject guiObject = new GameObject("GUIController");
-        GUIController gui = guiObject.AddComponent<GUIController>();
-        GameObject backObject = new GameObject("BackButton");
-        backObject.transform.position = new Vector3(-3.5f, 10f, 0f);
-        backObject.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.2f, 1f);
-        gui.backButton = Art.Fill(backObject.AddComponent<UiButton>());
-        BackButton back = backObject.AddComponent<BackButton>();
-        back.homeButton = Art.Renderer(backObject, "homeButton");
-        back.goBackButton = Art.Renderer(new GameObject("goBackButton"), "goBackButton");
-        back.goBackButton.transform.SetParent(backObject.transform, false);
+        GUIController gui = SceneParts.Gui(null, new Vector3(-3.5f, 10f, 0f), 1.2f);
 
         // The controller sets up first: the tank, the hose and the simulator read it in theirs.
         GameObject controllerObject = new GameObject("WaterTankController");
@@ -74,7 +50,7 @@ public static class WaterTankScene
         controller.audioHub = audioHub;
         controller.particleSystemHub = particles;
         controller.waterTankParticlesHub = tankParticles;
-        controller.currentCharacterAttachPoint = Place(controllerObject.transform, "currentCharacterAttachPoint", new Vector3(0f, 0f, 0f));
+        controller.currentCharacterAttachPoint = SceneParts.Place(controllerObject.transform, "currentCharacterAttachPoint", new Vector3(0f, 0f, 0f));
 
         // The tank: its water mesh stands from the floor to the rim at full height, and the
         // tank scales it down to the water level.
@@ -84,7 +60,7 @@ public static class WaterTankScene
         water.transform.SetParent(tankObject.transform, false);
         water.AddComponent<MeshFilter>().sharedMesh = BoxMesh("waterMesh", new Vector3(-4f, 0f, -2f), new Vector3(4f, 8f, 2f));
         Art.Renderer(water, "waterTrans");
-        Place(water.transform, "waterStencilMask", Vector3.zero);
+        SceneParts.Place(water.transform, "waterStencilMask", Vector3.zero);
         tank.waterTrans = water.transform;
         tank.overWaterRenderersToPushZ = new Renderer[] { Art.Renderer(new GameObject("TankGlass"), "overWaterRenderersToPushZ") };
         GameObject plug = Box("SinkPlug", null, new Vector3(3f, 0.2f, -1f), new Vector3(1f, 0.5f, 1f));
@@ -122,11 +98,11 @@ public static class WaterTankScene
     private static WaterTankHose Hose()
     {
         GameObject ropeHolder = new GameObject("RopeHolder");
-        Transform ropeRoot = Place(ropeHolder.transform, "RopeRoot", new Vector3(2f, 16f, 0f));
+        Transform ropeRoot = SceneParts.Place(ropeHolder.transform, "RopeRoot", new Vector3(2f, 16f, 0f));
         Transform[] links = new Transform[4];
         for (int i = 0; i < links.Length; i++)
         {
-            links[i] = Place(ropeRoot, "link" + i, new Vector3(2f, 16f - i, 0f));
+            links[i] = SceneParts.Place(ropeRoot, "link" + i, new Vector3(2f, 16f - i, 0f));
         }
         WaterTankHoseRope rope = ropeHolder.AddComponent<WaterTankHoseRope>();
         rope.points = links;
@@ -154,7 +130,7 @@ public static class WaterTankScene
         {
             hose.hoseAnimator.AddClip(Art.Clip(clip, 0.5f), clip);
         }
-        hose.hoseEndTransform = Place(hoseObject.transform, "hoseEndTransform", new Vector3(2f, 12f, 0f));
+        hose.hoseEndTransform = SceneParts.Place(hoseObject.transform, "hoseEndTransform", new Vector3(2f, 12f, 0f));
         GameObject line = new GameObject("WaterStreamLine");
         line.transform.SetParent(hose.hoseEndTransform, false);
         LineRenderer lineRenderer = line.AddComponent<LineRenderer>();
@@ -187,13 +163,5 @@ public static class WaterTankScene
     private static Mesh BoxMesh(string name, Vector3 min, Vector3 max)
     {
         return new Mesh { name = name, vertices = new[] { min, max } };
-    }
-
-    private static Transform Place(Transform parent, string name, Vector3 position)
-    {
-        Transform transform = new GameObject(name).transform;
-        transform.SetParent(parent, false);
-        transform.position = position;
-        return transform;
     }
 }

@@ -1,4 +1,3 @@
-using StandIn;
 using UnityEngine;
 
 /// <summary>
@@ -31,31 +30,18 @@ public static class PlantScene
         camera.transform.position = new Vector3(0f, 6f, -15f);
         camera.AddComponent<Camera>().orthographic = true;
         camera.GetComponent<Camera>().orthographicSize = 8f;
-        Art.Fill(new GameObject("MaterialHub").AddComponent<MaterialHub>());
-        Art.Fill(new GameObject("EvolutionManager").AddComponent<EvolutionManager>());
-        AnimationCurveManager curves = Art.Fill(new GameObject("AnimationCurveManager").AddComponent<AnimationCurveManager>());
-        curves.defaultCharacterAnimationBlueprint = GameData.DefaultCharacterAnimationCurves();
-        ShadowManager shadows = Art.Fill(new GameObject("ShadowManager").AddComponent<ShadowManager>());
-        shadows.shadowPrefab = Engine.Asset(() => new GameObject("shadow"));
-        shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "shadow", bounds = new Bounds(Vector3.zero, Vector3.one) };
+        SceneParts.Materials();
+        SceneParts.Evolution();
+        SceneParts.Curves();
+        SceneParts.Shadows();
 
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = new GameObject("center").transform;
         collision.center.position = new Vector3(0f, 2f, 0f);
-        collision.shelfs = new Collider[] { Box("Shelf", "Floor", new Vector3(-2.5f, 4f, 0f), new Vector3(4f, 0.4f, 4f)) };
+        collision.shelfs = new Collider[] { SceneParts.Box("Shelf", "Floor", new Vector3(-2.5f, 4f, 0f), new Vector3(4f, 0.4f, 4f)) };
         collision.pushingShelfs = new Collider[0];
-        Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(10f, 1f, 8f));
-        Box("LeftWall", "Wall", new Vector3(-5.5f, 6f, 0f), new Vector3(1f, 14f, 8f));
-        Box("RightWall", "Wall", new Vector3(5.5f, 6f, 0f), new Vector3(1f, 14f, 8f));
-    }
-
-    private static Collider Box(string name, string layer, Vector3 position, Vector3 size)
-    {
-        GameObject go = new GameObject(name);
-        go.layer = LayerMask.NameToLayer(layer);
-        go.transform.position = position;
-        BoxCollider box = go.AddComponent<BoxCollider>();
-        box.size = size;
-        return box;
+        SceneParts.Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(10f, 1f, 8f));
+        SceneParts.Box("LeftWall", "Wall", new Vector3(-5.5f, 6f, 0f), new Vector3(1f, 14f, 8f));
+        SceneParts.Box("RightWall", "Wall", new Vector3(5.5f, 6f, 0f), new Vector3(1f, 14f, 8f));
     }
 }
