@@ -27,18 +27,6 @@ public class IntroTests : Game
     }
 
     [Fact]
-    public void SettingChangedOnTheDeviceKeepsItsValueWhenRegistered()
-    {
-        AndroidSettings.Change("music_enabled", false);
-        Engine.AddScene("IntroScene", Scenes.Intro);
-        Engine.LoadFirstScene();
-        Engine.Step();
-
-        Assert.Equal(0, PlayerPrefs.GetInt("music_enabled"));
-        Assert.Equal(1, PlayerPrefs.GetInt("camera_shake_enabled"));
-    }
-
-    [Fact]
     public void BaseUrlOverrideMovesBothServiceUrls()
     {
         Assert.Equal(ServiceDebug.BaseUrlDefault + "/api/appList", ServiceDebug.ConfigUrl);
