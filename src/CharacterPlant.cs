@@ -1426,7 +1426,6 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 					body.ApplyPushForce(pushForce);
 				}
 				TransitionToState(State.Walking);
-				// Fault: the argument was named ignoreVoice; Landed names it hurtLanding.
 				_stateSoundController.Landed(Mathf.Abs(pushForce.y), hurtLanding: false, NurtureEffects.SavedType == NurtureEffectType.Wet);
 			}
 			else if (!_locomotionTarget.followingTarget)
@@ -1960,7 +1959,6 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		{
 			legs.ForceStep();
 		}
-		// Fault: the effect was named eatOrTalk; VoiceEffect names it eating.
 		CharacterVoice.VoiceEffect effect = (playUniqueCall ? CharacterVoice.VoiceEffect.uniqueCall : CharacterVoice.VoiceEffect.eating);
 		if (!characterVoice.IsPlaying())
 		{

@@ -210,7 +210,6 @@ public class CharacterWaterTankController : CharacterSceneController
                 , 0
                 , 0.4f
                 , autoStopInXSeconds
-                // Fault: the argument was named force; LookAtThenReact names it lockMovement.
                 , lockMovement: false);    
             return;
         }
@@ -224,7 +223,6 @@ public class CharacterWaterTankController : CharacterSceneController
                , 0.5f
                , 0.4f
                , autoStopInXSeconds
-               // Fault: the argument was named force; LookAtThenReact names it lockMovement.
                , lockMovement: false);
     }
 
@@ -320,8 +318,6 @@ public class CharacterWaterTankController : CharacterSceneController
     /// </summary>
     public void WetPlant(float direction = 1)
     {
-        // Fault: a negative step moved wetFactor on below 0 without end, so a plant long dry took
-        // as long to wet again; it stops at 0.
         wetFactor = Mathf.Max(0f, Mathf.MoveTowards(wetFactor, 1, direction * Time.deltaTime));
     }
 }

@@ -59,8 +59,6 @@ public class ChartPlant : UpdateManagedBehaviour {
 	public void Setup() {
 		// A plant with id CrossBreed is treated as crossbred; it keeps its materials and takes the
 		// latest crossbreed's colours.
-		// Fault: this read None while ChartController takes the cross-breed entry by CrossBreed, so
-		// tapping that entry looked up a blueprint for CrossBreed and the info box had none to show.
 		this.isCrossBred = (this.id == PlantTypeID.CrossBreed);
 		this._transform = base.transform;
 		this._originalPosition = this._transform.position;

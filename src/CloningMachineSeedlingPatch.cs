@@ -305,7 +305,6 @@ public class CloningMachineSeedlingPatch : UpdateManagedBehaviour, ISetuppable, 
         // otherwise looks off to its side and waves. The allowed age grows with _startTimeOffset.
         if (lastInteractedTime == -1 || (Time.time - lastInteractedTime < 2 + 3 * _startTimeOffset) &&
             (interactionStartTime < 0 || (Time.time - interactionStartTime > _startTimeOffset))) {
-            // Fault: the argument was named weight; LookAtThenReact names it totalLookAtWeight.
             _plant.characterReactor.LookAtThenReact(position, ReactionEnum.None, totalLookAtWeight: _lookAtWeightRand);
         } else {
             var lookPos = transform.position;

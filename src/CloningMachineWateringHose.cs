@@ -103,8 +103,6 @@ public class CloningMachineWateringHose : UpdateManagedBehaviour, ISetuppable, I
                     if (percentageBetweenValues > 0.05f) {
                         _patchManager.WaterSeedling(index, percentageBetweenValues * wateringSeedlingsSrength);
                         point.particleSystem.Play(percentageBetweenValues);
-                        // Fault: the argument was named volume and pan was left out; PlayLoop names it
-                        // volumeMultiplier and takes pan first (0, centred, as the wheel passes it).
                         point.loopingSource = AudioManager.PlayLoop(AudioHub.cloningMachine.cloningWaterSpray, point.loopingSource,
                             pan: 0f, volumeMultiplier: strengthToVolumeModifier.Evaluate(percentageBetweenValues) *
                                     _controller.GetFadingSoundLevel(), pitch: point.tonePitch);

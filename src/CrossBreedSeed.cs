@@ -156,8 +156,6 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 		AppearStart();
 	}
 
-	// Fault: the default was false, so the box's ReleaseSeed hid the seed it meant to drop;
-	// HideSeed passes false itself.
 	public void Release(bool fall = true)
 	{
 		if (fall)

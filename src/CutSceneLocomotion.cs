@@ -59,7 +59,6 @@ public class CutSceneLocomotion : CharacterLocomotionController
 
         if (curAction.lookAt)
         {
-            // Fault: the argument was named autoStopInXSeconds; LookAtThenReact names it autoStopAfterXSeconds.
             plant.characterReactor.LookAtThenReact(
                     curAction.lookAt.position + curAction.lookAtOffset
                     , ReactionEnum.None
@@ -96,7 +95,6 @@ public class CutSceneLocomotion : CharacterLocomotionController
             if (curAction.reachEndBeforeNext && !HasReachedEnd(curAction.spline.GetPoint(0.999f), plant.transform.position))
                 return;
             if (curAction.reaction != ReactionEnum.None)
-                // Fault: the arguments were named timeOffset and duration; React names them initialDelay and autoStopAfterXSeconds.
                 plant.characterReactor.React(curAction.reaction, initialDelay: 0f, autoStopAfterXSeconds: curAction.reactionTime);
             NextAction();
         }

@@ -287,8 +287,6 @@ public class LabCameraController : UpdateManagedBehaviour, ITouchReceiver, ITick
     /// <summary>
     /// A negative maxDuration means the wait has no cap.
     /// </summary>
-    // LabWorkStation stalls the camera with no arguments, as Pot does with (0, -1): the duration
-    // had no default and that call did not build.
     public void StallCamera(float duration = 0f, float maxDuration = -1f)
     {
         _delayDuration = duration;

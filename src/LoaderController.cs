@@ -27,7 +27,6 @@ public class LoaderController : MonoBehaviour
 	{
 		_startID = Animator.StringToHash("IntroStart");
 		_fadeQuad = FadeQuad.Instance;
-		// FadeQuad names this flag stopDrawAfterFade; the call named it instant, which did not build.
 		_fadeQuad.FadeInWhite(stopDrawAfterFade: true);
 		state = IntroStates.FadeIn;
 		SelectLoader();
@@ -96,7 +95,6 @@ public class LoaderController : MonoBehaviour
 			// normalizedTime of 1 means the current loader state has played through once.
 			if (currentAnimatorStateInfo.normalizedTime >= 1f)
 			{
-				// FadeQuad names this flag stopDrawAfterFade; the call named it animateColor.
 				_fadeQuad.FadeOutLoading(stopDrawAfterFade: false);
 				state = IntroStates.FadeOut;
 			}

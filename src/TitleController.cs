@@ -27,7 +27,6 @@ public class TitleController : UpdateManagedBehaviour, ITickable, ITouchReceiver
 	{
 		base.Awake();
 		_mainCamera = Camera.main;
-		// FadeQuad names this flag stopDrawAfterFade; the call named it instant, which did not build.
 		FadeQuad.Instance.FadeInColor(Color.white, stopDrawAfterFade: true);
 		introPlane.transform.localScale *= 0.1f;
 		CharacterPlant.sayHelloOnSceneLoad = true;
@@ -86,7 +85,6 @@ public class TitleController : UpdateManagedBehaviour, ITickable, ITouchReceiver
 			if (_timeInState > 0.5f)
 			{
 				// A 0.5s pause lets the GUI hide before the 3.2s fade to loading.
-				// FadeQuad names this flag stopDrawAfterFade; the call named it animateColor.
 				FadeQuad.Instance.FadeOutLoading(3.2f, stopDrawAfterFade: false);
 				SwitchToState(State.FadingOut);
 				HideCrossPromo();

@@ -269,7 +269,6 @@ public class TouchLocomotion : CharacterLocomotionController, ITouchReceiver
 			controller.labCameraController.ForceFollow(0);
 		}
 			
-		// Fault: the argument was named inComputerLabCage; OnTouchStart names it playUniqueCall.
 		plant.OnTouchStart(panState, playUniqueCall: false);
 		OnTouchStart(panState);
 	}

@@ -161,7 +161,6 @@ public class WaterTank : UpdateManagedBehaviour, ISetuppable, ITickable, IFixedT
         // evolution.
         if(!SingleBehaviour<EvolutionManager>.Instance.IsEvolving() &&
             waterLevel > 0.1) {
-            // Fault: the pitch was left out, and no PlayLoop takes a pan and a volume alone.
             _movementLoopSource = AudioManager.PlayLoop(AudioHub.waterTank.watermovement
                 , _movementLoopSource, 0f, Mathf.InverseLerp(.1f, .5f, waterLevel)* shaderIntensityValue, 1f);
         }

@@ -273,7 +273,6 @@ public class WaterTankHoseWaterStream
 												if (isImpactingOnPlant) {
 														_waterSprayPlantLoopSource = AudioManager.PlayLoop (AudioHub.waterTank.waterSprayPlant, _waterSprayPlantLoopSource, rchit.point);
 														ableToBeWet = rchit.point.y - plantBounds.extents.y * 0.5f;
-														// Fault: Available was called without the time gap it takes; 0 asks only that no voice plays.
 														if (plant.characterVoice.Available (0f)) {
 																if (plant.nurtureEffects.WillEvolve (NurtureEffectType.Wet)) {
 																		plant.characterVoice.PlayVoice (CharacterVoice.VoiceEffect.happyEvolution);
