@@ -19,7 +19,6 @@ namespace UnityEngine
 
         private float _aspect;
         private bool _aspectSet;
-        internal int _renderCount;
 
         public Camera()
         {
@@ -111,12 +110,11 @@ namespace UnityEngine
             gameObject.layer = other.gameObject.layer;
         }
 
-        // Draws nothing; it only counts.
+        // Draws nothing.
         public void Render()
         {
             Camera was = current;
             current = this;
-            _renderCount++;
             current = was;
         }
 

@@ -156,18 +156,6 @@ namespace StandIn
             Input.AddKey(key, time);
         }
 
-        /// <summary>Tells every live behaviour that the application paused or resumed.</summary>
-        public static void SendApplicationPause(bool pause)
-        {
-            foreach (MonoBehaviour mb in new List<MonoBehaviour>(_behaviours))
-            {
-                if (!mb._destroyed && mb.isActiveAndEnabled)
-                {
-                    Call(mb, "OnApplicationPause", pause);
-                }
-            }
-        }
-
         internal static void Register(GameObject go)
         {
             _objects.Add(go);
