@@ -53,10 +53,6 @@ namespace UnityEngine
         public SpaceAttribute()
         {
         }
-
-        public SpaceAttribute(float height)
-        {
-        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -84,8 +80,6 @@ namespace UnityEngine
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string menuName { get; set; }
-        public string fileName { get; set; }
-        public int order { get; set; }
     }
 }
 

@@ -37,14 +37,6 @@ namespace UnityEngine
             }
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
-        }
-
         public Transform transform
         {
             get { return _transform; }

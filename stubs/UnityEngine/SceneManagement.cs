@@ -44,11 +44,6 @@ namespace UnityEngine.SceneManagement
             LoadScene(Engine.SceneIndex(sceneName), sceneName);
         }
 
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            LoadScene(sceneBuildIndex, Engine.SceneName(sceneBuildIndex) ?? "#" + sceneBuildIndex);
-        }
-
         private static void LoadScene(int index, string asked)
         {
             AsyncOperation operation = LoadSceneAsync(index, asked);
@@ -56,11 +51,6 @@ namespace UnityEngine.SceneManagement
             {
                 operation.progress = 0.9f;
             }
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(Engine.SceneIndex(sceneName), sceneName);
         }
 
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)

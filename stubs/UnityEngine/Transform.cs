@@ -47,11 +47,6 @@ namespace UnityEngine
             return _children[index];
         }
 
-        public void SetParent(Transform newParent)
-        {
-            SetParent(newParent, true);
-        }
-
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (ReferenceEquals(newParent, _parent))
@@ -206,11 +201,6 @@ namespace UnityEngine
         public Vector3 InverseTransformVector(Vector3 vector)
         {
             return InverseTransformPoint(TransformPoint(Vector3.zero) + vector) - InverseTransformPoint(TransformPoint(Vector3.zero));
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
         }
 
         public void LookAt(Vector3 worldPosition)

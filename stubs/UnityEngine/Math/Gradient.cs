@@ -15,29 +15,6 @@ namespace UnityEngine
             _alphaKeys = new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
         }
 
-        // Reads and writes copies; writing sorts the keys by time.
-        public GradientColorKey[] colorKeys
-        {
-            get => (GradientColorKey[])_colorKeys.Clone();
-            set
-            {
-                GradientColorKey[] sorted = value == null ? new GradientColorKey[0] : (GradientColorKey[])value.Clone();
-                Array.Sort(sorted, (a, b) => a.time.CompareTo(b.time));
-                _colorKeys = sorted;
-            }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get => (GradientAlphaKey[])_alphaKeys.Clone();
-            set
-            {
-                GradientAlphaKey[] sorted = value == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])value.Clone();
-                Array.Sort(sorted, (a, b) => a.time.CompareTo(b.time));
-                _alphaKeys = sorted;
-            }
-        }
-
         public Color Evaluate(float time)
         {
             Color color = EvaluateColor(time);

@@ -20,36 +20,9 @@ namespace UnityEngine
 
         public WrapMode wrapMode { get; set; }
 
-        /// <summary>Hides Behaviour.enabled so the time up to the switch is counted first.</summary>
-        public new bool enabled
-        {
-            get { return base.enabled; }
-            set
-            {
-                CatchUp();
-                base.enabled = value;
-            }
-        }
-
         public AnimationState this[string name]
         {
             get { return Find(name); }
-        }
-
-        public bool isPlaying
-        {
-            get
-            {
-                CatchUp();
-                foreach (AnimationState state in _states)
-                {
-                    if (state.Playing)
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
         }
 
         public void AddClip(AnimationClip clip, string newName)
@@ -115,11 +88,6 @@ namespace UnityEngine
             }
         }
 
-        public void Blend(string animation)
-        {
-            Blend(animation, 1f, 0.3f);
-        }
-
         public void Blend(string animation, float targetWeight)
         {
             Blend(animation, targetWeight, 0.3f);
@@ -147,34 +115,9 @@ namespace UnityEngine
             return Enqueue(animation, 0f, QueueMode.CompleteOthers);
         }
 
-        public AnimationState PlayQueued(string animation, QueueMode queue)
-        {
-            return Enqueue(animation, 0f, queue);
-        }
-
-        public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode)
-        {
-            return Enqueue(animation, 0f, queue);
-        }
-
-        public AnimationState CrossFadeQueued(string animation)
-        {
-            return Enqueue(animation, 0.3f, QueueMode.CompleteOthers);
-        }
-
         public AnimationState CrossFadeQueued(string animation, float fadeLength)
         {
             return Enqueue(animation, fadeLength, QueueMode.CompleteOthers);
-        }
-
-        public AnimationState CrossFadeQueued(string animation, float fadeLength, QueueMode queue)
-        {
-            return Enqueue(animation, fadeLength, queue);
-        }
-
-        public AnimationState CrossFadeQueued(string animation, float fadeLength, QueueMode queue, PlayMode mode)
-        {
-            return Enqueue(animation, fadeLength, queue);
         }
 
         /// <summary>Stops and rewinds every clip and forgets the queue.</summary>
@@ -183,16 +126,6 @@ namespace UnityEngine
             CatchUp();
             _queue.Clear();
             foreach (AnimationState state in _states)
-            {
-                state.Stop();
-            }
-        }
-
-        public void Stop(string name)
-        {
-            CatchUp();
-            AnimationState state = Find(name);
-            if (state != null)
             {
                 state.Stop();
             }

@@ -11,11 +11,7 @@ namespace UnityEngine
         /// <summary>Seconds; Unity derives it from the curves, here whoever builds the clip sets it.</summary>
         public float length { get; set; } = 1f;
 
-        public float frameRate { get; set; } = 60f;
-
         public WrapMode wrapMode { get; set; }
-
-        public bool legacy { get; set; }
 
         public bool isLooping
         {

@@ -47,12 +47,6 @@ namespace UnityEngine
             }
         }
 
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
-        }
-
         public float speed
         {
             get { return _speed; }
@@ -61,41 +55,6 @@ namespace UnityEngine
                 _owner.CatchUp();
                 _speed = value;
             }
-        }
-
-        public float weight
-        {
-            get
-            {
-                _owner.CatchUp();
-                return _weight;
-            }
-            set
-            {
-                _owner.CatchUp();
-                _weight = value;
-                _fading = false;
-            }
-        }
-
-        public bool enabled
-        {
-            get
-            {
-                _owner.CatchUp();
-                return _enabled;
-            }
-            set
-            {
-                _owner.CatchUp();
-                _enabled = value;
-            }
-        }
-
-        public WrapMode wrapMode
-        {
-            get { return _wrapMode; }
-            set { _wrapMode = value; }
         }
 
         internal bool Playing

@@ -85,11 +85,6 @@ namespace UnityEngine
             return GetParameter(StringToHash(name));
         }
 
-        public float GetFloat(int id)
-        {
-            return GetParameter(id);
-        }
-
         public void SetBool(string name, bool value)
         {
             SetParameter(StringToHash(name), value ? 1f : 0f);
@@ -121,16 +116,6 @@ namespace UnityEngine
             SetParameter(id, 1f);
         }
 
-        public void ResetTrigger(string name)
-        {
-            SetParameter(StringToHash(name), 0f);
-        }
-
-        public void ResetTrigger(int id)
-        {
-            SetParameter(id, 0f);
-        }
-
         /// <summary>True when the controller has a clip of the state's name.</summary>
         public bool HasState(int layerIndex, int stateID)
         {
@@ -142,24 +127,9 @@ namespace UnityEngine
             Play(StringToHash(stateName), -1, float.NegativeInfinity);
         }
 
-        public void Play(string stateName, int layer)
-        {
-            Play(StringToHash(stateName), layer, float.NegativeInfinity);
-        }
-
-        public void Play(string stateName, int layer, float normalizedTime)
-        {
-            Play(StringToHash(stateName), layer, normalizedTime);
-        }
-
         public void Play(int stateNameHash)
         {
             Play(stateNameHash, -1, float.NegativeInfinity);
-        }
-
-        public void Play(int stateNameHash, int layer)
-        {
-            Play(stateNameHash, layer, float.NegativeInfinity);
         }
 
         /// <summary>Snaps to the state; without a time a state already playing goes on where it is.</summary>
@@ -181,21 +151,6 @@ namespace UnityEngine
             _inTransition = false;
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration)
-        {
-            CrossFade(StringToHash(stateName), normalizedTransitionDuration, -1, 0f);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer)
-        {
-            CrossFade(StringToHash(stateName), normalizedTransitionDuration, layer, 0f);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration)
-        {
-            CrossFade(stateHashName, normalizedTransitionDuration, -1, 0f);
-        }
-
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer)
         {
             CrossFade(stateHashName, normalizedTransitionDuration, layer, 0f);
@@ -207,16 +162,6 @@ namespace UnityEngine
             CatchUp();
             float offset = float.IsInfinity(normalizedTimeOffset) ? 0f : normalizedTimeOffset * Length(stateHashName);
             StartTransition(stateHashName, normalizedTransitionDuration * Length(_state), offset);
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration)
-        {
-            CrossFadeInFixedTime(StringToHash(stateName), fixedTransitionDuration, -1, 0f);
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer)
-        {
-            CrossFadeInFixedTime(StringToHash(stateName), fixedTransitionDuration, layer, 0f);
         }
 
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration)

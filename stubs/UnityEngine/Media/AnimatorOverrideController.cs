@@ -12,11 +12,6 @@ namespace UnityEngine
         {
         }
 
-        public AnimatorOverrideController(RuntimeAnimatorController controller)
-        {
-            runtimeAnimatorController = controller;
-        }
-
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         /// <summary>The clip playing in place of the original, or the original itself.</summary>
@@ -40,28 +35,6 @@ namespace UnityEngine
                     _overrides.Add(value);
                 }
             }
-        }
-
-        public AnimationClip this[string name]
-        {
-            get
-            {
-                AnimationClip original = Original(name);
-                return original == null ? null : this[original];
-            }
-            set
-            {
-                AnimationClip original = Original(name);
-                if (original != null)
-                {
-                    this[original] = value;
-                }
-            }
-        }
-
-        public int overridesCount
-        {
-            get { return runtimeAnimatorController == null ? 0 : runtimeAnimatorController.animationClips.Length; }
         }
 
         public override AnimationClip[] animationClips

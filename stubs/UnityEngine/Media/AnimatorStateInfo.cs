@@ -25,11 +25,6 @@ namespace UnityEngine
             get { return _shortNameHash; }
         }
 
-        public int fullPathHash
-        {
-            get { return _fullPathHash; }
-        }
-
         /// <summary>Time in the state over its length: the integer part counts the loops.</summary>
         public float normalizedTime
         {
@@ -41,20 +36,9 @@ namespace UnityEngine
             get { return _length; }
         }
 
-        public float speed
-        {
-            get { return _speed; }
-        }
-
         public bool loop
         {
             get { return _loop; }
-        }
-
-        public bool IsName(string name)
-        {
-            int hash = Animator.StringToHash(name);
-            return hash == _shortNameHash || hash == _fullPathHash;
         }
     }
 }

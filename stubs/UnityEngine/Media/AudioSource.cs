@@ -21,15 +21,7 @@ namespace UnityEngine
 
         public bool loop { get; set; }
 
-        public bool mute { get; set; }
-
         public float panStereo { get; set; }
-
-        public float spatialBlend { get; set; }
-
-        public bool playOnAwake { get; set; } = true;
-
-        public int priority { get; set; } = 128;
 
         public bool isPlaying
         {
@@ -74,17 +66,6 @@ namespace UnityEngine
             PlayAt(Time.time);
         }
 
-        /// <summary>The line is printed at the call; the clip counts as playing from the delay on.</summary>
-        public void PlayDelayed(float delay)
-        {
-            PlayAt(Time.time + delay);
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
-            PlayOneShot(clip, 1f);
-        }
-
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null || !CanPlay())
@@ -101,26 +82,6 @@ namespace UnityEngine
             _paused = false;
             _offset = 0f;
             _oneShotUntil = float.NegativeInfinity;
-        }
-
-        public void Pause()
-        {
-            if (_playing)
-            {
-                _pausedElapsed = time;
-                _playing = false;
-                _paused = true;
-            }
-        }
-
-        public void UnPause()
-        {
-            if (_paused)
-            {
-                _startedAt = Time.time - _pausedElapsed;
-                _paused = false;
-                _playing = true;
-            }
         }
 
         private void PlayAt(float start)

@@ -40,28 +40,10 @@ namespace UnityEngine
                 _system = system;
             }
 
-            public bool enabled
-            {
-                get { return _system._emissionEnabled; }
-                set { _system._emissionEnabled = value; }
-            }
-
             public MinMaxCurve rateOverTime
             {
                 get { return _system._rateOverTime; }
                 set { _system._rateOverTime = value; }
-            }
-
-            public float rateOverTimeMultiplier
-            {
-                get { return _system._rateOverTime.Multiplier; }
-                set { _system._rateOverTime.Multiplier = value; }
-            }
-
-            public MinMaxCurve rateOverDistance
-            {
-                get { return _system._rateOverDistance; }
-                set { _system._rateOverDistance = value; }
             }
 
             public float rateOverDistanceMultiplier
@@ -81,11 +63,6 @@ namespace UnityEngine
                 int count = Mathf.Min(bursts.Length, _system._bursts.Count);
                 _system._bursts.CopyTo(0, bursts, 0, count);
                 return count;
-            }
-
-            public void SetBursts(Burst[] bursts)
-            {
-                SetBursts(bursts, bursts.Length);
             }
 
             public void SetBursts(Burst[] bursts, int size)
@@ -136,22 +113,12 @@ namespace UnityEngine
 
             public ParticleSystem GetSubEmitterSystem(int index)
             {
-                return _system._subEmitters[index].system;
-            }
-
-            public void AddSubEmitter(ParticleSystem subEmitter, ParticleSystemSubEmitterType type, ParticleSystemSubEmitterProperties properties)
-            {
-                _system._subEmitters.Add(new SubEmitter { system = subEmitter, type = type, properties = properties });
+                return _system._subEmitters[index];
             }
         }
 
         public struct Burst
         {
-            public Burst(float time, short count)
-                : this(time, count, count)
-            {
-            }
-
             public Burst(float time, short minCount, short maxCount)
             {
                 this.time = time;

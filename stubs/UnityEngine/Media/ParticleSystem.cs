@@ -9,22 +9,14 @@ namespace UnityEngine
         private MinMaxGradient _startColor = Color.white;
         private MinMaxCurve _startSize = 1f;
         private MinMaxCurve _startSpeed = 5f;
-        private bool _emissionEnabled = true;
         private MinMaxCurve _rateOverTime = 10f;
         private MinMaxCurve _rateOverDistance = 0f;
         private List<Burst> _bursts = new List<Burst>();
         private bool _shapeEnabled = true;
         private float _shapeRadius = 1f;
-        private List<SubEmitter> _subEmitters = new List<SubEmitter>();
+        private List<ParticleSystem> _subEmitters = new List<ParticleSystem>();
         private bool _playing;
         private int _particleCount;
-
-        private struct SubEmitter
-        {
-            public ParticleSystem system;
-            public ParticleSystemSubEmitterType type;
-            public ParticleSystemSubEmitterProperties properties;
-        }
 
         public MainModule main
         {
@@ -49,17 +41,6 @@ namespace UnityEngine
         public bool isPlaying
         {
             get { return _playing; }
-        }
-
-        public bool isStopped
-        {
-            get { return !_playing; }
-        }
-
-        /// <summary>The particles emitted since the last Clear; none of them ever dies here.</summary>
-        public int particleCount
-        {
-            get { return _particleCount; }
         }
 
         public void Play()
@@ -95,11 +76,6 @@ namespace UnityEngine
                     system._particleCount = 0;
                 }
             }
-        }
-
-        public void Clear()
-        {
-            Clear(true);
         }
 
         public void Clear(bool withChildren)

@@ -5,8 +5,6 @@ namespace UnityEngine
 {
     public abstract class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
-
         public Vector2 offset { get; set; }
 
         // The world-space box around the shape, flat in Z; empty (at the origin) while disabled or inactive.

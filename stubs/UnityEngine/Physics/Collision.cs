@@ -21,21 +21,6 @@ namespace UnityEngine
         {
             get { return _point; }
         }
-
-        public Vector3 normal
-        {
-            get { return _normal; }
-        }
-
-        public Collider thisCollider
-        {
-            get { return _thisCollider; }
-        }
-
-        public Collider otherCollider
-        {
-            get { return _otherCollider; }
-        }
     }
 
     public class Collision

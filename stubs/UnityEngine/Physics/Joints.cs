@@ -11,8 +11,6 @@ namespace UnityEngine
     public class Joint : Component
     {
         public Rigidbody connectedBody { get; set; }
-
-        public Vector3 anchor { get; set; }
     }
 
     public class HingeJoint : Joint
@@ -23,7 +21,5 @@ namespace UnityEngine
     public class SpringJoint : Joint
     {
         public float spring { get; set; } = 2f;
-
-        public float damper { get; set; } = 0.2f;
     }
 }

@@ -15,8 +15,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
-
         private static readonly HashSet<long> _ignoredPairs = new HashSet<long>();
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);

@@ -41,19 +41,5 @@ namespace UnityEngine
         {
             get { return _collider != null ? _collider.attachedRigidbody : null; }
         }
-
-        // The body's transform when the collider belongs to one, else the collider's.
-        public Transform transform
-        {
-            get
-            {
-                if (_collider == null)
-                {
-                    return null;
-                }
-                Rigidbody body = rigidbody;
-                return body != null ? body.transform : _collider.transform;
-            }
-        }
     }
 }

@@ -85,11 +85,6 @@ namespace UnityEngine
             }
         }
 
-        public void ResetAspect()
-        {
-            _aspectSet = false;
-        }
-
         // Takes the other camera's settings, place and layer.
         public void CopyFrom(Camera other)
         {

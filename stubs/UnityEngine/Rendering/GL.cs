@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public static class GL
     {
-        public const int TRIANGLES = 4;
         public const int QUADS = 7;
 
         public static void PushMatrix()

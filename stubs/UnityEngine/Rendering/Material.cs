@@ -43,11 +43,6 @@ namespace UnityEngine
 
         public Texture mainTexture { get; set; }
 
-        public bool HasProperty(string name)
-        {
-            return HasProperty(Shader.PropertyToID(name));
-        }
-
         // Shaders declare nothing here: a material has the properties that were set on it.
         public bool HasProperty(int nameID)
         {
@@ -80,21 +75,6 @@ namespace UnityEngine
             SetFloat(name, value);
         }
 
-        public void SetInt(int nameID, int value)
-        {
-            SetFloat(nameID, value);
-        }
-
-        public int GetInt(string name)
-        {
-            return (int)GetFloat(name);
-        }
-
-        public int GetInt(int nameID)
-        {
-            return (int)GetFloat(nameID);
-        }
-
         public void SetColor(string name, Color value)
         {
             SetColor(Shader.PropertyToID(name), value);
@@ -117,19 +97,9 @@ namespace UnityEngine
             return index >= 0 ? (Color)_values[index].Vector : Color.white;
         }
 
-        public void SetVector(string name, Vector4 value)
-        {
-            SetVector(Shader.PropertyToID(name), value);
-        }
-
         public void SetVector(int nameID, Vector4 value)
         {
             Set(nameID, new MaterialValue(nameID, value.x, value));
-        }
-
-        public Vector4 GetVector(string name)
-        {
-            return GetVector(Shader.PropertyToID(name));
         }
 
         public Vector4 GetVector(int nameID)
@@ -138,20 +108,10 @@ namespace UnityEngine
             return index >= 0 ? _values[index].Vector : Vector4.zero;
         }
 
-        public void SetVectorArray(string name, Vector4[] values)
-        {
-            SetVectorArray(Shader.PropertyToID(name), values);
-        }
-
         // Keeps a copy of the array.
         public void SetVectorArray(int nameID, Vector4[] values)
         {
             Set(nameID, new MaterialValue(nameID, 0f, Vector4.zero, (Vector4[])values.Clone()));
-        }
-
-        public Vector4[] GetVectorArray(string name)
-        {
-            return GetVectorArray(Shader.PropertyToID(name));
         }
 
         public Vector4[] GetVectorArray(int nameID)

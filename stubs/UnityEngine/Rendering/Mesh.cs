@@ -42,11 +42,6 @@ namespace UnityEngine
             }
         }
 
-        public int vertexCount
-        {
-            get { return _vertices.Length; }
-        }
-
         public Bounds bounds { get; set; }
 
         public void RecalculateBounds()

@@ -40,19 +40,6 @@ namespace UnityEngine
             set { sharedMaterial = value; }
         }
 
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < _sharedMaterials.Length; i++)
-                {
-                    _sharedMaterials[i] = OwnCopy(_sharedMaterials[i]);
-                }
-                return (Material[])_sharedMaterials.Clone();
-            }
-            set { sharedMaterials = value; }
-        }
-
         // The world axis-aligned box around what it draws; an empty box at its position when it
         // has nothing to draw.
         public Bounds bounds

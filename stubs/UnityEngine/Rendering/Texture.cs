@@ -26,10 +26,6 @@ namespace UnityEngine
 
         internal Color[] _pixels;
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
-        {
-        }
-
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             name = string.Empty;
@@ -84,14 +80,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
             _pixels = new Color[width * height];
-        }
-
-        // Coordinates outside the texture repeat it, as the default wrap mode does.
-        public Color GetPixel(int x, int y)
-        {
-            x = ((x % width) + width) % width;
-            y = ((y % height) + height) % height;
-            return _pixels[y * width + x];
         }
 
         public void SetPixel(int x, int y, Color color)
