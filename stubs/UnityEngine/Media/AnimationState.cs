@@ -33,20 +33,6 @@ namespace UnityEngine
             get { return clip != null ? clip.length : 0f; }
         }
 
-        public float time
-        {
-            get
-            {
-                _owner.CatchUp();
-                return _time;
-            }
-            set
-            {
-                _owner.CatchUp();
-                _time = value;
-            }
-        }
-
         public float speed
         {
             get { return _speed; }

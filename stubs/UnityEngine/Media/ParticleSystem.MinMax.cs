@@ -81,18 +81,11 @@ namespace UnityEngine
         {
             private Color _colorMin;
             private Color _colorMax;
-            private Gradient _gradientMax;
 
             public MinMaxGradient(Color color)
                 : this()
             {
                 _colorMax = color;
-            }
-
-            public MinMaxGradient(Gradient gradient)
-                : this()
-            {
-                _gradientMax = gradient;
             }
 
             /// <summary>The same colour as colorMax.</summary>

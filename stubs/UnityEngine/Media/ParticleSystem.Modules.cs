@@ -64,15 +64,6 @@ namespace UnityEngine
                 _system._bursts.CopyTo(0, bursts, 0, count);
                 return count;
             }
-
-            public void SetBursts(Burst[] bursts, int size)
-            {
-                _system._bursts.Clear();
-                for (int i = 0; i < size; i++)
-                {
-                    _system._bursts.Add(bursts[i]);
-                }
-            }
         }
 
         public struct ShapeModule
@@ -119,15 +110,6 @@ namespace UnityEngine
 
         public struct Burst
         {
-            public Burst(float time, short minCount, short maxCount)
-            {
-                this.time = time;
-                this.minCount = minCount;
-                this.maxCount = maxCount;
-            }
-
-            public float time { get; set; }
-
             public short minCount { get; set; }
 
             public short maxCount { get; set; }

@@ -78,14 +78,6 @@ namespace UnityEngine
             }
         }
 
-        public void Clear(bool withChildren)
-        {
-            foreach (ParticleSystem system in Systems(withChildren))
-            {
-                system._particleCount = 0;
-            }
-        }
-
         public void Emit(int count)
         {
             _particleCount += count;

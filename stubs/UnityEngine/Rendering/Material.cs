@@ -102,22 +102,10 @@ namespace UnityEngine
             Set(nameID, new MaterialValue(nameID, value.x, value));
         }
 
-        public Vector4 GetVector(int nameID)
-        {
-            int index = IndexOf(nameID);
-            return index >= 0 ? _values[index].Vector : Vector4.zero;
-        }
-
         // Keeps a copy of the array.
         public void SetVectorArray(int nameID, Vector4[] values)
         {
             Set(nameID, new MaterialValue(nameID, 0f, Vector4.zero, (Vector4[])values.Clone()));
-        }
-
-        public Vector4[] GetVectorArray(int nameID)
-        {
-            int index = IndexOf(nameID);
-            return index >= 0 && _values[index].Array != null ? (Vector4[])_values[index].Array.Clone() : null;
         }
 
         // Kept as its four columns.
