@@ -59,21 +59,5 @@ namespace UnityEngine
             AnimationClip original = runtimeAnimatorController == null ? null : runtimeAnimatorController.StateClip(stateHash);
             return original == null ? null : this[original];
         }
-
-        private AnimationClip Original(string name)
-        {
-            if (runtimeAnimatorController == null)
-            {
-                return null;
-            }
-            foreach (AnimationClip clip in runtimeAnimatorController.animationClips)
-            {
-                if (clip != null && clip.name == name)
-                {
-                    return clip;
-                }
-            }
-            return null;
-        }
     }
 }
