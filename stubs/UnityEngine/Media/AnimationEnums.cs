@@ -4,8 +4,6 @@ namespace UnityEngine
     public enum WrapMode
     {
         Default = 0,
-        Once = 1,
-        Clamp = 1,
         Loop = 2,
         PingPong = 4,
         ClampForever = 8
@@ -25,8 +23,6 @@ namespace UnityEngine
 
     public enum AnimatorCullingMode
     {
-        AlwaysAnimate = 0,
-        CullUpdateTransforms = 1,
-        CullCompletely = 2
+        AlwaysAnimate = 0
     }
 }

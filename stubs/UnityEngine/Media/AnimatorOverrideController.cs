@@ -8,10 +8,6 @@ namespace UnityEngine
         private List<AnimationClip> _originals = new List<AnimationClip>();
         private List<AnimationClip> _overrides = new List<AnimationClip>();
 
-        public AnimatorOverrideController()
-        {
-        }
-
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         /// <summary>The clip playing in place of the original, or the original itself.</summary>

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         Force = 0,
         Impulse = 1,
-        VelocityChange = 2,
         Acceleration = 5
     }
 
@@ -21,9 +20,7 @@ namespace UnityEngine
         FreezeRotationX = 16,
         FreezeRotationY = 32,
         FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
+        FreezePosition = 14
     }
 
     public class Rigidbody : Component

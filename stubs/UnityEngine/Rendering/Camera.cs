@@ -6,9 +6,7 @@ namespace UnityEngine
     public enum CameraClearFlags
     {
         Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
+        Depth = 3
     }
 
     // It looks along +Z of its transform; screen points are pixels from the bottom left.

@@ -13,11 +13,7 @@ namespace UnityEngine
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        Default = 7,
-        ARGBFloat = 11
+        ARGB32 = 0
     }
 
     public class RenderTexture : Texture
