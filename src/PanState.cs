@@ -9,11 +9,10 @@ public delegate Vector3 TouchOffsetDelegate(Vector3 touchPosition);
 /// screen position without one). It stays with its touch after the release until unretained,
 /// then goes back to the TouchSystem's pool.
 /// </summary>
-public class PanState
+public class PanState : Reusable
 {
 	private STTouch _touch;
 	private TouchPositionDelegate _touchToPosition;
-	private int _retainCount;
 
 	public Vector3 StartTransformedPosition;
 	public Vector3 CurrentTransformedPosition;
@@ -88,20 +87,5 @@ public class PanState
 	public Vector3 GetSpeed()
 	{
 		return (CurrentTransformedPosition - PreviousTransformedPosition) / Time.deltaTime;
-	}
-
-	public void Retain()
-	{
-		_retainCount++;
-	}
-
-	public void Unretain()
-	{
-		_retainCount--;
-	}
-
-	public int GetRetainCount()
-	{
-		return _retainCount;
 	}
 }

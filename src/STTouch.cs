@@ -132,10 +132,7 @@ public class STTouch
 	/// </summary>
 	public Vector3 PositionOnPlane(Plane plane, Camera camera = null)
 	{
-		Ray ray = ToRay(camera);
-		float distance;
-		plane.Raycast(ray, out distance);
-		return ray.GetPoint(distance);
+		return (camera != null ? camera : Camera.main).ScreenPositionToPositionOnPlane(_position, plane);
 	}
 
 	public static Ray ScreenPosToRay(Vector2 screenPosition)

@@ -80,10 +80,7 @@ public class SimplyTouch : SingleBehaviour<SimplyTouch>
 		{
 			cam = Camera.main;
 		}
-		Ray ray = cam.ScreenPointToRay(screenPosition);
-		float distance;
-		new Plane(Vector3.forward, new Vector3(0f, 0f, z)).Raycast(ray, out distance);
-		return ray.GetPoint(distance);
+		return cam.ScreenPositionToPositionOnPlane(screenPosition, new Plane(Vector3.forward, new Vector3(0f, 0f, z)));
 	}
 
 	private void Update()
