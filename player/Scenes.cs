@@ -1,7 +1,8 @@
 // The scenes as Unity would load them: only the objects that each scene's own code looks up,
-// with placeholders for art. A scene registered without a builder is not built yet.
+// with placeholders for art.
 using StandIn;
 using UnityEngine;
+using static Art;
 
 public static class Scenes
 {
@@ -121,30 +122,6 @@ public static class Scenes
         Transform child = new GameObject(name).transform;
         child.SetParent(parent.transform, false);
         return child;
-    }
-
-    private static AnimationClip Clip(string name, float length)
-    {
-        return new AnimationClip { name = name, length = length };
-    }
-
-    private static AudioClip Sound(string name, float length)
-    {
-        return AudioClip.Create(name, Mathf.RoundToInt(length * 44100), 1, 44100, false);
-    }
-
-    private static T Effect<T>(string name, float length) where T : SAEffect
-    {
-        T effect = ScriptableObject.CreateInstance<T>();
-        effect.name = name;
-        effect.clip = Sound(name, length);
-        return effect;
-    }
-
-    /// <summary>A plain curve from 0 to 1 over the duration.</summary>
-    private static AnimationCurve Curve(float duration)
-    {
-        return new AnimationCurve(new Keyframe(0f, 0f, 1f / duration, 1f / duration), new Keyframe(duration, 1f, 1f / duration, 1f / duration));
     }
 
     private static TranslationXYZAnimationCurves Curves(float duration)

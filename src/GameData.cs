@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -9,11 +10,6 @@ using Object = UnityEngine.Object;
 /// </summary>
 public static partial class GameData
 {
-	/// <summary>
-	/// The voice clips, named after CharacterAudioHub's fields; each opens the mouth.
-	/// </summary>
-	private static readonly string[] VOICES = { "annoyedGrunt", "anticipation", "disgusted", "dislike", "eating", "feelNice", "feelReallyNice", "happyEvolution", "hurtGrunt", "jumpGrunt", "powerup", "puke", "singing", "surprisedHappy", "surprisedScared", "tickledLaugh", "yummy" };
-
 	public static Dictionary<string, Func<Object>> Resources()
 	{
 		Dictionary<string, Func<Object>> resources = new Dictionary<string, Func<Object>>();
@@ -25,13 +21,16 @@ public static partial class GameData
 		return resources;
 	}
 
+	/// <summary>
+	/// The voice clips, named after CharacterAudioHub's fields; each opens the mouth.
+	/// </summary>
 	private static Object VoiceToMouthAnimations()
 	{
 		VoiceToMouthAnimationBlueprint blueprint = ScriptableObject.CreateInstance<VoiceToMouthAnimationBlueprint>();
 		blueprint.mapping = new List<VoiceToMouthAnimation>();
-		for (int i = 0; i < VOICES.Length; i++)
+		foreach (FieldInfo field in typeof(CharacterAudioHub).GetFields())
 		{
-			blueprint.mapping.Add(new VoiceToMouthAnimation { voiceClipName = VOICES[i], mouthAnimation = 1 });
+			blueprint.mapping.Add(new VoiceToMouthAnimation { voiceClipName = field.Name, mouthAnimation = 1 });
 		}
 		return blueprint;
 	}

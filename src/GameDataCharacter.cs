@@ -125,12 +125,12 @@ public static partial class GameData
 	private static CharacterAudioHub Voice()
 	{
 		CharacterAudioHub hub = new GameObject("CharacterAudioHub").AddComponent<CharacterAudioHub>();
-		for (int i = 0; i < VOICES.Length; i++)
+		foreach (FieldInfo field in typeof(CharacterAudioHub).GetFields())
 		{
 			SAEffect effect = ScriptableObject.CreateInstance<SAEffect>();
-			effect.name = VOICES[i];
-			effect.clip = AudioClip.Create(VOICES[i], 44100, 1, 44100, false);
-			typeof(CharacterAudioHub).GetField(VOICES[i]).SetValue(hub, effect);
+			effect.name = field.Name;
+			effect.clip = AudioClip.Create(field.Name, 44100, 1, 44100, false);
+			field.SetValue(hub, effect);
 		}
 		return hub;
 	}

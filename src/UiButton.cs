@@ -20,16 +20,6 @@ public class UiButton : MonoBehaviour
 	protected float _targetScale;
 	protected float _scale;
 
-	public bool IsShowing
-	{
-		get { return _isShowing; }
-	}
-
-	public bool IsPressed
-	{
-		get { return _isPressed; }
-	}
-
 	protected virtual void Awake()
 	{
 		_collider = GetComponent<Collider>();

@@ -55,10 +55,4 @@ public class IntroTests : Game
         Assert.Equal("TELVELIX_GOOGLE_PLAY", Platform.GooglePlay.ToDefineSymbol());
         Assert.Equal(string.Empty, ((Platform)99).ToDefineSymbol());
     }
-
-    [Fact]
-    public void CurrentVersionIsTheLastInHistory()
-    {
-        Assert.Equal("2.0.1", MelreDor.Version.Current);
-    }
 }

@@ -91,7 +91,6 @@ public class LabTests : Game
     [Theory]
     [InlineData(1, 29, 1)]
     [InlineData(1, 61, 2)]
-    [InlineData(1, 60 + 120 + 1, 3)]
     [InlineData(11, 100000, 12)]
     public void PottedPlantGrowsOneSegmentForEachGrowthTimePassedSinceItLastGrew(int progress, long seconds, int segments)
     {

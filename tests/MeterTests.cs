@@ -18,8 +18,8 @@ public class MeterTests : Game
         // At 60 frames a second the needle stands 71 degrees (give or take its wobble of 5) off rest.
         float fpsAngle = Object.FindObjectOfType<FPSMeter>().transform.eulerAngles.z;
         Assert.InRange(fpsAngle, 65f, 77f);
-        // 180 degrees for a full heap: somewhere between, as the heap is partly used.
+        // 180 degrees for a full heap: off both ends (and its wobble of 5), as the heap is partly used.
         float memoryAngle = Object.FindObjectOfType<MemoryMeter>().transform.eulerAngles.z;
-        Assert.InRange(memoryAngle, 1f, 185f);
+        Assert.InRange(memoryAngle, 6f, 174f);
     }
 }

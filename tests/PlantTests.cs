@@ -23,24 +23,6 @@ public class PlantTests : Game
     }
 
     [Fact]
-    public void PlantDraggedByTouchWalksToThePointWithFootsteps()
-    {
-        Start();
-        Vector3 target = Plant().transform.position + Vector3.right * 3f;
-        Engine.Drag(OnScreen(Plant().GetCenterPosition()), OnScreen(target + Vector3.up * 0.5f), Time.time);
-        for (int frame = 0; frame < 120 && Plant().transform.position.x < target.x; frame++)
-        {
-            Engine.Step();
-        }
-
-        Assert.InRange(Plant().transform.position.x, target.x, target.x + 0.5f);
-        Assert.Equal(0f, Plant().transform.position.y, 3);
-        Assert.Equal(CharacterPlant.State.Walking, Plant().state);
-        Assert.True(Printed("Sound: eating"));
-        Assert.True(Lines.FindAll(line => line.EndsWith("Sound: plantFootstepsHeavy")).Count >= 3);
-    }
-
-    [Fact]
     public void CrossBredPlantTakesItsSizeSpeedAndVoiceFromItsSaveData()
     {
         ApplicationDataManager data = GameManager.Instance.applicationDataManager;

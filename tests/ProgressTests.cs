@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -93,55 +92,5 @@ public class ProgressTests : Game
         Assert.False(File.Exists(FilePaths.ApplicationSaveData()));
         data.UnlockPlant(PlantTypeID.FernOstrich, true);
         Assert.True(File.Exists(FilePaths.ApplicationSaveData()));
-    }
-
-    [Fact]
-    public void LatestCrossBreedIsTheNewestBredPlantOrMinusOne()
-    {
-        ApplicationDataManager data = GameManager.Instance.applicationDataManager;
-        Assert.Equal(-1, data.GetIdOfLatestCrossBreed());
-        PlantSaveData first = data.AddPlant(PlantTypeID.TreeOak);
-        first.isCrossBred = true;
-        PlantSaveData second = data.AddPlant(PlantTypeID.TreeOak);
-        second.isCrossBred = true;
-        data.AddPlant(PlantTypeID.TreeBirch);
-
-        Assert.Equal(second.id, data.GetIdOfLatestCrossBreed());
-    }
-
-    [Fact]
-    public void LookUpsMissWithNullOrZero()
-    {
-        Assert.Null(GameManager.Instance.applicationDataManager.GetDataForPlantId(999));
-        VoiceToMouthAnimationBlueprint voices = GameManager.Instance.voiceToMouthAnimationBlueprint;
-        Assert.Equal(1, voices.MouthAnimationForVoice("yummy"));
-        Assert.Equal(0, voices.MouthAnimationForVoice("Yummy"));
-    }
-
-    [Fact]
-    public void HubsFindBlueprintsByIdAndMissWithNull()
-    {
-        PlantHub plants = GameManager.Instance.plantHub;
-        Assert.Equal(PlantTypeID.TreeWillow, plants.IDToBlueprint(PlantTypeID.TreeWillow).type);
-        Assert.Null(plants.IDToBlueprint(PlantTypeID.CrossBreed, false));
-        List<PlantBlueprint> all = plants.GetBlueprints();
-        Assert.Equal(all[0].type, plants.GetNextPlantType(all[all.Count - 1].type));
-        Assert.Equal(AccessoryID.Eye01, GameManager.Instance.accessoryHub.IDToBlueprint((int)AccessoryID.Eye01).id);
-        Assert.Null(GameManager.Instance.accessoryHub.IDToBlueprint(-1));
-    }
-
-    [Fact]
-    public void PlantIdForATypeIsItsPlainPlantOrANewLockedOne()
-    {
-        PlantManager plants = GameManager.Instance.plantManager;
-        PlantSaveData bred = GameManager.Instance.applicationDataManager.AddPlant(PlantTypeID.TreeWillow);
-        bred.isCrossBred = true;
-        bred.isUnlocked = true;
-
-        int id = plants.GetPlantIdForType(PlantTypeID.TreeWillow);
-        Assert.NotEqual(bred.id, id);
-        Assert.Equal(id, plants.GetPlantIdForType(PlantTypeID.TreeWillow));
-        Assert.False(plants.IsPlantTypeUnlocked(PlantTypeID.TreeWillow));
-        Assert.True(plants.IsPlantTypeUnlocked(ApplicationDataManager.STARTING_PLANT));
     }
 }

@@ -61,4 +61,15 @@ public class TitleTests : Game
         Assert.Equal(music, Printed("Sound: mainAudioLoop"));
         Assert.Equal(music, SingleBehaviour<Logo>.Instance.animation.IsPlaying("LogoBump"));
     }
+
+    [Fact]
+    public void PromoAndParentsSettingsOffKeepTheirTilesHidden()
+    {
+        PlayerPrefs.SetInt(MelreDor.Promo.PromoPrefsKey, 0);
+        PlayerPrefs.SetInt(MelreDor.Parents.ParentsPrefsKey, 0);
+        LoadTitle();
+        Engine.Run(3.6f);
+        Assert.False(Printed("ShowPromoTile"));
+        Assert.False(Printed("ShowSettingsTile"));
+    }
 }

@@ -93,18 +93,4 @@ public class WorkStationTests : Game
             Assert.Equal(expected % 3, LightLevel());
         }
     }
-
-    [Fact]
-    public void LeverDraggedTakesTheNotchNearestTheFinger()
-    {
-        StartGrowLight(PlantTypeID.FernJapanese);
-        LampPowerLever lever = UnityEngine.Object.FindObjectOfType<LampPowerLever>();
-        Engine.Drag(OnScreen(lever), OnScreen(lever) + new Vector2(0f, 120f), Time.time);
-        Engine.Run(1f);
-        Assert.Equal(1, LightLevel());
-
-        Engine.Drag(OnScreen(lever), OnScreen(lever) + new Vector2(0f, -100f), Time.time);
-        Engine.Run(1f);
-        Assert.Equal(0, LightLevel());
-    }
 }

@@ -60,7 +60,7 @@ namespace UnityEngine.SceneManagement
 
         private static AsyncOperation LoadSceneAsync(int index, string asked)
         {
-            if (!Engine.IsBuilt(index))
+            if (Engine.SceneName(index) == null)
             {
                 Debug.LogError("Scene '" + asked + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
                 return null;

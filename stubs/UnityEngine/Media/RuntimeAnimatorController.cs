@@ -14,13 +14,13 @@ namespace UnityEngine
             _clips.AddRange(clips);
         }
 
-        public virtual AnimationClip[] animationClips
+        public AnimationClip[] animationClips
         {
             get { return _clips.ToArray(); }
         }
 
         /// <summary>The clip the state with this hash plays, or null when there is no such state.</summary>
-        internal virtual AnimationClip StateClip(int stateHash)
+        internal AnimationClip StateClip(int stateHash)
         {
             foreach (AnimationClip clip in _clips)
             {

@@ -1,5 +1,4 @@
 // Engine stand-in: a PNG encoder and decoder for textures (8-bit RGBA, rows stored top first).
-using System;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -52,7 +51,7 @@ namespace StandIn
             }
         }
 
-        // Reads what Encode writes (8-bit RGBA, any row filter); false for anything else.
+        // Reads what Encode writes (8-bit RGBA, rows unfiltered); false for anything else.
         internal static bool Decode(byte[] data, out int width, out int height, out Color[] pixels)
         {
             width = 0;
@@ -96,46 +95,17 @@ namespace StandIn
                     read += n;
                 }
             }
-            byte[] previous = new byte[stride];
-            byte[] row = new byte[stride];
             pixels = new Color[width * height];
             for (int r = 0; r < height; r++)
             {
-                int filter = raw[r * (1 + stride)];
-                for (int i = 0; i < stride; i++)
-                {
-                    int left = i >= 4 ? row[i - 4] : 0;
-                    int up = previous[i];
-                    int upLeft = i >= 4 ? previous[i - 4] : 0;
-                    int value = raw[r * (1 + stride) + 1 + i];
-                    switch (filter)
-                    {
-                        case 1: value += left; break;
-                        case 2: value += up; break;
-                        case 3: value += (left + up) / 2; break;
-                        case 4: value += Paeth(left, up, upLeft); break;
-                    }
-                    row[i] = (byte)value;
-                }
+                int row = r * (1 + stride) + 1;
                 int y = height - 1 - r;
                 for (int x = 0; x < width; x++)
                 {
-                    pixels[y * width + x] = new Color32(row[x * 4], row[x * 4 + 1], row[x * 4 + 2], row[x * 4 + 3]);
+                    pixels[y * width + x] = new Color32(raw[row + x * 4], raw[row + x * 4 + 1], raw[row + x * 4 + 2], raw[row + x * 4 + 3]);
                 }
-                byte[] swap = previous;
-                previous = row;
-                row = swap;
             }
             return true;
-        }
-
-        private static int Paeth(int a, int b, int c)
-        {
-            int p = a + b - c;
-            int pa = Math.Abs(p - a);
-            int pb = Math.Abs(p - b);
-            int pc = Math.Abs(p - c);
-            return pa <= pb && pa <= pc ? a : pb <= pc ? b : c;
         }
 
         private static uint ReadBigEndian(byte[] buffer, int offset)

@@ -1,4 +1,4 @@
-// Engine stand-in: the profiler's memory figures, taken from the .NET garbage collector.
+// Engine stand-in: the profiler's memory figures, taken from the .NET garbage collector and the process.
 using System;
 
 namespace UnityEngine.Profiling
@@ -11,12 +11,10 @@ namespace UnityEngine.Profiling
             return Clamp(GC.GetTotalMemory(false));
         }
 
-        // Bytes the managed heap holds, never less than the bytes in use.
+        // Bytes the process holds in memory, the managed heap's bytes in use among them.
         public static uint GetMonoHeapSize()
         {
-            GCMemoryInfo info = GC.GetGCMemoryInfo();
-            long used = GC.GetTotalMemory(false);
-            return Clamp(Math.Max(used, Math.Max(info.HeapSizeBytes, info.TotalCommittedBytes)));
+            return Clamp(Environment.WorkingSet);
         }
 
         private static uint Clamp(long bytes)

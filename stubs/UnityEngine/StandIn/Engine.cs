@@ -75,12 +75,6 @@ namespace StandIn
             return index >= 0 && index < _scenes.Count ? _scenes[index].Key : null;
         }
 
-        /// <summary>A scene whose builder is null is in the build order but not built yet.</summary>
-        internal static bool IsBuilt(int index)
-        {
-            return SceneName(index) != null && _scenes[index].Value != null;
-        }
-
         /// <summary>Registers what Resources.Load returns for a path; it is made on the first load.</summary>
         public static void AddResource(string path, Func<Object> make)
         {
