@@ -126,11 +126,15 @@ public static class LabScene
         GameObject canWater = new GameObject("WateringCanWater");
         canWater.transform.SetParent(canObject.transform, false);
         can.waterParticles = canWater.AddComponent<ParticleSystem>();
+        // The can pours a drop a frame; the cistern drips one every 4 s, as often as it plays.
+        ParticleSystem.EmissionModule pour = can.waterParticles.emission;
+        pour.rateOverTime = 60f;
         canWater.AddComponent<WateringCanParticles>().can = can;
 
         GameObject cisternObject = new GameObject("Cistern");
         cisternObject.transform.position = new Vector3(-14f, 13f, 10f);
-        cisternObject.AddComponent<ParticleSystem>();
+        ParticleSystem.EmissionModule drip = cisternObject.AddComponent<ParticleSystem>().emission;
+        drip.rateOverTime = 0.25f;
         Cistern cistern = Art.Fill(cisternObject.AddComponent<Cistern>());
         cistern.can = can;
         cistern.particleHitPlane = SceneParts.Place(cisternObject.transform, "particleHitPlane", canObject.transform.position);

@@ -36,9 +36,21 @@ public static class Program
                 case "--key":
                     Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), Before(value, '@')), Number(After(value, '@')));
                     break;
+                case "--pause":
+                    Engine.Pause(Number(value));
+                    break;
                 case "--setting":
-                    string setting = After(value, '=');
-                    AndroidSettings.Change(Before(value, '='), setting == "on" || setting == "true" || setting == "1");
+                    string[] at = value.Split('@');
+                    string setting = After(at[0], '=');
+                    Action change = () => AndroidSettings.Change(Before(at[0], '='), setting == "on" || setting == "true" || setting == "1");
+                    if (at.Length > 1)
+                    {
+                        Engine.At(Number(at[1]), change);
+                    }
+                    else
+                    {
+                        change();
+                    }
                     break;
                 default:
                     Console.Error.WriteLine("unknown option " + args[i]);

@@ -141,7 +141,7 @@ public class WateringCan : UpdateManagedBehaviour, ISetuppable, ITickable, ITouc
 
 	public bool ShouldReceiveTouch(STTouch touch)
 	{
-		return _panState == null && touch.State == STTouchState.Touched && collider.bounds.IntersectRay(touch.ToRay(Camera.main));
+		return _panState == null && collider.bounds.IntersectRay(touch.ToRay(Camera.main));
 	}
 
 	public void ReceiveTouch(STTouch touch)

@@ -27,14 +27,14 @@ public class LabTests : Game
         Engine.Run(1f);
     }
 
-    /// <summary>A seen tutorial and the given plant in the middle pot, grown as far as the progress and the time since it last grew say.</summary>
-    private static int PotPlant(PlantTypeID type, int growthProgress, long secondsSinceGrown)
+    /// <summary>A seen tutorial and the given plant in the middle (or given) pot, grown as far as the progress and the time since it last grew say.</summary>
+    private static int PotPlant(PlantTypeID type, int growthProgress, long secondsSinceGrown, int potID = 1)
     {
         ApplicationDataManager data = GameManager.Instance.applicationDataManager;
         data.SetHasSeenTutorial(true);
         data.UnlockPlant(type, false);
         int id = data.GetPlants().Find(p => p.baseType == type).id;
-        PotSaveData pot = data.GetDataForPotID(1);
+        PotSaveData pot = data.GetDataForPotID(potID);
         pot.plantID = id;
         pot.growthProgress = growthProgress;
         pot.lastGrownTimestamp = Timestamp.Now() - secondsSinceGrown;
@@ -131,6 +131,36 @@ public class LabTests : Game
         Assert.Equal(2, GameManager.Instance.applicationDataManager.GetDataForPotID(1).growthProgress);
         Assert.False(SeedlingManager.HasSeedlings());
         Assert.True(Printed("Sound: labPottedPlantAppears"));
+    }
+
+    [Fact]
+    public void CanDraggedOverAPottedPlantWatersItTillItGrows()
+    {
+        PotPlant(PlantTypeID.TreePine, 2, 0, 0);
+        StartLab();
+        Vector3 pot = Lab().pottedPlantManager.GetPottedPlants()[0].transform.position;
+        Engine.Drag(OnScreen(Lab().wateringCan.transform.position), OnScreen(pot + new Vector3(1.5f, 3f, 0f)), Time.time);
+        Engine.Run(2f);
+
+        Assert.True(Printed("Sound: labGrabWateringCan"));
+        Assert.Equal(3, GameManager.Instance.applicationDataManager.GetDataForPotID(0).growthProgress);
+    }
+
+    [Fact]
+    public void PauseSavesTheSeedlingsPottedForTheNextLaunch()
+    {
+        GameManager.Instance.applicationDataManager.SetHasSeenTutorial(true);
+        SeedlingManager.IncrementSeedlings();
+        StartLab();
+        Vector2 pot = OnScreen(MiddlePot().transform.position);
+        Engine.Drag(pot, pot + new Vector2(0f, 5f), Time.time);
+        Engine.Run(6f);
+        Engine.Pause(Time.time);
+        Engine.Run(0.1f);
+
+        int potted = GameManager.Instance.applicationDataManager.GetDataForPotID(1).plantID;
+        Assert.NotEqual(0, potted);
+        Assert.Equal(potted, new ApplicationDataManager().GetDataForPotID(1).plantID);
     }
 
     [Fact]

@@ -1,6 +1,9 @@
-// Engine stand-in: a particle system: it keeps its settings, counts the particles emitted and
-// reports playing between Play and Stop; it simulates and draws nothing.
+// Engine stand-in: a particle system: it keeps its settings and reports playing between Play and
+// Stop. Its particles, emitted or made at its emission rate while it plays, fall straight down from
+// it: each one that lands on a collider sends OnParticleCollision with the collider's object to the
+// system's own object. It draws nothing.
 using System.Collections.Generic;
+using StandIn;
 
 namespace UnityEngine
 {
@@ -16,7 +19,7 @@ namespace UnityEngine
         private float _shapeRadius = 1f;
         private List<ParticleSystem> _subEmitters = new List<ParticleSystem>();
         private bool _playing;
-        private int _particleCount;
+        private float _particleCount;
 
         public MainModule main
         {
@@ -81,6 +84,32 @@ namespace UnityEngine
         public void Emit(int count)
         {
             _particleCount += count;
+        }
+
+        internal static void Fall(float dt)
+        {
+            foreach (GameObject go in Engine.LiveObjects())
+            {
+                if (!go.activeInHierarchy)
+                {
+                    continue;
+                }
+                foreach (ParticleSystem system in go.GetComponents<ParticleSystem>())
+                {
+                    system.Land(system._playing ? system._rateOverTime.Multiplier * dt : 0f);
+                }
+            }
+        }
+
+        private void Land(float made)
+        {
+            for (_particleCount += made; _particleCount >= 1f; _particleCount--)
+            {
+                if (Physics.Raycast(transform.position, Vector3.down, out RaycastHit hit))
+                {
+                    Engine.Send(gameObject, "OnParticleCollision", hit.collider.gameObject);
+                }
+            }
         }
 
         private ParticleSystem[] Systems(bool withChildren)

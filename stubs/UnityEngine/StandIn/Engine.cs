@@ -20,6 +20,7 @@ namespace StandIn
         private static readonly List<KeyValuePair<Object, float>> _destroys = new List<KeyValuePair<Object, float>>();
         private static readonly List<KeyValuePair<string, Action>> _scenes = new List<KeyValuePair<string, Action>>();
         private static readonly List<AsyncOperation> _loads = new List<AsyncOperation>();
+        private static readonly List<KeyValuePair<float, Action>> _timed = new List<KeyValuePair<float, Action>>();
         private static readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
         private static List<MonoBehaviour> _pendingAwake;
         private static float _fixedTime;
@@ -49,6 +50,7 @@ namespace StandIn
             _destroys.Clear();
             _scenes.Clear();
             _loads.Clear();
+            _timed.Clear();
             _pendingAwake = null;
             _fixedTime = 0f;
             QuitRequested = false;
@@ -118,11 +120,16 @@ namespace StandIn
             }
         }
 
-        /// <summary>One frame: input, loads, Start, FixedUpdate with the physics step, Update, coroutines, LateUpdate, end of frame, destroys.</summary>
+        /// <summary>One frame: input, timed actions, loads, Start, FixedUpdate with the physics step, Update, coroutines, falling particles, LateUpdate, end of frame, destroys.</summary>
         public static void Step()
         {
             Time.Advance(FrameTime);
             Input.Advance();
+            foreach (KeyValuePair<float, Action> due in _timed.FindAll(t => t.Key <= Time.time))
+            {
+                _timed.Remove(due);
+                due.Value();
+            }
             ProgressLoads();
             CallStarts();
             _fixedTime += Time.deltaTime;
@@ -134,6 +141,7 @@ namespace StandIn
             }
             CallAll("Update");
             ResumeCoroutines(Coroutine.Wait.Frame);
+            ParticleSystem.Fall(Time.deltaTime);
             CallAll("LateUpdate");
             ResumeCoroutines(Coroutine.Wait.EndOfFrame);
             ProcessDestroys();
@@ -154,6 +162,27 @@ namespace StandIn
         public static void PressKey(KeyCode key, float time)
         {
             Input.AddKey(key, time);
+        }
+
+        /// <summary>The app goes to the background at the given time and comes back a second later, each live behaviour told as Unity tells it.</summary>
+        public static void Pause(float time)
+        {
+            At(time, () =>
+            {
+                CallAll("OnApplicationFocus", false);
+                CallAll("OnApplicationPause", true);
+            });
+            At(time + 1f, () =>
+            {
+                CallAll("OnApplicationPause", false);
+                CallAll("OnApplicationFocus", true);
+            });
+        }
+
+        /// <summary>Does something at the start of the first frame at or after the given time.</summary>
+        public static void At(float time, Action action)
+        {
+            _timed.Add(new KeyValuePair<float, Action>(time, action));
         }
 
         internal static void Register(GameObject go)
@@ -388,13 +417,25 @@ namespace StandIn
             }
         }
 
-        private static void CallAll(string method)
+        private static void CallAll(string method, params object[] args)
         {
             foreach (MonoBehaviour mb in _behaviours.ToArray())
             {
                 if (mb._started && !mb._destroyed && mb.isActiveAndEnabled)
                 {
-                    Call(mb, method);
+                    Call(mb, method, args);
+                }
+            }
+        }
+
+        /// <summary>A message to the behaviours on an object.</summary>
+        internal static void Send(GameObject go, string method, object arg)
+        {
+            foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+            {
+                if (!mb._destroyed && mb.isActiveAndEnabled)
+                {
+                    Call(mb, method, arg);
                 }
             }
         }
