@@ -41,6 +41,7 @@ public static class ChartScene
         SceneParts.Materials();
         SceneParts.Curves();
         SceneParts.Shadows();
+        SceneParts.Evolution();
         CollisionManager collision = new GameObject("CollisionManager").AddComponent<CollisionManager>();
         collision.center = SceneParts.Place(null, "center", new Vector3(0f, -6f, 0f));
         GameObject floor = SceneParts.Floor(new Vector3(0f, -8.5f, 0f), new Vector3(35f, 1f, 8f));

@@ -125,6 +125,7 @@ public static class EvolutionSetup
         // bottom it is snapped to reads back exactly.
         Rigidbody body = chartObject.AddComponent<Rigidbody>();
         body.useGravity = false;
+        body.drag = 10f;
         chartOpener.chartRigidBody = body;
         chartOpener.connectorRigidBody = body;
         chartOpener.handleRigidBody = body;

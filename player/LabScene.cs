@@ -156,6 +156,7 @@ public static class LabScene
         chartOpener.chartRigidBody = Body(chartObject.transform, "chart", new Vector3(3f, 5.5f, -90f));
         chartOpener.chartRigidBody.isKinematic = false;
         chartOpener.chartRigidBody.useGravity = false;
+        chartOpener.chartRigidBody.drag = 10f;
         chartOpener.handleRigidBody = chartOpener.chartRigidBody;
         chartOpener.connectorRigidBody = Body(chartObject.transform, "connector", new Vector3(3f, 7.5f, -90f));
         BoxCollider handleCollider = chartOpener.chartRigidBody.gameObject.AddComponent<BoxCollider>();

@@ -30,6 +30,10 @@ public static class NutritionScene
 
         // The GUI: the back button at the top left of the view.
         GUIController gui = SceneParts.Gui(null, new Vector3(-3.5f, 10f, 0f), 1.2f);
+        // A tap at the top right of the GUI camera's view returns to the previous scene.
+        Transform tapReturn = SceneParts.Place(guiCamera.transform, "OnTapReturn", new Vector3(3.5f, 6f, -90f));
+        tapReturn.gameObject.AddComponent<BoxCollider>().size = new Vector3(1.2f, 1.2f, 1f);
+        tapReturn.gameObject.AddComponent<OnTapReturn>();
 
         // The pot light under the plant, and the fridge shelf above it: the shelf shakes inside its
         // frame, and the containers stand on it.

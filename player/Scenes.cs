@@ -59,6 +59,11 @@ public static class Scenes
         part.onTouchOutClip = Clip("onTouchOutClip", 0.2f);
         part.idleClip = Clip("idleClip", 2f);
 
+        foreach (AnimationClip clip in new[] { part.onTouchDownClip, part.onTouchUpClip, part.onTouchOutClip, part.idleClip })
+        {
+            letter.GetComponent<Animation>().AddClip(clip, clip.name);
+        }
+
         GameObject eyesObject = new GameObject("Eyes");
         eyesObject.transform.position = new Vector3(0f, 0.5f, 0f);
         TitleEyeController eyes = eyesObject.AddComponent<TitleEyeController>();

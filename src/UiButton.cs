@@ -39,7 +39,7 @@ public class UiButton : MonoBehaviour
 
 	/// <summary>
 	/// Whether the touch is over the button; with checkIfReceiveingTouch, only while the button is
-	/// shown. The camera is the main one by default.
+	/// shown. The camera is by default the one it hangs under, else the main one.
 	/// </summary>
 	public bool InterestedInTouch(STTouch touch, bool checkIfReceiveingTouch = true, Camera camera = null)
 	{
@@ -48,7 +48,7 @@ public class UiButton : MonoBehaviour
 			return false;
 		}
 		RaycastHit hit;
-		return _collider.Raycast(touch.ToRay(camera), out hit, 1000f);
+		return _collider.Raycast(touch.ToRay(camera != null ? camera : GetComponentInParent<Camera>()), out hit, 1000f);
 	}
 
 	public void TakeTouch(STTouch touch)

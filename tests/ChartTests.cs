@@ -83,19 +83,46 @@ public class ChartTests : Game
     [Fact]
     public void TheCrossBreedEntryShowsOnceItsPoseIsTakenAndChoosesTheLatestCrossBreed()
     {
+        OpenChart();
         PlantSaveData crossBreed = Data.AddPlant(PlantTypeID.FernJapanese);
         crossBreed.isCrossBred = true;
         crossBreed.isUnlocked = true;
-        ChartController chart = OpenChart();
-        Assert.False(chart.xBreedChartPlant.gameObject.activeSelf);
+        SceneManager.LoadScene("ChartScene");
+        Engine.Run(2f);
+        Assert.False(Object.FindObjectOfType<ChartController>().xBreedChartPlant.gameObject.activeSelf);
 
         SceneManager.LoadScene("ChartScene");
         Engine.Run(2f);
-        chart = Object.FindObjectOfType<ChartController>();
+        ChartController chart = Object.FindObjectOfType<ChartController>();
         Assert.True(chart.xBreedChartPlant.gameObject.activeSelf);
         TapAndWait(chart, chart.xBreedChartPlant);
         Assert.Equal("???", chart.infoBox.localizedTextBox.textMesh.text);
         Assert.Equal(crossBreed.id, Data.GetCurrentPlantId());
+
+        // Opened again with the cross-bred plant current, it shows that one.
+        SceneManager.LoadScene("ChartScene");
+        Engine.Run(2f);
+        Assert.Equal("???", Object.FindObjectOfType<ChartController>().infoBox.localizedTextBox.textMesh.text);
+    }
+
+    [Fact]
+    public void TheLabsChartOpensAgainAfterComingBack()
+    {
+        Data.SetHasSeenTutorial(true);
+        Engine.AddScene("Lab", LabScene.Build);
+        Engine.AddScene("ChartScene", ChartScene.Build);
+        Engine.LoadFirstScene();
+        Engine.Run(1f);
+        LabController lab = GameManager.Instance.GetCurrentSceneController<LabController>();
+        Vector2 handle = lab.guiCamera.WorldToScreenPoint(lab.chartOpener.handleCollider.transform.position);
+        for (int i = 0; i < 2; i++)
+        {
+            Engine.Drag(handle, handle - new Vector2(0f, 800f), Time.time);
+            Engine.Run(3f);
+            Assert.Equal("ChartScene", SceneManager.GetActiveScene().name);
+            Engine.PressKey(KeyCode.Escape, Time.time);
+            Engine.Run(3f);
+        }
     }
 
     [Fact]

@@ -73,6 +73,17 @@ public class LabTests : Game
     }
 
     [Fact]
+    public void TheHomeButtonTappedLoadsTheTitle()
+    {
+        GameManager.Instance.applicationDataManager.SetHasSeenTutorial(true);
+        StartLab();
+        Engine.AddScene("TitleScene", () => { });
+        Engine.Tap(Lab().guiCamera.WorldToScreenPoint(Lab().guiController.backButton.transform.position), Time.time);
+        Engine.Run(2f);
+        Assert.True(Printed("Scene loaded: TitleScene"));
+    }
+
+    [Fact]
     public void TappedPottedPlantBecomesTheCurrentPlantAndStaysSoOnTheNextLaunch()
     {
         int pine = PotPlant(PlantTypeID.TreePine, 2, 0);

@@ -38,6 +38,8 @@ namespace UnityEngine
 
         public bool detectCollisions { get; set; } = true;
 
+        public float drag { get; set; }
+
         public float angularDrag { get; set; } = 0.05f;
 
         public float maxAngularVelocity { get; set; } = 7f;

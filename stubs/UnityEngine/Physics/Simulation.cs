@@ -85,6 +85,7 @@ namespace StandIn
             {
                 velocity += Physics.gravity * dt;
             }
+            velocity /= 1f + body.drag * dt;
             if ((body.constraints & RigidbodyConstraints.FreezePositionX) != 0)
             {
                 velocity.x = 0f;
