@@ -50,10 +50,7 @@ public static class CloningMachineScene
         controller.bridgeAnimation.AddClip(Art.Clip("station_cloningmachine_gate_open", 1f), "station_cloningmachine_gate_open");
         controller.mainPlantExitPath = Path("mainPlantExitPath", new Vector3(-3f, 0f, 0f), new Vector3(-12f, 0f, 2f));
         controller.exitPathLookAtTransform = SceneParts.Place(gate.transform, "exitPathLookAtTransform", new Vector3(-12f, 1f, 4f));
-        BoxCollider extraCollider = new GameObject("mainPlantExitPathExtraCollider").AddComponent<BoxCollider>();
-        extraCollider.transform.position = new Vector3(-7f, 0f, 1f);
-        extraCollider.size = new Vector3(8f, 1f, 3f);
-        controller.mainPlantExitPathExtraCollider = extraCollider;
+        controller.mainPlantExitPathExtraCollider = SceneParts.Box("mainPlantExitPathExtraCollider", "Floor", new Vector3(-7f, 0f, 1f), new Vector3(8f, 1f, 3f));
 
         // The wheel stands at the top right, its pump beside it.
         GameObject wheelObject = new GameObject("Wheel");

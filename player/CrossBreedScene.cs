@@ -1,8 +1,9 @@
 // The cross-breed station as Unity would load it: the camera on its rig, the current plant's
 // bottle on the left and the partner's on the right, the selector's rope of seed bags above them
 // with the rail that rolls a dropped seed right, into the receiver over the partner's bottle, the
-// machine below with its lever, and the result's bottle at the bottom where the camera pans for
-// the reveal. Empty art fields are filled by Art.Fill.
+// machine below with its lever, the buttons that change the partner and pull the lever, and the
+// result's bottle at the bottom where the camera pans for the reveal. Empty art fields are filled
+// by Art.Fill.
 using System.Reflection;
 using PlaygroundSplines;
 using StandIn;
@@ -52,6 +53,13 @@ public static class CrossBreedScene
 
         controller.crossBreedSelector = Selector();
         controller.machineHandler = Machine();
+
+        // The interface's buttons between the bottles: the right one changes the partner, the
+        // left one pulls the lever.
+        BoxCollider change = SceneParts.Box("ChangeCrossBreedButton", "Default", new Vector3(1.5f, -2f, 0f), new Vector3(1.5f, 1.5f, 1f));
+        change.gameObject.AddComponent<ChangeCrossBreedButton>().collider = change;
+        BoxCollider perform = SceneParts.Box("PerformCrossBreedButton", "Default", new Vector3(-1.5f, -2f, 0f), new Vector3(1.5f, 1.5f, 1f));
+        perform.gameObject.AddComponent<PerformCrossBreedButton>().collider = perform;
     }
 
     /// <summary>

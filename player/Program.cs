@@ -31,7 +31,8 @@ public static class Program
                     break;
                 case "--drag":
                     string points = Before(value, '@');
-                    Engine.Drag(Point(Before(points, '>')), Point(After(points, '>')), Number(After(value, '@')));
+                    string[] time = After(value, '@').Split('+');
+                    Engine.Drag(Point(Before(points, '>')), Point(After(points, '>')), Number(time[0]), time.Length > 1 ? Number(time[1]) : 0.5f);
                     break;
                 case "--key":
                     Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), Before(value, '@')), Number(After(value, '@')));

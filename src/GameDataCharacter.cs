@@ -62,6 +62,8 @@ public static partial class GameData
 		characterBody.transform = body;
 		CharacterProceduralLegs legs = root.AddComponent<CharacterProceduralLegs>();
 		legs.legs = new[] { Leg(root.transform, "leg_l_jnt_phys", -0.25f), Leg(root.transform, "leg_r_jnt_phys", 0.25f) };
+		// In a cross-breed bottle the head narrows as it nears the bottle's top.
+		root.AddComponent<BottleFitter>().fixedTransforms = new[] { new BottleFixedTransform { jointInfo = "head_jnt_anim", maxScaleCorrection = new Vector3(-0.2f, 0f, -0.2f) } };
 		plant.subcomponentsExecutionOrder = new CharacterSubcomponent[] { characterAnimator, lookAt, characterBody, legs, root.AddComponent<CharacterEye>() };
 		return root;
 	}

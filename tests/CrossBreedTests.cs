@@ -2,6 +2,7 @@ using System;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class CrossBreedTests : Game
 {
@@ -57,6 +58,21 @@ public class CrossBreedTests : Game
         Assert.True(read.isCrossBred && read.isUnlocked);
         Assert.Equal(data.GetDataForPlantId(bred).breedAttributes.GetHash(), read.breedAttributes.GetHash());
         Assert.True(Printed("Sound: breedAnimation"));
+    }
+
+    [Fact]
+    public void ChangeButtonCyclesThePartnerAndPerformButtonBreeds()
+    {
+        StartStation(PlantTypeID.FlowerCactus, PlantTypeID.TreePine);
+        CrossBreedController station = Station();
+        PlantTypeID partner = PlantAt(station.crossBreedCharacterAttachPoint).GetPlantType();
+        Engine.Tap(OnScreen(Object.FindObjectOfType<ChangeCrossBreedButton>().transform.position), Time.time);
+        Engine.Run(1f);
+        Assert.Equal(GameManager.Instance.plantHub.GetNextPlantType(partner), PlantAt(station.crossBreedCharacterAttachPoint).GetPlantType());
+
+        Engine.Tap(OnScreen(Object.FindObjectOfType<PerformCrossBreedButton>().transform.position), Time.time);
+        Engine.Run(14f);
+        Assert.Equal(GameManager.Instance.applicationDataManager.GetIdOfLatestCrossBreed(), PlantAt(station.resultCharacterAttachPoint).saveData.id);
     }
 
     [Fact]

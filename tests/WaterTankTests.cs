@@ -56,6 +56,27 @@ public class WaterTankTests : Game
     }
 
     [Fact]
+    public void HoseHeldFillsTheTank()
+    {
+        StartTank(PlantTypeID.FernJapanese);
+        float level = Tank().waterTank.waterLevel;
+        Engine.Drag(OnScreen(Tank().hose.transform.position), OnScreen(new Vector3(0f, 8f, 0f)), Time.time, 3f);
+        Engine.Run(3f);
+        Assert.True(Tank().waterTank.waterLevel > level + 0.5f);
+    }
+
+    [Fact]
+    public void DraggedToyFollowsTheFinger()
+    {
+        StartTank(PlantTypeID.FernJapanese);
+        Rigidbody duck = Tank().waterTank.waterSimmulator.objects[1];
+        Vector3 start = duck.position;
+        Engine.Drag(OnScreen(start), OnScreen(start + new Vector3(3f, 0f, 0f)), Time.time, 2f);
+        Engine.Run(1f);
+        Assert.True(duck.position.x > start.x + 2f);
+    }
+
+    [Fact]
     public void StreamPushesFloatingObjectsNearWhereItLandsOnly()
     {
         StartTank(PlantTypeID.FernJapanese);

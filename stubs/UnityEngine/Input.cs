@@ -71,7 +71,7 @@ namespace UnityEngine
             return _up.Contains(key);
         }
 
-        /// <summary>A finger put down at a screen point at the given time and moved to another over the duration, then lifted.</summary>
+        /// <summary>A finger put down at a screen point at the given time and moved to another over the duration (at most its first half second), then lifted.</summary>
         internal static void AddGesture(Vector2 from, Vector2 to, float start, float duration)
         {
             _gestures.Add(new Gesture { Finger = _nextFinger++, From = from, To = to, Start = start, Duration = duration });
@@ -109,7 +109,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                float t = g.Duration > 0f ? Mathf.Clamp01((Time.time - g.Start) / g.Duration) : 1f;
+                float t = g.Duration > 0f ? Mathf.Clamp01((Time.time - g.Start) / Mathf.Min(g.Duration, 0.5f)) : 1f;
                 Vector2 position = Vector2.Lerp(g.From, g.To, t);
                 TouchPhase phase;
                 if (!g.Began)

@@ -1,4 +1,4 @@
-// Engine stand-in: joints, plain: they keep their settings and pull nothing.
+// Engine stand-in: joints, plain: they keep their settings; a spring joint pulls its connected body.
 
 namespace UnityEngine
 {

@@ -25,6 +25,14 @@ namespace StandIn
                 {
                     continue;
                 }
+                // A spring joint pulls its connected body toward it, by its spring times the distance.
+                foreach (SpringJoint joint in go.GetComponents<SpringJoint>())
+                {
+                    if (joint.connectedBody != null)
+                    {
+                        joint.connectedBody.AddForce((joint.transform.position - joint.connectedBody.position) * joint.spring);
+                    }
+                }
                 foreach (Rigidbody body in go.GetComponents<Rigidbody>())
                 {
                     Move(body, dt);

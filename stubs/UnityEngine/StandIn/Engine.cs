@@ -145,10 +145,10 @@ namespace StandIn
             Input.AddGesture(point, point, time, 0.1f);
         }
 
-        /// <summary>A finger put down at one point at the given time and moved to another over half a second.</summary>
-        public static void Drag(Vector2 from, Vector2 to, float time)
+        /// <summary>A finger put down at one point at the given time, moved to another over half a second and lifted after the given seconds.</summary>
+        public static void Drag(Vector2 from, Vector2 to, float time, float seconds = 0.5f)
         {
-            Input.AddGesture(from, to, time, 0.5f);
+            Input.AddGesture(from, to, time, seconds);
         }
 
         public static void PressKey(KeyCode key, float time)
