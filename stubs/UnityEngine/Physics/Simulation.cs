@@ -1,5 +1,6 @@
 // Engine stand-in: the plain physics step run after each FixedUpdate. Bodies that are not
-// kinematic fall with gravity and move by their velocity; a collider that comes to overlap
+// kinematic fall with gravity and move by their velocity, slowed by their drag; a spring joint
+// pulls its connected body toward it; a collider that comes to overlap
 // another (by bounds, at least one of them on a body) sends OnTriggerEnter or OnCollisionEnter
 // once, and a falling body resting on a solid collider is held on top of it.
 using System.Collections.Generic;
@@ -24,6 +25,14 @@ namespace StandIn
                 if (!go.activeInHierarchy)
                 {
                     continue;
+                }
+                // A spring joint pulls its connected body toward it, by its spring times the distance.
+                foreach (SpringJoint joint in go.GetComponents<SpringJoint>())
+                {
+                    if (joint.connectedBody != null)
+                    {
+                        joint.connectedBody.AddForce((joint.transform.position - joint.connectedBody.position) * joint.spring);
+                    }
                 }
                 foreach (Rigidbody body in go.GetComponents<Rigidbody>())
                 {
