@@ -12,8 +12,12 @@ public class MeterTests : Game
             new GameObject("FPSMeter").AddComponent<FPSMeter>();
             new GameObject("MemoryMeter").AddComponent<MemoryMeter>();
         });
+        // Memory in use held through the run, so that it is a good share of what the process holds.
+        byte[] inUse = new byte[64 << 20];
+        System.Array.Fill(inUse, (byte)1);
         Engine.LoadFirstScene();
         Engine.Run(2f);
+        System.GC.KeepAlive(inUse);
 
         // At 60 frames a second the needle stands 71 degrees (give or take its wobble of 5) off rest.
         float fpsAngle = Object.FindObjectOfType<FPSMeter>().transform.eulerAngles.z;
