@@ -1,7 +1,5 @@
 // Engine stand-in: the contact messages, OnCollisionEnter and OnTriggerEnter, sent by the physics step.
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 namespace StandIn
@@ -57,34 +55,9 @@ namespace StandIn
                 {
                     if (mb && mb.gameObject.activeInHierarchy)
                     {
-                        Invoke(mb, message, argument);
+                        Engine.Call(mb, message, argument);
                     }
                 }
-            }
-        }
-
-        private static void Invoke(MonoBehaviour mb, string message, object argument)
-        {
-            MethodInfo method = null;
-            for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour) && method == null; t = t.BaseType)
-            {
-                method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { argument.GetType() }, null);
-            }
-            if (method == null)
-            {
-                return;
-            }
-            try
-            {
-                method.Invoke(mb, new[] { argument });
-            }
-            catch (TargetInvocationException e) when (e.InnerException != null)
-            {
-                if (Engine.ThrowExceptions)
-                {
-                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                }
-                Debug.LogException(e.InnerException);
             }
         }
     }

@@ -453,7 +453,7 @@ namespace StandIn
             return found;
         }
 
-        private static void Call(MonoBehaviour mb, string method, params object[] args)
+        internal static void Call(MonoBehaviour mb, string method, params object[] args)
         {
             Type[] parameters = Array.ConvertAll(args, a => a.GetType());
             MethodInfo info = Find(mb.GetType(), method, parameters);
