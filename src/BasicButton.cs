@@ -77,6 +77,11 @@ public abstract class BasicButton : UpdateManagedBehaviour, ISetuppable, ITickab
     
     public void ReceiveTouch(STTouch touch)
     {
+        // A touch still held is handed back before the new one replaces it.
+        if (_panState != null)
+        {
+            _panState.Unretain();
+        }
         _panState = SingleBehaviour<TouchSystem>.Instance.AcquireRetainedTouchState<PanState>();
         _panState.Setup(touch, TouchToPosition);
     }

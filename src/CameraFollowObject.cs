@@ -101,10 +101,10 @@ public struct CameraFollowObject {
     }
     
     void StartFollowAnimation (Vector3 currentCameraPosition, Rect clampRect, float maxDuration) {
-        // Duration grows with squared distance, clamped between min(0.3, maxDuration) and
-        // maxDuration. Example: a distance of 0.5 squares to 0.25, raised to 0.3 with maxDuration
-        // 2. The 0.01 factor applies only to the target.
-        _startAnimationDuration = Mathf.Clamp (Vec2.New (currentCameraPosition - GetTargetPosition(clampRect) * 0.01f).sqrMagnitude, Mathf.Min (0.3f, maxDuration), maxDuration);
+        // Duration is a hundredth of the squared distance, clamped between min(0.3, maxDuration)
+        // and maxDuration. Example: a distance of 10 gives 1; a distance of 5 gives 0.25, raised
+        // to 0.3.
+        _startAnimationDuration = Mathf.Clamp (Vec2.New (currentCameraPosition - GetTargetPosition(clampRect)).sqrMagnitude * 0.01f, Mathf.Min (0.3f, maxDuration), maxDuration);
         _startPosition = currentCameraPosition;
         _previousPosition = followTransform.position;
         _startTime = Time.time;
@@ -112,8 +112,12 @@ public struct CameraFollowObject {
     }
     
     void UpdateFollowSpeedOffset () {
+        // A Time.deltaTime of 0 (time stopped) would make the speed infinite or NaN, so the offset
+        // is kept as it is.
+        if (Time.deltaTime == 0f)
+            return;
+
         var position = followTransform.position;
-        // A Time.deltaTime of 0 makes this speed infinite or NaN.
         var followerSpeed = (Vector2) ((position - _previousPosition).XY() / Time.deltaTime);
         // The negative sign moves the view opposite to the follower's motion, scaled by the
         // multiplier.

@@ -65,11 +65,14 @@ public class CameraMask : UpdateManagedBehaviour, ILateTickable {
 
     /// <summary>
     /// Only roots whose layer differs from their parent's are recorded, so restoring a root also
-    /// restores children that inherited its layer. Masking an object twice makes Dictionary.Add
-    /// throw.
+    /// restores children that inherited its layer. An object already masked, itself or through a
+    /// parent, is left to the entry that restores it.
     /// </summary>
     void SetLayerRecursivelyAndAddToDictionary (GameObject obj, string parentLayer = "") {
         var originalLayer = LayerMask.LayerToName (obj.layer);
+        if (originalLayer == MASK_LAYER_NAME)
+            return;
+
         obj.layer = LayerMask.NameToLayer (MASK_LAYER_NAME);
 
         if (originalLayer != parentLayer)
@@ -82,12 +85,15 @@ public class CameraMask : UpdateManagedBehaviour, ILateTickable {
     }
 
     /// <summary>
-    /// Restores the original layers, then destroys the mask camera and the backdrop with it.
+    /// Restores the original layers, then destroys the mask camera and the backdrop with it, its
+    /// mesh and its material copy.
     /// </summary>
     public void Release () {
         foreach (var mask in _maskedObjectsWithOriginalLayer)
             ResetLayerRecursively (mask.Key, mask.Value);
 
+        Destroy (_bg.GetComponent <MeshFilter> ().sharedMesh);
+        Destroy (_bg.material);
         Destroy (gameObject);
     }
 

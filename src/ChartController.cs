@@ -170,9 +170,9 @@ public class ChartController : SceneController, ITickable, ILateSetuppable, IUpd
 			poseForCrossBreed.transform.parent = null;
 			poseForCrossBreed.transform.ResetToPivot();
 			Bounds totalBounds = poseForCrossBreed.TotalBounds(true);
-			// The pose is scaled to fit a 7-unit box and is never enlarged, because the cap is 1.
-			// For bounds of 14 x 3.5 the terms are min(0.5, 2, 1), which gives 0.5.
-			float preferedScale = Mathf.Min(aspectSize.x / totalBounds.size.x, aspectSize.x / totalBounds.size.y, 1f);
+			// The pose is scaled to fit a 7 by 6 box and is never enlarged, because the cap is 1.
+			// For bounds of 14 x 3.5 the terms are min(0.5, 1.71, 1), which gives 0.5.
+			float preferedScale = Mathf.Min(aspectSize.x / totalBounds.size.x, aspectSize.y / totalBounds.size.y, 1f);
 			poseForCrossBreed.transform.localScale = Vector3.one * preferedScale;
 			poseForCrossBreed.transform.SetParent(xBreedChartPlant.transform, false);
 			// The pose is parented before it is offset. Shifting by the scaled bounds centre puts
@@ -665,7 +665,7 @@ public class ChartController : SceneController, ITickable, ILateSetuppable, IUpd
 
 				break;
 			case State.DelayParticles:
-				if (Time.time - delayParticlesStateInfo.startTime > particleStateInfo.duration)
+				if (Time.time - delayParticlesStateInfo.startTime > delayParticlesStateInfo.duration)
 				{
 					TransitionToState(State.EvolutionParticles);
 				}

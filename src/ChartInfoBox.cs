@@ -89,8 +89,9 @@ public class ChartInfoBox : UpdateManagedBehaviour, ISetuppable, ITickable, IUpd
 		}
 		
 		// Showing becomes true only when the in slide finishes; it snaps to the start height
-		// first.
+		// first, and a running out slide is dropped.
 		_isShowing = false;
+		animationOutStateInfo.isAnimating = false;
 		animationInStateInfo.isAnimating = true;
 		animationInStateInfo.animationStartTime = Time.time;
 		animationInStateInfo.start = _originalY;

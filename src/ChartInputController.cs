@@ -47,12 +47,11 @@ public class ChartInputController : ITouchReceiver {
 
 	public void Destroy() {
 		TouchSystem.RemoveTouchReceiver(this);
+		// Touches still held are handed back too.
 		for (int i = 0; i < this._panStates.Count; i++) {
-			if (this._panStates[i].IsReleased()) {
-				this._panStates[i].Unretain();
-				this._panStates.RemoveAt(i--);
-			}
+			this._panStates[i].Unretain();
 		}
+		this._panStates.Clear();
 	}
 
 	public bool HasInput() {

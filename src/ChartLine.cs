@@ -3,6 +3,8 @@ using UnityEngine;
 
 public class ChartLine : UpdateManagedBehaviour, ISetuppable, IReusable, IUpdateManaged {
 	protected override void Destroy() {
+		// The material copy made in Setup goes with the line.
+		Destroy(this._evolutionLineMaterial);
 	}
 
 	public void Setup() {

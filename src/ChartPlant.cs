@@ -20,7 +20,10 @@ public class TintAnimationInfo {
 		this.startTintAmount = ((startTintAmount >= 0f) ? startTintAmount : this.tintAmount);
 		this.tintAmount = this.startTintAmount;
 		this.isActive = true;
-		this.tintFadeInCurve = animationCurve;
+		// Without a curve the current one is kept.
+		if (animationCurve != null) {
+			this.tintFadeInCurve = animationCurve;
+		}
 	}
 
 	public void Update() {

@@ -52,22 +52,28 @@ public class FadeQuad : MonoBehaviour
 
     /// <summary>
     /// Jumps straight to white with no animation, and stops any drawing if stopDrawAfterFade is
-    /// set.
+    /// set. Like the other instant fades, it stops a running fade.
     /// </summary>
     public void FadeOutWhiteNow(bool stopDrawAfterFade = false)
     {
+        StopAllCoroutines();
+        _isFading = false;
         material.color = Color.white;
         _draw = !stopDrawAfterFade;
     }
 
     public void FadeOutColorNow(Color color, bool stopDrawAfterFade = false)
     {
+        StopAllCoroutines();
+        _isFading = false;
         material.color = color;
         _draw = !stopDrawAfterFade;
     }
 
     public void FadeInNow()
     {
+        StopAllCoroutines();
+        _isFading = false;
         _draw = false;
     }
 

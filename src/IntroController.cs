@@ -55,8 +55,8 @@ public class IntroController : MonoBehaviour
 		// Set before playback so a resume from a pause during the movie still moves on.
 		_waitingForVideo = true;
 		Facade.PlayIntroMovie(clipName);
-		// One frame after the movie call the next scene is loaded; LoadNextScene may also run from
-		// OnApplicationPause, so it can run twice.
+		// One frame after the movie call the next scene is loaded, unless OnApplicationPause has
+		// already done so.
 		yield return new WaitForEndOfFrame();
 		LoadNextScene();
 	}
@@ -69,6 +69,11 @@ public class IntroController : MonoBehaviour
 	}
 	private void LoadNextScene()
 	{
+		if (!_waitingForVideo)
+		{
+			return;
+		}
+		_waitingForVideo = false;
 		if (variantsCollection != null)
 		{
 			// Shader warm-up happens before the scene change so the next scene does not stall on

@@ -165,7 +165,7 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
             num -= num3;
             StepUpdateMovement(num3);
         }
-        if (num2 == MAX_STEPS)
+        if (num > 0.001f)
         {
             Debug.LogWarning("too low framerate, throwing away some time");
         }
@@ -183,9 +183,13 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
         position2 = Vector3.Lerp(_unoffsettedPosition, position2, panSpeed);
         Vector3 panVelocity = position2 - _unoffsettedPosition;
         SetCameraPosition(position2);
-        _panVelocity.z = 0f;
-        // Smoothed velocity in units per second, carried into the release spring.
-        _panVelocity = Vector3.Lerp(_panVelocity, panVelocity / Time.deltaTime, 0.8f);
+        panVelocity.z = 0f;
+        // Smoothed velocity in units per second, carried into the release spring; kept while time
+        // is stopped.
+        if (Time.deltaTime > 0f)
+        {
+            _panVelocity = Vector3.Lerp(_panVelocity, panVelocity / Time.deltaTime, 0.8f);
+        }
     }
 
     public void PanSimplyTowards(Vector3 position)

@@ -136,7 +136,7 @@ public class LabCameraController : UpdateManagedBehaviour, ITouchReceiver, ITick
 
     /// <summary>
     /// Leaving TemporaryFollowing cancels the current and all queued temporary follows and restores
-    /// the fixed follow. A touch pan, a stall or ForceFollow all pass through here.
+    /// the fixed follow. A touch pan, a pan follow, a stall or ForceFollow all pass through here.
     /// </summary>
     private void TransitionToState(State state)
     {
@@ -250,8 +250,7 @@ public class LabCameraController : UpdateManagedBehaviour, ITouchReceiver, ITick
     public void SetPanFollowing(Transform followTransform)
     {
         _panTargetFollow = followTransform;
-        // Assigns the state directly, so the exit handling in TransitionToState does not run.
-        _state = State.PanFollowing;
+        TransitionToState(State.PanFollowing);
     }
 
     public void QueueTemporaryCameraFollow(Transform transform, float duration, Vector2? offset = null, float zOffset = 0f, OnTemporaryFollowEvent onComplete = null, OnTemporaryFollowEvent onReachedTarget = null)

@@ -60,8 +60,8 @@ public class TutorialManager : ITickable, ITouchReceiver, IUpdateManaged
 	{
 		UpdateManager.Remove (this);
 		// The touch receiver is already removed once the last camera move completes, so it is
-		// removed here only if the tutorial is still running.
-		if (_playingTutorial)
+		// removed here only if the tutorial is still running or was never shown.
+		if (_playingTutorial || float.IsNegativeInfinity (_startTime))
 		{
 			TouchSystem.RemoveTouchReceiver (this);
 		}

@@ -143,4 +143,17 @@ public class ChartTests : Game
         Engine.Run(0.5f);
         Assert.True(chart.labCamera.GetCurrentZoom() < zoom);
     }
+
+    [Fact]
+    public void InfoBoxCalledInWhileSlidingOutEndsShownAndATintWithoutACurveKeepsTheCurve()
+    {
+        ChartController chart = OpenChart();
+        chart.infoBox.AnimateOut();
+        Engine.Run(0.2f);
+        chart.infoBox.AnimateIn();
+        chart.sceneTransitionTintInfo.StartTintTo(0.5f);
+        Engine.Run(1.5f);
+        Assert.True(chart.infoBox.IsShowing());
+        Assert.Equal(0.5f, chart.sceneTransitionTintInfo.tintAmount, 2);
+    }
 }

@@ -90,4 +90,18 @@ public class EvolutionTests : Game
         effects.CheckForEvolution(NurtureEffectType.Warm);
         Assert.False(EvolutionManager.Instance.IsEvolving());
     }
+
+    [Fact]
+    public void AnObjectMaskedAgainOrThroughItsParentGetsItsLayerBackOnRelease()
+    {
+        StartGrowLight(ApplicationDataManager.STARTING_PLANT);
+        GameObject plant = GrowLight().currentPlant.gameObject;
+        GameObject child = plant.transform.GetChild(0).gameObject;
+        int layer = child.layer;
+        CameraMask mask = CameraMask.Create(Camera.main, 0.3f, Color.white, plant);
+        mask.AddObjectToMask(child);
+        mask.AddObjectToMask(plant);
+        mask.Release();
+        Assert.Equal(layer, child.layer);
+    }
 }

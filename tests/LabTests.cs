@@ -202,4 +202,32 @@ public class LabTests : Game
         Assert.True(maxX > 5f);
         Assert.True(runner.transform.position.x < maxX - 1f);
     }
+
+    [Fact]
+    public void PanFollowingDuringTheTutorialsCameraTourEndsTheTour()
+    {
+        StartLab();
+        for (int frame = 0; frame < 300 && !Lab().labCameraController.IsTemporaryFollowing(); frame++)
+        {
+            Engine.Step();
+        }
+        Lab().labCameraController.SetPanFollowing(Lab().currentPlant.transform);
+        Engine.Step();
+        Assert.False(Lab().tutorialManager.IsPlayingTutorial());
+    }
+
+    [Fact]
+    public void TheCameraStillFollowsThePlantAfterTimeWasStopped()
+    {
+        GameManager.Instance.applicationDataManager.SetHasSeenTutorial(true);
+        StartLab();
+        Engine.Run(2f);
+        Time.timeScale = 0f;
+        Engine.Run(0.1f);
+        Time.timeScale = 1f;
+        float cameraX = Lab().camera.transform.position.x;
+        Engine.Tap(OnScreen(Lab().currentPlant.transform.position + Vector3.left * 3f), Time.time);
+        Engine.Run(3f);
+        Assert.True(Lab().camera.transform.position.x < cameraX - 1.5f);
+    }
 }

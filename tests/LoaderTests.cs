@@ -29,4 +29,14 @@ public class LoaderTests : Game
         Assert.True(loader.animators[1].GetComponent<SpriteRenderer>().enabled);
         Assert.Equal(0, PlayerPrefs.GetInt("loader"));
     }
+
+    [Fact]
+    public void AFadeSetAtOnceStopsTheRunningFade()
+    {
+        Launch();
+        FadeQuad.Instance.FadeOutWhiteNow();
+        Engine.Run(0.2f);
+        Assert.False(FadeQuad.Instance.IsFading);
+        Assert.Equal(Color.white, FadeQuad.Instance.GetCurrentColor());
+    }
 }
