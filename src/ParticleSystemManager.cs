@@ -60,8 +60,8 @@ class ParticleSystemWrapper
         _emission = EmissionWrapper.ParticleSystemToEmissionWrapper(particleSystem, rateCurve);
         isSubemitterParticle = isSubEmitterParticleSystem;
 
-        // GetComponentsInChildren includes this system itself and every descendant, so the array
-        // has one extra entry, skipped in the loop below.
+        // GetComponentsInChildren includes this system itself and every descendant; this system
+        // and the descendants of a child system are skipped in the loop below.
         ParticleSystem[] particleSystems = particleSystem.gameObject.GetComponentsInChildren<ParticleSystem>();
         if (particleSystems.Length > 1)
         {
@@ -73,15 +73,15 @@ class ParticleSystemWrapper
             for (int i = 0; i < particleSystems.Length; i++)
             {
                 ParticleSystem subEmitterParticleSystem = particleSystems[i];
-                if (subEmitterParticleSystem != this.particleSystem)
+                if (subEmitterParticleSystem != this.particleSystem && subEmitterParticleSystem.transform.parent.GetComponentInParent<ParticleSystem>() == this.particleSystem)
                 {
-                    // Each child wrapper collects its own children again, so a nested hierarchy
-                    // puts grandchildren in more than one wrapper and they receive values more
-                    // than once.
+                    // Each child wrapper collects its own children, so a grandchild is wrapped once,
+                    // by its nearest parent system.
                     subEmitters[index] = new ParticleSystemWrapper(subEmitterParticleSystem, null, IsSubEmitter(subEmitterModule, subEmitterParticleSystem));
                     index++;
                 }
             }
+            Array.Resize(ref subEmitters, index);
         }
         else
         {

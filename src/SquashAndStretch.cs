@@ -46,7 +46,7 @@ public class SquashAndStretch : UpdateManagedBehaviour, ITickable, ISetuppable, 
 			float num = Vector3.Dot(a.normalized, _transform.up) * _warmup;
 			// At speed squashMaxSpeed moving along up, t is 1, so the curves are sampled at 1;
 			// still gives 0.5, the curve midpoint.
-			float t = Mathf.Abs(a.magnitude / Time.deltaTime) / squashMaxSpeed * num;
+			float t = Time.deltaTime > 0f ? Mathf.Abs(a.magnitude / Time.deltaTime) / squashMaxSpeed * num : 0f;
 			float t2 = 1f + thicknessWobble.Evaluate(0.5f + t / 2f);
 			float num2 = 1f + lengthWobble.Evaluate(0.5f + t / 2f);
 			Vector3 b = new Vector3(t2, num2, t2);

@@ -159,6 +159,7 @@ public class StrengthBasedParticleSystem {
     /// <summary>
     public void Play(float strength)
     {
+        if (_transform == null) Setup();
         // An empty curve means a modifier of 1, so an unassigned curve leaves that property
         // unscaled.
         float rate = strengthToRateModifier.length > 0 ?
@@ -194,6 +195,7 @@ public class StrengthBasedParticleSystem {
     /// <summary>
     public void Emit(float strength)
     {
+        if (_transform == null) Setup();
         float rate = strengthToRateModifier.length > 0 ?
             strengthToRateModifier.Evaluate(strength) : 1;
         float speed = strengthToSpeedModifier.length > 0 ?
@@ -232,7 +234,7 @@ public class StrengthBasedParticleSystem {
         // whenever the instance exists and unparents the root before hiding it.
         if(_transform != null && _transform.parent != transform)
         {
-            _transform.parent = transform; //reset parent
+            _transform.parent = null; //reset parent
             _transform.position = Vector3.down * 42;
             _transform.gameObject.SetActive(false);
         }

@@ -63,9 +63,9 @@ public static class Vector3Extensions
     /// </summary>
     public static bool IsNonAlignedRotation(this Vector3 a)
     {
-        return Mathf.Abs(Mathf.DeltaAngle(a.x % 90f, 0)) > 10f
-            || Mathf.Abs(Mathf.DeltaAngle(a.y % 90f, 0)) > 10f
-            || Mathf.Abs(Mathf.DeltaAngle(a.z % 90f, 0)) > 10f;
+        return Mathf.Abs(a.x - Mathf.RoundToInt(a.x / 90f) * 90f) > 10f
+            || Mathf.Abs(a.y - Mathf.RoundToInt(a.y / 90f) * 90f) > 10f
+            || Mathf.Abs(a.z - Mathf.RoundToInt(a.z / 90f) * 90f) > 10f;
     }
 
     public static Vector3 ComponentWiseMin(this Vector3 vec, Vector3 a)

@@ -134,4 +134,51 @@ public class FrameworkTests : Game
         Engine.Run(0.05f);
         Assert.Equal(3, plain.ticks);
     }
+
+    [Fact]
+    public void StrengthPlayedWithoutSetupMakesItsSystemsAndBlendsEachNestedSystemOnce()
+    {
+        ParticleSystem prefab = new GameObject("Prefab").AddComponent<ParticleSystem>();
+        ParticleSystem child = new GameObject("Child").AddComponent<ParticleSystem>();
+        child.transform.parent = prefab.transform;
+        new GameObject("Grandchild").AddComponent<ParticleSystem>().transform.parent = child.transform;
+        StrengthBasedParticleSystem particles = new StrengthBasedParticleSystem
+        {
+            particleConfigurations = new[] { new ParticleSystemConfiguration { particleSystemPrefab = prefab, customStartColor = new Color(0f, 0f, 0f, 1f), colorBlendAmount = 0.5f, optionalEmissionRateCurve = new AnimationCurve() } },
+            strengthToRateModifier = new AnimationCurve(),
+            strengthToSpeedModifier = new AnimationCurve(),
+            strengthToSizeModifier = new AnimationCurve(),
+            strengthToShapeSizeModifier = new AnimationCurve()
+        };
+        particles.Play(1f);
+
+        ParticleSystem[] systems = particles.transform.GetComponentsInChildren<ParticleSystem>();
+        Assert.Equal(3, systems.Length);
+        Assert.All(systems, system => Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), system.main.startColor.color));
+    }
+
+    [Fact]
+    public void SquashAndStretchKeepsItsScaleWhileTimeIsPaused()
+    {
+        Engine.AddScene("Update", () =>
+        {
+            SquashAndStretch scaler = new GameObject("Scaler").AddComponent<SquashAndStretch>();
+            scaler.lengthWobble = new AnimationCurve(new Keyframe(0f, -0.2f), new Keyframe(1f, 0.2f));
+            scaler.thicknessWobble = new AnimationCurve(new Keyframe(0f, 0.2f), new Keyframe(1f, -0.2f));
+        });
+        Engine.LoadFirstScene();
+        Engine.Run(0.1f);
+        Time.timeScale = 0f;
+        Engine.Run(0.1f);
+        Time.timeScale = 1f;
+        Engine.Run(0.1f);
+        Assert.Equal(Vector3.one, Object.FindObjectOfType<SquashAndStretch>().transform.localScale);
+    }
+
+    [Fact]
+    public void RotationsWithinTenDegreesOfAMultipleOfNinetyAreAligned()
+    {
+        Assert.False(new Vector3(85f, -5f, 95f).IsNonAlignedRotation());
+        Assert.True(new Vector3(0f, 0f, 105f).IsNonAlignedRotation());
+    }
 }

@@ -70,7 +70,7 @@ namespace MelreDor
             // Frame 0 is this method and frame 1 is the method that called it, so moving this call
             // into another helper changes which index is needed.
             StackFrame sf = st.GetFrame(1);   //查找堆栈，这里面的1很关键，其值是根据调用关系变化的
-            System.Type callingType = sf.GetType();
+            System.Type callingType = sf.GetMethod().DeclaringType;
             return callingType.Namespace + "." + callingType.Name + " -> " + sf.GetMethod().Name;
         }
     }
