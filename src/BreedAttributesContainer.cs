@@ -77,9 +77,9 @@ public class BreedAttributesContainer
 		// weight 2 is 1.4, clamped to 1.
 		float influenceDouble = Mathf.Lerp(0.5f, 2f, (float)rand.NextDouble());
 
-		// Even chance to keep the base voice hub; otherwise a curves id of 0 falls back to the
+		// Even chance to keep the base voice hub; otherwise a voice hub id of 0 falls back to the
 		// cross plant's base type.
-		PlantTypeID voiceCombinedHubID = rand.NextDouble() <= 0.5 ? baseAttributes.plantIdVoiceHub : ((int)crossBreedAttributes.plantIdCurves == 0) ? crossPlantSave.baseType : crossBreedAttributes.plantIdVoiceHub;
+		PlantTypeID voiceCombinedHubID = rand.NextDouble() <= 0.5 ? baseAttributes.plantIdVoiceHub : ((int)crossBreedAttributes.plantIdVoiceHub == 0) ? crossPlantSave.baseType : crossBreedAttributes.plantIdVoiceHub;
 
 		// Pitch is a random point between both parents' current pitches.
 		float combinedPitch = Mathf.Lerp(basePlant.characterVoice.GetPitch(), crossBreedPlant.characterVoice.GetPitch(),(float)rand.NextDouble());

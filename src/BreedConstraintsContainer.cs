@@ -30,7 +30,7 @@ public class JointConstraintLimiter
 	{
 		offsetLimits = offsetLimits.ComponentWiseMin(limits.offsetLimits);
 		rotationLimits = rotationLimits.ComponentWiseMin(limits.rotationLimits);
-		scaleLimits = scaleLimits.ComponentWiseMin(limits.scaleLimits);
+		scaleLimits = new Vector2(Mathf.Max(scaleLimits.x, limits.scaleLimits.x), Mathf.Min(scaleLimits.y, limits.scaleLimits.y));
 	}
 }
 

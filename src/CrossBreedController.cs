@@ -305,10 +305,7 @@ public class CrossBreedController : WorkStationController, ITickable
                 {
                     normalizedState = (_stateTimer - 1.2f) /  SWITCH_CHAR_TIME;
                     
-                    // The lerp factor is the frame time times 5, not a growing ratio, so the
-                    // partner only sits near the origin on this axis rather than sliding down to
-                    // -3.
-                    crossBreedCharacterAttachPoint.localPosition = Vector3.LerpUnclamped(Vector3.zero, Vector3.up * SWITCH_OUT_Y_POSITION, Time.deltaTime * 5.0f);
+                    crossBreedCharacterAttachPoint.localPosition = Vector3.LerpUnclamped(Vector3.zero, Vector3.up * SWITCH_OUT_Y_POSITION, plantMoveOut.Evaluate(normalizedState));
                     crossBreedCharacterAttachPoint.localScale = new Vector3(plantScaleDownCurveX.Evaluate(normalizedState), plantScaleDownCurveY.Evaluate(normalizedState), plantScaleDownCurveX.Evaluate(normalizedState));
                 }
 

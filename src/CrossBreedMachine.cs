@@ -125,6 +125,7 @@ public class CrossBreedMachine : UpdateManagedBehaviour, ISetuppable, ITickable,
 	public void Reset()
 	{
 		lever.Reset();
+		_isAnimating = false;
 	}
 
 	public void Tick()
@@ -186,6 +187,8 @@ public class CrossBreedMachine : UpdateManagedBehaviour, ISetuppable, ITickable,
 		{
 			_bulgeTransformA.localScale = Vector3.one * Mathf.Lerp(1f, 1.7f, charOneSize);
 			_bulgeTransformB.localScale = Vector3.one * Mathf.Lerp(1f, 1.7f, charTwoSize);
+			litDoor.gameObject.SetActive(true);
+			unlitDoor.gameObject.SetActive(false);
 			_isAnimating = true;
 			_animationTimer = 0f - animationDelay;
 		}
@@ -193,5 +196,8 @@ public class CrossBreedMachine : UpdateManagedBehaviour, ISetuppable, ITickable,
 
 	protected override void Destroy()
 	{
+		UnityEngine.Object.Destroy(_deformMaterialA);
+		UnityEngine.Object.Destroy(_deformMaterialB);
+		UnityEngine.Object.Destroy(_oscilloscopeMaterial);
 	}
 }

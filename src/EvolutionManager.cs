@@ -264,12 +264,12 @@ public class EvolutionManager : SingleBehaviour<EvolutionManager>, ITouchReceive
 		if (_seed) Destroy(_seed);
 		ReleaseSeedParticles();
 		_curPlant = null;
-		_seedParticles = null;
 		_seed = null;
 		_legs = null;
 		_hasMaskedPlant = false;
 		_landingParticles = null;
 		_seedPoofParticles = null;
+		_hasPlayedEvolutionJingle = false;
 	}
 
 	void UpdateSeedFlyDown()
@@ -569,8 +569,8 @@ public class EvolutionManager : SingleBehaviour<EvolutionManager>, ITouchReceive
 
 		Vector3 plX = Vector3.right;
 		Vector3 ofX = plX * _curPlant.transform.position.x;
-		// positionOffset grows with every spawn, since the plant's x is added to it each time.
-		_curSpline.spline.positionOffset += ofX;
+		// positionOffset is set to the plant's x on every spawn.
+		_curSpline.spline.positionOffset = ofX;
 		_curSpline.spline.SetControlPoint(0, spawnPosition - ofX);
 		_curSpline.spline.UpdateSpline();
 			

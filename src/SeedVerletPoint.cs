@@ -84,7 +84,7 @@ public class SeedVerletPoint
                 // Verlet step keeping 90% of last movement as damping; gravity is scaled by the
                 // point's mass and uses the fixed timestep.
                 pos += delta * 0.9f + gravity * Mathf.Pow(Time.fixedDeltaTime, 2);
-                velocity = oldPos - pos;
+                velocity = pos - oldPos;
             }
 
             trans.localPosition = pos;

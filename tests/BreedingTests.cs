@@ -47,6 +47,6 @@ public class BreedingTests
         limiter.EncapsulateLimits(new JointConstraintLimiter());
         Assert.Equal(new Vector3(5f, 20f, 20f), limiter.offsetLimits);
         Assert.Equal(new Vector3(90f, 360f, 360f), limiter.rotationLimits);
-        Assert.Equal(new Vector2(0.2f, 2f), limiter.scaleLimits);
+        Assert.Equal(new Vector2(0.5f, 2f), limiter.scaleLimits);
     }
 }

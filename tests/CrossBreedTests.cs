@@ -101,4 +101,21 @@ public class CrossBreedTests : Game
         Assert.Equal(0.7f, bred.curveCombineValue, 4);
         Assert.InRange(bred.combinedPitchValue, Mathf.Min(current.characterVoice.GetPitch(), partner.characterVoice.GetPitch()), Mathf.Max(current.characterVoice.GetPitch(), partner.characterVoice.GetPitch()));
     }
+
+    [Fact]
+    public void TheMachineResetAtTheRevealPlaysItsSequenceAgainFromTheClosedDoor()
+    {
+        StartStation(PlantTypeID.FlowerCactus);
+        CrossBreedMachine machine = Station().machineHandler;
+        Engine.Tap(OnScreen(Object.FindObjectOfType<PerformCrossBreedButton>().transform.position), Time.time);
+        Engine.Run(14f);
+        Assert.True(machine.unlitDoor.gameObject.activeSelf);
+
+        machine.StartAnimation(0f, 0f);
+        Engine.Run(1f);
+        Assert.True(machine.litDoor.gameObject.activeSelf);
+        Assert.False(machine.unlitDoor.gameObject.activeSelf);
+        Engine.Run(6f);
+        Assert.True(machine.unlitDoor.gameObject.activeSelf);
+    }
 }

@@ -90,4 +90,29 @@ public class EvolutionTests : Game
         effects.CheckForEvolution(NurtureEffectType.Warm);
         Assert.False(EvolutionManager.Instance.IsEvolving());
     }
+
+    [Fact]
+    public void ASecondEvolutionInTheStationFliesItsSeedOutOfThePlantAsTheFirstDid()
+    {
+        GameManager.Instance.applicationDataManager.UnlockPlant(PlantTypeID.FernAutumn, false);
+        StartGrowLight(ApplicationDataManager.STARTING_PLANT);
+        int fern = GrowLight().currentPlant.saveData.id;
+        Vector3[] flights = new Vector3[2];
+        for (int i = 0; i < flights.Length; i++)
+        {
+            // The autumn fern is found already, so each evolution fades back to the station.
+            GrowLight().ChangeCurrentPlant(fern);
+            HoldLamp(12f);
+            for (int frame = 0; frame < 1200 && !EvolutionManager.Instance.HasSpawnedSeed(); frame++)
+            {
+                Engine.Step();
+            }
+            Engine.Step();
+            flights[i] = Object.FindObjectOfType<Seed>().transform.position;
+            Engine.Run(3f);
+            Engine.Tap(OnScreen(Object.FindObjectOfType<Seed>().transform.position), Time.time);
+            Engine.Run(10f);
+        }
+        Assert.Equal(flights[0].x, flights[1].x, 1);
+    }
 }
