@@ -241,7 +241,7 @@ public class CollisionManager : SingleBehaviour<CollisionManager> {
                 return hit.point;
             }
             
-            return hit.point;
+            return newPos;
         }
 
         return newPos;

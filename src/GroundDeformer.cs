@@ -91,7 +91,7 @@ public class GroundDeformer : UpdateManagedBehaviour, ISetuppable, ITickable
                 transform.position = _targetPos;
                 _goingToInflatedValue = true;
                 _goingToInflationTime = 0;
-                _distancetoPlant = Utils.XZDistance(_plant.position, pos);
+                _distancetoPlant = Utils.XZDistance(_plant.position, _targetPos);
                 _inflatedValue = distanceToStrengthCurve.Evaluate(_distancetoPlant);
             }
         }
@@ -113,9 +113,9 @@ public class GroundDeformer : UpdateManagedBehaviour, ISetuppable, ITickable
             }
             else if (Time.time - _setTargetTime > 0.4f)
             {
-                // After 0.4 seconds of holding, the curve is fed the current strength rather than
-                // the distance. The loop volume and pitch track strength.
-                _strength = Mathf.Lerp(_strength, distanceToStrengthCurve.Evaluate(_strength), Time.deltaTime * 5);
+                // After 0.4 seconds of holding, strength eases more slowly toward the distance's
+                // value. The loop volume and pitch track strength.
+                _strength = Mathf.Lerp(_strength, distanceToStrengthCurve.Evaluate(_distancetoPlant), Time.deltaTime * 5);
                 _loopSource = AudioManager.PlayLoop(AudioHub.lab.labDirtTouch, _loopSource, 0, _strength, Mathf.Lerp(0.5f, 1f, _strength));
             }
             else

@@ -217,7 +217,7 @@ public class LabLocomotion : TouchLocomotion
 
             // A tap counts toward a jump only when the target is more than 1.5 units higher and
             // the direction is more upward than along x.
-            bool shouldByTap = verticalDistance > 1.5f && normalizedDir.y > normalizedDir.x;
+            bool shouldByTap = verticalDistance > 1.5f && normalizedDir.y > Mathf.Abs(normalizedDir.x);
 
             bool lockedByLedge1 = plant.lockedByLedgeTime > 0.3f;
             bool lockedByLedge2 = plant.lockedByLedgeTimeZ > 0.3f;
@@ -310,7 +310,7 @@ public class LabLocomotion : TouchLocomotion
                     }
 
                     jumpState.jumpForce = dir * powerMultiplier;
-                    jumpState.jumpStartVelocity = (plant.velocity + jumpState.jumpForce) * powerMultiplier;
+                    jumpState.jumpStartVelocity = (plant.velocity + dir) * powerMultiplier;
 
                     if (jumpToGround)
                     {

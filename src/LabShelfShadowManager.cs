@@ -46,5 +46,10 @@ public class LabShelfShadowManager : MonoBehaviour
 
     private void OnDestroy()
     {
+        for (int i = 0; i < shadowRenderers.Length; i++)
+        {
+            if (shadowRenderers[i] != null)
+                Destroy(shadowRenderers[i].material);
+        }
     }
 }

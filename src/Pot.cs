@@ -127,7 +127,7 @@ public class Pot : UpdateManagedBehaviour, ITouchReceiver, ITickable, ISetuppabl
 				vector += this._haloAnimationWeight * AnimationCurveManager.Instance.idlePulsationScaleCurve.Evaluate(Time.time % 1f, 1f);
 			}
 			this.scalingPivot.transform.localScale = Vector3.Scale(this._originalScale, vector);
-			float d2 = vector.y / this._originalScale.y;
+			float d2 = vector.y;
 			Vector3 originalGrowthPivotPosition = this._originalGrowthPivotPosition;
 			// The growing pivot follows the pot's height and sinks up to a further 5% while
 			// pressed.
@@ -138,7 +138,6 @@ public class Pot : UpdateManagedBehaviour, ITouchReceiver, ITickable, ISetuppabl
 
 	public void Bounce()
 	{
-		// Also called from ReceiveTouch, which plays the same sound first.
 		AudioManager.PlayEffect(AudioHub.general.plantFootstepLight, base.transform.position, -1f, -1f);
 		this._shouldBounce = true;
 	}
@@ -158,7 +157,6 @@ public class Pot : UpdateManagedBehaviour, ITouchReceiver, ITickable, ISetuppabl
 		this._panState = SingleBehaviour<TouchSystem>.Instance.AcquireRetainedTouchState<PanState>();
 		// The pan projects the touch onto the z = 0 plane.
 		this._panState.Setup(touch, new TouchPositionDelegate(this.TouchToPosition), null);
-		AudioManager.PlayEffect(AudioHub.general.plantFootstepLight, base.transform.position, -1f, -1f);
 		this.Bounce();
 	}
 

@@ -20,7 +20,7 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		}
 
 		public void UpdateDNA(PlantSaveData plantSaveData) {
-			accessoriesDNA = new List<AccessoryDNA>();
+			Setup();
 			// Save data with no accessoriesInfo falls back to the branch, blob, eye and mouth
 			// lists with a fixed 5 points. GetAccessoryUsage then reports 0.5 regardless of
 			// counts.
@@ -146,7 +146,14 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			_plantTimeOffset = UnityEngine.Random.Range(0f, 20f);
 		}
 
-		public void Setup() {
+		public void Setup(Renderer[] keptRenderers) {
+			for (int i = 0; i < _materialInfos.Count; i++) {
+				Material material = _materialInfos[i].material;
+				// The pot's own copies stay on its renderers; the plant's are released.
+				if (!Array.Exists(keptRenderers, renderer => renderer.sharedMaterial == material)) {
+					UnityEngine.Object.Destroy(material);
+				}
+			}
 			_materialInfos.Clear();
 		}
 
@@ -339,7 +346,7 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		// prefab and accessory choices after reload.
 		random = new System.Random(potID + plantID + (int)_plantSaveData.baseType);
 		_potDNA.Setup();
-		_materialCache.Setup();
+		_materialCache.Setup(pushZRenderers);
 		Color32[] colorSet = PlantManager.GetColorSets()[_plantSaveData.colorSetIndex];
 		int colorSetSource = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true).colorSetIndex;
 		Color32[] colorSet2 = PlantManager.GetColorSets()[colorSetSource];
@@ -963,5 +970,8 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	protected override void Destroy() {
+		if (_materialCache != null) {
+			_materialCache.Setup(new Renderer[0]);
+		}
 	}
 }

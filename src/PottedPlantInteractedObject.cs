@@ -45,7 +45,7 @@ public class PottedPlantInteractedObject {
 
 		Vector3 prevVelocity = _velocity;
 		// Velocity uses the previous frame's centre; the first tick after setup reads against a
-		// stale or zero position, hence the _unsetup guard below.
+		// stale or zero position, hence the _unsetup guard below, which also drops that velocity.
 		_velocity = (pos - _prevPos) / Time.deltaTime;
 		_prevPos = pos;
 
@@ -73,6 +73,7 @@ public class PottedPlantInteractedObject {
 			}
 		} else {
 			_unsetup = false;
+			_velocity = Vector3.zero;
 		}
 
 		// The 10% margin past maxDist keeps an object near the edge from dropping in and out.

@@ -84,9 +84,10 @@ public class PottedPlantManager : UpdateManagedBehaviour, ISetuppable
 
     public void HidePotIndicators(PottedPlant pressedPottedPlant)
     {
-        // The fade runs on a copy of the first pot's material. The pressed pot keeps its original
-        // material and so does not fade.
-        _haloMaterial = new Material(_pottedPlants[0].halo.haloRenderer.sharedMaterial);
+        // The fade runs on a copy of the first pot's material, made at the first hide and set back
+        // after each fade. The pressed pot keeps the material it has, its original unless an
+        // earlier hide gave it the copy.
+        if (_haloMaterial == null) _haloMaterial = new Material(_pottedPlants[0].halo.haloRenderer.sharedMaterial);
 
         for (int i = 0; i < _pottedPlants.Length; i++)
         {
@@ -141,6 +142,7 @@ public class PottedPlantManager : UpdateManagedBehaviour, ISetuppable
         {
             _pottedPlants[i].halo.Disable();
         }
+        _haloMaterial.SetFloat(fadeID, fade);
         isHaloIndicatorOn = false;
         isHaloIndicatorAnimating = false;		
 	}

@@ -158,8 +158,10 @@ public class SilhouetteCurve
 
     public float ComputeScale(float position)
     {
-        // Wraps into 0–1, so tilling 2 repeats the curve twice along the plant.
-        var tillingPosition = (position * tilling + offset) % 1;
+        // Wraps into 0–1, so tilling 2 repeats the curve twice along the plant. A whole number
+        // above 0 is the curve's top, so the plant's top (1) does not wrap to its bottom.
+        var tillingPosition = position * tilling + offset;
+        tillingPosition = tillingPosition > 0 && tillingPosition % 1 == 0 ? 1 : tillingPosition % 1;
         return silouetteCurveToApply.Evaluate(tillingPosition);
     }
 }

@@ -110,6 +110,7 @@ public class ShadowManager : SingleBehaviour<ShadowManager>
 		{
 			shadow.gameObject.SetActive (true);
 			this.target = target;
+			_isFreeing = false;
 
 			var boundsSize = _mesh.bounds.size;
 			// Pushes the shadow down by the same factor as its y scale, e.g. scale.y 2 on a mesh 1

@@ -17,6 +17,7 @@ public class ToyManager : SingleUpdateManagedBehaviour<ToyManager>, ISetuppable,
 	public GameObject attachingFlower;
 	
 	public GameObject ball;
+	private PotatoBall _ball;
 	
 	public Cistern cistern;
 
@@ -258,7 +259,7 @@ public class ToyManager : SingleUpdateManagedBehaviour<ToyManager>, ISetuppable,
 
 	private void AddBallAtPosition(Vector3 position)
 	{
-		Instantiate(ball, position, Quaternion.identity).GetComponent<PotatoBall>();
+		_ball = Instantiate(ball, position, Quaternion.identity).GetComponent<PotatoBall>();
 	}
 	
 	
@@ -366,9 +367,9 @@ public class ToyManager : SingleUpdateManagedBehaviour<ToyManager>, ISetuppable,
 			}
 		}
 		
-		if (Vector3.Distance(position, ball.transform.position) < minDist)
+		if (Vector3.Distance(position, _ball.transform.position) < minDist)
 		{
-			closestObject = ball.gameObject;
+			closestObject = _ball.gameObject;
 		}
 		
 		return closestObject;

@@ -202,4 +202,126 @@ public class LabTests : Game
         Assert.True(maxX > 5f);
         Assert.True(runner.transform.position.x < maxX - 1f);
     }
+
+    private static PottedPlantBlueprint PineInPots()
+    {
+        return GameManager.Instance.plantHub.IDToBlueprint(PlantTypeID.TreePine, true).pottedPlantBlueprint;
+    }
+
+    [Fact]
+    public void PottedPlantRegrownFromAnEmptyPotFillsOnlyItsShareOfAccessoryPoints()
+    {
+        int pine = PotPlant(PlantTypeID.TreePine, 0, 0);
+        // Its saved accessories fill half its points; the pot's bottom segment has four mouth points.
+        PlantSaveData plant = GameManager.Instance.applicationDataManager.GetDataForPlantId(pine);
+        plant.accessoriesInfo.Add(new PlantSaveData.AccessoryInfo { accessoryId = AccessoryID.Mouth01, count = 2 });
+        plant.totalAttachmentPointsCount = 4;
+        foreach (PottedPlantSegment bottom in PineInPots().bottomSegmentBlueprint.prefabs)
+        {
+            Engine.Asset(() =>
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    AttachmentPoint point = new GameObject("mouth").AddComponent<AttachmentPoint>();
+                    point.type = AttachmentPointType.Mouth;
+                    point.transform.SetParent(bottom.transform, false);
+                }
+                return bottom;
+            });
+        }
+        StartLab();
+        MiddlePot().Grow();
+        Engine.Run(3f);
+        Assert.Single(MiddlePot().segments);
+        Assert.Equal(2, MiddlePot().GetComponentsInChildren<Accessory>().Length);
+    }
+
+    [Fact]
+    public void PottedPlantSilhouetteScalesTheTopSegmentWithTheCurvesTop()
+    {
+        PotPlant(PlantTypeID.TreePine, 3, 0);
+        PottedPlantSilhouetteModifier silhouette = PineInPots().silhouetteModifier;
+        silhouette.applyCurveOncePerSegment = true;
+        silhouette.basedOnSegmentCountScaleMultiplier = new AnimationCurve();
+        silhouette.leftSilhouette.bottomToTopSilhouette = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0.5f));
+        StartLab();
+        PottedPlantSegment top = MiddlePot().segments[2];
+        Assert.Equal(0.5f * top.originalTransformInfo.originalScale.y, top.transform.localScale.y, 3);
+    }
+
+    [Fact]
+    public void PotWithAScaledPivotKeepsTheGrowingPivotWhereItStands()
+    {
+        GameManager.Instance.applicationDataManager.SetHasSeenTutorial(true);
+        Vector3 pivot = Vector3.zero;
+        Engine.AddScene("Lab", () =>
+        {
+            LabScene.Build();
+            Pot pot = Object.FindObjectOfType<PottedPlantManager>().GetComponentsInChildren<Pot>()[1];
+            pot.transform.localScale = new Vector3(1f, 2f, 1f);
+            pivot = pot.pottedPlant.growingPivot.position;
+        });
+        Engine.LoadFirstScene();
+        Engine.Run(1f);
+        Assert.Equal(pivot.y, MiddlePot().growingPivot.position.y, 3);
+    }
+
+    [Fact]
+    public void PotIndicatorsShownAgainAfterAHideStartFromTheirFullHalo()
+    {
+        GameManager.Instance.applicationDataManager.SetHasSeenTutorial(true);
+        StartLab();
+        PottedPlantManager manager = Lab().pottedPlantManager;
+        int fade = Shader.PropertyToID("_fadeLimitRange");
+        foreach (PottedPlant pot in manager.GetPottedPlants())
+        {
+            pot.halo.haloRenderer.sharedMaterial.SetFloat(fade, 1f);
+        }
+        for (int shown = 0; shown < 2; shown++)
+        {
+            manager.ShowPotIndicators();
+            Assert.Equal(1f, manager.GetPottedPlants()[0].halo.haloRenderer.sharedMaterial.GetFloat(fade));
+            manager.HidePotIndicators(MiddlePot());
+            Engine.Run(2.5f);
+        }
+    }
+
+    [Fact]
+    public void ATapOnTheBallFindsTheBallLyingThere()
+    {
+        GameManager.Instance.applicationDataManager.SetHasSeenTutorial(true);
+        StartLab();
+        PotatoBall ball = Object.FindObjectOfType<PotatoBall>();
+        Assert.Same(ball.gameObject, ToyManager.Instance.GetClosestToy(ball.transform.position, 2f));
+    }
+
+    [Fact]
+    public void APooledShadowTakenForANewObjectKeepsItsSize()
+    {
+        GameManager.Instance.applicationDataManager.SetHasSeenTutorial(true);
+        StartLab();
+        GameObject gone = new GameObject("gone");
+        ShadowManager.Shadow shadow = ShadowManager.DoShadowFor(gone, Vector3.one);
+        shadow.Free();
+        Object.Destroy(gone);
+        Engine.Run(0.1f);
+
+        GameObject next = new GameObject("next");
+        next.transform.position = new Vector3(5f, 0f, 5f);
+        Assert.Same(shadow, ShadowManager.DoShadowFor(next, Vector3.one));
+        Vector3 size = shadow.shadow.transform.localScale;
+        Engine.Run(0.1f);
+        Assert.Equal(size, shadow.shadow.transform.localScale);
+    }
+
+    [Fact]
+    public void AJumpThroughAShelfThatMissesTheFloorAimedAtLandsWhereItWasHeaded()
+    {
+        GameManager.Instance.applicationDataManager.SetHasSeenTutorial(true);
+        StartLab();
+        CollisionManager collision = CollisionManager.Instance;
+        // Up through the left shelf, aimed at the right one, which lies nowhere below.
+        Vector3 to = new Vector3(-8f, 6f, 10f);
+        Assert.Equal(to, collision.SolveJumpCollision(new Vector3(-8f, 4f, 10f), to, new FloorInfo { collider = collision.shelfs[2] }));
+    }
 }
