@@ -57,7 +57,7 @@ public class GroundDeformer : UpdateManagedBehaviour, ISetuppable, ITickable
 
     protected override void Destroy()
     {
-
+        Destroy(_material);
     }
 
     Vector3 _targetPos;
