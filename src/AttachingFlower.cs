@@ -54,6 +54,7 @@ public class AttachingFlower : Accessory, ITickable, IReusable, IUpdateManaged
     private AttachingFlower _oldAttachingFlower;
     private CharacterPlant _targetCharacter;
     private Vector3 _originalRendererScale;
+    private bool _meshesPermuted;
     private static int _meshIterator = -1;
 
     public bool Available()
@@ -135,25 +136,30 @@ public class AttachingFlower : Accessory, ITickable, IReusable, IUpdateManaged
 
         // Both mesh arrays are reordered with the same permutation, so index i still names a
         // matching branch and blob design. The old branch array is reused as the buffer for the
-        // blob pass, so blobMeshes must hold at least branchMeshes.Length entries.
-        Mesh[] temp = new Mesh[branchMeshes.Length];
-
-        for (var i = 0; i < _meshRandomIndices.Length; i++)
+        // blob pass, so blobMeshes must hold at least branchMeshes.Length entries. A pooled flower
+        // set up again keeps the order it already has.
+        if (!_meshesPermuted)
         {
-            temp[i] = branchMeshes[_meshRandomIndices[i]];
-        }
-        
-        Mesh[] originalMeshes = branchMeshes;
+            Mesh[] temp = new Mesh[branchMeshes.Length];
 
-        branchMeshes = temp;
-        temp = originalMeshes;
+            for (var i = 0; i < _meshRandomIndices.Length; i++)
+            {
+                temp[i] = branchMeshes[_meshRandomIndices[i]];
+            }
         
-        for (var i = 0; i < _meshRandomIndices.Length; i++)
-        {
-            temp[i] = blobMeshes[_meshRandomIndices[i]];
-        }
+            Mesh[] originalMeshes = branchMeshes;
 
-        blobMeshes = temp;
+            branchMeshes = temp;
+            temp = originalMeshes;
+        
+            for (var i = 0; i < _meshRandomIndices.Length; i++)
+            {
+                temp[i] = blobMeshes[_meshRandomIndices[i]];
+            }
+
+            blobMeshes = temp;
+            _meshesPermuted = true;
+        }
             
         _meshIndex = _meshIterator;
         SetMesh(_meshIterator, AttachmentPointType.Branch);

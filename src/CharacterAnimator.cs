@@ -167,8 +167,8 @@ public class CharacterAnimator : CharacterSubcomponent
             }
         };
 
-        // The speed boost is applied once here. Later changes through SetAnimationSpeedFactor do
-        // not reach the animators.
+        // The speed boost is applied here; later changes through SetAnimationSpeedFactor set it
+        // again.
         for (int i = 0; i < _animators.Length; i++)
         {
             Animator animator = _animators[i];
@@ -234,6 +234,13 @@ public class CharacterAnimator : CharacterSubcomponent
     public void SetAnimationSpeedFactor(float speed)
     {
         animationSpeedBoost = speed;
+        if (_animators != null)
+        {
+            for (int i = 0; i < _animators.Length; i++)
+            {
+                _animators[i].speed = speed;
+            }
+        }
     }
 
     public bool IsIdling()

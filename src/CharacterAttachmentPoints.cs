@@ -170,11 +170,9 @@ public class CharacterAttachmentPoints
 				}
 				else if (eyePlayback == EyePlaybacksMode.RandomButKeepSegmentSynced) 
 				{ 
-					// Reseeding from the grandparent transform gives every eye under the same
-					// segment the same time. It also resets Unity's global random state for all
-					// later callers.
-					Random.InitState(eye.transform.parent.parent.GetInstanceID());
-					normalizedTime = Random.Range(0f, 1f);					
+					// Seeding from the grandparent transform gives every eye under the same
+					// segment the same time, without touching the global random state.
+					normalizedTime = (float)new System.Random(eye.transform.parent.parent.GetInstanceID()).NextDouble();
 				}
 				else if (eyePlayback == EyePlaybacksMode.VerticalOffset)
 				{
@@ -240,11 +238,11 @@ public class CharacterAttachmentPoints
 
 	public AttachmentPoint GetRandomAvailableAttachmentPoint()
 	{
+		// Visits every point once in a shuffled order, so a free point is always found.
+		Utils.ShuffleArray(_spareRandomIndices, null);
 		for (int i = 0; i < _attachmentPoints.Length; i++)
 		{
-			// Samples with replacement as many times as there are points. It can miss a free point
-			// and return null even when one exists.
-			AttachmentPoint attachmentPoint = _attachmentPoints[Random.Range(0, _attachmentPoints.Length)];
+			AttachmentPoint attachmentPoint = _attachmentPoints[_spareRandomIndices[i]];
 			if (!attachmentPoint.HasAccessory())
 			{
 				return attachmentPoint;
@@ -375,9 +373,9 @@ public class CharacterAttachmentPoints
 		for (int i = 0; i < _attachmentPoints.Length; i++)
 		{
 			AttachmentPoint attachmentPoint = _attachmentPoints[i];
-			// Despite the method name, only mouth points are averaged. With none, it falls back to
-			// the character position, or zero before Setup has run.
-			if (attachmentPoint as MouthAttachmentPoint != null)
+			// Mouth and eye points are averaged. With none, it falls back to the character
+			// position, or zero before Setup has run.
+			if (attachmentPoint as MouthAttachmentPoint != null || attachmentPoint as EyeAttachmentPoint != null)
 			{
 				centroid += attachmentPoint.transform.position;
 				attachmentPointCount++;

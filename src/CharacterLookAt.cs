@@ -39,8 +39,7 @@ public class CharacterLookAt : CharacterSubcomponent
     private Vector3 _lastLookAtPosition;
 
     /// <summary>
-    /// A negative value turns the auto-stop off. LookAtTransform and LookAtCollider never set this
-    /// field, so a timeout passed to them has no effect.
+    /// A negative value turns the auto-stop off.
     /// </summary>
     private float _autoStopLookingAfterXSeconds = -1f;
 
@@ -117,6 +116,7 @@ public class CharacterLookAt : CharacterSubcomponent
     public void LookAtTransform(Transform transform, Vector3 offset = default(Vector3), float weight = 1f, float autoStopLookingAfterXSeconds = -1f)
     {
         this._setLookAtTime = Time.time;
+        this._autoStopLookingAfterXSeconds = autoStopLookingAfterXSeconds;
         // A null target clears the look instead of keeping the previous state.
         if (transform == null)
         {
@@ -134,6 +134,7 @@ public class CharacterLookAt : CharacterSubcomponent
     public void LookAtCollider(Collider collider, float weight = 1f, float autoStopLookingAfterXSeconds = -1f)
     {
         this._setLookAtTime = Time.time;
+        this._autoStopLookingAfterXSeconds = autoStopLookingAfterXSeconds;
         if (collider == null)
         {
             this.Stop(0f);

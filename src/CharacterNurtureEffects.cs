@@ -128,7 +128,8 @@ public class CharacterNurtureEffects
     public void Add(NurtureEffectType type)
     {
         // Re-adding the same type is ignored, so particles are not set up or parented twice.
-        // Switching type never clears the previous effect's modifiers, tint or tick.
+        // Switching type first clears the previous effect's tick, speed boost and tint; its
+        // particles stay parented but are no longer emitted.
         if (type == this._nurtureEffect)
         {
             return;
@@ -136,6 +137,9 @@ public class CharacterNurtureEffects
         this._nurtureEffect = type;
         // Stored globally as well, presumably so the effect can be read outside this character.
         NurtureEffects.SavedType = type;
+        this._nurtureTick = null;
+        this._character.speedBoostModifier = 1f;
+        this._character.SetTint(Color.white, 0f);
         switch (type)
         {
             case NurtureEffectType.None:

@@ -2036,7 +2036,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			}
 			// Only while not following a target. The impact is divided by 10 and capped at 15, and
 			// playback speed runs from 0.5 to 1.5 over 0 to 15.
-			_collisionImpactForce = base.transform.position + base.transform.InverseTransformVector(collision.relativeVelocity);
+			_collisionImpactForce = base.transform.InverseTransformVector(collision.relativeVelocity);
 			_collisionImpactForce.y = 0f;
 			_collisionImpactForce = Vector3.ClampMagnitude(_collisionImpactForce / 10f, 15f);
 			_collisionImpartStartForce = _collisionImpactForce;

@@ -44,10 +44,9 @@ public class CharacterProceduralLegs : CharacterLegs
 			legLengthMultiplier = 1;
 
 			_footSteppingLegs = new List<CharacterLeg>(legs.Length);
-			// At most half the legs (rounded down) may step together; a single leg gives zero,
-			// which turns the cooldown and trigger-distance divisions in Tick into division by
-			// zero.
-			_maxFootstepingLegs = Mathf.FloorToInt( legs.Length / 2  );
+			// At most half the legs (rounded down) may step together, and at least one, so a
+			// single leg can step.
+			_maxFootstepingLegs = Mathf.Max( Mathf.FloorToInt( legs.Length / 2  ), 1 );
 		}
 
 		if (legsGroup != null)

@@ -138,9 +138,9 @@ public class CharacterReactor : IUpdateManaged, ITickable
 
 				if (finished)
 				{
-					// Assigned directly, skipping TransitionToState, so a movement-locking
-					// reaction that ends here does not restore the saved mask.
-					_state = State.None;
+					// Ends through StoppingReaction, which restores a saved mask, and FinishedStopping,
+					// which clears the reaction.
+					TransitionToState(State.StoppingReaction);
 					
 					currentReaction.active = false;
 					pendingReaction.active = false;
@@ -253,11 +253,6 @@ public class CharacterReactor : IUpdateManaged, ITickable
 		if (SingleBehaviour<EvolutionManager>.Instance != null && SingleBehaviour<EvolutionManager>.Instance.IsEvolving())
 			return;
 
-		if (_state == State.None)
-		{
-			TransitionToState(State.GoingToLookAt);
-		}
-
 	    // An Idle request while the idle loop plays only triggers an idle breaker instead of a new
 	    // reaction.
 	    var isIdleReaction = plant.characterAnimator.IsPlaying() &&
@@ -269,6 +264,11 @@ public class CharacterReactor : IUpdateManaged, ITickable
 		    plant.characterAnimator.AnimateIdleBreaker();
 		    return;
 	    }
+
+		if (_state == State.None)
+		{
+			TransitionToState(State.GoingToLookAt);
+		}
 
 		var reactionParams = currentReaction;
 

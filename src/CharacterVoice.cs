@@ -118,12 +118,12 @@ public class CharacterVoice
 	}
 	
 	/// <summary>
-	/// Lower-priority requests are dropped; equal or higher fades the current sound and queues this
-	/// one for when it ends.
+	/// While a sound plays, lower-priority requests are dropped; equal or higher fades the current
+	/// sound and queues this one for when it ends. With no sound, it plays at once.
 	/// </summary>
 	public void InterruptPlay(VoiceEffect audioID)
 	{
-		if (_curPriority > GetPriority(audioID))
+		if (IsPlaying() && _curPriority > GetPriority(audioID))
 		{
 			return;
 		}
@@ -132,6 +132,10 @@ public class CharacterVoice
 		// Zero stops any pending delayed effect from firing, since Tick only counts down while the
 		// delay is above zero.
 		_delay = 0f;
+		if (_currentlyPlaying == null)
+		{
+			PlayVoice(audioID);
+		}
 	}
 
 	public bool Available(float wantedTimeGap)

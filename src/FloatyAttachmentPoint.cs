@@ -61,9 +61,9 @@ public class FloatyAttachmentPoint : AttachmentPoint
 			// for example during a scale animation.
 			if(Mathf.Abs(_accessory.transform.lossyScale.x - _accessoryScale.x) < 0.01f)
 			{
-				// The orbit angle is applied per frame, not scaled by deltaTime, so orbit speed
-				// depends on frame rate.
-				_accessoryRotationPivot.RotateAround(_rotationPivot.position, _rotationAxis, _rotationSpeed);
+				// The orbit speed is in degrees per frame at 60 fps, scaled by deltaTime so it does
+				// not depend on frame rate.
+				_accessoryRotationPivot.RotateAround(_rotationPivot.position, _rotationAxis, _rotationSpeed * 60f * Time.deltaTime);
 			}
 			_accessoryRotationPivot.Rotate(_rotationAxis * 30f * Time.deltaTime, Space.Self);
 

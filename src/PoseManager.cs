@@ -64,9 +64,7 @@ public class PoseManager : MonoBehaviour
         for (int i = 0; i < mouths.Count; i++)
         {
             mouths[i].animator.enabled = false;
-            // The clip is sampled at the length of pose.mouthPose even when an override clip was
-            // chosen, so an override with a different length is sampled at that other length.
-            _mouthPose.SampleAnimation(mouths[i].animator.gameObject, pose.mouthPose.length);
+            _mouthPose.SampleAnimation(mouths[i].animator.gameObject, _mouthPose.length);
         }
 
         //go down the eyes in order, always skipping the odd _squint ones
@@ -83,7 +81,7 @@ public class PoseManager : MonoBehaviour
         for (int i = 0; i < _eyePoses.Length; i++)
         {
             // A pose counts as squint when "_squint" appears anywhere in its clip name.
-            // defaultPose ends up as the last non-squint index and is not read again afterwards.
+            // defaultPose ends up as the last non-squint index, or -1 when there is none.
             squints[i] = _eyePoses[i].name.Contains("_squint");
             if (!squints[i])
                 defaultPose = i;
@@ -111,7 +109,7 @@ public class PoseManager : MonoBehaviour
             //if we didn't find a useful thing...
             if (newIndex == index)
             {
-                newIndex = 0;
+                newIndex = Mathf.Max(defaultPose, 0);
             }
             //otherwise the new index becomes the current index
             else

@@ -78,4 +78,87 @@ public class PlantTests : Game
         Assert.Equal(0f, Plant().transform.position.y, 3);
         Assert.True(Printed("Sound: plantJump"));
     }
+
+    [Fact]
+    public void AReactionThatEndsOnItsOwnRestoresTheMaskAndLetsThePlantLookAndIdleAgain()
+    {
+        Start();
+        Engine.Run(1f);
+        CharacterReactor reactor = Plant().characterReactor;
+        Plant().characterAnimator.SetMaskType(CharacterMaskType.BodyOnly);
+        reactor.React(ReactionEnum.Hello, 0f, -1f, true);
+        for (int frame = 0; frame < 120 && reactor.IsReacting(); frame++)
+        {
+            Engine.Step();
+        }
+        Assert.Equal(CharacterMaskType.BodyOnly, Plant().characterAnimator.GetMaskType());
+        Engine.Run(1f);
+
+        reactor.LookAt(new Vector3(3f, 1f, -5f));
+        Engine.Run(0.5f);
+        Assert.Equal(CharacterLookAt.State.Position, Plant().lookAt.state);
+        reactor.StopReaction();
+        Engine.Run(0.5f);
+        Assert.True(reactor.CanIdle());
+
+        // An idle request while the animator's idle loop plays only breaks the idle.
+        Plant().characterAnimator.AnimateHello();
+        Plant().animator.Play("IdleNeutralLoop");
+        reactor.React(ReactionEnum.Idle);
+        Assert.True(reactor.CanIdle());
+    }
+
+    [Fact]
+    public void ALookAtKeepsItsOwnTimeoutAndNotThePreviousOne()
+    {
+        Start();
+        Engine.Run(1f);
+        CharacterLookAt lookAt = Plant().lookAt;
+        lookAt.LookAtPosition(new Vector3(3f, 1f, -5f), 1f, 0.5f);
+        lookAt.LookAtTransform(Camera.main.transform);
+        Engine.Run(1f);
+        Assert.Equal(CharacterLookAt.State.Transform, lookAt.state);
+
+        lookAt.LookAtCollider(SingleBehaviour<CollisionManager>.Instance.shelfs[0], 1f, 0.5f);
+        Engine.Run(1f);
+        Assert.Equal(CharacterLookAt.State.None, lookAt.state);
+    }
+
+    [Fact]
+    public void AnInterruptingVoicePlaysAtOnceWhenNothingIsPlaying()
+    {
+        Start();
+        CharacterVoice voice = Plant().characterVoice;
+        voice.PlayVoice(CharacterVoice.VoiceEffect.powerup);
+        Engine.Run(1.5f);
+        Assert.False(voice.IsPlaying());
+
+        voice.InterruptPlay(CharacterVoice.VoiceEffect.yummy);
+        Engine.Step();
+        Assert.True(Printed("Sound: yummy"));
+    }
+
+    [Fact]
+    public void ANewNurtureEffectTakesThePlaceOfTheLastOne()
+    {
+        NurtureEffects.SavedType = NurtureEffectType.Fast;
+        Start();
+        Assert.Equal(3f, Plant().speedBoostModifier);
+
+        Plant().nurtureEffects.Add(NurtureEffectType.Warm);
+        Assert.Equal(1f, Plant().speedBoostModifier);
+    }
+
+    [Fact]
+    public void APlantOnOneLegStepsAsItWalks()
+    {
+        CharacterProceduralLegs legs = Resources.Load<GameObject>(PlantManager.CHARACTER_PREFAB_PATH).GetComponent<CharacterProceduralLegs>();
+        legs.legs = new[] { legs.legs[0] };
+        Start();
+        Vector2 plantPoint = OnScreen(Plant().GetCenterPosition());
+        Engine.Drag(plantPoint, plantPoint + new Vector2(-150f, 0f), Time.time);
+        Engine.Run(3f);
+
+        Assert.True(Printed("Sound: plantFootsteps"));
+    }
 }
