@@ -287,7 +287,7 @@ public class CharacterCloningMachineController : CharacterSceneController
 				{
 					// A higher-priority state pre-empts by ending the current one; the new state
 					// starts on the next check.
-					_state._End(false);
+					_state._End(true);
 				}
 
 				return;

@@ -128,9 +128,9 @@ public class CharacterGrowLightController : CharacterSceneController
                 }
 
                 Vector3 lightToCharacter = characterPos - planeHitPos;
-                // The z component is overwritten with x, so callers read the horizontal offset
-                // from x; AvoidLight's Vector2 magnitude then counts the x offset twice.
-                lightToCharacter.z = lightToCharacter.x;
+                // y is zero on the character's plane and takes the z offset, so AvoidLight's
+                // Vector2 magnitude is the distance in x and z.
+                lightToCharacter.y = lightToCharacter.z;
 
                 if (likesLight)
                 {
@@ -290,10 +290,8 @@ public class CharacterGrowLightController : CharacterSceneController
             Vector3 projectedLightPos = _lampInfo.position;
             projectedLightPos.y = 0;
 
-            // The target is the lamp's ground position limited to radius MOVEMENT_RANGE; a lamp
-            // exactly above the origin has magnitude 0 and divides by zero.
-            Vector3 targetPos = projectedLightPos / projectedLightPos.magnitude *
-                                Mathf.Min(projectedLightPos.magnitude, MOVEMENT_RANGE);
+            // The target is the lamp's ground position limited to radius MOVEMENT_RANGE.
+            Vector3 targetPos = Vector3.ClampMagnitude(projectedLightPos, MOVEMENT_RANGE);
             
             TouchLocomotion locomotion = (TouchLocomotion)_character.locomotion;
             locomotion.SetTarget(targetPos, Vector3.forward);

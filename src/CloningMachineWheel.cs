@@ -226,7 +226,7 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 			a = Vector3.Lerp(Vector3.up, a, normAngularSpeed);
 			pumpVibratorPivot.up = Vector3.Lerp(pumpVibratorPivot.up, a, Time.deltaTime * 5f);
 			float num3 = Shader.GetGlobalFloat("_waveSpeed");
-			num3 = Mathf.Lerp(num3, Mathf.Lerp(3.5f, 10.5f, absAngularSpeed), Time.deltaTime * 5f);
+			num3 = Mathf.Lerp(num3, Mathf.Lerp(3.5f, 10.5f, normAngularSpeed), Time.deltaTime * 5f);
 			Shader.SetGlobalFloat("_waveSpeed", num3);
 			// Glow ramps from 20% to 100% of 0.3*maxSpeed; shake and shrink start at 60% of that
 			// range. Lerp clamps, so out-of-range values are harmless.

@@ -424,6 +424,10 @@ public class GrowLightLamp : UpdateManagedBehaviour, ISetuppable, ITickable, IFi
 
 	public void ReceiveTouch(STTouch touch)
 	{
+		if(_panState != null)
+		{
+			_panState.Unretain();
+		}
 		_panState = SingleBehaviour<TouchSystem>.Instance.AcquireRetainedTouchState<PanState>();
 		_panState.Setup(touch, TouchToPosition);
 		

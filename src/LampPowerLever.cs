@@ -269,6 +269,10 @@ public class LampPowerLever : UpdateManagedBehaviour, ITouchReceiver, ISetuppabl
 
 	public void ReceiveTouch(STTouch touch)
 	{
+		if(_panState != null)
+		{
+			_panState.Unretain();
+		}
 		_panState = SingleBehaviour<TouchSystem>.Instance.AcquireRetainedTouchState<PanState>();
 		_panState.Setup(touch, TouchToPosition);
 	}

@@ -14,7 +14,7 @@ public class UnderWaterMouthBubbles
 
 	private List<MouthAccessory> mouthes;
 
-	private float _underWaterTime;
+	private float[] _underWaterTimes;
 
 	/// <summary>
 	/// Strength goes from 0 to 1 over 42 seconds of continuous submersion.
@@ -28,6 +28,7 @@ public class UnderWaterMouthBubbles
 		_bubbleParticles = waterTankController.waterTankParticlesHub.mouthBubbleParticles;
 		_plant = waterTankController.currentPlant;
 		mouthes = _plant.attachmentPoints.GetAccessories<MouthAccessory>();
+		_underWaterTimes = new float[mouthes.Count];
 	}
 
 	public void Tick()
@@ -39,15 +40,14 @@ public class UnderWaterMouthBubbles
 			Vector3 position = mouthAccessory.transform.position;
 			if (position.y < waterLevelPosition.y)
 			{
-				// One timer is shared by all mouths, so each submerged mouth adds a step and any
-				// mouth above water resets it.
-				_underWaterTime = Mathf.MoveTowards(_underWaterTime, 1f, Time.deltaTime / 42f);
+				// Each mouth keeps its own timer, reset while that mouth is above water.
+				_underWaterTimes[i] = Mathf.MoveTowards(_underWaterTimes[i], 1f, Time.deltaTime / 42f);
 				// The emit point is offset one unit along z.
-				_bubbleParticles.Emit(position + Vector3.forward, Quaternion.identity, _underWaterTime);
+				_bubbleParticles.Emit(position + Vector3.forward, Quaternion.identity, _underWaterTimes[i]);
 			}
 			else
 			{
-				_underWaterTime = 0f;
+				_underWaterTimes[i] = 0f;
 			}
 		}
 	}

@@ -30,6 +30,7 @@ public class WaterSimmulator : UpdateManagedBehaviour, ISetuppable, ITickable, I
 		public void MoveTo(Vector3 target, float speed)
 		{
 			position = Mathf.Lerp(position, target.x, speed);
+			_moved = true;
 		}
 	}
 
@@ -91,12 +92,11 @@ public class WaterSimmulator : UpdateManagedBehaviour, ISetuppable, ITickable, I
 			float num = Mathf.Abs(from.x);
 			float num2 = 3.5f;
 			float t = num / num2;
-			// Falloff is linear to zero at 3.5 units horizontal distance; force is reassigned, so
-			// each object also weakens the force left for the next.
-			force *= Mathf.Lerp(1f, 0f, t);
-			if (force > 0f)
+			// Falloff is linear to zero at 3.5 units horizontal distance, for each object on its own.
+			float objectForce = force * Mathf.Lerp(1f, 0f, t);
+			if (objectForce > 0f)
 			{
-				Vector3 force2 = Vector3.Slerp(ray.direction, from, t).normalized * force;
+				Vector3 force2 = Vector3.Slerp(ray.direction, from, t).normalized * objectForce;
 				waterAffectedObject.rigidbody.AddForceAtPosition(force2, origin);
 			}
 		}

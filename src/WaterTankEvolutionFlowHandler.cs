@@ -9,11 +9,13 @@ public class WaterTankEvolutionFlowHandler : UpdateManagedBehaviour, ISetuppable
 
     int _propertyId;
     float _curAlpha;
+    EvolutionManager _evolutionManager;
 
     public void Setup() {
-        SingleBehaviour<EvolutionManager>.Instance.FadeOutComplete += OnScreenWhite;
-        SingleBehaviour<EvolutionManager>.Instance.FadeInComplete += OnFadeInComplete;
-        SingleBehaviour<EvolutionManager>.Instance.FadeUpdate += FadeUpdate;
+        _evolutionManager = SingleBehaviour<EvolutionManager>.Instance;
+        _evolutionManager.FadeOutComplete += OnScreenWhite;
+        _evolutionManager.FadeInComplete += OnFadeInComplete;
+        _evolutionManager.FadeUpdate += FadeUpdate;
         _propertyId = Shader.PropertyToID(MATERIAL_PROPERTY);
     }
 
@@ -49,5 +51,10 @@ public class WaterTankEvolutionFlowHandler : UpdateManagedBehaviour, ISetuppable
     }
 
     protected override void Destroy() {
+        if(_evolutionManager != null) {
+            _evolutionManager.FadeOutComplete -= OnScreenWhite;
+            _evolutionManager.FadeInComplete -= OnFadeInComplete;
+            _evolutionManager.FadeUpdate -= FadeUpdate;
+        }
     }
 }

@@ -329,7 +329,7 @@ public class WaterTankHose : UpdateManagedBehaviour, ISetuppable, ITickable, ITo
         {
             // with the strength > 0, is refreshing again to 0, so we should move the ref points.
             var stream = GetAvailableStream();
-            stream.CopyStreamFromPoint(_currentWaterStream, waterPointImpactStart);
+            stream.CopyStreamFromPoint(_currentWaterStream, startFrom);
         }
     }
 

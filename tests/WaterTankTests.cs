@@ -90,6 +90,26 @@ public class WaterTankTests : Game
     }
 
     [Fact]
+    public void StreamPushesTheBallItLandsOnUnderThoughTheDuckIsFarOff()
+    {
+        StartTank(PlantTypeID.FernJapanese);
+        Rigidbody ball = Tank().waterTank.waterSimmulator.objects[2];
+        float rest = ball.position.y;
+        float lowest = rest;
+        for (int i = 0; i < 4; i++)
+        {
+            Engine.Drag(OnScreen(Tank().hose.transform.position), OnScreen(new Vector3(2.5f, 8f, 0f)), Time.time);
+            for (int frame = 0; frame < 30; frame++)
+            {
+                Engine.Step();
+                lowest = Mathf.Min(lowest, ball.position.y);
+            }
+        }
+        // The water poured in rocks the ball about 0.3; the stream's push takes it lower.
+        Assert.True(rest - lowest > 0.5f);
+    }
+
+    [Fact]
     public void WaterLevelFallsSlowlyAndFastThroughTheOpenSink()
     {
         StartTank(PlantTypeID.FernJapanese);
@@ -134,5 +154,20 @@ public class WaterTankTests : Game
         Engine.Run(4f);
         float surface = Tank().waterTank.waterLevelPosition.y;
         Assert.InRange(toy.position.y, surface - 1f, surface + 2f);
+    }
+
+    [Fact]
+    public void RemovedEvolutionFadeNoLongerEmptiesTheTank()
+    {
+        StartTank(PlantTypeID.SeedlingFern);
+        Object.Destroy(Object.FindObjectOfType<WaterTankEvolutionFlowHandler>().gameObject);
+        Tank().currentPlant.nurtureEffects.CheckForEvolution(NurtureEffectType.Wet);
+        Engine.Run(14f);
+        Engine.Tap(OnScreen(Object.FindObjectOfType<Seed>().transform.position), Time.time);
+        Tank().waterTank.waterLevel = 1f;
+        Engine.Run(3f);
+
+        Assert.True(Printed("Sound: evoTransform"));
+        Assert.True(Tank().waterTank.waterLevel > 0.5f);
     }
 }
