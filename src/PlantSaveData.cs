@@ -55,13 +55,13 @@ public class PlantSaveData : ISaveable
             case AttachmentPointType.Branch:
                 return branchAccessories;
             case AttachmentPointType.Eye:
-                List<AccessoryID> ids = new List<AccessoryID>();
-                ids.Add(eyeID);
-                return ids;
+                List<AccessoryID> eyeIds = new List<AccessoryID>();
+                eyeIds.Add(eyeID);
+                return eyeIds;
             case AttachmentPointType.Mouth:
-                List<AccessoryID> ids2 = new List<AccessoryID>();
-                ids2.Add(mouthID);
-                return ids2;
+                List<AccessoryID> mouthIds = new List<AccessoryID>();
+                mouthIds.Add(mouthID);
+                return mouthIds;
         }
 
         return null;
@@ -200,9 +200,9 @@ public class PlantSaveData : ISaveable
         breedAttributes.plantIdVoiceHub = (PlantTypeID)reader.ReadInt32();
         breedAttributes.combinedPitchValue = reader.ReadSingle();
 
-        int l2 = reader.ReadInt32();
+        int accessoryInfoCount = reader.ReadInt32();
 
-        for (int i = 0; i < l2; i++)
+        for (int i = 0; i < accessoryInfoCount; i++)
         {
             AccessoryInfo info = new AccessoryInfo();
             info.accessoryId = (AccessoryID)reader.ReadInt32();
@@ -224,16 +224,16 @@ public class PlantSaveData : ISaveable
             stiffness = reader.ReadSingle();
             weight = reader.ReadSingle();
 
-            var b = reader.ReadInt32();
+            var blobCount = reader.ReadInt32();
 
-            for (int i = 0; i < b; i++)
+            for (int i = 0; i < blobCount; i++)
             {
                 blobAccessories.Add((AccessoryID)reader.ReadInt32());
             }
 
-            var b2 = reader.ReadInt32();
+            var branchCount = reader.ReadInt32();
 
-            for (int i = 0; i < b2; i++)
+            for (int i = 0; i < branchCount; i++)
             {
                 branchAccessories.Add((AccessoryID)reader.ReadInt32());
             }
