@@ -39,18 +39,18 @@ public class SquashAndStretch : UpdateManagedBehaviour, ITickable, ISetuppable, 
 		}
 		else
 		{
-			Vector2 a = _transform.position - _previousPosition;
+			Vector2 movement = _transform.position - _previousPosition;
 			// After SetWarmup the effect fades back in from zero at rate 2.5 per second, avoiding
 			// a jolt at pickup.
-			_warmup = Mathf.Lerp(_warmup, 1f, Time.deltaTime * 2.5f);
-			float num = Vector3.Dot(a.normalized, _transform.up) * _warmup;
+			_warmup = Mathf.Lerp(_warmup, 1f, Time.deltaTime * WARMUP_SPEED);
+			float alongUp = Vector3.Dot(movement.normalized, _transform.up) * _warmup;
 			// At speed squashMaxSpeed moving along up, t is 1, so the curves are sampled at 1;
 			// still gives 0.5, the curve midpoint.
-			float t = Time.deltaTime > 0f ? Mathf.Abs(a.magnitude / Time.deltaTime) / squashMaxSpeed * num : 0f;
-			float t2 = 1f + thicknessWobble.Evaluate(0.5f + t / 2f);
-			float num2 = 1f + lengthWobble.Evaluate(0.5f + t / 2f);
-			Vector3 b = new Vector3(t2, num2, t2);
-			_transform.localScale = Vector3.Lerp(_transform.localScale, b, Time.deltaTime * stiffness);
+			float t = Time.deltaTime > 0f ? Mathf.Abs(movement.magnitude / Time.deltaTime) / squashMaxSpeed * alongUp : 0f;
+			float thickness = 1f + thicknessWobble.Evaluate(0.5f + t / 2f);
+			float length = 1f + lengthWobble.Evaluate(0.5f + t / 2f);
+			Vector3 targetScale = new Vector3(thickness, length, thickness);
+			_transform.localScale = Vector3.Lerp(_transform.localScale, targetScale, Time.deltaTime * stiffness);
 			_previousPosition = _transform.position;
 		}
 	}
