@@ -79,15 +79,15 @@ public class MaterialCache
 
 	private void SetColorSetOnMaterial(Material material, Color32[] colorSet, Color32[] originalColorSet)
 	{
-		Color32[] array = colorSet;
+		Color32[] colors = colorSet;
 		if (material.name.Equals(SingleBehaviour<MaterialHub>.Instance.mouthKeepOriginalColorsMaterial.name, StringComparison.Ordinal))
 		{
-			array = originalColorSet;
+			colors = originalColorSet;
 		}
-		material.SetColor(_color1ID, array[0]);
-		material.SetColor(_color2ID, array[1]);
-		material.SetColor(_color3ID, array[2]);
-		material.SetColor(_color4ID, array[3]);
+		material.SetColor(_color1ID, colors[0]);
+		material.SetColor(_color2ID, colors[1]);
+		material.SetColor(_color3ID, colors[2]);
+		material.SetColor(_color4ID, colors[3]);
 	}
 
 	public void SetTint(Color color, float amount, float tintStart, float greenTintAmountMultiplier)

@@ -54,14 +54,14 @@ public class PlantHub : BlueprintHub<PlantBlueprint>
 	public int GetTotalNumberOfPlants()
 	{
 		List<PlantBlueprint> blueprints = GetBlueprints();
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < blueprints.Count; i++)
 		{
 			if (!blueprints[i].isSeedling)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 }
