@@ -8,8 +8,7 @@ public static class RectExtensions
     /// </summary>
     public static Rect Scale (this Rect rect, float scale)
     {
-        Rect r = rect.Expand(rect.size * (scale - 1));
-        return r;
+        return rect.Expand(rect.size * (scale - 1));
     }
 
     /// <summary>
