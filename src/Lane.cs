@@ -11,9 +11,9 @@ public class Lane : MonoBehaviour
     /// </summary>
     public Transform Play(Transform header)
     {
-        var t = transform.GetChild(_child);
+        var waypoint = transform.GetChild(_child);
 
-        var dir = header.transform.position - t.transform.position;
+        var dir = header.transform.position - waypoint.transform.position;
         dir.y = 0;
         float dist = dir.magnitude;
 

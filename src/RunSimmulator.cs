@@ -38,11 +38,11 @@ public class RunSimmulator : MonoBehaviour
 
         while (true)
         {
-            Transform lane = _lane.Play(_plant.transform);
+            Transform waypoint = _lane.Play(_plant.transform);
 
             // Moving the target rather than the plant limits the chase point to maxSpeed units per
             // second, leaving the locomotion to follow it.
-            _target = Vector3.MoveTowards(_target, lane.position, Time.deltaTime * maxSpeed);
+            _target = Vector3.MoveTowards(_target, waypoint.position, Time.deltaTime * maxSpeed);
 
             locomotion.SetTarget(_target);
 
