@@ -13,14 +13,14 @@ public abstract class BlueprintHub<T> : ScriptableObject, IAutomaticBlueprintHub
     {
         for (int i = 0; i < this._blueprints.Count; i++)
         {
-            T t = this._blueprints[i];
-            if (t == null)
+            T blueprint = this._blueprints[i];
+            if (blueprint == null)
             {
                 continue;
             }
-            if (t.GetID() == id)
+            if (blueprint.GetID() == id)
             {
-                return t;
+                return blueprint;
             }
         }
         return default(T);
