@@ -98,10 +98,10 @@ public class SimplyTouch : SingleBehaviour<SimplyTouch>
 				}
 				continue;
 			}
-			STTouch sTTouch = _touches.Find((STTouch t) => t.FingerId == touch.fingerId);
-			if (sTTouch != null)
+			STTouch tracked = _touches.Find((STTouch t) => t.FingerId == touch.fingerId);
+			if (tracked != null)
 			{
-				sTTouch.Update(touch.position, released);
+				tracked.Update(touch.position, released);
 			}
 			else if (_isActive && touch.phase == TouchPhase.Began)
 			{
