@@ -32,8 +32,8 @@ public static class TransformExtensions
         int count = trans.childCount;
         for (int i = 0; i < count; i++)
         {
-            Transform t = trans.GetChild(i);
-            Transform result = t.FindRecursively(name, true);
+            Transform child = trans.GetChild(i);
+            Transform result = child.FindRecursively(name, true);
             if (result != null)
             {
                 return result;
@@ -51,10 +51,10 @@ public static class TransformExtensions
         int count = trans.childCount;
         for (int i = 0; i < count; i++)
         {
-            Transform t = trans.GetChild(i);
-            if (Regex.IsMatch(t.name, expression))
+            Transform child = trans.GetChild(i);
+            if (Regex.IsMatch(child.name, expression))
             {
-                return t;
+                return child;
             }
         }
         return null;
@@ -73,8 +73,8 @@ public static class TransformExtensions
         int count = trans.childCount;
         for (int i = 0; i < count; i++)
         {
-            Transform t = trans.GetChild(i);
-            Transform result = t.FindMatchingRecursively(expression, true);
+            Transform child = trans.GetChild(i);
+            Transform result = child.FindMatchingRecursively(expression, true);
             if (result != null)
             {
                 return result;
@@ -97,8 +97,8 @@ public static class TransformExtensions
         int count = trans.childCount;
         for (int i = 0; i < count; i++)
         {
-            Transform t = trans.GetChild(i);
-            t.InternalFindAllMatchingRecursively(expression, res, true);
+            Transform child = trans.GetChild(i);
+            child.InternalFindAllMatchingRecursively(expression, res, true);
         }
     }
 
