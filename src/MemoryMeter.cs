@@ -21,7 +21,7 @@ public class MemoryMeter : MonoBehaviour
     {
         trans = transform;
         org = trans.eulerAngles;
-        StartCoroutine(FPS());
+        StartCoroutine(SampleMemory());
     }
 
     void Update()
@@ -50,7 +50,7 @@ public class MemoryMeter : MonoBehaviour
         } 
     }
 
-    IEnumerator FPS()
+    IEnumerator SampleMemory()
     {
         for(; ; )
         {
