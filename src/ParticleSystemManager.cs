@@ -124,7 +124,7 @@ class ParticleSystemWrapper
     /// </summary>
     public bool IsSubEmitter(ParticleSystem.SubEmittersModule subEmitterModule,ParticleSystem particleSystem)
     {
-        for (int i = subEmitterModule.subEmittersCount, j = 0; j < i; j++)
+        for (int count = subEmitterModule.subEmittersCount, j = 0; j < count; j++)
         {
             if (subEmitterModule.GetSubEmitterSystem(j) == particleSystem)
             {
