@@ -111,8 +111,7 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
 
     public void UpdateFollowing()
     {
-        Vector3 a = _unoffsettedPosition;
-        Vector3 position = followObject.GetPosition(a, _originalConstrainRect);
+        Vector3 position = followObject.GetPosition(_unoffsettedPosition, _originalConstrainRect);
         _zoomOffset = followObject.GetZoomOffset(_originalUnoffsetedPosition.z);
         position.z = _originalUnoffsetedPosition.z + _zoomOffset;
         SetCameraPosition(position);
@@ -134,8 +133,8 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
 
     public void ZoomOrthograhicTowards(float zoom)
     {
-        float value = Utils.SoftClampPositional(zoom, new Vector2(minZoom - zoomRubberBanding.x, maxZoom + zoomRubberBanding.y), zoomRubberBanding);
-        float newZoom = Mathf.Lerp(_zoom, value, zoomSpeed);
+        float softClampedZoom = Utils.SoftClampPositional(zoom, new Vector2(minZoom - zoomRubberBanding.x, maxZoom + zoomRubberBanding.y), zoomRubberBanding);
+        float newZoom = Mathf.Lerp(_zoom, softClampedZoom, zoomSpeed);
         SetOrthographicZoom(newZoom);
     }
 
@@ -157,15 +156,15 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
     /// </summary>
     public void UpdateDeceleration()
     {
-        float num = Time.deltaTime;
-        int num2 = 0;
-        while (num > 0.001f && num2++ < MAX_STEPS)
+        float remainingTime = Time.deltaTime;
+        int steps = 0;
+        while (remainingTime > 0.001f && steps++ < MAX_STEPS)
         {
-            float num3 = Mathf.Min(num, STEP_UPDATE_INTERVAL);
-            num -= num3;
-            StepUpdateMovement(num3);
+            float stepTime = Mathf.Min(remainingTime, STEP_UPDATE_INTERVAL);
+            remainingTime -= stepTime;
+            StepUpdateMovement(stepTime);
         }
-        if (num > 0.001f)
+        if (remainingTime > 0.001f)
         {
             Debug.LogWarning("too low framerate, throwing away some time");
         }
@@ -173,16 +172,16 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
 
     public void PanTowardsPosition(Vector3 position)
     {
-        Vector3 position2 = position;
-        position2.x = Utils.SoftClampPositional(position2.x, new Vector2(_paddedConstrainRect.xMin, _paddedConstrainRect.xMax), softClampThreshold);
-        position2.y = Utils.SoftClampPositional(position2.y, new Vector2(_paddedConstrainRect.yMin, _paddedConstrainRect.yMax), softClampThreshold);
+        Vector3 targetPosition = position;
+        targetPosition.x = Utils.SoftClampPositional(targetPosition.x, new Vector2(_paddedConstrainRect.xMin, _paddedConstrainRect.xMax), softClampThreshold);
+        targetPosition.y = Utils.SoftClampPositional(targetPosition.y, new Vector2(_paddedConstrainRect.yMin, _paddedConstrainRect.yMax), softClampThreshold);
         // The follow zoom offset decays toward 0 at 3 per second while panning. panSpeed is a
         // fixed fraction per call, not scaled by time.
         _zoomOffset = Mathf.Lerp(_zoomOffset, 0f, Time.deltaTime * 3f);
-        position2.z = _originalUnoffsetedPosition.z + _zoomOffset;
-        position2 = Vector3.Lerp(_unoffsettedPosition, position2, panSpeed);
-        Vector3 panVelocity = position2 - _unoffsettedPosition;
-        SetCameraPosition(position2);
+        targetPosition.z = _originalUnoffsetedPosition.z + _zoomOffset;
+        targetPosition = Vector3.Lerp(_unoffsettedPosition, targetPosition, panSpeed);
+        Vector3 panVelocity = targetPosition - _unoffsettedPosition;
+        SetCameraPosition(targetPosition);
         panVelocity.z = 0f;
         // Smoothed velocity in units per second, carried into the release spring; kept while time
         // is stopped.
@@ -194,13 +193,13 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
 
     public void PanSimplyTowards(Vector3 position)
     {
-        Vector3 position2 = position;
-        position2.x = Utils.SoftClampPositional(position2.x, new Vector2(_paddedConstrainRect.xMin, _paddedConstrainRect.xMax), softClampThreshold);
-        position2.y = Utils.SoftClampPositional(position2.y, new Vector2(_paddedConstrainRect.yMin, _paddedConstrainRect.yMax), softClampThreshold);
+        Vector3 targetPosition = position;
+        targetPosition.x = Utils.SoftClampPositional(targetPosition.x, new Vector2(_paddedConstrainRect.xMin, _paddedConstrainRect.xMax), softClampThreshold);
+        targetPosition.y = Utils.SoftClampPositional(targetPosition.y, new Vector2(_paddedConstrainRect.yMin, _paddedConstrainRect.yMax), softClampThreshold);
         _zoomOffset = Mathf.Lerp(_zoomOffset, 0f, Time.deltaTime * 3f);
-        position2.z = _originalUnoffsetedPosition.z + _zoomOffset;
-        position2 = Vector3.Lerp(_unoffsettedPosition, position2, Time.deltaTime * 10f);
-        SetCameraPosition(position2);
+        targetPosition.z = _originalUnoffsetedPosition.z + _zoomOffset;
+        targetPosition = Vector3.Lerp(_unoffsettedPosition, targetPosition, Time.deltaTime * 10f);
+        SetCameraPosition(targetPosition);
     }
 
     public bool IsShaking()
@@ -230,20 +229,19 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
     public void UpdatePosition()
     {
         UpdateCameraShake();
-        Vector3 vector = _unoffsettedPosition + _shakeOffset - Vec3.New(_offsetFrustumSize.position, 0f);
+        Vector3 position = _unoffsettedPosition + _shakeOffset - Vec3.New(_offsetFrustumSize.position, 0f);
         // A NaN result keeps the previous transform position.
-        if (Utils.IsNan(vector))
+        if (Utils.IsNan(position))
         {
-            vector = base.transform.position;
+            position = base.transform.position;
         }
-        base.transform.position = vector;
+        base.transform.position = position;
         if (_dampCeilRotation)
         {
-            float yMax = _paddedConstrainRect.yMax;
-            float t = yMax - vector.y;
+            float distanceBelowTop = _paddedConstrainRect.yMax - position.y;
             // Tilts toward the -2.5° ceiling rotation near the padded top: full tilt at or above
             // yMax, none 7 or more units below it, half at 3.5.
-            base.transform.rotation = Quaternion.Lerp(_originalRotation, _ceilRotation, Mathf.SmoothStep(1f, 0f, t / 7f));
+            base.transform.rotation = Quaternion.Lerp(_originalRotation, _ceilRotation, Mathf.SmoothStep(1f, 0f, distanceBelowTop / 7f));
         }
     }
 
@@ -296,9 +294,9 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
         Plane plane = new Plane(Vector3.forward, new Vector3(0f, 0f, 0f));
         _offsetFrustumSize = RotatedFrustumOnPlane(plane);
         Vector2 size = _offsetFrustumSize.size;
-        Vector2 vector = size / 2f;
-        Rect rect = sceneBounds.Encapsulate(new Rect(sceneBounds.center - vector, size));
-        _originalConstrainRect = rect.Expand(-vector);
+        Vector2 halfSize = size / 2f;
+        Rect rect = sceneBounds.Encapsulate(new Rect(sceneBounds.center - halfSize, size));
+        _originalConstrainRect = rect.Expand(-halfSize);
         _paddedConstrainRect = _originalConstrainRect.Expand(softClampThreshold);
     }
 
@@ -309,12 +307,12 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
     /// </summary>
     private Rect RotatedFrustumOnPlane(Plane plane)
     {
-        Vector3 vector = camera.ScreenPositionToPositionOnPlane(new Vector2(Screen.width, Screen.height), plane);
+        Vector3 inBottomRight = camera.ScreenPositionToPositionOnPlane(new Vector2(Screen.width, Screen.height), plane);
         Vector3 inTopLeft = camera.ScreenPositionToPositionOnPlane(new Vector2(0f, 0f), plane);
-        Vector3 vector2 = Vec3.AbsDistance(vector, inTopLeft);
+        Vector3 size = Vec3.AbsDistance(inBottomRight, inTopLeft);
         Vector3 position = base.transform.position;
-        Vector3 b = position - Vector3.Dot(position, plane.normal.normalized) * plane.normal.normalized;
-        return new Rect((inTopLeft + vector) * 0.5f - b, vector2);
+        Vector3 positionOnPlane = position - Vector3.Dot(position, plane.normal.normalized) * plane.normal.normalized;
+        return new Rect((inTopLeft + inBottomRight) * 0.5f - positionOnPlane, size);
     }
 
     private Vector3 FrustumSizeOnPlane(Plane plane)
@@ -330,14 +328,14 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
     /// </summary>
     private Vector3 DistanceToClosestEdge(Vector3 position, Rect rect)
     {
-        Vector3 zero = Vector3.zero;
-        float num = Mathf.Min(-0.01f, rect.xMin - position.x);
-        float num2 = Mathf.Max(0.01f, rect.xMax - position.x);
-        zero.x = ((!(Mathf.Abs(num) < num2)) ? num2 : num);
-        float num3 = Mathf.Max(0.01f, rect.yMax - position.y);
-        float num4 = Mathf.Min(-0.01f, rect.yMin - position.y);
-        zero.y = ((!(Mathf.Abs(num4) < num3)) ? num3 : num4);
-        return zero;
+        Vector3 distance = Vector3.zero;
+        float toXMin = Mathf.Min(-0.01f, rect.xMin - position.x);
+        float toXMax = Mathf.Max(0.01f, rect.xMax - position.x);
+        distance.x = ((!(Mathf.Abs(toXMin) < toXMax)) ? toXMax : toXMin);
+        float toYMax = Mathf.Max(0.01f, rect.yMax - position.y);
+        float toYMin = Mathf.Min(-0.01f, rect.yMin - position.y);
+        distance.y = ((!(Mathf.Abs(toYMin) < toYMax)) ? toYMax : toYMin);
+        return distance;
     }
 
     /// <summary>
@@ -349,31 +347,31 @@ public class LabCamera : UpdateManagedBehaviour, ISetuppable, IUpdateManaged
     /// </summary>
     private void StepUpdateMovement(float diff)
     {
-        Vector3 v = DistanceToClosestEdge(_unoffsettedPosition, _paddedConstrainRect);
-        Vector3 vector = (Vec3.ComponentClamp(v, Vector3.one * softClampThreshold) * 1f / softClampThreshold).Abs();
-        Vector3 vector2 = Vector3.one - vector;
-        vector2.z = 0f;
-        Vector3 b = -Vector3.Scale(Vector3.Scale(vector2, vector2), v.Sign()) * 420f * diff;
+        Vector3 edgeDistance = DistanceToClosestEdge(_unoffsettedPosition, _paddedConstrainRect);
+        Vector3 clampedEdgeDistance = (Vec3.ComponentClamp(edgeDistance, Vector3.one * softClampThreshold) * 1f / softClampThreshold).Abs();
+        Vector3 edgeWeight = Vector3.one - clampedEdgeDistance;
+        edgeWeight.z = 0f;
+        Vector3 springVelocity = -Vector3.Scale(Vector3.Scale(edgeWeight, edgeWeight), edgeDistance.Sign()) * 420f * diff;
         // Damping is 3 per second in the open and 15 within the threshold of an edge, so motion
         // near an edge dies out faster.
-        Vector3 vector3 = Vector3.one * 3f;
-        if (vector2.x > 0.001f)
+        Vector3 damping = Vector3.one * 3f;
+        if (edgeWeight.x > 0.001f)
         {
-            vector3.x = 15f;
+            damping.x = 15f;
         }
-        if (vector2.y > 0.001f)
+        if (edgeWeight.y > 0.001f)
         {
-            vector3.y = 15f;
+            damping.y = 15f;
         }
-        _panVelocity += b;
-        _panVelocity -= Vector3.Scale(vector3, _panVelocity) * diff;
+        _panVelocity += springVelocity;
+        _panVelocity -= Vector3.Scale(damping, _panVelocity) * diff;
         Vector3 position = _unoffsettedPosition + _panVelocity * diff;
         // Velocity is rebuilt from the clamped move, so no speed builds up while pressed against
         // the padded rect. diff is always above 0.001 here, so the division is finite.
-        Vector3 vector4 = position.ClampedIntoRect(_paddedConstrainRect);
-        _panVelocity = (vector4 - _unoffsettedPosition) / diff;
+        Vector3 clampedPosition = position.ClampedIntoRect(_paddedConstrainRect);
+        _panVelocity = (clampedPosition - _unoffsettedPosition) / diff;
         _panVelocity.z = 0f;
-        SetCameraPosition(vector4);
+        SetCameraPosition(clampedPosition);
     }
 
     private void UpdateCameraShake()
