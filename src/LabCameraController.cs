@@ -72,14 +72,13 @@ public class LabCameraController : UpdateManagedBehaviour, ITouchReceiver, ITick
             {
                 // The finger's travel since touch start, added to the start offset, moves the
                 // camera opposite the drag.
-                Vector3 b = _panState.StartTransformedPosition - _panState.CurrentTransformedPosition;
-                labCamera.PanTowardsPosition(_panState.StartOffset + b);
+                Vector3 fingerTravel = _panState.StartTransformedPosition - _panState.CurrentTransformedPosition;
+                labCamera.PanTowardsPosition(_panState.StartOffset + fingerTravel);
                 break;
             }
             case State.PanFollowing:
             {
-                Vector3 position = _panTargetFollow.position;
-                labCamera.PanSimplyTowards(position);
+                labCamera.PanSimplyTowards(_panTargetFollow.position);
                 break;
             }
             case State.Waiting:
@@ -140,9 +139,9 @@ public class LabCameraController : UpdateManagedBehaviour, ITouchReceiver, ITick
     /// </summary>
     private void TransitionToState(State state)
     {
-        State state2 = _state;
+        State previousState = _state;
         _state = state;
-        switch (state2)
+        switch (previousState)
         {
             case State.TemporaryFollowing:
                 DequeueFollows();
@@ -190,8 +189,8 @@ public class LabCameraController : UpdateManagedBehaviour, ITouchReceiver, ITick
 
     private bool IsDelayed()
     {
-        float num = Time.time - _delayStartTime;
-        return num < _delayDuration;
+        float elapsed = Time.time - _delayStartTime;
+        return elapsed < _delayDuration;
     }
 
     private bool IsWithinMaxDelay()
@@ -205,8 +204,8 @@ public class LabCameraController : UpdateManagedBehaviour, ITouchReceiver, ITick
     /// </summary>
     private bool IsDecelerating()
     {
-        float num = Time.time - _lastTouchReleasedTime;
-        return (labCamera.HasDecelerationVelocity() || num < MIN_SLOW_DOWN_DURATION) && num < MAX_SLOW_DOWN_DURATION;
+        float timeSinceRelease = Time.time - _lastTouchReleasedTime;
+        return (labCamera.HasDecelerationVelocity() || timeSinceRelease < MIN_SLOW_DOWN_DURATION) && timeSinceRelease < MAX_SLOW_DOWN_DURATION;
     }
 
     private void UpdateTouch()
@@ -255,14 +254,14 @@ public class LabCameraController : UpdateManagedBehaviour, ITouchReceiver, ITick
 
     public void QueueTemporaryCameraFollow(Transform transform, float duration, Vector2? offset = null, float zOffset = 0f, OnTemporaryFollowEvent onComplete = null, OnTemporaryFollowEvent onReachedTarget = null)
     {
-        TemporaryFollow reusable = _temporaryFollowPool.GetRetainedReusable();
-        reusable.transform = transform;
-        reusable.duration = duration;
-        reusable.offset = ((!offset.HasValue) ? Vector2.zero : offset.Value);
-        reusable.zOffset = zOffset;
-        reusable.onComplete = onComplete;
-        reusable.onReachedTarget = onReachedTarget;
-        _followQueue.Add(reusable);
+        TemporaryFollow follow = _temporaryFollowPool.GetRetainedReusable();
+        follow.transform = transform;
+        follow.duration = duration;
+        follow.offset = ((!offset.HasValue) ? Vector2.zero : offset.Value);
+        follow.zOffset = zOffset;
+        follow.onComplete = onComplete;
+        follow.onReachedTarget = onReachedTarget;
+        _followQueue.Add(follow);
     }
 
     public void ForceFollow(float delay = 0f)
