@@ -149,11 +149,11 @@ public class ChartPoseHub : MonoBehaviour
         }
 
         PoseBlueprint backupBlueprint = null;
-        int x = plantTypes.Length;
+        int typeCount = plantTypes.Length;
         int start = UnityEngine.Random.Range( 0, plantTypes.Length );
         for ( int i = 0; i < plantTypes.Length; i++ )
         {
-            var plantType = plantTypes[( i + start ) % x];
+            var plantType = plantTypes[( i + start ) % typeCount];
             PoseBlueprint blueprint = GetPoseFromId( plantType );
             if ( blueprint != null )
             {
@@ -213,11 +213,11 @@ public class ChartPoseHub : MonoBehaviour
         }
 
         PoseBlueprint backupBlueprint = null;
-        int x = plantTypes.Length;
+        int typeCount = plantTypes.Length;
         int start = UnityEngine.Random.Range( 0, plantTypes.Length );
         for ( int i = 0; i < plantTypes.Length; i++ )
         {
-            var plantType = plantTypes[( i + start ) % x];
+            var plantType = plantTypes[( i + start ) % typeCount];
             PoseBlueprint blueprint = GetPoseFromId( plantType );
             if ( blueprint != null )
             {

@@ -126,25 +126,25 @@ public class ChartPoseMeshHub : MonoBehaviour
 	{
 		// Cast to int[] works only while PlantTypeID keeps int as its underlying type; another
 		// base type makes this null.
-		int[] array = System.Enum.GetValues(typeof(PlantTypeID)) as int[];
+		int[] typeValues = System.Enum.GetValues(typeof(PlantTypeID)) as int[];
 		// Sized by the count of enum values but indexed by the value itself, so values are assumed
 		// to run 0..N-1 without gaps.
-		_instantiatedPoses = new GameObject[array.Length];
-		for (int i = 0; i < array.Length; i++)
+		_instantiatedPoses = new GameObject[typeValues.Length];
+		for (int i = 0; i < typeValues.Length; i++)
 		{
-			PlantTypeID plantTypeID = (PlantTypeID)array[i];
+			PlantTypeID plantTypeID = (PlantTypeID)typeValues[i];
 			GameObject posePrefab = GetPosePrefab(plantTypeID);
 			if (!(posePrefab == null))
 			{
 				// Needs GameManager and its plantManager to exist before this Awake runs.
-				PlantBlueprint blueprintFromID = GameManager.Instance.plantManager.GetBlueprintFromID(GameManager.Instance.plantManager.GetPlantIdForType(plantTypeID));
-				GameObject gameObject = Object.Instantiate(posePrefab);
-				_instantiatedPoses[(int)plantTypeID] = gameObject;
-				Renderer component = gameObject.GetComponent<Renderer>();
+				PlantBlueprint blueprint = GameManager.Instance.plantManager.GetBlueprintFromID(GameManager.Instance.plantManager.GetPlantIdForType(plantTypeID));
+				GameObject pose = Object.Instantiate(posePrefab);
+				_instantiatedPoses[(int)plantTypeID] = pose;
+				Renderer poseRenderer = pose.GetComponent<Renderer>();
 				// One cache per pose, so the colour set applied below touches only this pose's
 				// copied materials.
 				MaterialCache materialCache = new MaterialCache();
-				Material[] sharedMaterials = component.sharedMaterials;
+				Material[] sharedMaterials = poseRenderer.sharedMaterials;
 				for (int j = 0; j < sharedMaterials.Length; j++)
 				{
 					Material material = materialCache.Get(sharedMaterials[j]);
@@ -155,13 +155,13 @@ public class ChartPoseMeshHub : MonoBehaviour
 				}
 				// The renderer only sees the replaced materials once the modified array is
 				// assigned back.
-				component.sharedMaterials = sharedMaterials;
+				poseRenderer.sharedMaterials = sharedMaterials;
 				// Both colour arguments get the same set, taken from the blueprint's
 				// colorSetIndex.
-				Color32[] array2 = PlantManager.GetColorSets()[blueprintFromID.colorSetIndex];
-				materialCache.SetColorSet(array2, array2);
+				Color32[] colorSet = PlantManager.GetColorSets()[blueprint.colorSetIndex];
+				materialCache.SetColorSet(colorSet, colorSet);
 				// Poses stay inactive until a caller fetches and shows one.
-				gameObject.SetActive(value: false);
+				pose.SetActive(value: false);
 			}
 		}
 	}
@@ -170,10 +170,10 @@ public class ChartPoseMeshHub : MonoBehaviour
 	/// </summary>
 	public GameObject GetPoseFromId(PlantTypeID id)
 	{
-		int num = (int)id;
-		if (num >= 0 && num < _instantiatedPoses.Length)
+		int index = (int)id;
+		if (index >= 0 && index < _instantiatedPoses.Length)
 		{
-			return _instantiatedPoses[num];
+			return _instantiatedPoses[index];
 		}
 		return null;
 	}
