@@ -16,7 +16,7 @@ public class ChartOpener : UpdateManagedBehaviour, ITouchReceiver, IFixedTickabl
 		// Bottom limit is the bottom of the GUI viewport at the far clip plane, lowered by
 		// marginToBottom.
 		this._bottomOfScreen = this._sceneController.guiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, this._sceneController.guiCamera.farClipPlane)).y - this.marginToBottom;
-		this._topOfScreen = this._sceneController.guiCamera.ScreenToWorldPoint(new Vector3(0f, (float)Screen.height, 0f)).y;
+		this._topOfScreen = this._sceneController.guiCamera.ScreenToWorldPoint(new Vector3(0f, Screen.height, 0f)).y;
 		if (this._sceneController is LabController) {
 			Bounds sceneBounds = SingleBehaviour<CollisionManager>.Instance.sceneBounds;
 			// The handle starts auto-hiding once the plant's top passes 90% of the scene height.
@@ -126,9 +126,7 @@ public class ChartOpener : UpdateManagedBehaviour, ITouchReceiver, IFixedTickabl
 					} else {
 						CharacterPlant currentPlant = this._sceneController.currentPlant;
 						if (currentPlant != null) {
-							Bounds bounds = currentPlant.collider.bounds;
-							Vector3 max = bounds.max;
-							hideOffset = max.y - this._yToStartHandleAutoHide;
+							hideOffset = currentPlant.collider.bounds.max.y - this._yToStartHandleAutoHide;
 						}
 					}
 					if (hideOffset > 0f) {
@@ -141,7 +139,7 @@ public class ChartOpener : UpdateManagedBehaviour, ITouchReceiver, IFixedTickabl
 				}
 				// The first hint comes after 10 seconds idle, then every 5 seconds; touching the
 				// handle restarts the timer.
-				float hintInterval = (!this._isHandleHinting) ? ChartOpener._firstHandleHintInterval : 5f;
+				float hintInterval = (!this._isHandleHinting) ? ChartOpener._firstHandleHintInterval : ChartOpener._followingHandleHintsInterval;
 				if (Time.time - this._lastHandleHintTime > hintInterval) {
 					this._isHandleHinting = true;
 					this._lastHandleHintTime = Time.time;
@@ -191,7 +189,7 @@ public class ChartOpener : UpdateManagedBehaviour, ITouchReceiver, IFixedTickabl
 		this._chartTransform.rotation = Quaternion.Euler(0f, 0f, clampedAngle);
 		for (int i = 0; i < this.chartDivisions.Length; i++) {
 			// Each division turns by a share of the chart angle taken from the curve at its index.
-			this.chartDivisions[i].transform.rotation = Quaternion.Euler(0f, 0f, clampedAngle * this.chartAngleDivision.Evaluate((float)i));
+			this.chartDivisions[i].transform.rotation = Quaternion.Euler(0f, 0f, clampedAngle * this.chartAngleDivision.Evaluate(i));
 		}
 	}
 
