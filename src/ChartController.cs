@@ -598,8 +598,8 @@ public class ChartController : SceneController, ITickable, ILateSetuppable, IUpd
 			sceneTransitionTintInfo.Update();
 			UpdateTintAmount(sceneTransitionTintInfo.tintAmount);
 
-			float tintAmount = Mathf.Min(Time.time - sceneTransitionTintInfo.tintStartTime, sceneTransitionTintInfo.GetTintDuration());
-			xBreedChartPlant.transform.localScale = Vector3.one * xBreedScaleInCurve.Evaluate(tintAmount);
+			float elapsed = Mathf.Min(Time.time - sceneTransitionTintInfo.tintStartTime, sceneTransitionTintInfo.GetTintDuration());
+			xBreedChartPlant.transform.localScale = Vector3.one * xBreedScaleInCurve.Evaluate(elapsed);
 		}
 
 		for (int i = 0; i < _fading.Count; i++)

@@ -174,9 +174,9 @@ public class ChartInfoBox : UpdateManagedBehaviour, ISetuppable, ITickable, IUpd
 			careIcon.gameObject.SetActive(isVisible);
 			
 			if (isVisible) {
-				var iconSpacing = careIcon.transform.localPosition;
+				var iconPosition = careIcon.transform.localPosition;
 
-				iconSpacing.x = iconCursor + careIcon.bounds.size.x / 2f;
+				iconPosition.x = iconCursor + careIcon.bounds.size.x / 2f;
 				
 				// Spacing goes by array index, not visible order, so hidden icons still change the
 				// gaps.
@@ -184,7 +184,7 @@ public class ChartInfoBox : UpdateManagedBehaviour, ISetuppable, ITickable, IUpd
 				
 				iconCursor += careIcon.bounds.size.x + iconSpace;
 				
-				careIcon.transform.localPosition = iconSpacing;
+				careIcon.transform.localPosition = iconPosition;
 			}
 		}
 	}

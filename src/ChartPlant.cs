@@ -77,21 +77,19 @@ public class ChartPlant : UpdateManagedBehaviour {
 		// Swaps each shared material for a cached one so recolouring and tinting don't change the
 		// shared assets.
 		for (int i = 0; i < sharedMaterials.Length; i++) {
-			Material material = sharedMaterials[i];
-			Material cachedMaterial = this._materialCache.Get(material);
-			sharedMaterials[i] = cachedMaterial;
+			sharedMaterials[i] = this._materialCache.Get(sharedMaterials[i]);
 		}
 		this.renderer.sharedMaterials = sharedMaterials;
 		this._originalMaterials = sharedMaterials;
 		// The colour set at colorSetIndex is replaced with newColors, which for crossbred plants
 		// come from the latest crossbreed's blueprint.
-		Color32[] colorSetAt = PlantManager.GetColorSets()[this.colorSetIndex];
-		Color32[] newColors = colorSetAt;
+		Color32[] colorSet = PlantManager.GetColorSets()[this.colorSetIndex];
+		Color32[] newColors = colorSet;
 		if (this.isCrossBred) {
 			int latestCrossbreedColorSetIndex = GameManager.Instance.plantManager.GetBlueprintFromID(GameManager.Instance.applicationDataManager.GetIdOfLatestCrossBreed()).colorSetIndex;
 			newColors = PlantManager.GetColorSets()[latestCrossbreedColorSetIndex];
 		}
-		this._materialCache.SetColorSet(colorSetAt, newColors);
+		this._materialCache.SetColorSet(colorSet, newColors);
 	}
 
 	public void SetupTinting(Color tintColor, int tintColorID) {
