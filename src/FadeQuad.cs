@@ -100,10 +100,10 @@ public class FadeQuad : MonoBehaviour
 
     public float FadeInColor(Color color, bool stopDrawAfterFade = true)
     {
-        Color currentColor = color;
-        currentColor.a = 0f;
+        Color to = color;
+        to.a = 0f;
         StopAllCoroutines();
-        StartCoroutine(_Fade(color, currentColor, _fadeInDuration, stopDrawAfterFade));
+        StartCoroutine(_Fade(color, to, _fadeInDuration, stopDrawAfterFade));
         return _fadeInDuration;
     }
 
@@ -162,21 +162,17 @@ public class FadeQuad : MonoBehaviour
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
 
-        Color fromColor = from;
-        Color toColor = to;
-        float fromLength = duration;
         float t = 0f;
         // Progress runs through fadeCurve, and the loop ends with the exact target colour set,
         // since t can overshoot.
-        while (t < fromLength)
+        while (t < duration)
         {
-            float percent = fadeCurve.Evaluate(t / fromLength);
-            var fromColor2 = Color.Lerp(fromColor, toColor, percent);
-            material.color = fromColor2;
+            float percent = fadeCurve.Evaluate(t / duration);
+            material.color = Color.Lerp(from, to, percent);
             yield return null;
             t += Time.deltaTime;
         }
-        material.color = toColor;
+        material.color = to;
 
         _draw = !stopDrawAfterFade;
         _isFading = false;
