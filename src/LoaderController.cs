@@ -37,11 +37,11 @@ public class LoaderController : MonoBehaviour
 	{
 		// Picks loaders in turn across launches; the modulo keeps a stored index valid if the
 		// animator count shrinks.
-		int num = PlayerPrefs.GetInt("loader", 0) % animators.Length;
-		_loaderAnimator = animators[num];
+		int loaderIndex = PlayerPrefs.GetInt(LOADER_ID, 0) % animators.Length;
+		_loaderAnimator = animators[loaderIndex];
 		_loaderAnimator.GetComponent<SpriteRenderer>().enabled = true;
-		num = (num + 1) % animators.Length;
-		PlayerPrefs.SetInt("loader", num);
+		loaderIndex = (loaderIndex + 1) % animators.Length;
+		PlayerPrefs.SetInt(LOADER_ID, loaderIndex);
 	}
 	public void LoadNextLevel()
 	{
@@ -71,9 +71,9 @@ public class LoaderController : MonoBehaviour
 			break;
 		case IntroStates.LoaderStart:
 		{
-			AnimatorStateInfo currentAnimatorStateInfo2 = _loaderAnimator.GetCurrentAnimatorStateInfo(0);
+			AnimatorStateInfo currentAnimatorStateInfo = _loaderAnimator.GetCurrentAnimatorStateInfo(0);
 			// The load starts once the animator has left its IntroStart state.
-			if (currentAnimatorStateInfo2.shortNameHash != _startID)
+			if (currentAnimatorStateInfo.shortNameHash != _startID)
 			{
 				LoadNextLevel();
 				state = IntroStates.LoadingScene;
