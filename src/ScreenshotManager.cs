@@ -7,11 +7,10 @@ public class ScreenshotManager
 {
     public static void TakeScreenshot(Camera camera, Texture2D texture, Vector2i renderTextureSize)
     {
-        Camera cam = camera;
         RenderTexture rt = RenderTexture.GetTemporary(renderTextureSize.x, renderTextureSize.y, 32, RenderTextureFormat.ARGB32);
 
-        cam.targetTexture = rt;
-        cam.Render();
+        camera.targetTexture = rt;
+        camera.Render();
 
         // Centres the capture horizontally when the texture is wider than the render, e.g. width
         // 512 with 384 rendered gives a shift of 64.
@@ -25,7 +24,7 @@ public class ScreenshotManager
         RenderTexture.active = null;
         // Both are cleared before the temporary texture is released, so nothing is left pointing
         // at it.
-        cam.targetTexture = null;
+        camera.targetTexture = null;
 
         RenderTexture.ReleaseTemporary(rt);
     }
