@@ -12,11 +12,11 @@ public class Logo : SingleBehaviour<Logo>
 	private LogoInteractiveObject[] _interactiveObjects;
 	public void Show()
 	{
-		animation.Play("LogoIntro");
+		animation.Play(_introAnim);
 	}
 	public void Bump()
 	{
-		animation.Play("LogoBump");
+		animation.Play(_bumpAnim);
 	}
 	public void Start()
 	{
@@ -26,7 +26,7 @@ public class Logo : SingleBehaviour<Logo>
 	}
 	public void Update()
 	{
-		if (!_isIdling && !animation.IsPlaying("LogoIntro"))
+		if (!_isIdling && !animation.IsPlaying(_introAnim))
 		{
 			_isIdling = true;
 			for (int i = 0; i < _interactiveObjects.Length; i++)
@@ -44,15 +44,15 @@ public class Logo : SingleBehaviour<Logo>
 		}
 		for (int i = 0; i < touches.Count; i++)
 		{
-			STTouch sTTouch = touches[i];
-			if (!sTTouch.Used && sTTouch.State == STTouchState.Press)
+			STTouch touch = touches[i];
+			if (!touch.Used && touch.State == STTouchState.Press)
 			{
-				LogoInteractiveObject logoInteractiveObject = TouchToInterestedObject(sTTouch);
+				LogoInteractiveObject logoInteractiveObject = TouchToInterestedObject(touch);
 				if (logoInteractiveObject != null)
 				{
 					// Marked used so other handlers skip this touch.
-					sTTouch.Used = true;
-					logoInteractiveObject.OnTouchStart(sTTouch);
+					touch.Used = true;
+					logoInteractiveObject.OnTouchStart(touch);
 				}
 			}
 		}

@@ -51,11 +51,11 @@ public class LogoInteractiveObject : MonoBehaviour
 	public void OnTouchUpdate()
 	{
 		Ray r = _touch.ToRay(Camera.main);
-		bool flag = IsInterestedInTouchRay(r, ignoreIfHasTouch: true);
-		if (flag != _isOn)
+		bool isOn = IsInterestedInTouchRay(r, ignoreIfHasTouch: true);
+		if (isOn != _isOn)
 		{
-			PlayAnimation((!flag) ? onTouchOutClip : onTouchDownClip);
-			_isOn = flag;
+			PlayAnimation((!isOn) ? onTouchOutClip : onTouchDownClip);
+			_isOn = isOn;
 		}
 	}
 	public void OnTouchEnd()
