@@ -41,7 +41,7 @@ public class TitleController : UpdateManagedBehaviour, ITickable, ITouchReceiver
 	{
 		// The time before this frame's increment is kept so each timed event fires once, when its
 		// threshold is crossed.
-		float timeInState = _timeInState;
+		float previousTimeInState = _timeInState;
 		_timeInState += Time.deltaTime;
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
@@ -52,7 +52,7 @@ public class TitleController : UpdateManagedBehaviour, ITickable, ITouchReceiver
 		case State.FadingIn:
 			// At 0.1s the intro plane is enabled, scaled back to full size and the leaf sound
 			// plays.
-			if (timeInState < 0.1f && _timeInState >= 0.1f)
+			if (previousTimeInState < 0.1f && _timeInState >= 0.1f)
 			{
 				introPlane.enabled = true;
 				SingleBehaviour<SimplyAudio>.Instance.PlayEffect(leafFadeAudio, 1f, -1f);
@@ -71,12 +71,12 @@ public class TitleController : UpdateManagedBehaviour, ITickable, ITouchReceiver
 			break;
 		case State.Idle:
 			IdleTick();
-			if (timeInState < 1f && _timeInState >= 1f)
+			if (previousTimeInState < 1f && _timeInState >= 1f)
 			{
 				ShowCrossPromo();
 			}
 			// The 2.2s logo bump only plays when music is enabled.
-			if (timeInState < 2.2f && _timeInState >= 2.2f && _isMusicEnabled)
+			if (previousTimeInState < 2.2f && _timeInState >= 2.2f && _isMusicEnabled)
 			{
 				SingleBehaviour<Logo>.Instance.Bump();
 			}
@@ -117,10 +117,10 @@ public class TitleController : UpdateManagedBehaviour, ITickable, ITouchReceiver
 		{
 			// checkIfReceiveingTouch false tests the position only, so a finger dragged off is
 			// reported as outside.
-			bool flag = playButton.InterestedInTouch(playButton.touch, checkIfReceiveingTouch: false, _mainCamera);
+			bool isOverButton = playButton.InterestedInTouch(playButton.touch, checkIfReceiveingTouch: false, _mainCamera);
 			if (playButton.touch.State == STTouchState.Release)
 			{
-				if (flag)
+				if (isOverButton)
 				{
 					MultiBehaviour<TitleEyeController>.Instances.ForEach(delegate(TitleEyeController e)
 					{
@@ -140,7 +140,7 @@ public class TitleController : UpdateManagedBehaviour, ITickable, ITouchReceiver
 			}
 			else
 			{
-				playButton.UpdateOnButton(flag);
+				playButton.UpdateOnButton(isOverButton);
 			}
 		}
 	}
