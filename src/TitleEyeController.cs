@@ -177,13 +177,13 @@ public class TitleEyeController : MultiBehaviour<TitleEyeController>
                 Vector3 clampedLocalPos = Vector3.ClampMagnitude(localPos, EYE_FOLLOW_TOUCH_RADIUS);
                 // Sleepy eyes never look upward.
                 if (isSleepy && clampedLocalPos.y > 0) clampedLocalPos.y = 0;
-                Vector3 localLocalPos = eye.localPosition;
+                Vector3 currentLocalPos = eye.localPosition;
                 clampedLocalPos.z = 0;
                 Vector3 pos = _orgEyesLocalPos[i] + clampedLocalPos;
                 pos = Vector3.ClampMagnitude(pos, EYE_RADIUS);
 
-                localLocalPos = Vector3.LerpUnclamped(localLocalPos, pos, lerp);
-                eye.localPosition = localLocalPos;
+                currentLocalPos = Vector3.LerpUnclamped(currentLocalPos, pos, lerp);
+                eye.localPosition = currentLocalPos;
             }
         }
         else // Eyes idling.
@@ -240,8 +240,8 @@ public class TitleEyeController : MultiBehaviour<TitleEyeController>
             var lid = lowerLids[i];
             var scale = lid.localScale;
             // A blink drives the lid Y scale to 1; otherwise it returns to the stored scale.
-            float orgY = !_isBlinking ? _lowerOrgScale[i].y : 1f;
-            scale.y = Mathf.Lerp(scale.y, orgY, blinkLerp);
+            float targetY = !_isBlinking ? _lowerOrgScale[i].y : 1f;
+            scale.y = Mathf.Lerp(scale.y, targetY, blinkLerp);
             lid.localScale = scale;
         }
         // Sleepy upper lids stay as authored unless surprised. When surprised, they open to scale
@@ -252,8 +252,8 @@ public class TitleEyeController : MultiBehaviour<TitleEyeController>
             {
                 var lid = upperLids[i];
                 var scale = lid.localScale;
-                float orgY = !_isBlinking ? (!isSleepy || !_isSurprised ? _upperOrgScale[i].y : 0) : 1;
-                scale.y = Mathf.Lerp(scale.y, orgY, blinkLerp);
+                float targetY = !_isBlinking ? (!isSleepy || !_isSurprised ? _upperOrgScale[i].y : 0) : 1;
+                scale.y = Mathf.Lerp(scale.y, targetY, blinkLerp);
                 lid.localScale = scale;
             }
         }
