@@ -16,8 +16,8 @@ public class OnTapReturn : UpdateManagedBehaviour, ISetuppable, ITouchReceiver, 
 	{
 		SceneController currentSceneController = GameManager.Instance.GetCurrentSceneController<SceneController>();
 		// Falls back to "Lab" when no previous scene was recorded.
-		string text = (!(SceneController.previousLoadedSceneName != null)) ? "Lab" : SceneController.previousLoadedSceneName;
-		currentSceneController.LoadScene(text);
+		string sceneToLoad = (!(SceneController.previousLoadedSceneName != null)) ? "Lab" : SceneController.previousLoadedSceneName;
+		currentSceneController.LoadScene(sceneToLoad);
 	}
 
 	public bool ShouldReceiveTouch(STTouch touch)
