@@ -514,9 +514,9 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			// Crossbred plants scale weight by how much the refitted collider's height differs
 			// from the original. The ratio is stretched to twice its distance from 1 and clamped
 			// to 0.3–3. A height ratio of 0.8 gives 0.6, 1.5 gives 2, and 0.65 or less gives 0.3.
-			float num = localBounds.size.y / size.y;
-			num = Mathf.Clamp(1f - (1f - num) * 2f, 0.3f, 3f);
-			weight *= num;
+			float heightFactor = localBounds.size.y / size.y;
+			heightFactor = Mathf.Clamp(1f - (1f - heightFactor) * 2f, 0.3f, 3f);
+			weight *= heightFactor;
 			if (IsMainPlant() && _sceneController is LabController)
 			{
 				// For the crossbred main plant in the lab, skinned renderers recompute their
@@ -576,12 +576,12 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		}
 		_stateSoundController = new LabStateSoundController(this);
 		_setupTime = Time.time;
-		Vector3 vector = this.localBounds.size * 0.8f;
+		Vector3 shadowSize = this.localBounds.size * 0.8f;
 		Transform transform = body.transform.GetChild(0).GetChild(0);
 		// Shadow height is the vertical gap from the plant's origin to the body's grandchild, at
 		// least 0.5.
-		vector.y = Mathf.Max(0.5f, Mathf.Abs(transform.position.y - base.transform.position.y));
-		_shadow = ShadowManager.DoShadowFor(transform.gameObject, vector);
+		shadowSize.y = Mathf.Max(0.5f, Mathf.Abs(transform.position.y - base.transform.position.y));
+		_shadow = ShadowManager.DoShadowFor(transform.gameObject, shadowSize);
 		// The static flag makes only the next plant set up outside a chart scene say hello, and
 		// clears it.
 		if (shouldUpdate && sayHelloOnSceneLoad && !(_sceneController is ChartController))
@@ -619,39 +619,38 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 	/// </summary>
 	private void SaveAccessoriesInfo()
 	{
-		List<PlantSaveData.AccessoryInfo> list = new List<PlantSaveData.AccessoryInfo>();
-		AttachmentPoint[] attachmentPoints = this.attachmentPoints.GetAttachmentPoints();
-		int num = 0;
-		AttachmentPoint[] array = attachmentPoints;
-		foreach (AttachmentPoint attachmentPoint in array)
+		List<PlantSaveData.AccessoryInfo> accessoriesInfo = new List<PlantSaveData.AccessoryInfo>();
+		AttachmentPoint[] points = attachmentPoints.GetAttachmentPoints();
+		int pointCount = 0;
+		foreach (AttachmentPoint attachmentPoint in points)
 		{
 			if (attachmentPoint.type == AttachmentPointType.Blob || attachmentPoint.type == AttachmentPointType.Branch)
 			{
-				num++;
+				pointCount++;
 				if (attachmentPoint.HasAccessory())
 				{
-					bool flag = false;
-					foreach (PlantSaveData.AccessoryInfo item in list)
+					bool found = false;
+					foreach (PlantSaveData.AccessoryInfo info in accessoriesInfo)
 					{
-						if (item.accessoryId == attachmentPoint.accessoryID)
+						if (info.accessoryId == attachmentPoint.accessoryID)
 						{
-							item.count++;
-							flag = true;
+							info.count++;
+							found = true;
 							break;
 						}
 					}
-					if (!flag)
+					if (!found)
 					{
 						PlantSaveData.AccessoryInfo accessoryInfo = new PlantSaveData.AccessoryInfo();
 						accessoryInfo.accessoryId = attachmentPoint.accessoryID;
 						accessoryInfo.count = 1;
-						list.Add(accessoryInfo);
+						accessoriesInfo.Add(accessoryInfo);
 					}
 				}
 			}
 		}
-		saveData.accessoriesInfo = list;
-		saveData.totalAttachmentPointsCount = num;
+		saveData.accessoriesInfo = accessoriesInfo;
+		saveData.totalAttachmentPointsCount = pointCount;
 	}
 
 	private void SetupCollider()
@@ -659,16 +658,16 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>();
 		// With no renderers, bounds stays the default zero-size box.
 		Bounds bounds = default(Bounds);
-		bool flag = true;
+		bool isFirst = true;
 		int i = 0;
 		Renderer renderer;
 		for (; i < componentsInChildren.Length; i++)
 		{
 			renderer = componentsInChildren[i];
-			if (flag)
+			if (isFirst)
 			{
 				bounds = renderer.bounds;
-				flag = false;
+				isFirst = false;
 			}
 			else
 			{
@@ -678,21 +677,21 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		// Renderer bounds are in world space, and the inverse local scale turns them into collider
 		// units. Width and depth are capped at 4, or at 80% of the smaller of scene depth and
 		// height if that is less; a scene 3 deep caps them at 2.4.
-		Vector3 b = new Vector3(1f / base.transform.localScale.x, 1f / base.transform.localScale.y, 1f / base.transform.localScale.z);
+		Vector3 inverseScale = new Vector3(1f / base.transform.localScale.x, 1f / base.transform.localScale.y, 1f / base.transform.localScale.z);
 		Vector3 size = bounds.size;
 		CollisionManager instance = SingleBehaviour<CollisionManager>.Instance;
-		float num = 4f;
+		float maxWidth = 4f;
 		if (instance != null)
 		{
-			Vector3 size2 = instance.sceneBounds.size;
-			num = Mathf.Min(num, Mathf.Min(size2.z, size2.y) * 0.8f);
+			Vector3 sceneSize = instance.sceneBounds.size;
+			maxWidth = Mathf.Min(maxWidth, Mathf.Min(sceneSize.z, sceneSize.y) * 0.8f);
 		}
-		size.x = Mathf.Clamp(size.x, 0f - num, num);
-		size.z = Mathf.Clamp(size.z, 0f - num, num);
-		bounds.size = Vector3.Scale(size, b);
+		size.x = Mathf.Clamp(size.x, 0f - maxWidth, maxWidth);
+		size.z = Mathf.Clamp(size.z, 0f - maxWidth, maxWidth);
+		bounds.size = Vector3.Scale(size, inverseScale);
 		bounds.center -= base.transform.position;
-		bounds.center = Vector3.Scale(bounds.center, b);
-		float num2 = 0f;
+		bounds.center = Vector3.Scale(bounds.center, inverseScale);
+		float centerY = 0f;
 		// The capsule runs along the longest axis. Its center y is the radius for a lying capsule
 		// and half the height for a standing one, so its lowest point sits at local y 0. When z is
 		// longest and x does not exceed y, direction, height and radius keep their previous values
@@ -711,17 +710,17 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 				collider.height = bounds.size.z;
 				collider.radius = Mathf.Max(bounds.size.x, bounds.size.y) / 2f;
 			}
-			num2 = collider.radius;
+			centerY = collider.radius;
 		}
 		else if (bounds.size.y >= bounds.size.z)
 		{
 			collider.direction = 1;
 			collider.height = bounds.size.y;
 			collider.radius = Mathf.Max(bounds.size.x, bounds.size.z) / 2f;
-			num2 = collider.height / 2f;
+			centerY = collider.height / 2f;
 		}
 		Vector3 center = bounds.center;
-		center.y = num2;
+		center.y = centerY;
 		collider.center = center;
 	}
 
@@ -819,10 +818,10 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			_materialCache = new MaterialCache();
 		}
 		MaterialHub instance = SingleBehaviour<MaterialHub>.Instance;
-		Shader shader = instance.algaBubbleColorSwap.shader;
-		Shader shader2 = instance.algaeAccessoryMaterial.shader;
+		Shader bubbleShader = instance.algaBubbleColorSwap.shader;
+		Shader algaeAccessoryShader = instance.algaeAccessoryMaterial.shader;
 		int pushZ = ShaderIDHub.Instance.pushZ;
-		bool flag = _sceneController is LabController;
+		bool isLab = _sceneController is LabController;
 		for (int i = 0; i < renderers.Length; i++)
 		{
 			Renderer renderer = renderers[i];
@@ -830,9 +829,9 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			for (int j = 0; j < sharedMaterials.Length; j++)
 			{
 				Material material = _materialCache.Get(sharedMaterials[j]);
-				if (material.shader == shader || material.shader == shader2)
+				if (material.shader == bubbleShader || material.shader == algaeAccessoryShader)
 				{
-					if (flag)
+					if (isLab)
 					{
 						_bubbleInstanceMaterial = material;
 						_bubbleOriginalPushZ = 0f;
@@ -847,8 +846,8 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 				}
 				if (blueprint.type == PlantTypeID.TreeWillow)
 				{
-					Shader shader3 = material.shader;
-					if (shader3 == instance.eyeMaterial.shader || shader3 == instance.eyeLidMaterial.shader || shader3 == instance.mouthMaterial.shader || shader3 == instance.mouthKeepOriginalColorsMaterial.shader)
+					Shader shader = material.shader;
+					if (shader == instance.eyeMaterial.shader || shader == instance.eyeLidMaterial.shader || shader == instance.mouthMaterial.shader || shader == instance.mouthKeepOriginalColorsMaterial.shader)
 					{
 						material.SetFloat(pushZ, 0f);
 					}
@@ -1035,29 +1034,27 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		// Below speed 0.01 the plant keeps its facing.
 		if (speed > 0.01f)
 		{
-			Vector3 vector = velocity;
-			Quaternion lhs;
+			Vector3 direction = velocity;
 			if (_locomotionTarget != null && _locomotionTarget.order != null)
 			{
-				lhs = GetMovementRotation();
-				vector = lhs * velocity;
+				direction = GetMovementRotation() * velocity;
 			}
-			vector.y = 0f;
-			vector = vector.normalized;
+			direction.y = 0f;
+			direction = direction.normalized;
 			// With maxYRotation 0 the plant always faces straight ahead in the movement frame.
 			if (maxYRotation == 0f)
 			{
-				vector.z = 1f;
-				vector.x = 0f;
+				direction.z = 1f;
+				direction.x = 0f;
 			}
 			else
 			{
 				// Raising z to at least |x|/tan(max) keeps the yaw within maxYRotation. At 42° tan
 				// is about 0.9, so x 0.9 needs z of at least 1.
-				float b = Mathf.Abs(vector.x / Mathf.Tan(maxYRotation * ((float)Math.PI / 180f)));
-				vector.z = Mathf.Max(b, vector.z);
+				float minZ = Mathf.Abs(direction.x / Mathf.Tan(maxYRotation * ((float)Math.PI / 180f)));
+				direction.z = Mathf.Max(minZ, direction.z);
 			}
-			float num;
+			float turnSpeed;
 			Vector3 up;
 			if (state == State.Flying)
 			{
@@ -1070,7 +1067,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 				// in from world up once smoothSpeed passes 20% of maxSpeed and is full at
 				// maxSpeed.
 				up = Vector3.Lerp(Vector3.up, up, (smoothSpeed - maxSpeed * 0.2f) / (maxSpeed * 0.8f));
-				num = 0.2f;
+				turnSpeed = 0.2f;
 				// A seedling in a cutscene turns toward its look target, faster (up to 2) the
 				// slower it moves.
 				if (parentPlant != null && locomotion is CutSceneLocomotion)
@@ -1079,30 +1076,30 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 					Vector3? lookAtPosition = lookAt.GetLookAtPosition();
 					if (lookAtPosition.HasValue)
 					{
-						vector = lookAtPosition.Value - base.transform.position;
-						vector.y = 0f;
-						num = Mathf.Lerp(0.2f, 2f, 1f - NormalizedSpeed);
+						direction = lookAtPosition.Value - base.transform.position;
+						direction.y = 0f;
+						turnSpeed = Mathf.Lerp(0.2f, 2f, 1f - NormalizedSpeed);
 					}
 					else
 					{
-						vector = Vector3.forward;
+						direction = Vector3.forward;
 					}
 				}
 				else
 				{
-					num *= speed;
+					turnSpeed *= speed;
 				}
 			}
 			else
 			{
-				num = 0.5f * speed;
+				turnSpeed = 0.5f * speed;
 				up = Vector3.up;
 			}
 			Quaternion rotation = base.transform.rotation;
-			if (vector.sqrMagnitude != 0f)
+			if (direction.sqrMagnitude != 0f)
 			{
-				Quaternion quaternion = Quaternion.LookRotation(vector, up);
-				base.transform.rotation = Quaternion.Lerp(rotation, quaternion, Time.deltaTime * num);
+				Quaternion targetRotation = Quaternion.LookRotation(direction, up);
+				base.transform.rotation = Quaternion.Lerp(rotation, targetRotation, Time.deltaTime * turnSpeed);
 			}
 		}
 	}
@@ -1135,43 +1132,43 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 	private void UpdateCollisions()
 	{
 		Vector3 position = base.transform.position;
-		Vector3 vector = position + velocity * Time.deltaTime;
-		Vector3 position2 = vector;
+		Vector3 nextPosition = position + velocity * Time.deltaTime;
+		Vector3 floorProbePosition = nextPosition;
 		// The floor is probed no lower than the current floor point, so a step that dips below it
 		// still finds the same floor.
-		position2.y = Mathf.Max(floorInfo.point.y, position2.y);
-		UpdateFloorData(position2);
+		floorProbePosition.y = Mathf.Max(floorInfo.point.y, floorProbePosition.y);
+		UpdateFloorData(floorProbePosition);
 		if (state == State.Walking || state == State.Idle)
 		{
 			// Grounded plants settle toward the floor at gravity units per second; with gravity 20
 			// at 60 fps that is about 0.33 per frame.
-			vector.y = Mathf.MoveTowards(vector.y, floorInfo.point.y, gravity * Time.deltaTime);
+			nextPosition.y = Mathf.MoveTowards(nextPosition.y, floorInfo.point.y, gravity * Time.deltaTime);
 			if (OverMainFloor())
 			{
-				vector = _collisionManager.SolveShelfCollision(position, vector, false);
+				nextPosition = _collisionManager.SolveShelfCollision(position, nextPosition, false);
 			}
 		}
-		Vector3 vector2 = vector;
-		vector.y = Mathf.Max(vector.y, floorInfo.point.y);
-		if (_collisionManager.ClampPositionToWalls(ref vector, bodyBounds))
+		Vector3 preClampPosition = nextPosition;
+		nextPosition.y = Mathf.Max(nextPosition.y, floorInfo.point.y);
+		if (_collisionManager.ClampPositionToWalls(ref nextPosition, bodyBounds))
 		{
 			if (state == State.Flying || state == State.Jumping)
 			{
 				// Impact speed is the vertical travel per second when the clamp lowered y,
 				// otherwise the x travel per second. It counts above 8 and at most once every 0.2
 				// s.
-				float num = ((!(vector.y < vector2.y)) ? Mathf.Abs(vector2.x - position.x) : (vector2.y - position.y)) / Time.deltaTime;
-				if (num > 8f && Time.time - _lastImpactTime > 0.2f)
+				float impactSpeed = ((!(nextPosition.y < preClampPosition.y)) ? Mathf.Abs(preClampPosition.x - position.x) : (preClampPosition.y - position.y)) / Time.deltaTime;
+				if (impactSpeed > 8f && Time.time - _lastImpactTime > 0.2f)
 				{
 					_lastImpactTime = Time.time;
-					if (num > LabStateSoundController.MIN_FORCE_FOR_HARD_IMPACT)
+					if (impactSpeed > LabStateSoundController.MIN_FORCE_FOR_HARD_IMPACT)
 					{
 						_impacts++;
 					}
 					// ignoreVoice is true whenever the hard-impact count is a multiple of five,
 					// zero included. The count only resets on a wall contact while grounded.
 					bool ignoreVoice = _impacts % 5 == 0;
-					_stateSoundController.Impacted(num, ignoreVoice);
+					_stateSoundController.Impacted(impactSpeed, ignoreVoice);
 				}
 			}
 			else
@@ -1183,19 +1180,18 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		{
 			Bounds bounds = floorInfo.collider.bounds;
 			Vector3 extents = bounds.extents;
-			Vector3 extents2 = collider.bounds.extents;
-			float num2 = extents2.x;
+			float halfWidth = collider.bounds.extents.x;
 			// The floor's extents shrink by a quarter of the character's half-width. The soft
 			// clamp keeps a walking plant inside that area of its floor collider.
-			extents.x -= num2 * 0.25f;
-			extents.z -= num2 * 0.25f;
-			Vector3 unclampedPosition = vector;
-			vector.x = Utils.SoftClamp(position.x, vector.x, new Vector2(bounds.center.x - extents.x, bounds.center.x + extents.x), num2);
-			vector.z = Utils.SoftClamp(position.z, vector.z, new Vector2(bounds.center.z - extents.z, bounds.center.z + extents.z), num2);
+			extents.x -= halfWidth * 0.25f;
+			extents.z -= halfWidth * 0.25f;
+			Vector3 unclampedPosition = nextPosition;
+			nextPosition.x = Utils.SoftClamp(position.x, nextPosition.x, new Vector2(bounds.center.x - extents.x, bounds.center.x + extents.x), halfWidth);
+			nextPosition.z = Utils.SoftClamp(position.z, nextPosition.z, new Vector2(bounds.center.z - extents.z, bounds.center.z + extents.z), halfWidth);
 			// The ledge timers grow each frame the clamp holds the plant back, and the z timer
 			// only counts off the main floor. Both reset when the plant is unclamped or not
 			// walking.
-			if (Mathf.Abs(unclampedPosition.z - vector.z) > 0.001f && !OverMainFloor())
+			if (Mathf.Abs(unclampedPosition.z - nextPosition.z) > 0.001f && !OverMainFloor())
 			{
 				lockedByLedgeTimeZ += Time.deltaTime;
 			}
@@ -1203,7 +1199,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			{
 				lockedByLedgeTimeZ = 0f;
 			}
-			if (Mathf.Abs(unclampedPosition.x - vector.x) > 0.001f)
+			if (Mathf.Abs(unclampedPosition.x - nextPosition.x) > 0.001f)
 			{
 				lockedByLedgeTime += Time.deltaTime;
 			}
@@ -1217,10 +1213,10 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			lockedByLedgeTime = 0f;
 			lockedByLedgeTimeZ = 0f;
 		}
-		Vector3 vector7 = velocity;
+		Vector3 previousVelocity = velocity;
 		// Velocity is rebuilt from the clamped displacement, so whatever the floor, wall or shelf
 		// clamp removed is also lost from speed.
-		velocity = (vector - position) / Time.deltaTime;
+		velocity = (nextPosition - position) / Time.deltaTime;
 		if (state != State.Jumping)
 		{
 			return;
@@ -1228,21 +1224,21 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		// Bounce factors: the reflected component keeps -0.5 (lightest) to -0.1 (heaviest) of its
 		// speed, and the other keeps 0.9 to 0.5. jumpForce is scaled the same way, so the
 		// remaining push follows the bounce.
-		float num3 = 0f - Mathf.Lerp(0.5f, 0.1f, NormalizedWeight);
-		float num4 = Mathf.Lerp(0.9f, 0.5f, NormalizedWeight);
-		bool flag = false;
+		float reflectFactor = 0f - Mathf.Lerp(0.5f, 0.1f, NormalizedWeight);
+		float keepFactor = Mathf.Lerp(0.9f, 0.5f, NormalizedWeight);
+		bool bounced = false;
 		// y differs when the floor lift or the wall clamp moved it. y velocity reverses only when
 		// the position was pushed down, as against a ceiling; a floor lift only damps x.
-		if (vector.y != vector2.y)
+		if (nextPosition.y != preClampPosition.y)
 		{
-			if (vector2.y >= vector.y)
+			if (preClampPosition.y >= nextPosition.y)
 			{
-				velocity.y *= num3;
+				velocity.y *= reflectFactor;
 			}
-			velocity.x *= num4;
-			jumpState.jumpForce.y *= num3;
-			jumpState.jumpForce.x *= num4;
-			flag = true;
+			velocity.x *= keepFactor;
+			jumpState.jumpForce.y *= reflectFactor;
+			jumpState.jumpForce.x *= keepFactor;
+			bounced = true;
 			// A ceiling smash counts only in the lab, while still rising with gravity suspended,
 			// within 0.5 s of SmashJumpYiey.
 			if (state == State.Jumping && !jumpState.isFalling && ignoreGravityTimer > 0f && _sceneController is LabController && Time.time - _smashHitTime < 0.5f)
@@ -1251,19 +1247,19 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 				labCamera.StartCameraShake(10f, velocity);
 			}
 		}
-		if (vector.x != vector2.x)
+		if (nextPosition.x != preClampPosition.x)
 		{
-			velocity.x *= num3;
-			velocity.y *= num4;
-			jumpState.jumpForce.x *= num3;
-			jumpState.jumpForce.y *= num4;
-			flag = true;
-			float num5 = vector7.magnitude;
+			velocity.x *= reflectFactor;
+			velocity.y *= keepFactor;
+			jumpState.jumpForce.x *= reflectFactor;
+			jumpState.jumpForce.y *= keepFactor;
+			bounced = true;
+			float previousSpeed = previousVelocity.magnitude;
 			// Side hits sound with the pre-clamp speed times weight; above 12 the voice is
 			// skipped.
-			_stateSoundController.Impacted(num5 * weight, num5 > 12f);
+			_stateSoundController.Impacted(previousSpeed * weight, previousSpeed > 12f);
 		}
-		if (flag)
+		if (bounced)
 		{
 			// Falling is re-derived after a bounce. A bounce that turns a fall into a rise
 			// restarts the jump from the current velocity, so the falling gravity ramp starts
@@ -1303,10 +1299,10 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			}
 			_prevVelocity = velocity;
 		}
-		float f = Mathf.Lerp(1f, 30f, maxSpeed / 5f);
+		float smoothingRate = Mathf.Lerp(1f, 30f, maxSpeed / 5f);
 		// The smoothing rate rises from 1 to 30 as maxSpeed goes from 0 to 5 and stays at 30 above
 		// that; maxSpeed 2.5 gives 15.5.
-		smoothVelocity = Vector3.Lerp(smoothVelocity, velocity, Time.smoothDeltaTime * f);
+		smoothVelocity = Vector3.Lerp(smoothVelocity, velocity, Time.smoothDeltaTime * smoothingRate);
 		smoothSpeed = smoothVelocity.magnitude;
 	}
 
@@ -1414,9 +1410,9 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		{
 			// Flying ends on contact with the main floor, but not in its first 0.5 s or while
 			// simulating swimming. The landing push points down by at least the plant's weight.
-			bool flag = Time.time - flyingState.startedTime < 0.5f;
-			bool arg = floorInfo.isMainFloor && Mathf.Abs(base.transform.position.y - floorInfo.point.y) < 0.001f;
-			if (!flyingState.simmulatingSwimming && arg && !flag)
+			bool justStarted = Time.time - flyingState.startedTime < 0.5f;
+			bool onMainFloor = floorInfo.isMainFloor && Mathf.Abs(base.transform.position.y - floorInfo.point.y) < 0.001f;
+			if (!flyingState.simmulatingSwimming && onMainFloor && !justStarted)
 			{
 				Vector3 pushForce = velocity;
 				pushForce *= weight;
@@ -1477,17 +1473,17 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 					FloorInfo floorInfoAbovePosition = _collisionManager.GetFloorInfoAbovePosition(worldPos);
 					if (_collisionManager.IsShelfCollider(floorInfoAbovePosition.collider))
 					{
-						float num = Mathf.Abs(position.y - floorInfoAbovePosition.collider.bounds.max.y);
+						float distanceToShelfTop = Mathf.Abs(position.y - floorInfoAbovePosition.collider.bounds.max.y);
 						// Throws toward a shelf always move toward negative z at 10 or more. They
 						// rise at least 25 × distance/5, capped at 25 from 5 below the shelf top;
 						// 2 below gives a minimum of 10. Plants above normalized weight 0.75 get
 						// up to 1.2× more, and the jump is unweighted so it uses the lightest
 						// gravity.
 						jumpState.jumpStartVelocity.z = Mathf.Min(-10f, jumpState.jumpStartVelocity.z);
-						float num2 = 25f * Mathf.Lerp(0f, 1f, num / 5f);
-						if (jumpState.jumpStartVelocity.y < num2)
+						float minRiseSpeed = 25f * Mathf.Lerp(0f, 1f, distanceToShelfTop / 5f);
+						if (jumpState.jumpStartVelocity.y < minRiseSpeed)
 						{
-							jumpState.jumpStartVelocity.y = num2;
+							jumpState.jumpStartVelocity.y = minRiseSpeed;
 						}
 						jumpState.jumpStartVelocity *= Mathf.Lerp(1f, 1.2f, (normalizedWeight - 0.75f) / 0.25f);
 						jumpState.isWeightedJump = false;
@@ -1549,34 +1545,33 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 	{
 		// Only plants heavier than 4 shake the camera: 0.5 just above 4, 0.75 at 5, and 1 from 6
 		// up.
-		float num = weight - 4f;
-		if (num < 0f)
+		float excessWeight = weight - 4f;
+		if (excessWeight < 0f)
 		{
 			return 0f;
 		}
-		return Mathf.Lerp(0.5f, 1f, num / 2f);
+		return Mathf.Lerp(0.5f, 1f, excessWeight / 2f);
 	}
 
 	private void UpdateWalking()
 	{
 		Vector3 position = base.transform.position;
-		Vector3 vector = position + velocity * Time.deltaTime;
-		float num = maxSpeed;
-		Vector3 zero = Vector3.zero;
-		bool flag = false;
+		Vector3 nextPosition = position + velocity * Time.deltaTime;
+		Vector3 targetPosition = Vector3.zero;
+		bool hasTarget = false;
 		if (_locomotionTarget.followingTarget)
 		{
-			flag = true;
-			Vector3 position2 = _locomotionTarget.order.position;
-			if (!Utils.IsNan(position2))
+			hasTarget = true;
+			Vector3 orderPosition = _locomotionTarget.order.position;
+			if (!Utils.IsNan(orderPosition))
 			{
-				zero = position2;
+				targetPosition = orderPosition;
 			}
 		}
 		else if (_releaseForce.sqrMagnitude != 0f)
 		{
-			flag = true;
-			zero = position + _releaseForce;
+			hasTarget = true;
+			targetPosition = position + _releaseForce;
 			// The release push lasts until more footsteps land than were granted in OnTouchEnd,
 			// since OnFootstep decrements the counter.
 			if (_pendingFootsteps < 0)
@@ -1584,15 +1579,15 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 				_releaseForce *= 0f;
 			}
 		}
-		if (!flag && _applyingCollisionImpact)
+		if (!hasTarget && _applyingCollisionImpact)
 		{
 			// The curve time is elapsed time divided by playback speed, so stronger impacts (speed
 			// up to 1.5) play slower. A target or release push cancels the playback.
-			float num2 = (Time.time - _collisionStartTime) / _collisionAnimationSpeed;
-			_collisionImpactForce = _collisionImpartStartForce * _collisionCurve.Evaluate(num2);
-			zero = position + _collisionImpactForce;
-			flag = true;
-			if (num2 > _collisionDuration)
+			float impactTime = (Time.time - _collisionStartTime) / _collisionAnimationSpeed;
+			_collisionImpactForce = _collisionImpartStartForce * _collisionCurve.Evaluate(impactTime);
+			targetPosition = position + _collisionImpactForce;
+			hasTarget = true;
+			if (impactTime > _collisionDuration)
 			{
 				_applyingCollisionImpact = false;
 			}
@@ -1601,22 +1596,22 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		{
 			_applyingCollisionImpact = false;
 		}
-		if (flag)
+		if (hasTarget)
 		{
-			float num3 = Vector3.Distance(zero, position);
+			float distanceToTarget = Vector3.Distance(targetPosition, position);
 			// Heavier plants damp less, pull less and have a lower cap. At weightModifier 1 there
 			// is no damping, the pull is 0.05× and the cap is half of maxSpeed. Longer legs halve
 			// damping and pull up to 8× harder.
-			float num4 = damp * Mathf.Lerp(1f, 0.5f, legLengthModifier) * Mathf.Lerp(1f, 0f, weightModifier);
-			velocity -= velocity * Mathf.Min(1f, num4 * Time.deltaTime);
-			float num5 = toTargetFactor * Mathf.Lerp(1f, 8f, legLengthModifier) * Mathf.Lerp(1f, 0.05f, weightModifier) * speedBoostModifier;
+			float damping = damp * Mathf.Lerp(1f, 0.5f, legLengthModifier) * Mathf.Lerp(1f, 0f, weightModifier);
+			velocity -= velocity * Mathf.Min(1f, damping * Time.deltaTime);
+			float pull = toTargetFactor * Mathf.Lerp(1f, 8f, legLengthModifier) * Mathf.Lerp(1f, 0.05f, weightModifier) * speedBoostModifier;
 			// MoveTowards limits the added step to the remaining distance.
-			velocity += Vector3.MoveTowards(Vector3.zero, (zero - vector) * num5 * Time.deltaTime, num3);
-			float num6 = num * Mathf.Lerp(1f, 0.5f, weightModifier);
-			velocity = Vector3.ClampMagnitude(velocity, num6 * speedBoostModifier);
+			velocity += Vector3.MoveTowards(Vector3.zero, (targetPosition - nextPosition) * pull * Time.deltaTime, distanceToTarget);
+			float speedCap = maxSpeed * Mathf.Lerp(1f, 0.5f, weightModifier);
+			velocity = Vector3.ClampMagnitude(velocity, speedCap * speedBoostModifier);
 			// The dampening curve is read at the distance to the target, shortened by speed boost;
 			// boost 2 reads it at 0.75× the distance.
-			float time = num3 * Mathf.Lerp(0.5f, 1f, 1f / speedBoostModifier);
+			float time = distanceToTarget * Mathf.Lerp(0.5f, 1f, 1f / speedBoostModifier);
 			velocity *= animationCurveBlueprint.velocityDampeningAtTargetPosition.Evaluate(time);
 			_decelerateStartTime = -1f;
 			return;
@@ -1671,16 +1666,16 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 
 	private void UpdateIdle()
 	{
-		bool flag = false;
+		bool recentlyTouched = false;
 		if (_sceneController is ChartController)
 		{
-			flag = Time.time - _lastTouchTime < 0.5f;
-			if (flag)
+			recentlyTouched = Time.time - _lastTouchTime < 0.5f;
+			if (recentlyTouched)
 			{
 				characterAnimator.SetMaskType(CharacterMaskType.BodyOnly);
 			}
 		}
-		if (!legs.IsDoingFootstep() && !flag && characterAnimator.GetMaskType() != CharacterMaskType.None)
+		if (!legs.IsDoingFootstep() && !recentlyTouched && characterAnimator.GetMaskType() != CharacterMaskType.None)
 		{
 			characterAnimator.SetMaskType(CharacterMaskType.None);
 		}
@@ -1688,9 +1683,9 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		// lets the next one fire at once.
 		if (Time.time - _idleStartTime > 0f && Time.time - _lastTouchTime > 1f && characterReactor.CanIdle() && !legs.IsDoingFootstep() && Time.time > _nextIdleCallTime)
 		{
-			bool num = characterAnimator.IsLoopingIdle() && characterAnimator.IsPlaying();
+			bool isLoopingIdle = characterAnimator.IsLoopingIdle() && characterAnimator.IsPlaying();
 			_nextIdleCallTime = Time.time + UnityEngine.Random.Range(10f, 20f);
-			if (!num)
+			if (!isLoopingIdle)
 			{
 				characterReactor.React(ReactionEnum.IdleLoop, 0f, -1f, false);
 			}
@@ -1705,20 +1700,20 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 	{
 		// Weighted jumps use 0.5× gravity for the lightest to 0.8× for the heaviest, and falling
 		// ramps this to 2× over 0.5 s. Gravity 20 at full weight gives 16, then 32.
-		float val = Mathf.Lerp(0.5f, 0.8f, jumpState.isWeightedJump ? NormalizedWeight : 0f);
-		float num = ((ignoreGravityTimer > 0f) ? 0f : (gravity * val));
+		float gravityFactor = Mathf.Lerp(0.5f, 0.8f, jumpState.isWeightedJump ? NormalizedWeight : 0f);
+		float currentGravity = ((ignoreGravityTimer > 0f) ? 0f : (gravity * gravityFactor));
 		if (jumpState.isFalling)
 		{
-			num *= Mathf.Lerp(1f, 2f, (Time.time - jumpState.fallTime) / 0.5f);
+			currentGravity *= Mathf.Lerp(1f, 2f, (Time.time - jumpState.fallTime) / 0.5f);
 		}
 		if (ignoreGravityTimer > 0f)
 		{
 			ignoreGravityTimer -= Time.deltaTime;
 		}
 		// jumpForce decays toward zero: y faster under stronger gravity, x at a fixed rate.
-		jumpState.jumpForce.y = Mathf.Lerp(jumpState.jumpForce.y, 0f, num * Time.deltaTime * 0.1f);
+		jumpState.jumpForce.y = Mathf.Lerp(jumpState.jumpForce.y, 0f, currentGravity * Time.deltaTime * 0.1f);
 		jumpState.jumpForce.x = Mathf.Lerp(jumpState.jumpForce.x, 0f, Time.deltaTime * 0.5f);
-		velocity += (jumpState.jumpForce + Vector3.down * num) * Time.deltaTime;
+		velocity += (jumpState.jumpForce + Vector3.down * currentGravity) * Time.deltaTime;
 		if (!jumpState.isFalling && velocity.y <= 0f)
 		{
 			jumpState.isFalling = true;
@@ -1734,26 +1729,26 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 
 	private void UpdateFlying()
 	{
-		Vector3 position = base.transform.position;
-		Vector3 vector = position;
-		float num = Time.time - flyingState.startedTime;
-		bool flag = false;
+		Vector3 targetPosition = base.transform.position;
+		Vector3 currentPosition = targetPosition;
+		float flyingTime = Time.time - flyingState.startedTime;
+		bool hasTarget = false;
 		if (_locomotionTarget.followingTarget)
 		{
-			flag = true;
-			position = _locomotionTarget.order.position;
+			hasTarget = true;
+			targetPosition = _locomotionTarget.order.position;
 		}
-		if (flag)
+		if (hasTarget)
 		{
-			float num2 = Vector3.Distance(position, vector);
-			float time = (flyingState.startedInMidAir ? 1f : animationCurveBlueprint.flyingStartSpeedFactor.Evaluate(num));
-			float num3 = animationCurveBlueprint.velocityDampeningAtTargetPosition.Evaluate(num2);
+			float distanceToTarget = Vector3.Distance(targetPosition, currentPosition);
+			float time = (flyingState.startedInMidAir ? 1f : animationCurveBlueprint.flyingStartSpeedFactor.Evaluate(flyingTime));
+			float dampening = animationCurveBlueprint.velocityDampeningAtTargetPosition.Evaluate(distanceToTarget);
 			if (flyingState.simmulatingSwimming)
 			{
 				// While swimming, velocity moves 20 × deltaTime of the way toward what would reach
 				// the target this frame.
-				velocity = Vector3.Lerp(velocity, (position - vector) / Time.deltaTime, Time.deltaTime * 20f);
-				if (num > 3f && blueprint.likesWater && characterVoice.Available(2f))
+				velocity = Vector3.Lerp(velocity, (targetPosition - currentPosition) / Time.deltaTime, Time.deltaTime * 20f);
+				if (flyingTime > 3f && blueprint.likesWater && characterVoice.Available(2f))
 				{
 					characterVoice.PlayVoice(CharacterVoice.VoiceEffect.singing);
 				}
@@ -1762,21 +1757,21 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			if (HasTouch())
 			{
 				// While touched, the flying target sits 1 above the touch point.
-				position.y += FLYING_OFFSET;
+				targetPosition.y += FLYING_OFFSET;
 			}
-			Vector3 vector2 = base.transform.position + velocity * Time.deltaTime;
+			Vector3 nextPosition = base.transform.position + velocity * Time.deltaTime;
 			// Damping is capped at the current magnitude so it cannot reverse direction.
 			velocity -= Vector3.ClampMagnitude(velocity * Time.deltaTime * flyingDamping, velocity.magnitude);
-			flyingState.toTarget = position - vector2;
-			if (num > 3f && characterVoice.Available(4f) && velocity.sqrMagnitude > 100f)
+			flyingState.toTarget = targetPosition - nextPosition;
+			if (flyingTime > 3f && characterVoice.Available(4f) && velocity.sqrMagnitude > 100f)
 			{
 				characterVoice.PlayVoice(CharacterVoice.VoiceEffect.anticipation);
 			}
-			float num4 = flyingToTargetFactor * Mathf.Lerp(1f, 0.5f, weightModifier);
-			float num5 = flyingMaxSpeed * Mathf.Lerp(1f, 0.5f, weightModifier);
+			float pull = flyingToTargetFactor * Mathf.Lerp(1f, 0.5f, weightModifier);
+			float speedCap = flyingMaxSpeed * Mathf.Lerp(1f, 0.5f, weightModifier);
 			// The start-speed curve scales the result unless flying began mid-air. Heavier plants
 			// pull and top out at down to half.
-			velocity = Vector3.ClampMagnitude((velocity + flyingState.toTarget * (num4 * num3 * Time.deltaTime)) * time, num5);
+			velocity = Vector3.ClampMagnitude((velocity + flyingState.toTarget * (pull * dampening * Time.deltaTime)) * time, speedCap);
 		}
 	}
 
@@ -1815,8 +1810,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 
 	public bool IsMainPlant()
 	{
-		CharacterPlant currentPlant = _sceneController.currentPlant;
-		return currentPlant == this;
+		return _sceneController.currentPlant == this;
 	}
 
 	public bool IsInAirState()
@@ -1844,8 +1838,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 
 	public void OnObjectImpact(GameObject go, int airImpactsCount)
 	{
-		bool flag = blueprint.group == PlantGroupID.Moss && characterAnimator.GetMaskType() == CharacterMaskType.BodyOnly;
-		if (flag)
+		if (blueprint.group == PlantGroupID.Moss && characterAnimator.GetMaskType() == CharacterMaskType.BodyOnly)
 		{
 			// Moss with a body-only mask alternates top and back impacts by the parity of the
 			// count.
@@ -1863,59 +1856,59 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		Shake(Vector3.down * velocity.magnitude);
 		// Dust strength is weight / 4 times speed rescaled so that normalized speed 0.2 gives 0
 		// and 1 gives 1. Weight 2 at 0.6 gives 0.25. Under water it is 4×.
-		float num = weight / 4f * ((NormalizedSpeed - 0.2f) / 0.8f);
-		StrengthBasedParticleSystem strengthBasedParticleSystem;
-		WaterTankController currentSceneController = GameManager.Instance.GetCurrentSceneController<WaterTankController>();
-		if (currentSceneController != null && leg.footPosition.y < currentSceneController.waterTank.waterLevelPosition.y && currentSceneController.GetFadingSoundLevel() > 0.9f)
+		float dustStrength = weight / 4f * ((NormalizedSpeed - 0.2f) / 0.8f);
+		StrengthBasedParticleSystem particles;
+		WaterTankController waterTankController = GameManager.Instance.GetCurrentSceneController<WaterTankController>();
+		if (waterTankController != null && leg.footPosition.y < waterTankController.waterTank.waterLevelPosition.y && waterTankController.GetFadingSoundLevel() > 0.9f)
 		{
-			num *= 4f;
-			strengthBasedParticleSystem = _floorFootstepInWaterParticles;
+			dustStrength *= 4f;
+			particles = _floorFootstepInWaterParticles;
 			// Volume ramps from 0 to full as the gap since the last footstep grows to 0.3 s.
 			// _lastFootstepTime only changes later, in PlayFootStepSound.
-			float num2 = Mathf.InverseLerp(0f, 0.3f, Time.time - _lastFootstepTime) * currentSceneController.GetFadingSoundLevel();
-			AudioManager.PlayEffect(AudioHub.general.plantFootstepWet, leg.footPosition, NormalizedSpeed * num2, -1f);
+			float volume = Mathf.InverseLerp(0f, 0.3f, Time.time - _lastFootstepTime) * waterTankController.GetFadingSoundLevel();
+			AudioManager.PlayEffect(AudioHub.general.plantFootstepWet, leg.footPosition, NormalizedSpeed * volume, -1f);
 		}
 		else
 		{
-			strengthBasedParticleSystem = _floorFootstepParticles;
+			particles = _floorFootstepParticles;
 		}
-		LabController currentSceneController2 = GameManager.Instance.GetCurrentSceneController<LabController>();
-		if ((bool)currentSceneController2)
+		LabController labController = GameManager.Instance.GetCurrentSceneController<LabController>();
+		if ((bool)labController)
 		{
-			currentSceneController2.OnCharacterFootstep(leg.footPosition, this);
+			labController.OnCharacterFootstep(leg.footPosition, this);
 		}
-		strengthBasedParticleSystem.Play(leg.footPosition, Quaternion.identity, num);
+		particles.Play(leg.footPosition, Quaternion.identity, dustStrength);
 		if (OnStep != null)
 		{
 			OnStep(leg.footPosition, weight);
 		}
 		// Moist steps sound only outside the water tank.
-		if (!currentSceneController && NurtureEffects.SavedType == NurtureEffectType.Wet && IsMainPlant())
+		if (!waterTankController && NurtureEffects.SavedType == NurtureEffectType.Wet && IsMainPlant())
 		{
-			float num3 = Mathf.InverseLerp(0f, 0.3f, Time.time - _lastFootstepTime) * GameManager.Instance.currentSceneController.GetFadingSoundLevel();
-			AudioManager.PlayEffect(AudioHub.general.plantFootstepMoist, leg.footPosition, NormalizedSpeed * num3, -1f);
+			float volume = Mathf.InverseLerp(0f, 0.3f, Time.time - _lastFootstepTime) * GameManager.Instance.currentSceneController.GetFadingSoundLevel();
+			AudioManager.PlayEffect(AudioHub.general.plantFootstepMoist, leg.footPosition, NormalizedSpeed * volume, -1f);
 		}
 		PlayFootStepSound(leg.footPosition);
 	}
 
 	private void PlayFootStepSound(Vector3 position)
 	{
-		SAEffect sAEffect = null;
+		SAEffect footstepSound = null;
 		// Weight up to 0.5 is tiny, up to 2 light, up to 3 medium, and above that heavy.
-		sAEffect = ((weight <= 0.5) ? AudioHub.general.plantFootstepTiny : ((weight <= 2f) ? AudioHub.general.plantFootstepLight : ((!(weight <= 3f)) ? AudioHub.general.plantFootstepsHeavy : AudioHub.general.plantFootstepsMedium)));
-		float num = Mathf.Clamp(NormalizedSpeed, 0.15f, 1f);
-		num *= Mathf.InverseLerp(0f, 0.25f, Time.time - _lastFootstepTime);
+		footstepSound = ((weight <= 0.5) ? AudioHub.general.plantFootstepTiny : ((weight <= 2f) ? AudioHub.general.plantFootstepLight : ((!(weight <= 3f)) ? AudioHub.general.plantFootstepsHeavy : AudioHub.general.plantFootstepsMedium)));
+		float volume = Mathf.Clamp(NormalizedSpeed, 0.15f, 1f);
+		volume *= Mathf.InverseLerp(0f, 0.25f, Time.time - _lastFootstepTime);
 		if (IsSeedling())
 		{
-			num *= 0.2f;
+			volume *= 0.2f;
 		}
 		// The timestamp only moves after a 0.25 s gap, so closer steps stay attenuated until the
 		// gap builds.
-		if ((double)(Time.time - _lastFootstepTime) > 0.25)
+		if (Time.time - _lastFootstepTime > 0.25)
 		{
 			_lastFootstepTime = Time.time;
 		}
-		AudioManager.PlayEffect(sAEffect, position, num, -1f);
+		AudioManager.PlayEffect(footstepSound, position, volume, -1f);
 	}
 
 	public void Shake(Vector3 velocity = default(Vector3))
@@ -1983,32 +1976,32 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 	{
 		if (panState != null && (panState.Touch.HorizontallySlided || panState.Touch.VerticallySlided) && !jumpState.shouldStart && !IsInAirState())
 		{
-			int num = _collisionManager.IndexOfShelf(floorInfo.collider);
+			int shelfIndex = _collisionManager.IndexOfShelf(floorInfo.collider);
 			// A downward swipe on a shelf queues a drop-through jump and ignores that shelf as
 			// floor.
-			if (panState.Touch.VerticallySlided && panState.Touch.DeltaPosition.y < 0f && num >= 0)
+			if (panState.Touch.VerticallySlided && panState.Touch.DeltaPosition.y < 0f && shelfIndex >= 0)
 			{
 				lockedByLedgeTimeZ = 10f;
 				jumpState.shouldStart = true;
-				Vector3 vector = new Vector3(0f, 10f, 2f);
-				if (_collisionManager.IsShelfIndexBottomShelf(num))
+				Vector3 dropVelocity = new Vector3(0f, 10f, 2f);
+				if (_collisionManager.IsShelfIndexBottomShelf(shelfIndex))
 				{
 					// On the bottom shelf the z push scales with twice the distance to the shelf's
 					// max z, and the rise doubles; 0.5 away gives z 2 and y 20.
-					float num2 = floorInfo.collider.bounds.max.z - base.transform.position.z;
-					vector.z *= num2 * 2f;
-					vector.y *= 2f;
+					float distanceToShelfEdge = floorInfo.collider.bounds.max.z - base.transform.position.z;
+					dropVelocity.z *= distanceToShelfEdge * 2f;
+					dropVelocity.y *= 2f;
 				}
-				jumpState.jumpStartVelocity = vector;
+				jumpState.jumpStartVelocity = dropVelocity;
 				jumpState.ignoreFloorID = floorInfo.collider.GetInstanceID();
 			}
-			Vector3 vector2 = panState.CurrentTransformedPosition - base.transform.position;
-			vector2.y = 0f;
+			Vector3 swipe = panState.CurrentTransformedPosition - base.transform.position;
+			swipe.y = 0f;
 			// Half the previous release force carries over, so repeated swipes add up.
-			_releaseForce = _releaseForce * 0.5f + vector2;
+			_releaseForce = _releaseForce * 0.5f + swipe;
 			// Footsteps granted scale 1–4 with swipe length up to 6 and 1–3 with maxSpeed up to 5;
 			// a 6-unit swipe at maxSpeed 5 grants 12.
-			_pendingFootsteps = Mathf.RoundToInt(Mathf.Lerp(1f, 4f, vector2.magnitude / 6f) * Mathf.Lerp(1f, 3f, maxSpeed / 5f));
+			_pendingFootsteps = Mathf.RoundToInt(Mathf.Lerp(1f, 4f, swipe.magnitude / 6f) * Mathf.Lerp(1f, 3f, maxSpeed / 5f));
 		}
 		else
 		{
@@ -2049,11 +2042,11 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 	public string DebugStringsForTransformsAndJiggleBones()
 	{
 		StringBuilder stringBuilder = new StringBuilder();
-		int num = 200;
+		int transformsLeft = 200;
 		Stack<Transform> stack = new Stack<Transform>();
 		stack.Push(base.transform);
 		// Depth-first over at most 200 transforms; later children print first.
-		while (stack.Count > 0 && num-- > 0)
+		while (stack.Count > 0 && transformsLeft-- > 0)
 		{
 			Transform transform = stack.Pop();
 			for (int i = 0; i < transform.childCount; i++)
@@ -2065,13 +2058,13 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 				.Append(transform.localRotation)
 				.Append(" ")
 				.Append(transform.localScale);
-			JiggleBone component = transform.GetComponent<JiggleBone>();
-			if (component != null)
+			JiggleBone jiggleBone = transform.GetComponent<JiggleBone>();
+			if (jiggleBone != null)
 			{
-				stringBuilder.Append(" jiggle: ").Append(component.boneUpAxis).Append(" ")
-					.Append(component.boneAxis)
+				stringBuilder.Append(" jiggle: ").Append(jiggleBone.boneUpAxis).Append(" ")
+					.Append(jiggleBone.boneAxis)
 					.Append(" ")
-					.Append(component.boneFixRotation);
+					.Append(jiggleBone.boneFixRotation);
 			}
 			stringBuilder.Append("\n");
 		}
