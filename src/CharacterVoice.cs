@@ -215,61 +215,61 @@ public class CharacterVoice
 		{
 			return null;
 		}
-		SAEffect sAEffect = null;
+		SAEffect effect = null;
 		switch (audioID)
 		{
 		case VoiceEffect.uniqueCall:
-			sAEffect = _uniqueCall;
+			effect = _uniqueCall;
 			SayNameMouthAnimation();
 			break;
 		case VoiceEffect.annoyedGrunt:
-			sAEffect = _hub.annoyedGrunt;
+			effect = _hub.annoyedGrunt;
 			break;
 		case VoiceEffect.anticipation:
-			sAEffect = _hub.anticipation;
+			effect = _hub.anticipation;
 			break;
 		case VoiceEffect.dislike:
-			sAEffect = _hub.dislike;
+			effect = _hub.dislike;
 			break;
 		case VoiceEffect.disgusted:
-			sAEffect = _hub.disgusted;
+			effect = _hub.disgusted;
 			break;
 		case VoiceEffect.eating:
-			sAEffect = _hub.eating;
+			effect = _hub.eating;
 			break;
 		case VoiceEffect.feelNice:
-			sAEffect = _hub.feelNice;
+			effect = _hub.feelNice;
 			break;
 		case VoiceEffect.feelReallyNice:
 			// feelReallyNice plays the same sound as feelNice.
-			sAEffect = _hub.feelNice;
+			effect = _hub.feelNice;
 			break;
 		case VoiceEffect.happyEvolution:
-			sAEffect = _hub.happyEvolution;
+			effect = _hub.happyEvolution;
 			break;
 		case VoiceEffect.hurtGrunt:
-			sAEffect = _hub.hurtGrunt;
+			effect = _hub.hurtGrunt;
 			break;
 		case VoiceEffect.jumpGrunt:
-			sAEffect = _hub.jumpGrunt;
+			effect = _hub.jumpGrunt;
 			break;
 		case VoiceEffect.puke:
-			sAEffect = _hub.puke;
+			effect = _hub.puke;
 			break;
 		case VoiceEffect.singing:
-			sAEffect = _hub.singing;
+			effect = _hub.singing;
 			break;
 		case VoiceEffect.surprised:
-			sAEffect = GetSurprisedEffect();
+			effect = GetSurprisedEffect();
 			break;
 		case VoiceEffect.powerup:
-			sAEffect = _hub.powerup;
+			effect = _hub.powerup;
 			break;
 		case VoiceEffect.tickledLaugh:
-			sAEffect = _hub.tickledLaugh;
+			effect = _hub.tickledLaugh;
 			break;
         case VoiceEffect.yummy:
-            sAEffect = _hub.yummy;
+            effect = _hub.yummy;
 			break;
 		default:
 			// Casting an int outside the enum through PlayVoice(int) lands here.
@@ -282,8 +282,8 @@ public class CharacterVoice
 		_curPriority = GetPriority(audioID);
 		_lastStartTime = Time.time;
 		// Seedlings get a random drop of up to 0.3, e.g. pitch 1.0 plays between 0.7 and 1.0.
-		float num = _pitch + ((!IsSeedling) ? 0f : Random.Range(-0.3f, 0f));
-		_currentlyPlaying = AudioManager.PlayEffect(sAEffect, _mouthTransform.position, Volume, num);
+		float pitch = _pitch + ((!IsSeedling) ? 0f : Random.Range(-0.3f, 0f));
+		_currentlyPlaying = AudioManager.PlayEffect(effect, _mouthTransform.position, Volume, pitch);
         _isAnimatingMouth = false;
         if (_mouth != null && _currentlyPlaying != null && _currentlyPlaying.Source != null && _currentlyPlaying.Source.clip != null)
         {
