@@ -139,9 +139,9 @@ public class CharacterAnimationCurvesBlueprint : Blueprint
 		return fieldInfo.GetValue(this) as AnimationCurve;
 	}
 
-	private void SetCurveForField(FieldInfo FieldInfo, AnimationCurve curve)
+	private void SetCurveForField(FieldInfo fieldInfo, AnimationCurve curve)
 	{
-		FieldInfo.SetValue(this, curve);
+		fieldInfo.SetValue(this, curve);
 	}
 
 	private static FieldInfo[] GetAllCurveFields()
@@ -186,39 +186,39 @@ public class CharacterAnimationCurvesBlueprint : Blueprint
 					translationXYZAnimationCurves = new TranslationXYZAnimationCurves();
 					fieldInfo.SetValue(characterAnimationCurvesBlueprint, translationXYZAnimationCurves);
 				}
-				TranslationXYZAnimationCurves translationXYZAnimationCurves2 = fieldInfo.GetValue(defaultBlueprint) as TranslationXYZAnimationCurves;
-				TranslationXYZAnimationCurves translationXYZAnimationCurves3 = fieldInfo.GetValue(overrideBlueprint) as TranslationXYZAnimationCurves;
+				TranslationXYZAnimationCurves defaultTranslationCurves = fieldInfo.GetValue(defaultBlueprint) as TranslationXYZAnimationCurves;
+				TranslationXYZAnimationCurves overrideTranslationCurves = fieldInfo.GetValue(overrideBlueprint) as TranslationXYZAnimationCurves;
 				// Each axis is chosen on its own, and its sign flag comes along with it; e.g.
 				// override X plus default Y and Z.
-				if (translationXYZAnimationCurves3.translationX != null && translationXYZAnimationCurves3.translationX.length > 0)
+				if (overrideTranslationCurves.translationX != null && overrideTranslationCurves.translationX.length > 0)
 				{
-					translationXYZAnimationCurves.translationX = translationXYZAnimationCurves3.translationX;
-					translationXYZAnimationCurves.alternateSignOnLegChangeRotationX = translationXYZAnimationCurves3.alternateSignOnLegChangeRotationX;
+					translationXYZAnimationCurves.translationX = overrideTranslationCurves.translationX;
+					translationXYZAnimationCurves.alternateSignOnLegChangeRotationX = overrideTranslationCurves.alternateSignOnLegChangeRotationX;
 				}
 				else
 				{
-					translationXYZAnimationCurves.translationX = translationXYZAnimationCurves2.translationX;
-					translationXYZAnimationCurves.alternateSignOnLegChangeRotationX = translationXYZAnimationCurves2.alternateSignOnLegChangeRotationX;
+					translationXYZAnimationCurves.translationX = defaultTranslationCurves.translationX;
+					translationXYZAnimationCurves.alternateSignOnLegChangeRotationX = defaultTranslationCurves.alternateSignOnLegChangeRotationX;
 				}
-				if (translationXYZAnimationCurves3.translationY != null && translationXYZAnimationCurves3.translationY.length > 0)
+				if (overrideTranslationCurves.translationY != null && overrideTranslationCurves.translationY.length > 0)
 				{
-					translationXYZAnimationCurves.translationY = translationXYZAnimationCurves3.translationY;
-					translationXYZAnimationCurves.alternateSignOnLegChangeRotationY = translationXYZAnimationCurves3.alternateSignOnLegChangeRotationY;
-				}
-				else
-				{
-					translationXYZAnimationCurves.translationY = translationXYZAnimationCurves2.translationY;
-					translationXYZAnimationCurves.alternateSignOnLegChangeRotationY = translationXYZAnimationCurves2.alternateSignOnLegChangeRotationY;
-				}
-				if (translationXYZAnimationCurves3.translationZ != null && translationXYZAnimationCurves3.translationZ.length > 0)
-				{
-					translationXYZAnimationCurves.translationZ = translationXYZAnimationCurves3.translationZ;
-					translationXYZAnimationCurves.alternateSignOnLegChangeRotationZ = translationXYZAnimationCurves3.alternateSignOnLegChangeRotationZ;
+					translationXYZAnimationCurves.translationY = overrideTranslationCurves.translationY;
+					translationXYZAnimationCurves.alternateSignOnLegChangeRotationY = overrideTranslationCurves.alternateSignOnLegChangeRotationY;
 				}
 				else
 				{
-					translationXYZAnimationCurves.translationZ = translationXYZAnimationCurves2.translationZ;
-					translationXYZAnimationCurves.alternateSignOnLegChangeRotationZ = translationXYZAnimationCurves2.alternateSignOnLegChangeRotationZ;
+					translationXYZAnimationCurves.translationY = defaultTranslationCurves.translationY;
+					translationXYZAnimationCurves.alternateSignOnLegChangeRotationY = defaultTranslationCurves.alternateSignOnLegChangeRotationY;
+				}
+				if (overrideTranslationCurves.translationZ != null && overrideTranslationCurves.translationZ.length > 0)
+				{
+					translationXYZAnimationCurves.translationZ = overrideTranslationCurves.translationZ;
+					translationXYZAnimationCurves.alternateSignOnLegChangeRotationZ = overrideTranslationCurves.alternateSignOnLegChangeRotationZ;
+				}
+				else
+				{
+					translationXYZAnimationCurves.translationZ = defaultTranslationCurves.translationZ;
+					translationXYZAnimationCurves.alternateSignOnLegChangeRotationZ = defaultTranslationCurves.alternateSignOnLegChangeRotationZ;
 				}
 			}
 			else if (fieldType == typeof(BodyRotationWhileMovingAnimationCurves))
@@ -229,38 +229,38 @@ public class CharacterAnimationCurvesBlueprint : Blueprint
 					bodyRotationWhileMovingAnimationCurves = new BodyRotationWhileMovingAnimationCurves();
 					fieldInfo.SetValue(characterAnimationCurvesBlueprint, bodyRotationWhileMovingAnimationCurves);
 				}
-				BodyRotationWhileMovingAnimationCurves bodyRotationWhileMovingAnimationCurves2 = fieldInfo.GetValue(defaultBlueprint) as BodyRotationWhileMovingAnimationCurves;
-				BodyRotationWhileMovingAnimationCurves bodyRotationWhileMovingAnimationCurves3 = fieldInfo.GetValue(overrideBlueprint) as BodyRotationWhileMovingAnimationCurves;
+				BodyRotationWhileMovingAnimationCurves defaultRotationCurves = fieldInfo.GetValue(defaultBlueprint) as BodyRotationWhileMovingAnimationCurves;
+				BodyRotationWhileMovingAnimationCurves overrideRotationCurves = fieldInfo.GetValue(overrideBlueprint) as BodyRotationWhileMovingAnimationCurves;
 				// Same per-axis rule as the translation curves above.
-				if (bodyRotationWhileMovingAnimationCurves3.rotationX != null && bodyRotationWhileMovingAnimationCurves3.rotationX.length > 0)
+				if (overrideRotationCurves.rotationX != null && overrideRotationCurves.rotationX.length > 0)
 				{
-					bodyRotationWhileMovingAnimationCurves.rotationX = bodyRotationWhileMovingAnimationCurves3.rotationX;
-					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationX = bodyRotationWhileMovingAnimationCurves3.alternateSignOnLegChangeRotationX;
+					bodyRotationWhileMovingAnimationCurves.rotationX = overrideRotationCurves.rotationX;
+					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationX = overrideRotationCurves.alternateSignOnLegChangeRotationX;
 				}
 				else
 				{
-					bodyRotationWhileMovingAnimationCurves.rotationX = bodyRotationWhileMovingAnimationCurves2.rotationX;
-					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationX = bodyRotationWhileMovingAnimationCurves2.alternateSignOnLegChangeRotationX;
+					bodyRotationWhileMovingAnimationCurves.rotationX = defaultRotationCurves.rotationX;
+					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationX = defaultRotationCurves.alternateSignOnLegChangeRotationX;
 				}
-				if (bodyRotationWhileMovingAnimationCurves3.rotationY != null && bodyRotationWhileMovingAnimationCurves3.rotationY.length > 0)
+				if (overrideRotationCurves.rotationY != null && overrideRotationCurves.rotationY.length > 0)
 				{
-					bodyRotationWhileMovingAnimationCurves.rotationY = bodyRotationWhileMovingAnimationCurves3.rotationY;
-					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationY = bodyRotationWhileMovingAnimationCurves3.alternateSignOnLegChangeRotationY;
-				}
-				else
-				{
-					bodyRotationWhileMovingAnimationCurves.rotationY = bodyRotationWhileMovingAnimationCurves2.rotationY;
-					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationY = bodyRotationWhileMovingAnimationCurves2.alternateSignOnLegChangeRotationY;
-				}
-				if (bodyRotationWhileMovingAnimationCurves3.rotationZ != null && bodyRotationWhileMovingAnimationCurves3.rotationZ.length > 0)
-				{
-					bodyRotationWhileMovingAnimationCurves.rotationZ = bodyRotationWhileMovingAnimationCurves3.rotationZ;
-					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationZ = bodyRotationWhileMovingAnimationCurves3.alternateSignOnLegChangeRotationZ;
+					bodyRotationWhileMovingAnimationCurves.rotationY = overrideRotationCurves.rotationY;
+					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationY = overrideRotationCurves.alternateSignOnLegChangeRotationY;
 				}
 				else
 				{
-					bodyRotationWhileMovingAnimationCurves.rotationZ = bodyRotationWhileMovingAnimationCurves2.rotationZ;
-					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationZ = bodyRotationWhileMovingAnimationCurves2.alternateSignOnLegChangeRotationZ;
+					bodyRotationWhileMovingAnimationCurves.rotationY = defaultRotationCurves.rotationY;
+					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationY = defaultRotationCurves.alternateSignOnLegChangeRotationY;
+				}
+				if (overrideRotationCurves.rotationZ != null && overrideRotationCurves.rotationZ.length > 0)
+				{
+					bodyRotationWhileMovingAnimationCurves.rotationZ = overrideRotationCurves.rotationZ;
+					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationZ = overrideRotationCurves.alternateSignOnLegChangeRotationZ;
+				}
+				else
+				{
+					bodyRotationWhileMovingAnimationCurves.rotationZ = defaultRotationCurves.rotationZ;
+					bodyRotationWhileMovingAnimationCurves.alternateSignOnLegChangeRotationZ = defaultRotationCurves.alternateSignOnLegChangeRotationZ;
 				}
 			}
 		}
