@@ -165,14 +165,14 @@ public class CharacterProceduralLegs : CharacterLegs
 					{
 						var leg = legs[i];
 
-						float f = 2f * Mathf.Lerp(3f, 1.2f, leg.legLength / 1.5f);
+						float stretchThreshold = 2f * Mathf.Lerp(3f, 1.2f, leg.legLength / 1.5f);
 
 						if ( character.blueprint.type == PlantTypeID.TreeCoconut)
 						{
-							f *= 0.5f;
+							stretchThreshold *= 0.5f;
 						}
 
-						if (leg.doingFootstep == false && leg.DeformationFactor() > f)
+						if (leg.doingFootstep == false && leg.DeformationFactor() > stretchThreshold)
 						{
 							_footSteppingLegs.Add( leg );
 							
@@ -190,9 +190,9 @@ public class CharacterProceduralLegs : CharacterLegs
 		{
 			var leg = legs[i];
 			leg.Tick();
-			var ld = leg.DeformationFactor();
-			if (ld > maxLegDeformation)
-				maxLegDeformation = ld;
+			var deformation = leg.DeformationFactor();
+			if (deformation > maxLegDeformation)
+				maxLegDeformation = deformation;
 
 		}
 	}
@@ -284,7 +284,7 @@ public class CharacterProceduralLegs : CharacterLegs
 	/// </summary>
 	int FindLegToStepToBalance()
 	{
-		Vector3 bodyPosXZ = character.body.transform.position;
+		Vector3 bodyPosition = character.body.transform.position;
 		
 		bool needsStep = false;
 		int iter = 0;
@@ -313,28 +313,28 @@ public class CharacterProceduralLegs : CharacterLegs
 				if (!leg.doingFootstep)
 				{
 					var foot = leg.footPosition;
-					foot.y = bodyPosXZ.y;
+					foot.y = bodyPosition.y;
 					
-					var foo = leg.DistanceToIdlePosition();
+					var score = leg.DistanceToIdlePosition();
 					var deform = leg.DeformationFactor();
 					
 					// The leg that just stepped gets zero score while moving, so legs alternate
 					// instead of one leg stepping repeatedly.
 					if (i == _lastFootStepLeg && _stoppedMovingTime < 0.01f)
 					{
-						foo *= 0;
+						score *= 0;
 					}
 
 					// Deformation above 1 boosts the score, favouring overstretched legs.
 					if (deform > 1)
 					{
-						foo *= deform;
+						score *= deform;
 					}
 					
-					if (foo > maxDistanceFromIdlePos)
+					if (score > maxDistanceFromIdlePos)
 					{
 						index = i;
-						maxDistanceFromIdlePos = foo;
+						maxDistanceFromIdlePos = score;
 					}
 				}
 			}
@@ -371,13 +371,13 @@ public class CharacterProceduralLegs : CharacterLegs
 
 		var subcomp = new List<CharacterSubcomponent>(character.subcomponentsExecutionOrder);
 		subcomp.Remove( character.legs );
-		var e = character.gameObject.AddComponent<CharacterEmptyLegs>();
-		subcomp.Add(e);
+		var emptyLegs = character.gameObject.AddComponent<CharacterEmptyLegs>();
+		subcomp.Add(emptyLegs);
 
-		e.character = character;
+		emptyLegs.character = character;
 
 		character.subcomponentsExecutionOrder = subcomp.ToArray();
 
-		character.legs = e;
+		character.legs = emptyLegs;
 	}
 }
