@@ -174,12 +174,12 @@ public class CharacterBody : CharacterSubcomponent
             clamp *= 0;
         }
 
-        var testVec = character.smoothVelocity / character.maxSpeed;
+        var normalizedVelocity = character.smoothVelocity / character.maxSpeed;
 
-        var vec = Vec3.ComponentClamp(testVec, clamp);
+        var clampedVelocity = Vec3.ComponentClamp(normalizedVelocity, clamp);
         var velocityOffsetLerp = character.jumpState.isJumping ? 25 : 5;
         // At full flying loop weight the factor is 0, so the velocity offset freezes.
-        _velocityOffset = Vector3.Lerp(_velocityOffset, vec, Time.deltaTime * velocityOffsetLerp * (1 - _flyingLoopWeight));
+        _velocityOffset = Vector3.Lerp(_velocityOffset, clampedVelocity, Time.deltaTime * velocityOffsetLerp * (1 - _flyingLoopWeight));
 
         var flyingVerticalOffsetLerp = Vector3.Lerp(Vector3.zero, anim.flyingBodyTranslationLoop.EvaluateNormalized((Time.time % 1f), 1f), _flyingLoopWeight);
 
@@ -265,18 +265,18 @@ public class CharacterBody : CharacterSubcomponent
 
         var flyingBodyRotationLoop = Quaternion.Lerp(Quaternion.identity, anim.flyingBodyRotationLoop.EvaluateNormalized((Time.time % 1f), 1f), _flyingLoopWeight);
 
-        var velocityTest = character.smoothVelocity;
+        var tiltDirection = character.smoothVelocity;
         // With z fixed at 1, these limits cap the tilt at roughly 17° sideways and 11° vertically.
-        velocityTest.x = Mathf.Clamp(velocityTest.x, -.3f, .3f);
-        velocityTest.y = Mathf.Clamp(velocityTest.y, -.2f, .2f);
-        velocityTest.z = 1;
+        tiltDirection.x = Mathf.Clamp(tiltDirection.x, -.3f, .3f);
+        tiltDirection.y = Mathf.Clamp(tiltDirection.y, -.2f, .2f);
+        tiltDirection.z = 1;
 
-        _flyingBodyRotation = Quaternion.Slerp(_flyingBodyRotation, Quaternion.LookRotation(velocityTest, Vector3.up), Time.deltaTime * 10);
+        _flyingBodyRotation = Quaternion.Slerp(_flyingBodyRotation, Quaternion.LookRotation(tiltDirection, Vector3.up), Time.deltaTime * 10);
         _flyingBodyRotation = Quaternion.Lerp(Quaternion.identity, _flyingBodyRotation, _flyingLoopWeight);
 
-        var isSimData = character.state == CharacterPlant.State.Flying && character.flyingState.simmulatingSwimming;
+        var isSimulatingSwimming = character.state == CharacterPlant.State.Flying && character.flyingState.simmulatingSwimming;
 
-        if (isSimData) {
+        if (isSimulatingSwimming) {
             _swimmingRotation = Quaternion.Lerp(_swimmingRotation, character.flyingState.swimmingRotation, Time.deltaTime * 20);
         }
 
@@ -286,7 +286,7 @@ public class CharacterBody : CharacterSubcomponent
         if (character.flyingState.underWater) {
             var swimmingRotation = anim.swimmingBodyRotationLoop.EvaluateNormalized((Time.time % 1), 1f);
 
-            if (isSimData) {
+            if (isSimulatingSwimming) {
                 // Simulated swimming keeps its rotation and adds the loop on top; otherwise the
                 // loop replaces it.
                 _swimmingRotation *= swimmingRotation;
