@@ -67,9 +67,9 @@ public class CharacterAttachmentPoints
 		// reference.
 		if (_pickedAccessoryAttached != null)
 		{
-			AttachingFlower af = _pickedAccessoryAttached as AttachingFlower;
-			if (af)
-				af.Free();
+			AttachingFlower flower = _pickedAccessoryAttached as AttachingFlower;
+			if (flower)
+				flower.Free();
 
 			_pickedAccessoryAttached = null;
 		}	
@@ -419,10 +419,10 @@ public class CharacterAttachmentPoints
 			if (topValidAttachmentTransform == _attachmentPoints[i].transform)
 			{
 				_pickedAccessoryAttachmentPointInfo.attachmentPoint = _attachmentPoints[i];
-				Accessory dumm;
+				Accessory oldAccessory;
 				// The picked slot is cleared on the point itself; the old accessory passed out is
 				// not used.
-				_pickedAccessoryAttachmentPointInfo.attachmentPoint.AttachPickedAccessory(null, out dumm);
+				_pickedAccessoryAttachmentPointInfo.attachmentPoint.AttachPickedAccessory(null, out oldAccessory);
 				break;
 			}
 		}
