@@ -189,7 +189,7 @@ public class CharacterAnimator : CharacterSubcomponent
     {
         // The variant counters are static, so successive characters cycle through Jump, JumpB and
         // JumpC and likewise for Idle. A counter advances only when that variant state exists.
-        string jumpAnimationName = "Jump" + IDToPrefix(_jumpID);
+        string jumpAnimationName = "Jump" + IDToSuffix(_jumpID);
         int tempAnimID = Animator.StringToHash(jumpAnimationName);
         if (animator.HasState(0, tempAnimID))
         {
@@ -197,7 +197,7 @@ public class CharacterAnimator : CharacterSubcomponent
             _jumpAnimID = tempAnimID;
         }
 
-        string idleAnimationName = "Idle" + IDToPrefix(_idleID);
+        string idleAnimationName = "Idle" + IDToSuffix(_idleID);
         tempAnimID = Animator.StringToHash(idleAnimationName);
         if (animator.HasState(0, tempAnimID))
         {
@@ -209,7 +209,7 @@ public class CharacterAnimator : CharacterSubcomponent
     /// <summary>
     /// 0 maps to no suffix, 1 to "B", and any other value to "C".
     /// </summary>
-    private string IDToPrefix(int id)
+    private string IDToSuffix(int id)
     {
         if (id == 0)
         {
