@@ -217,7 +217,7 @@ public class CharacterEventReceiver : UpdateManagedBehaviour {
 
     public void MouthReactDislike()
     {
-        character.attachmentPoints.AnimateMouthReaction(MouthAnimations.mouthReactDislikeD);
+        character.attachmentPoints.AnimateMouthReaction(MouthAnimations.mouthReactDislikeID);
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ public static class MouthAnimations
 
 	public static readonly int mouthReactDisgustAnimID = Animator.StringToHash("MouthReactDisgust");
 
-	public static readonly int mouthReactDislikeD = Animator.StringToHash("MouthReactDislike");
+	public static readonly int mouthReactDislikeID = Animator.StringToHash("MouthReactDislike");
 
 	public static readonly int mouthReactHappyAnimID = Animator.StringToHash("MouthReactHappy");
 
