@@ -9,7 +9,7 @@ public class AccessoryHub : BlueprintHub<AccessoryBlueprint>
 
 	public static string BLUEPRINT_PATH = "Assets/Data/Accessories";
 	
-	private int _it;
+	private int _lastIndex;
 
 	/// <summary>
 	/// Not random: steps through the list in turn, e.g. with 3 entries it returns indices 1, 2, 0,
@@ -18,7 +18,7 @@ public class AccessoryHub : BlueprintHub<AccessoryBlueprint>
 	public AccessoryID GetRandomAccessoryID()
 	{
 		// An empty list makes this modulo throw a DivideByZeroException.
-		this._it = (this._it + 1) % this._blueprints.Count;
-		return base._blueprints[this._it].id;
+		this._lastIndex = (this._lastIndex + 1) % this._blueprints.Count;
+		return base._blueprints[this._lastIndex].id;
 	}
 }
