@@ -26,10 +26,10 @@ public class VoiceToMouthAnimationBlueprint : Blueprint {
     /// </summary>
     public int MouthAnimationForVoice (string voice) {
         for (var i = 0; i < mapping.Count; i++) {
-            var mapping = this.mapping[i];
+            var entry = this.mapping[i];
 
-            if (mapping.voiceClipName.Equals (voice, StringComparison.Ordinal))
-                return mapping.mouthAnimation;
+            if (entry.voiceClipName.Equals (voice, StringComparison.Ordinal))
+                return entry.mouthAnimation;
         }
 
         return 0;
