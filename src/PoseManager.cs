@@ -56,33 +56,33 @@ public class PoseManager : MonoBehaviour
             
         //SampleAnimation samples a pose at given time
 
-        var _mouthPose = pose.mouthPose;
+        var mouthClip = pose.mouthPose;
         if (mouthPose != null)
-            _mouthPose = mouthPose.mouthPose;
+            mouthClip = mouthPose.mouthPose;
 
         //sample the mouth pose animations
         for (int i = 0; i < mouths.Count; i++)
         {
             mouths[i].animator.enabled = false;
-            _mouthPose.SampleAnimation(mouths[i].animator.gameObject, _mouthPose.length);
+            mouthClip.SampleAnimation(mouths[i].animator.gameObject, mouthClip.length);
         }
 
         //go down the eyes in order, always skipping the odd _squint ones
         //set eye type based on the pose index
 
-        var _eyePoses = pose.eyePoses;
+        var eyeClips = pose.eyePoses;
         if (eyePose != null)
-            _eyePoses = eyePose.eyePoses;
+            eyeClips = eyePose.eyePoses;
         
         //let's sort out the squinting poses first
         //this is because the default pose is the one without _squint in the name, not the first one necessarily
-        bool[] squints = new bool[_eyePoses.Length];
+        bool[] squints = new bool[eyeClips.Length];
         int defaultPose = -1;
-        for (int i = 0; i < _eyePoses.Length; i++)
+        for (int i = 0; i < eyeClips.Length; i++)
         {
             // A pose counts as squint when "_squint" appears anywhere in its clip name.
             // defaultPose ends up as the last non-squint index, or -1 when there is none.
-            squints[i] = _eyePoses[i].name.Contains("_squint");
+            squints[i] = eyeClips[i].name.Contains("_squint");
             if (!squints[i])
                 defaultPose = i;
         }
@@ -117,7 +117,7 @@ public class PoseManager : MonoBehaviour
                 index = newIndex;
             }
             //set the desired eyepose to screen
-            _eyePoses[newIndex].SampleAnimation(eyes[i].gameObject, _eyePoses[newIndex].length);
+            eyeClips[newIndex].SampleAnimation(eyes[i].gameObject, eyeClips[newIndex].length);
             for(int j = 0; j < eyes[i].lookAtTransforms.Length; j++)
                 eyes[i].lookAtTransforms[j].Reset();
         }
