@@ -229,13 +229,13 @@ public class CharacterEventReceiver : UpdateManagedBehaviour {
     {
         if (EvolutionManager.CanSpawnSeed())
         {
-            var transform = character.attachmentPoints.GetMouthTransform();
+            var spawnTransform = character.attachmentPoints.GetMouthTransform();
             AudioManager.PlayEffect(AudioHub.general.plantSpit, this.transform.position);
-            if (!transform)
+            if (!spawnTransform)
             {
-                transform = character.attachmentPoints.DefaultMainParticleSystemAttachmentTransform();
+                spawnTransform = character.attachmentPoints.DefaultMainParticleSystemAttachmentTransform();
             }
-            EvolutionManager.Instance.OnSeedShouldSpawn(transform.position, EvolutionManager.EvoSeedSpawnType.Spit);
+            EvolutionManager.Instance.OnSeedShouldSpawn(spawnTransform.position, EvolutionManager.EvoSeedSpawnType.Spit);
         }
     }
 
