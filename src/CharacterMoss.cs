@@ -97,8 +97,7 @@ public class CharacterMoss : CharacterLegs
     public override bool WantsToUpdatePosition()
     {
         CharacterPlant.State state = base.character.state;
-        bool wantsToUpdate = (state == CharacterPlant.State.Walking ? true : state == CharacterPlant.State.Idle);
-        return wantsToUpdate;
+        return (state == CharacterPlant.State.Walking ? true : state == CharacterPlant.State.Idle);
     }
 
     /// <summary>
