@@ -26,7 +26,7 @@ public class CharacterNurtureEffects
 
     private List<StrengthBasedParticleSystem> _characterParentedParticles = new List<StrengthBasedParticleSystem>();
 
-    private Vector3 _prevVelocity;
+    private Vector3 _prevDirection;
 
     private float _lastPuddleSpawnTime;
 
@@ -119,9 +119,9 @@ public class CharacterNurtureEffects
     public void PlayTrigger()
     {
         AudioManager.PlayEffect(AudioHub.general.plantLandsHard, 0f, -1f, -1f);
-        StrengthBasedParticleSystem particleSystemHub = this._controller.particleSystemHub.nutritionTriggerParticles;
-        particleSystemHub.Setup("SpeedPoof", false);
-        particleSystemHub.Play(this._character.attachmentPoints.mainParticleSystemAttachTransform.position, Quaternion.identity, 1f);
+        StrengthBasedParticleSystem triggerParticles = this._controller.particleSystemHub.nutritionTriggerParticles;
+        triggerParticles.Setup("SpeedPoof", false);
+        triggerParticles.Play(this._character.attachmentPoints.mainParticleSystemAttachTransform.position, Quaternion.identity, 1f);
         this._character.characterReactor.React(ReactionEnum.Surprised, 0f, -1f, false);
     }
 
@@ -162,11 +162,7 @@ public class CharacterNurtureEffects
                     this.InitWarmParticleSystem();
                     this.InitWarmTrailParticleSystem();
                     this._nurtureTick = new Action(this.WarmTick);
-                    CharacterPlant characterPlant = this._character;
-                    Color color = this.nurtureConfiguration.warmTintColor;
-                    float maxWarmTintAmount = this.nurtureConfiguration.maxWarmTintAmount;
-                    float greenTintAmountMultiplier = this.nurtureConfiguration.greenTintAmountMultiplier;
-                    characterPlant.SetTint(color, maxWarmTintAmount, 10f, greenTintAmountMultiplier);
+                    this._character.SetTint(this.nurtureConfiguration.warmTintColor, this.nurtureConfiguration.maxWarmTintAmount, 10f, this.nurtureConfiguration.greenTintAmountMultiplier);
                     break;
                 }
             case NurtureEffectType.Wet:
@@ -199,11 +195,11 @@ public class CharacterNurtureEffects
         StrengthBasedParticleSystem strengthBasedParticleSystem = this._controller.particleSystemHub.warmParticleSystem;
         // Index 1 of the character's colour set becomes the particles' start colour; this must be
         // written before Setup.
-        Color32 item = this._character.GetColorSet()[1];
+        Color32 startColor = this._character.GetColorSet()[1];
         for (int i = 0; i < strengthBasedParticleSystem.particleConfigurations.Length; i++)
         {
             ParticleSystemConfiguration particleSystemConfiguration = strengthBasedParticleSystem.particleConfigurations[i];
-            particleSystemConfiguration.customStartColor = item;
+            particleSystemConfiguration.customStartColor = startColor;
         }
         strengthBasedParticleSystem.Setup("WarmParticleSystem", false);
         this.ParentParticlesToTransform(strengthBasedParticleSystem, this._character.attachmentPoints.topParticleSystemAttachmentTransform);
@@ -214,11 +210,11 @@ public class CharacterNurtureEffects
     public StrengthBasedParticleSystem InitWarmTrailParticleSystem()
     {
         StrengthBasedParticleSystem strengthBasedParticleSystem = this._controller.particleSystemHub.warmTrailParticleSystem;
-        Color32 item = this._character.GetColorSet()[1];
+        Color32 startColor = this._character.GetColorSet()[1];
         for (int i = 0; i < strengthBasedParticleSystem.particleConfigurations.Length; i++)
         {
             ParticleSystemConfiguration particleSystemConfiguration = strengthBasedParticleSystem.particleConfigurations[i];
-            particleSystemConfiguration.customStartColor = item;
+            particleSystemConfiguration.customStartColor = startColor;
         }
         strengthBasedParticleSystem.Setup("WarmTrailParticleSystem", false);
         this.ParentParticlesToTransform(strengthBasedParticleSystem, this._character.attachmentPoints.topParticleSystemAttachmentTransform);
@@ -264,10 +260,7 @@ public class CharacterNurtureEffects
 
     public void WetTick()
     {
-        float halfWidth;
-        Bounds bound = this._character.collider.bounds;
-        Vector3 extent = bound.extents;
-        halfWidth = extent.x;
+        float halfWidth = this._character.collider.bounds.extents.x;
         Vector3 right = this._character.transform.right;
         Vector3 randomOffset = right * (UnityEngine.Random.Range(-halfWidth, halfWidth) * 0.5f);
         // Scale and weight are recomputed only when the global wetness factor changes.
@@ -279,17 +272,17 @@ public class CharacterNurtureEffects
             this._character.wetnessWeightModifier = NurtureEffects.factor * 0.7f;
             this._nurtureFactor = NurtureEffects.factor;
         }
-        StrengthBasedParticleSystem particleSystemHub = this._controller.particleSystemHub.drippingParticleSystem;
-        particleSystemHub.Emit(particleSystemHub.transform.parent.position + randomOffset, particleSystemHub.transform.rotation, NurtureEffects.factor);
-        Vector3 normalized = this._character.velocity.normalized;
+        StrengthBasedParticleSystem drippingParticles = this._controller.particleSystemHub.drippingParticleSystem;
+        drippingParticles.Emit(drippingParticles.transform.parent.position + randomOffset, drippingParticles.transform.rotation, NurtureEffects.factor);
+        Vector3 direction = this._character.velocity.normalized;
         // A negative dot product means the direction flipped since the last frame, which is
         // treated as a turn and bursts drips at the side the body was moving toward.
-        if (this._character.NormalizedSpeed > 0.1f && Vector3.Dot(normalized, this._prevVelocity) < 0f)
+        if (this._character.NormalizedSpeed > 0.1f && Vector3.Dot(direction, this._prevDirection) < 0f)
         {
-            StrengthBasedParticleSystem strengthBasedParticleSystem = this._controller.particleSystemHub.drippingTurnParticleSystem;
-            strengthBasedParticleSystem.Play(strengthBasedParticleSystem.transform.parent.position + right * (halfWidth * Mathf.Sign(this._prevVelocity.x) * 0.5f), strengthBasedParticleSystem.transform.rotation, this._character.NormalizedSpeed);
+            StrengthBasedParticleSystem dripTurnParticles = this._controller.particleSystemHub.drippingTurnParticleSystem;
+            dripTurnParticles.Play(dripTurnParticles.transform.parent.position + right * (halfWidth * Mathf.Sign(this._prevDirection.x) * 0.5f), dripTurnParticles.transform.rotation, this._character.NormalizedSpeed);
         }
-        this._prevVelocity = normalized;
+        this._prevDirection = direction;
         // Puddles appear only when the creature is within 5.5 units above the main floor.
         if (this._character.floorInfo.isMainFloor && Mathf.Abs(this._character.transform.position.y - this._character.floorInfo.point.y) < 5.5f)
         {
