@@ -235,10 +235,10 @@ public class TouchLocomotion : CharacterLocomotionController, ITouchReceiver
 			// Check if hit the shelf
 			if (forceAirMove || (plant.floorInfo.collider != null && result.z < plant.floorInfo.collider.bounds.min.z))
 			{
-				float ray;
-				if (interactionPlane.Raycast(touchRay, out ray))
+				float rayEnter;
+				if (interactionPlane.Raycast(touchRay, out rayEnter))
 				{
-					Vector3 interactionPoint = touchRay.GetPoint(ray);
+					Vector3 interactionPoint = touchRay.GetPoint(rayEnter);
 					if (forceAirMove) {
 						// Uses the previous pan position, so this path expects panState to be set,
 						// which holds while a touch is being converted.
