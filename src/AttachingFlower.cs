@@ -415,7 +415,7 @@ public class AttachingFlower : Accessory, ITickable, IReusable, IUpdateManaged
         meshFilter.sharedMesh = attachmentType == AttachmentPointType.Branch ? branchMeshes[_meshIndex] : blobMeshes[_meshIndex];
 
         Renderer thisRenderer = GetComponentInChildren<Renderer>();
-        Bounds size = thisRenderer.bounds;
+        Bounds bounds = thisRenderer.bounds;
         
         if (_meshType != attachmentType)
         {
@@ -435,7 +435,7 @@ public class AttachingFlower : Accessory, ITickable, IReusable, IUpdateManaged
             // Target scale is the random particle size divided by the bounds diagonal, times the
             // scaling. For example, 0.5 / 1 * 8 gives 4 for a blob. The renderer is only rescaled
             // when the type changes.
-            float meshTarget = (particleSize / size.size.magnitude * meshScaling);
+            float meshTarget = (particleSize / bounds.size.magnitude * meshScaling);
 
             if (!float.IsInfinity(meshTarget))
             {
