@@ -407,7 +407,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		animationCurveBlueprint.CacheCurveLengths();
 		animationCurveCombiner = new CharacterCurveCombiner(animationCurveBlueprint);
 		collider = GetComponent<CapsuleCollider>();
-		Vector3 size = collider.bounds.size;
+		Vector3 originalSize = collider.bounds.size;
 		if (IsSeedling())
 		{
 			// Seedlings speak with the parent's voice at 1.75× its pitch.
@@ -514,7 +514,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			// Crossbred plants scale weight by how much the refitted collider's height differs
 			// from the original. The ratio is stretched to twice its distance from 1 and clamped
 			// to 0.3–3. A height ratio of 0.8 gives 0.6, 1.5 gives 2, and 0.65 or less gives 0.3.
-			float heightFactor = localBounds.size.y / size.y;
+			float heightFactor = localBounds.size.y / originalSize.y;
 			heightFactor = Mathf.Clamp(1f - (1f - heightFactor) * 2f, 0.3f, 3f);
 			weight *= heightFactor;
 			if (IsMainPlant() && _sceneController is LabController)
@@ -577,11 +577,11 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		_stateSoundController = new LabStateSoundController(this);
 		_setupTime = Time.time;
 		Vector3 shadowSize = this.localBounds.size * 0.8f;
-		Transform transform = body.transform.GetChild(0).GetChild(0);
+		Transform shadowTransform = body.transform.GetChild(0).GetChild(0);
 		// Shadow height is the vertical gap from the plant's origin to the body's grandchild, at
 		// least 0.5.
-		shadowSize.y = Mathf.Max(0.5f, Mathf.Abs(transform.position.y - base.transform.position.y));
-		_shadow = ShadowManager.DoShadowFor(transform.gameObject, shadowSize);
+		shadowSize.y = Mathf.Max(0.5f, Mathf.Abs(shadowTransform.position.y - base.transform.position.y));
+		_shadow = ShadowManager.DoShadowFor(shadowTransform.gameObject, shadowSize);
 		// The static flag makes only the next plant set up outside a chart scene say hello, and
 		// clears it.
 		if (shouldUpdate && sayHelloOnSceneLoad && !(_sceneController is ChartController))
@@ -655,15 +655,15 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 
 	private void SetupCollider()
 	{
-		Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>();
+		Renderer[] renderers = GetComponentsInChildren<Renderer>();
 		// With no renderers, bounds stays the default zero-size box.
 		Bounds bounds = default(Bounds);
 		bool isFirst = true;
 		int i = 0;
 		Renderer renderer;
-		for (; i < componentsInChildren.Length; i++)
+		for (; i < renderers.Length; i++)
 		{
-			renderer = componentsInChildren[i];
+			renderer = renderers[i];
 			if (isFirst)
 			{
 				bounds = renderer.bounds;
@@ -679,11 +679,11 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		// height if that is less; a scene 3 deep caps them at 2.4.
 		Vector3 inverseScale = new Vector3(1f / base.transform.localScale.x, 1f / base.transform.localScale.y, 1f / base.transform.localScale.z);
 		Vector3 size = bounds.size;
-		CollisionManager instance = SingleBehaviour<CollisionManager>.Instance;
+		CollisionManager collisionManager = SingleBehaviour<CollisionManager>.Instance;
 		float maxWidth = 4f;
-		if (instance != null)
+		if (collisionManager != null)
 		{
-			Vector3 sceneSize = instance.sceneBounds.size;
+			Vector3 sceneSize = collisionManager.sceneBounds.size;
 			maxWidth = Mathf.Min(maxWidth, Mathf.Min(sceneSize.z, sceneSize.y) * 0.8f);
 		}
 		size.x = Mathf.Clamp(size.x, 0f - maxWidth, maxWidth);
@@ -817,9 +817,9 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		{
 			_materialCache = new MaterialCache();
 		}
-		MaterialHub instance = SingleBehaviour<MaterialHub>.Instance;
-		Shader bubbleShader = instance.algaBubbleColorSwap.shader;
-		Shader algaeAccessoryShader = instance.algaeAccessoryMaterial.shader;
+		MaterialHub materialHub = SingleBehaviour<MaterialHub>.Instance;
+		Shader bubbleShader = materialHub.algaBubbleColorSwap.shader;
+		Shader algaeAccessoryShader = materialHub.algaeAccessoryMaterial.shader;
 		int pushZ = ShaderIDHub.Instance.pushZ;
 		bool isLab = _sceneController is LabController;
 		for (int i = 0; i < renderers.Length; i++)
@@ -847,7 +847,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 				if (blueprint.type == PlantTypeID.TreeWillow)
 				{
 					Shader shader = material.shader;
-					if (shader == instance.eyeMaterial.shader || shader == instance.eyeLidMaterial.shader || shader == instance.mouthMaterial.shader || shader == instance.mouthKeepOriginalColorsMaterial.shader)
+					if (shader == materialHub.eyeMaterial.shader || shader == materialHub.eyeLidMaterial.shader || shader == materialHub.mouthMaterial.shader || shader == materialHub.mouthKeepOriginalColorsMaterial.shader)
 					{
 						material.SetFloat(pushZ, 0f);
 					}
@@ -1873,7 +1873,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			particles = _floorFootstepParticles;
 		}
 		LabController labController = GameManager.Instance.GetCurrentSceneController<LabController>();
-		if ((bool)labController)
+		if (labController)
 		{
 			labController.OnCharacterFootstep(leg.footPosition, this);
 		}
