@@ -1624,8 +1624,8 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			_decelerateStartTime = Time.time;
 			_decelerateStartVelocity = velocity;
 		}
-		float time2 = (Time.time - _decelerateStartTime) * Mathf.Lerp(1f, 0.5f, legLengthModifier);
-		velocity = _decelerateStartVelocity * animationCurveBlueprint.decelerationCurve.Evaluate(time2);
+		float decelerationTime = (Time.time - _decelerateStartTime) * Mathf.Lerp(1f, 0.5f, legLengthModifier);
+		velocity = _decelerateStartVelocity * animationCurveBlueprint.decelerationCurve.Evaluate(decelerationTime);
 	}
 
 	private void OnJumpStart()
@@ -1741,7 +1741,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 		if (hasTarget)
 		{
 			float distanceToTarget = Vector3.Distance(targetPosition, currentPosition);
-			float time = (flyingState.startedInMidAir ? 1f : animationCurveBlueprint.flyingStartSpeedFactor.Evaluate(flyingTime));
+			float startSpeedFactor = (flyingState.startedInMidAir ? 1f : animationCurveBlueprint.flyingStartSpeedFactor.Evaluate(flyingTime));
 			float dampening = animationCurveBlueprint.velocityDampeningAtTargetPosition.Evaluate(distanceToTarget);
 			if (flyingState.simmulatingSwimming)
 			{
@@ -1771,7 +1771,7 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 			float speedCap = flyingMaxSpeed * Mathf.Lerp(1f, 0.5f, weightModifier);
 			// The start-speed curve scales the result unless flying began mid-air. Heavier plants
 			// pull and top out at down to half.
-			velocity = Vector3.ClampMagnitude((velocity + flyingState.toTarget * (pull * dampening * Time.deltaTime)) * time, speedCap);
+			velocity = Vector3.ClampMagnitude((velocity + flyingState.toTarget * (pull * dampening * Time.deltaTime)) * startSpeedFactor, speedCap);
 		}
 	}
 
@@ -1893,9 +1893,8 @@ public class CharacterPlant : UpdateManagedBehaviour, ISetuppable, ITickable, IL
 
 	private void PlayFootStepSound(Vector3 position)
 	{
-		SAEffect footstepSound = null;
 		// Weight up to 0.5 is tiny, up to 2 light, up to 3 medium, and above that heavy.
-		footstepSound = ((weight <= 0.5) ? AudioHub.general.plantFootstepTiny : ((weight <= 2f) ? AudioHub.general.plantFootstepLight : ((!(weight <= 3f)) ? AudioHub.general.plantFootstepsHeavy : AudioHub.general.plantFootstepsMedium)));
+		SAEffect footstepSound = ((weight <= 0.5) ? AudioHub.general.plantFootstepTiny : ((weight <= 2f) ? AudioHub.general.plantFootstepLight : ((!(weight <= 3f)) ? AudioHub.general.plantFootstepsHeavy : AudioHub.general.plantFootstepsMedium)));
 		float volume = Mathf.Clamp(NormalizedSpeed, 0.15f, 1f);
 		volume *= Mathf.InverseLerp(0f, 0.25f, Time.time - _lastFootstepTime);
 		if (IsSeedling())
