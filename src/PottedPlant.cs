@@ -171,17 +171,17 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		}
 
 		public void SetColorSetOnMaterial(Material material, Color32[] colorSet, Color32[] originalColorSet) {
-			Color32[] array = colorSet;
+			Color32[] appliedColorSet = colorSet;
 			// Materials are matched by name because the cache holds instances copied from the
 			// keep-original mouth material. These take the blueprint's original colours instead of
 			// the plant's colour set.
 			if (material.name.Equals(SingleBehaviour<MaterialHub>.Instance.pottedPlantMouthKeepOriginalColorsMaterial.name, StringComparison.Ordinal)) {
-				array = originalColorSet;
+				appliedColorSet = originalColorSet;
 			}
-			material.SetColor(_color1ID, array[0]);
-			material.SetColor(_color2ID, array[1]);
-			material.SetColor(_color3ID, array[2]);
-			material.SetColor(_color4ID, array[3]);
+			material.SetColor(_color1ID, appliedColorSet[0]);
+			material.SetColor(_color2ID, appliedColorSet[1]);
+			material.SetColor(_color3ID, appliedColorSet[2]);
+			material.SetColor(_color4ID, appliedColorSet[3]);
 		}
 
 		public Material Get(Material sharedMaterial, PottedPlantSegmentBlueprint segmentBlueprint) {
@@ -192,9 +192,9 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			if (segmentBlueprint != null) {
 				PottedPlantMaterialBlueprint[] materialConfigs = segmentBlueprint.materialConfigs;
 				// The last blueprint that applies wins when several match.
-				foreach (PottedPlantMaterialBlueprint pottedPlantMaterialBlueprint2 in materialConfigs) {
-					if (pottedPlantMaterialBlueprint2.AppliesTo(sharedMaterial)) {
-						pottedPlantMaterialBlueprint = pottedPlantMaterialBlueprint2;
+				foreach (PottedPlantMaterialBlueprint materialConfig in materialConfigs) {
+					if (materialConfig.AppliesTo(sharedMaterial)) {
+						pottedPlantMaterialBlueprint = materialConfig;
 					}
 				}
 			}
@@ -209,21 +209,20 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			}
 			Material material = new Material(sharedMaterial);
 			material.SetFloat(_plantTimeOffsetID, _plantTimeOffset);
-			float value = 0f;
+			float basePushZ = 0f;
 			// Segment materials add the pot offset to their own _PushZ. Pot renderers, which pass
 			// a null blueprint, start from zero.
 			if (material.HasProperty(_pushZID) && segmentBlueprint != null) {
-				value = material.GetFloat(_pushZID);
+				basePushZ = material.GetFloat(_pushZID);
 			}
-			material.SetFloat(_pushZID, value + _pushZ);
+			material.SetFloat(_pushZID, basePushZ + _pushZ);
 			if (_colorSet != null) {
 				SetColorSetOnMaterial(material, _colorSet, _originalColorSet);
 			}
 			if (pottedPlantMaterialBlueprint != null) {
 				pottedPlantMaterialBlueprint.Apply(material, segmentBlueprint);
 			}
-			MaterialCacheInfo item = new MaterialCacheInfo(sharedMaterial, material, pottedPlantMaterialBlueprint);
-			_materialInfos.Add(item);
+			_materialInfos.Add(new MaterialCacheInfo(sharedMaterial, material, pottedPlantMaterialBlueprint));
 			return material;
 		}
 
@@ -321,7 +320,7 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		segments = new List<PottedPlantSegment>();
 		_materialCache = new MaterialCache();
 		// Each pushZIndex step moves the pot's materials a fixed depth amount.
-		_materialCache.SetPushZ(0.021666666f * (float)pushZIndex);
+		_materialCache.SetPushZ(0.021666666f * pushZIndex);
 		for (int i = 0; i < pushZRenderers.Length; i++) {
 			Renderer renderer = pushZRenderers[i];
 			renderer.sharedMaterial = _materialCache.Get(renderer.sharedMaterial, null);
@@ -348,9 +347,9 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		_potDNA.Setup();
 		_materialCache.Setup(pushZRenderers);
 		Color32[] colorSet = PlantManager.GetColorSets()[_plantSaveData.colorSetIndex];
-		int colorSetSource = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true).colorSetIndex;
-		Color32[] colorSet2 = PlantManager.GetColorSets()[colorSetSource];
-		_materialCache.SetColorSet(colorSet, colorSet2);
+		int originalColorSetIndex = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true).colorSetIndex;
+		Color32[] originalColorSet = PlantManager.GetColorSets()[originalColorSetIndex];
+		_materialCache.SetColorSet(colorSet, originalColorSet);
 		_plantBlueprint = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true);
 		_blueprint = _plantBlueprint.pottedPlantBlueprint;
 		if (!(_blueprint == null)) {
@@ -378,14 +377,14 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	private int SecondsToGrowToNextLevel(int level) {
-		int num = PottedPlantManager.growthInterval;
+		int interval = PottedPlantManager.growthInterval;
 		// Interval multiplies once per level until it reaches the cap. Example: base 60, factor 2,
 		// level 3 gives 480, then it is clamped to growthMaxInterval.
-		while (level > 0 && num < PottedPlantManager.growthMaxInterval) {
-			num *= PottedPlantManager.growthIncreaseFactor;
+		while (level > 0 && interval < PottedPlantManager.growthMaxInterval) {
+			interval *= PottedPlantManager.growthIncreaseFactor;
 			level--;
 		}
-		return Mathf.Min(num, PottedPlantManager.growthMaxInterval);
+		return Mathf.Min(interval, PottedPlantManager.growthMaxInterval);
 	}
 
 	public PlantTypeID GetPottedPlantTypeID() {
@@ -396,8 +395,8 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	private int ComputeMaxGrowHeight(PottedPlantBlueprint blueprint) {
-		float num = SegmentHeight(_blueprint.GetSegmentBlueprint(0).prefab) + SegmentHeight(_blueprint.GetSegmentBlueprint(1).prefab);
-		float num2 = 0f;
+		float baseAndTopHeight = SegmentHeight(_blueprint.GetSegmentBlueprint(0).prefab) + SegmentHeight(_blueprint.GetSegmentBlueprint(1).prefab);
+		float middleHeight = 0f;
 		float factor = 1f;
 		if (_blueprint.silhouetteModifier != null) {
 			factor = _blueprint.silhouetteModifier.GetApproxScaleFactor();
@@ -405,44 +404,43 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		if (_plantSaveData.isCrossBred) {
 			factor *= CrossBreedManager.GetSizeChangeBasedOnInfluenceType(_plantSaveData, InfluenceType.Size, -1f, -1f);
 		}
-		num *= factor;
+		baseAndTopHeight *= factor;
 		PottedPlantSegmentBlueprint segmentBlueprint = _blueprint.GetSegmentBlueprint(2);
 		for (int i = 0; i < segmentBlueprint.prefabs.Length; i++) {
-			num2 = Mathf.Max(SegmentHeight(segmentBlueprint.prefabs[i]), num2);
+			middleHeight = Mathf.Max(SegmentHeight(segmentBlueprint.prefabs[i]), middleHeight);
 		}
-		float num3 = SingleBehaviour<CollisionManager>.Instance.sceneBounds.size.y * 0.92f;
+		float usableHeight = SingleBehaviour<CollisionManager>.Instance.sceneBounds.size.y * 0.92f;
 		// Usable height is 92% of the scene bounds. Base and second segment heights (scaled by
 		// factor) are subtracted, and the rest is divided by the tallest middle prefab. The 2
 		// counts base and top. Example: 10 units of scene gives 9.2; with base+top at 2.2 and a
 		// middle of 1.0 at factor 1, the result is 2 + 7 = 9.
-		return 2 + Mathf.FloorToInt((num3 - num) / (num2 * factor));
+		return 2 + Mathf.FloorToInt((usableHeight - baseAndTopHeight) / (middleHeight * factor));
 	}
 
 	private float SegmentHeight(PottedPlantSegment segment) {
-		float num = 0f;
+		float height = 0f;
 		if (segment.growingPivot != null) {
-			Vector3 vector = segment.growingPivot.position;
-			num = Mathf.Abs(vector.y - segment.transform.position.y) * 1.05f;
+			height = Mathf.Abs(segment.growingPivot.position.y - segment.transform.position.y) * 1.05f;
 		}
 		// Pivots under 0.1 units apart are treated as unusable, and the renderer bounds height is
 		// used instead. The 1.05 factor adds a small margin. This expects at least one child
 		// renderer.
-		if (num < 0.1f) {
-			Renderer[] componentsInChildren = segment.GetComponentsInChildren<Renderer>();
-			Bounds bounds = componentsInChildren[0].bounds;
-			for (int i = 1; i < componentsInChildren.Length; i++) {
-				bounds.Encapsulate(componentsInChildren[i].bounds);
+		if (height < 0.1f) {
+			Renderer[] renderers = segment.GetComponentsInChildren<Renderer>();
+			Bounds bounds = renderers[0].bounds;
+			for (int i = 1; i < renderers.Length; i++) {
+				bounds.Encapsulate(renderers[i].bounds);
 			}
-			num = bounds.size.y;
+			height = bounds.size.y;
 		}
-		return num;
+		return height;
 	}
 
 	private void SetGrowthProgress(int growthProgress) {
-		int growthProgress2 = _saveData.growthProgress;
+		int previousGrowthProgress = _saveData.growthProgress;
 		growthProgress = Mathf.Min(growthProgress, maxPottedPlantGrowHeight);
 		_saveData.SetGrowthProgress(growthProgress);
-		if (growthProgress2 < maxPottedPlantGrowHeight && _saveData.growthProgress >= maxPottedPlantGrowHeight) {
+		if (previousGrowthProgress < maxPottedPlantGrowHeight && _saveData.growthProgress >= maxPottedPlantGrowHeight) {
 			Tracking.SendEvent("[In-App]-Potted Plant Max", "Plant Name", _plantSaveData.baseType.ToString(), "Pot Position", potID + 1 + "");
 		}
 	}
@@ -839,23 +837,23 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	private void UpdateGrowthProgressBasedOnTime() {
-		long num = Timestamp.Now() - _saveData.lastGrownTimestamp;
-		int num2 = Mathf.Max(0, (int)num);
-		int num3 = 0;
-		int num4 = SecondsToGrowToNextLevel(_saveData.growthProgress);
+		long elapsedSeconds = Timestamp.Now() - _saveData.lastGrownTimestamp;
+		int secondsLeft = Mathf.Max(0, (int)elapsedSeconds);
+		int levelsGrown = 0;
+		int interval = SecondsToGrowToNextLevel(_saveData.growthProgress);
 		// Replays offline time level by level, each interval growing by growthIncreaseFactor up to
 		// growthMaxInterval, and stops at max height. Example: interval 60, factor 2, 200s elapsed
 		// at level 0 gives one level (200-60=140), then 140 > 120 gives a second, leaving 20s.
-		while (num2 > num4 && _saveData.growthProgress + num3 < maxPottedPlantGrowHeight) {
-			num3++;
-			num2 -= num4;
-			num4 *= PottedPlantManager.growthIncreaseFactor;
-			num4 = Mathf.Min(num4, PottedPlantManager.growthMaxInterval);
+		while (secondsLeft > interval && _saveData.growthProgress + levelsGrown < maxPottedPlantGrowHeight) {
+			levelsGrown++;
+			secondsLeft -= interval;
+			interval *= PottedPlantManager.growthIncreaseFactor;
+			interval = Mathf.Min(interval, PottedPlantManager.growthMaxInterval);
 		}
-		SetGrowthProgress(_saveData.growthProgress + num3);
+		SetGrowthProgress(_saveData.growthProgress + levelsGrown);
 		// The leftover seconds are carried forward so partial progress toward the next level is
 		// kept rather than dropped.
-		_saveData.lastGrownTimestamp = Timestamp.Now() - num2;
+		_saveData.lastGrownTimestamp = Timestamp.Now() - secondsLeft;
 	}
 
 	public PottedPlantSegment AboveSegment(PottedPlantSegment segment) {
