@@ -666,84 +666,84 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	private PottedPlantSegment InstantiateSegment(PottedPlantSegmentBlueprint segmentBlueprint) {
-		PottedPlantSegment pottedPlantSegment = null;
+		PottedPlantSegment prefab = null;
 		// The structure pattern applies only to middle segments, cycling through its
 		// comma-separated prefab indices. Entries that cannot be parsed fall back to a seeded
 		// random prefab.
-		int num = segments.Count - 2;
-		if (num >= 0) {
+		int middleIndex = segments.Count - 2;
+		if (middleIndex >= 0) {
 			string pattern = _blueprint.segmentStructureModifier.pattern;
 			if (pattern != null && pattern.Length > 0) {
-				string[] array = pattern.Split(',');
-				num %= array.Length;
-				if (int.TryParse(array[num], out int result)) {
-					result %= segmentBlueprint.prefabs.Length;
-					pottedPlantSegment = segmentBlueprint.prefabs[result];
+				string[] prefabIndices = pattern.Split(',');
+				middleIndex %= prefabIndices.Length;
+				if (int.TryParse(prefabIndices[middleIndex], out int prefabIndex)) {
+					prefabIndex %= segmentBlueprint.prefabs.Length;
+					prefab = segmentBlueprint.prefabs[prefabIndex];
 				}
 			}
 		}
-		if (pottedPlantSegment == null) {
-			pottedPlantSegment = segmentBlueprint.prefabs[random.Next(0, segmentBlueprint.prefabs.Length)];
+		if (prefab == null) {
+			prefab = segmentBlueprint.prefabs[random.Next(0, segmentBlueprint.prefabs.Length)];
 		}
-		PottedPlantSegment pottedPlantSegment2 = UnityEngine.Object.Instantiate(pottedPlantSegment);
-		pottedPlantSegment2.segmentBlueprint = segmentBlueprint;
-		Renderer[] componentsInChildren = pottedPlantSegment2.GetComponentsInChildren<Renderer>();
-		foreach (Renderer renderer in componentsInChildren) {
-			Material material = renderer.material = _materialCache.Get(renderer.sharedMaterial, segmentBlueprint);
+		PottedPlantSegment segment = UnityEngine.Object.Instantiate(prefab);
+		segment.segmentBlueprint = segmentBlueprint;
+		Renderer[] renderers = segment.GetComponentsInChildren<Renderer>();
+		foreach (Renderer renderer in renderers) {
+			renderer.material = _materialCache.Get(renderer.sharedMaterial, segmentBlueprint);
 		}
-		return pottedPlantSegment2;
+		return segment;
 	}
 
 	private void PopulateSegmentWithAccessories(PottedPlantSegment segment, int segmentCount) {
 		float accessoryUsage = _plantDNA.GetAccessoryUsage();
 		// Budget is the plant's usage ratio times the pot's points, less accessories already
 		// placed. Example: usage 0.5, 12 points, 4 placed gives 6 - 4 = 2.
-		int num = Mathf.FloorToInt(accessoryUsage * _potDNA.attachmentPointsCount);
-		int num2 = Mathf.FloorToInt((float)num - _potDNA.accessoriesCount);
+		int targetAccessoryCount = Mathf.FloorToInt(accessoryUsage * _potDNA.attachmentPointsCount);
+		int budget = Mathf.FloorToInt(targetAccessoryCount - _potDNA.accessoriesCount);
 		// Middle segments (beyond base and top) get a randomly reduced budget, sometimes zero,
 		// capped by the blueprint maximum.
 		if (segmentCount > 1) {
-			num2 = Mathf.FloorToInt((float)num2 * Mathf.Lerp(Mathf.Lerp(1f, 0.8f, (float)num2 / 5f), 1f, (float)random.NextDouble()));
-			if (random.NextDouble() > (double)_blueprint.probabilityOfAccessoryInMiddleSegment) {
-				num2 = 0;
+			budget = Mathf.FloorToInt(budget * Mathf.Lerp(Mathf.Lerp(1f, 0.8f, budget / 5f), 1f, (float)random.NextDouble()));
+			if (random.NextDouble() > _blueprint.probabilityOfAccessoryInMiddleSegment) {
+				budget = 0;
 			} else {
-				num2 = Mathf.Min(num2, _blueprint.maxAccessorySpawnInMiddleSegment);
+				budget = Mathf.Min(budget, _blueprint.maxAccessorySpawnInMiddleSegment);
 			}
 		}
-		num2 = Mathf.Min(num2, segment.AttachmentPointsCount());
+		budget = Mathf.Min(budget, segment.AttachmentPointsCount());
 		int attachmentPointsTypeMask = segment.GetAttachmentPointsTypeMask();
-		for (int i = 0; i < num2; i++) {
+		for (int i = 0; i < budget; i++) {
 			List<AccessoryDNA> accessoriesDNA = _plantDNA.accessoriesDNA;
-			AccessoryDNA accessoryDNA = null;
-			float num3 = -1f;
+			AccessoryDNA chosenDNA = null;
+			float bestScore = -1f;
 			for (int j = 0; j < accessoriesDNA.Count; j++) {
-				AccessoryDNA accessoryDNA2 = accessoriesDNA[j];
+				AccessoryDNA candidateDNA = accessoriesDNA[j];
 				// Only accessories whose attachment point type bit is set in the segment's mask
 				// qualify.
-				if ((attachmentPointsTypeMask & (1 << (int)AccessoryIDUtil.AccessoryIDToAttachmentPointType(accessoryDNA2.accessoryID))) != 0) {
+				if ((attachmentPointsTypeMask & (1 << (int)AccessoryIDUtil.AccessoryIDToAttachmentPointType(candidateDNA.accessoryID))) != 0) {
 					// Picks the accessory whose share in the plant's DNA most exceeds its current
 					// share in the pot. The random doubling adds variety, so the most underused
 					// one is not always chosen.
-					float num4 = (float)accessoryDNA2.count / _plantDNA.accessoriesCount;
-					AccessoryDNA accessoryDNA3 = _potDNA.AccessoryIDToDNA(accessoryDNA2.accessoryID);
-					float num5 = 0f;
-					if (accessoryDNA3 != null) {
-						num5 = (float)accessoryDNA3.count / _potDNA.accessoriesCount;
+					float plantShare = candidateDNA.count / _plantDNA.accessoriesCount;
+					AccessoryDNA potDNA = _potDNA.AccessoryIDToDNA(candidateDNA.accessoryID);
+					float potShare = 0f;
+					if (potDNA != null) {
+						potShare = potDNA.count / _potDNA.accessoriesCount;
 					}
-					float num6 = num4 - num5;
-					if (random.NextDouble() > 0.60000002384185791) {
-						num6 *= 2f;
+					float score = plantShare - potShare;
+					if (random.NextDouble() > 0.6f) {
+						score *= 2f;
 					}
-					if (num6 > num3) {
-						accessoryDNA = accessoryDNA2;
-						num3 = num6;
+					if (score > bestScore) {
+						chosenDNA = candidateDNA;
+						bestScore = score;
 					}
 				}
 			}
-			if (accessoryDNA != null) {
-				AttachmentPoint randomAvailableAttachmentPointForAccessory = segment.GetRandomAvailableAttachmentPointForAccessory(accessoryDNA.accessoryID, random);
-				if (randomAvailableAttachmentPointForAccessory != null) {
-					AttachAccessoryToAttachmentPoint(accessoryDNA.accessoryID, randomAvailableAttachmentPointForAccessory, segment);
+			if (chosenDNA != null) {
+				AttachmentPoint attachmentPoint = segment.GetRandomAvailableAttachmentPointForAccessory(chosenDNA.accessoryID, random);
+				if (attachmentPoint != null) {
+					AttachAccessoryToAttachmentPoint(chosenDNA.accessoryID, attachmentPoint, segment);
 				}
 			}
 		}
@@ -753,7 +753,7 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	private void AttachAccessoryToAttachmentPoint(AccessoryID accessoryId, AttachmentPoint attachmentPoint, PottedPlantSegment segment) {
 		Accessory accessory = attachmentPoint.Attach(accessoryId);
 		Material sharedMaterial;
-		Material sharedMaterial2;
+		Material secondarySharedMaterial;
 		PersonalityType personalityType = _plantSaveData.personality;
 		if (personalityType == PersonalityType.None) {
 			PlantBlueprint plantBlueprint = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true);
@@ -762,36 +762,36 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		if (accessory is EyeAccessory eyeAccessory) {
 			eyeAccessory.SetPersonality(personalityType);
 			sharedMaterial = SingleBehaviour<MaterialHub>.Instance.pottedPlantEyeMaterial;
-			sharedMaterial2 = SingleBehaviour<MaterialHub>.Instance.pottedPlantEyeLidMaterial;
+			secondarySharedMaterial = SingleBehaviour<MaterialHub>.Instance.pottedPlantEyeLidMaterial;
 		} else {
 			PlantBlueprint blueprint = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true);
 			if (accessory is MouthAccessory mouthAccessory) {
 				mouthAccessory.SetPersonality(personalityType);
 				sharedMaterial = ((!SingleBehaviour<AccessoryManager>.Instance.ShouldUseOriginalColorOnMouth(blueprint)) ? SingleBehaviour<MaterialHub>.Instance.pottedPlantMouthMaterial : SingleBehaviour<MaterialHub>.Instance.pottedPlantMouthKeepOriginalColorsMaterial);
-				sharedMaterial2 = null;
+				secondarySharedMaterial = null;
 			} else {
 				sharedMaterial = ((!SingleBehaviour<AccessoryManager>.Instance.ShouldColorSwapAccessory(accessory.blueprint.id, blueprint)) ? SingleBehaviour<MaterialHub>.Instance.pottedPlantAccessoryMaterial : SingleBehaviour<MaterialHub>.Instance.pottedPlantColorSwappedAccessoryMaterial);
-				sharedMaterial2 = SingleBehaviour<MaterialHub>.Instance.pottedPlantTransparentAccessoryMaterial;
+				secondarySharedMaterial = SingleBehaviour<MaterialHub>.Instance.pottedPlantTransparentAccessoryMaterial;
 			}
 		}
-		accessory.SetMaterials(_materialCache.Get(sharedMaterial, segment.segmentBlueprint), _materialCache.Get(sharedMaterial2, segment.segmentBlueprint));
+		accessory.SetMaterials(_materialCache.Get(sharedMaterial, segment.segmentBlueprint), _materialCache.Get(secondarySharedMaterial, segment.segmentBlueprint));
 		_potDNA.AddAccessory(attachmentPoint.accessoryID);
 	}
 
 	private void AttachPrefilled(PottedPlantSegment segment) {
 		PlantBlueprint plantBlueprint = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true);
-		int num = segment.AttachmentPointsCount();
-		float num2 = UnityEngine.Random.Range(0f, 1f);
+		int attachmentPointsCount = segment.AttachmentPointsCount();
+		float sharedEyeTime = UnityEngine.Random.Range(0f, 1f);
 		EyePlaybacksMode eyePlayback = plantBlueprint.eyePlayback;
-		for (int i = 0; i < num; i++) {
+		for (int i = 0; i < attachmentPointsCount; i++) {
 			AttachmentPoint attachmentPoint = segment.GetAttachmentPoint(i);
-			bool flag = attachmentPoint.prefilled;
+			bool shouldFill = attachmentPoint.prefilled;
 			// Eye points without prefill are filled by probability. Blob points are never
 			// prefilled.
-			if (!flag && attachmentPoint.type == AttachmentPointType.Eye) {
-				flag = ((double)random.NextDouble() < _blueprint.eyePrefilledProbability);
+			if (!shouldFill && attachmentPoint.type == AttachmentPointType.Eye) {
+				shouldFill = (random.NextDouble() < _blueprint.eyePrefilledProbability);
 			} else if (attachmentPoint.type == AttachmentPointType.Blob) {
-				flag = false;
+				shouldFill = false;
 			}
 			if (attachmentPoint.type == AttachmentPointType.Eye) {
 				attachmentPoint.transform.localScale *= _blueprint.eyeScaleMultiplier;
@@ -799,7 +799,7 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			if (attachmentPoint.type == AttachmentPointType.Mouth) {
 				attachmentPoint.transform.localScale *= _blueprint.mouthScaleMultiplier;
 			}
-			if (!attachmentPoint.HasAccessory() && flag) {
+			if (!attachmentPoint.HasAccessory() && shouldFill) {
 				AccessoryID accessoryID = AccessoryID.None;
 				if (attachmentPoint.type == AttachmentPointType.Eye) {
 					accessoryID = _plantSaveData.eyeID;
@@ -813,17 +813,17 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 					AttachAccessoryToAttachmentPoint(accessoryID, attachmentPoint, segment);
 					EyeAccessory accessory = attachmentPoint.GetAccessory<EyeAccessory>();
 					if (accessory != null) {
-						float num3 = num2;
+						float eyeTime = sharedEyeTime;
 						if (eyePlayback == EyePlaybacksMode.FullRandom) {
-							num3 = UnityEngine.Random.Range(0f, 1f);
+							eyeTime = UnityEngine.Random.Range(0f, 1f);
 						} else if (eyePlayback == EyePlaybacksMode.VerticalOffset) {
 							// VerticalOffset staggers eye animations by a tenth per segment
 							// height, wrapping every 10 segments.
-							num3 = ((float)segments.Count / 10f % 1f);
+							eyeTime = (segments.Count / 10f % 1f);
 						} else if (eyePlayback == EyePlaybacksMode.Individual) {
-							num3 = _pottedPlantRandom;
+							eyeTime = _pottedPlantRandom;
 						}
-						accessory.SetStateNormalizedTime(num3);
+						accessory.SetStateNormalizedTime(eyeTime);
 					}
 				}
 			}
