@@ -449,8 +449,7 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		_saveData.ResetProgress();
 		LabController currentSceneController = GameManager.Instance.GetCurrentSceneController<LabController>();
 		for (int i = 0; i < segments.Count; i++) {
-			StrengthBasedParticleSystem strengthBasedParticleSystem = currentSceneController.poofParticles.Get();
-			strengthBasedParticleSystem.Play(segments[i].transform.position, Quaternion.identity, UnityEngine.Random.Range(0.5f, 1f));
+			currentSceneController.poofParticles.Get().Play(segments[i].transform.position, Quaternion.identity, UnityEngine.Random.Range(0.5f, 1f));
 			UnityEngine.Object.Destroy(segments[i].gameObject);
 		}
 		segments.Clear();
@@ -519,20 +518,20 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	private void PerformGrow() {
-		int num = 1;
+		int newSegmentIndex = 1;
 		int count = segments.Count;
 		if (count == 0) {
-			num = 0;
+			newSegmentIndex = 0;
 			_plantDNA.UpdateDNA(_plantSaveData);
 		}
-		PottedPlantSegment newSegment = AddNewSegmentAtIndex(num);
+		PottedPlantSegment newSegment = AddNewSegmentAtIndex(newSegmentIndex);
 		_isShillhoueteModifierAnimating = true;
 		_sillhoueteAnimationTime = 0f;
 		_blueprint.silhouetteModifier.Apply(this);
 		for (int i = 0; i < segments.Count; i++) {
 			segments[i].AnimateSillhouete(0f);
 		}
-		AnimateGrowth(newSegment, num);
+		AnimateGrowth(newSegment, newSegmentIndex);
 	}
 
 	private PottedPlantSegment AddNewSegmentAtIndex(int index) {
@@ -569,16 +568,16 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	private void AnimateGrowth(PottedPlantSegment newSegment, int newSegmentIndex) {
 		AudioManager.PlayEffect(AudioHub.lab.labPottedPlantGrow, newSegment.transform.position, -1f, -1f);
 		newSegment.Grow();
-		int num = 0;
-		int num2 = segments.Count - newSegmentIndex - 1;
+		int reactionIndex = 0;
+		int segmentsAbove = segments.Count - newSegmentIndex - 1;
 		for (int i = newSegmentIndex + 1; i < segments.Count; i++) {
 			// Segments above the new one react with increasing delay and strength. The delay
 			// reaches up to count/10 seconds, and the strength runs from 1 to 2.
-			float num3 = (float)num / (float)num2;
-			num++;
-			float delay = Mathf.Lerp(0f, (float)segments.Count / 10f, num3);
-			float num4 = Mathf.Lerp(1f, 2f, num3);
-			StartCoroutine(segments[i].PlayGrowReaction(delay, num4));
+			float t = (float)reactionIndex / segmentsAbove;
+			reactionIndex++;
+			float delay = Mathf.Lerp(0f, segments.Count / 10f, t);
+			float speed = Mathf.Lerp(1f, 2f, t);
+			StartCoroutine(segments[i].PlayGrowReaction(delay, speed));
 			segments[i].AnimateHappyReaction();
 		}
 		if (_endPrepareGrow) {
@@ -633,17 +632,17 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			return;
 		}
 		_materialCache.Update(growingPivot.position);
-		float num = 0f;
+		float movement = 0f;
 		int i = 0;
 		for (int count = segments.Count; i < count; i++) {
 			segments[i].Tick();
-			num += segments[i].GetMovementRef();
+			movement += segments[i].GetMovementRef();
 		}
 		// The movement loop only plays once summed movement exceeds 1. It is then averaged per
 		// segment and clamped for volume.
-		if (num > 1f) {
-			num /= (float)segments.Count;
-			_movementLoop = AudioManager.PlayLoop(AudioHub.lab.labPottedPlantMoves, _movementLoop, base.transform.position, Mathf.Clamp01(num), 1f);
+		if (movement > 1f) {
+			movement /= segments.Count;
+			_movementLoop = AudioManager.PlayLoop(AudioHub.lab.labPottedPlantMoves, _movementLoop, base.transform.position, Mathf.Clamp01(movement), 1f);
 		}
 		if (_state != State.Growing) {
 			InteractionTick();
@@ -867,33 +866,33 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	public PottedPlantSegment GetSegment(PottedPlantSegment segment, int diff) {
 		for (int i = 0; i < segments.Count; i++) {
 			if (segments[i] == segment) {
-				int num = i + diff;
+				int index = i + diff;
 				// Out-of-range or unknown segments return the manager's null segment rather than
 				// null.
-				return (num >= 0 && num < segments.Count) ? segments[num] : _manager.nullSegment;
+				return (index >= 0 && index < segments.Count) ? segments[index] : _manager.nullSegment;
 			}
 		}
 		return _manager.nullSegment;
 	}
 
 	public void InteractionTick() {
-		Vector3 vector = base.transform.position;
-		int num = 1;
+		Vector3 position = base.transform.position;
+		int plantsToCheckCount = 1;
 		_plantsToCheck[0] = GameManager.Instance.currentSceneController.currentPlant;
 		if (_plantsToCheck[0].collider == null) {
 			return;
 		}
-		float dist = Utils.XZDistance(_plantsToCheck[0].GetCenterPosition(), vector);
+		float dist = Utils.XZDistance(_plantsToCheck[0].GetCenterPosition(), position);
 		// A seedling takes priority only if it is within 70% of the current plant's distance.
-		CharacterPlant closestSeedlingTo = (GameManager.Instance.currentSceneController as LabController).seedlingManager.GetClosestSeedlingTo(vector, dist * 0.7f);
-		if (closestSeedlingTo != null) {
-			_plantsToCheck[0] = closestSeedlingTo;
+		CharacterPlant closestSeedling = (GameManager.Instance.currentSceneController as LabController).seedlingManager.GetClosestSeedlingTo(position, dist * 0.7f);
+		if (closestSeedling != null) {
+			_plantsToCheck[0] = closestSeedling;
 		}
-		for (int i = 0; i < num; i++) {
+		for (int i = 0; i < plantsToCheckCount; i++) {
 			CharacterPlant characterPlant = _plantsToCheck[i];
 			Vector3 centerPosition = characterPlant.GetCenterPosition();
 			// Characters 4 or more units away horizontally are ignored.
-			if (!(Mathf.Abs(vector.x - centerPosition.x) >= 4f)) {
+			if (!(Mathf.Abs(position.x - centerPosition.x) >= 4f)) {
 				Transform transform = characterPlant.transform;
 				if (InterestedIn(transform)) {
 					PottedPlantSegment pottedPlantSegment = PositionToSegment(centerPosition, PottedPlantInteractedObject.maxDist * 2f);
@@ -906,28 +905,28 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			}
 		}
 		// Iterates backward so removal does not skip entries.
-		for (int num2 = _interactedObjects.Count - 1; num2 >= 0; num2--) {
-			PottedPlantInteractedObject pottedPlantInteractedObject2 = _interactedObjects[num2];
-			if (!pottedPlantInteractedObject2.Tick()) {
-				pottedPlantInteractedObject2.UnSetup();
-				_interactedObjects.RemoveAt(num2);
+		for (int j = _interactedObjects.Count - 1; j >= 0; j--) {
+			PottedPlantInteractedObject interactedObject = _interactedObjects[j];
+			if (!interactedObject.Tick()) {
+				interactedObject.UnSetup();
+				_interactedObjects.RemoveAt(j);
 			}
 		}
 	}
 
 	private PottedPlantSegment PositionToSegment(Vector3 pos, float minDist = 666f) {
-		int num = -1;
+		int closestIndex = -1;
 		int i = 0;
 		for (int count = segments.Count; i < count; i++) {
 			PottedPlantSegment pottedPlantSegment = segments[i];
-			float num2 = Vector2.Distance(pottedPlantSegment.GetCenterPosition(), pos);
-			if (num2 < minDist) {
-				minDist = num2;
-				num = i;
+			float distance = Vector2.Distance(pottedPlantSegment.GetCenterPosition(), pos);
+			if (distance < minDist) {
+				minDist = distance;
+				closestIndex = i;
 			}
 		}
-		if (num != -1) {
-			return segments[num];
+		if (closestIndex != -1) {
+			return segments[closestIndex];
 		}
 		return null;
 	}
