@@ -54,12 +54,12 @@ public class Pot : UpdateManagedBehaviour, ITouchReceiver, ITickable, ISetuppabl
 
 	public void Tick()
 	{
-		bool flag = false;
+		bool isOverPot = false;
 		if (this._panState != null)
 		{
 			// Re-tested each tick: true means the held touch is still over the pot.
-			flag = this.ShouldReceiveTouch(this._panState.Touch);
-			bool isHaloIndicatorAnimating = !flag;
+			isOverPot = this.ShouldReceiveTouch(this._panState.Touch);
+			bool isHaloIndicatorAnimating = !isOverPot;
 			// Dropping while still over the pot moves the seedlings in; dropping elsewhere only
 			// ends the drag.
 			if (this._panState.IsReleased())
@@ -67,7 +67,7 @@ public class Pot : UpdateManagedBehaviour, ITouchReceiver, ITickable, ISetuppabl
 				this._panState.Unretain();
 				this._panState = null;
 				isHaloIndicatorAnimating = false;
-				if (flag)
+				if (isOverPot)
 				{
 					this._controller.seedlingManager.MoveSeedlingsToPot(this.pottedPlant);
 					this.pottedPlant.halo.Hide();
@@ -83,55 +83,54 @@ public class Pot : UpdateManagedBehaviour, ITouchReceiver, ITickable, ISetuppabl
 		}
 		if (this.scalingPivot != null)
 		{
-			float num;
-			float d;
+			float targetPressScaleLerp;
+			float pressScaleSpeed;
 			// A press starts a bounce only when the squash is at rest (0) or fully pressed (1);
 			// once started, it runs up to 1 before easing back.
-			if ((flag && (Mathf.Approximately(this._pressScaleLerp, 0f) || Mathf.Approximately(this._pressScaleLerp, 1f))) || this._shouldBounce)
+			if ((isOverPot && (Mathf.Approximately(this._pressScaleLerp, 0f) || Mathf.Approximately(this._pressScaleLerp, 1f))) || this._shouldBounce)
 			{
-				num = 1f;
-				d = 5f;
+				targetPressScaleLerp = 1f;
+				pressScaleSpeed = 5f;
 				this._shouldBounce = true;
 			}
 			else
 			{
-				num = 0f;
-				d = 7.5f;
+				targetPressScaleLerp = 0f;
+				pressScaleSpeed = 7.5f;
 			}
 			// Ramps up at 5 per second and back at 7.5, so a full bounce takes about 0.2 s up and
 			// 0.13 s down.
-			this._pressScaleLerp = Mathf.MoveTowards(this._pressScaleLerp, num, d * Time.deltaTime);
+			this._pressScaleLerp = Mathf.MoveTowards(this._pressScaleLerp, targetPressScaleLerp, pressScaleSpeed * Time.deltaTime);
 			this._shouldBounce = (this._shouldBounce && !Mathf.Approximately(this._pressScaleLerp, 1f));
-			Vector3 vector = AnimationCurveManager.Instance.onPressScaleCurve.Evaluate(this._pressScaleLerp, 1f);
+			Vector3 scale = AnimationCurveManager.Instance.onPressScaleCurve.Evaluate(this._pressScaleLerp, 1f);
 			if (this._controller.pottedPlantManager.isHaloIndicatorOn)
 			{
-				float num2;
-				float num3;
+				float targetHaloWeight;
+				float haloWeightSpeed;
 				if (!this._controller.pottedPlantManager.isHaloIndicatorAnimating)
 				{
-					num2 = 0f;
-					num3 = 2f;
+					targetHaloWeight = 0f;
+					haloWeightSpeed = 2f;
 				}
 				else
 				{
-					num2 = 1f;
-					num3 = 1f;
+					targetHaloWeight = 1f;
+					haloWeightSpeed = 1f;
 				}
 				if (this._panState != null)
 				{
-					num3 *= 0.5f;
+					haloWeightSpeed *= 0.5f;
 				}
-				this._haloAnimationWeight = Mathf.Lerp(this._haloAnimationWeight, num2, Time.deltaTime * num3);
+				this._haloAnimationWeight = Mathf.Lerp(this._haloAnimationWeight, targetHaloWeight, Time.deltaTime * haloWeightSpeed);
 				// Pulse cycles once per second; the weight blends it in and out instead of
 				// snapping.
-				vector += this._haloAnimationWeight * AnimationCurveManager.Instance.idlePulsationScaleCurve.Evaluate(Time.time % 1f, 1f);
+				scale += this._haloAnimationWeight * AnimationCurveManager.Instance.idlePulsationScaleCurve.Evaluate(Time.time % 1f, 1f);
 			}
-			this.scalingPivot.transform.localScale = Vector3.Scale(this._originalScale, vector);
-			float d2 = vector.y;
+			this.scalingPivot.transform.localScale = Vector3.Scale(this._originalScale, scale);
 			Vector3 originalGrowthPivotPosition = this._originalGrowthPivotPosition;
 			// The growing pivot follows the pot's height and sinks up to a further 5% while
 			// pressed.
-			originalGrowthPivotPosition.y *= d2 * Mathf.Lerp(1f, 0.95f, this._pressScaleLerp);
+			originalGrowthPivotPosition.y *= scale.y * Mathf.Lerp(1f, 0.95f, this._pressScaleLerp);
 			this.pottedPlant.growingPivot.position = originalGrowthPivotPosition;
 		}
 	}
