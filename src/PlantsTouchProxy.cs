@@ -40,82 +40,82 @@ public class PlantsTouchProxy : ITouchReceiver, ITickable, IUpdateManaged
 		{
 			return;
 		}
-		CharacterPlant characterPlant = null;
+		CharacterPlant touchedPlant = null;
 		for (int i = 0; i < this._plants.Count; i++)
 		{
-			CharacterPlant characterPlant2 = this._plants[i];
-			if (characterPlant2.HasTouch())
+			CharacterPlant characterPlant = this._plants[i];
+			if (characterPlant.HasTouch())
 			{
 				// If the camera already follows a touched plant, keep it, so the view never jumps
 				// between plants while any followed plant is held.
-				if (characterPlant2.transform == fixedCameraFollow)
+				if (characterPlant.transform == fixedCameraFollow)
 				{
 					return;
 				}
 				// With several touched plants, the last one in list order wins.
-				characterPlant = characterPlant2;
+				touchedPlant = characterPlant;
 			}
 		}
-		if (characterPlant != null)
+		if (touchedPlant != null)
 		{
-			currentSceneController.labCameraController.SetFixedCameraFollow(characterPlant.transform);
+			currentSceneController.labCameraController.SetFixedCameraFollow(touchedPlant.transform);
 			currentSceneController.labCameraController.ForceFollow(0f);
 		}
 	}
 
 	public TouchLocomotion LocomotorToReceiveTouch(STTouch touch)
 	{
-		TouchLocomotion touchLocomotion = null;
+		TouchLocomotion touchedLocomotion = null;
 		// Sentinel larger than any expected distance-minus-depth score.
-		float num = 100000f;
+		float bestScore = 100000f;
 		for (int i = 0; i < this._plants.Count; i++)
 		{
 			CharacterPlant characterPlant = this._plants[i];
-			TouchLocomotion touchLocomotion2 = characterPlant.locomotion as TouchLocomotion;
-			if (touchLocomotion2 != null)
+			TouchLocomotion touchLocomotion = characterPlant.locomotion as TouchLocomotion;
+			if (touchLocomotion != null)
 			{
-				if (touchLocomotion2.CanReceiveTouch())
+				if (touchLocomotion.CanReceiveTouch())
 				{
-					float num2 = touchLocomotion2.TouchDistanceToCharacter(touch);
+					float distance = touchLocomotion.TouchDistanceToCharacter(touch);
 					// Below this threshold the touch counts as on the plant itself.
-					if (num2 < 0.0001f)
+					if (distance < 0.0001f)
 					{
 						// The main plant takes the touch over any other plant under the finger.
 						if (characterPlant.IsMainPlant())
 						{
-							touchLocomotion = touchLocomotion2;
+							touchedLocomotion = touchLocomotion;
 							break;
 						}
 						// Among other hit plants, lower score wins; subtracting z favours plants
 						// further along z at equal distance.
-						float num3 = num2 - characterPlant.transform.position.z;
-						if (num3 < num)
+						float score = distance - characterPlant.transform.position.z;
+						if (score < bestScore)
 						{
-							num = num3;
-							touchLocomotion = touchLocomotion2;
+							bestScore = score;
+							touchedLocomotion = touchLocomotion;
 						}
 					}
 				}
 			}
 		}
-		if (touchLocomotion != null)
+		if (touchedLocomotion != null)
 		{
-			touchLocomotion.SetTouchStates(true, false);
-			return touchLocomotion;
+			touchedLocomotion.SetTouchStates(true, false);
+			return touchedLocomotion;
 		}
 		// Floor control is only tried when no plant body was hit.
 		for (int j = 0; j < this._plants.Count; j++)
 		{
-			CharacterPlant characterPlant2 = this._plants[j];
-			TouchLocomotion touchLocomotion3 = characterPlant2.locomotion as TouchLocomotion;
-			if (touchLocomotion3 != null)
+			CharacterPlant characterPlant = this._plants[j];
+			TouchLocomotion touchLocomotion = characterPlant.locomotion as TouchLocomotion;
+			if (touchLocomotion != null)
 			{
-				if (touchLocomotion3.CanReceiveTouch())
+				if (touchLocomotion.CanReceiveTouch())
 				{
-					if (touchLocomotion3.IsTouchFloorControl(touch))
+					if (touchLocomotion.IsTouchFloorControl(touch))
 					{
-						touchLocomotion3.SetTouchStates(false, true);
-						return touchLocomotion3;
+						touchLocomotion.SetTouchStates(false, true);
+						return touchLocomotion;
 					}
 				}
 			}
