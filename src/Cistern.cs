@@ -45,19 +45,19 @@ public class Cistern : UpdateManagedBehaviour, ITickable, ISetuppable
 		this._particles = base.GetComponent<ParticleSystem>();
 		this._cam = GameManager.Instance.GetCurrentSceneController<LabController>().labCameraController.labCamera.camera;
 		this._transform = base.transform;
-		float num = 0f;
-		this._franticDropsFillDistribution = new float[10];
+		float distributionSum = 0f;
+		this._franticDropsFillDistribution = new float[FRANTIC_DROPS_ON_CEIL_SMASH];
 		for (int i = 0; i < this._franticDropsFillDistribution.Length; i++)
 		{
 			// Samples the curve at 0, 1/9 ... 1 across the 10 frantic drops.
-			this._franticDropsFillDistribution[i] = this.franticDripFillDistributionCurve.Evaluate((float)i / 9f);
-			num += this._franticDropsFillDistribution[i];
+			this._franticDropsFillDistribution[i] = this.franticDripFillDistributionCurve.Evaluate(i / 9f);
+			distributionSum += this._franticDropsFillDistribution[i];
 		}
 		for (int j = 0; j < this._franticDropsFillDistribution.Length; j++)
 		{
 			// Normalised so the 10 entries together add up to the 0.3 raise, e.g. samples of 1
 			// give 0.03 each.
-			this._franticDropsFillDistribution[j] = this._franticDropsFillDistribution[j] * 0.3f / num;
+			this._franticDropsFillDistribution[j] = this._franticDropsFillDistribution[j] * WATER_LEVEL_RAISE_ON_CEIL_SMASH / distributionSum;
 		}
 	}
 
@@ -65,13 +65,13 @@ public class Cistern : UpdateManagedBehaviour, ITickable, ISetuppable
 	{
 		Vector3 position = this._transform.position;
 		// The drops land on the water surface only while the can is idle.
-		position.y = ((!this.can.idle) ? 12.15f : this.can.waterLevelParent.position.y);
+		position.y = ((!this.can.idle) ? CAN_AWAY_HIT_POSITION : this.can.waterLevelParent.position.y);
 		this.particleHitPlane.position = position;
 		this._timeToNextDrop -= Time.deltaTime;
 		if (this._timeToNextDrop < 0f)
 		{
 			// Frantic drops come every 0.1 s; after the last one the wait goes back to 4 s.
-			this._timeToNextDrop = ((this._franticDripAmount <= 0) ? 4f : 0.1f);
+			this._timeToNextDrop = ((this._franticDripAmount <= 0) ? SECONDS_BETWEEN_DROPS : 0.1f);
 			this._particles.Play();
 			if (this._franticDripAmount > 0)
 			{
@@ -79,7 +79,7 @@ public class Cistern : UpdateManagedBehaviour, ITickable, ISetuppable
 				this._franticDripAmount--;
 				if (this._franticDripAmount == 0)
 				{
-					this._timeToNextDrop = 4f;
+					this._timeToNextDrop = SECONDS_BETWEEN_DROPS;
 				}
 			}
 			else
@@ -99,17 +99,17 @@ public class Cistern : UpdateManagedBehaviour, ITickable, ISetuppable
 		// Counts down, so the distribution is used from its last entry to its first; once used up,
 		// each drop adds the small fixed amount.
 		this._franticDripCollisionCount--;
-		float d;
+		float fillAmount;
 		if (this._franticDripCollisionCount >= 0)
 		{
-			d = this._franticDropsFillDistribution[this._franticDripCollisionCount];
+			fillAmount = this._franticDropsFillDistribution[this._franticDripCollisionCount];
 		}
 		else
 		{
-			d = 0.0011111111f;
+			fillAmount = 0.0011111111f;
 		}
 		this.can.AddDrop(true);
-		this.can.AddWaterLevel(d);
+		this.can.AddWaterLevel(fillAmount);
 		this.can.SaveWaterLevel();
 		// The drop sound only plays when the hit point is on screen; during a frantic burst each
 		// hit raises the pitch by 0.02.
@@ -131,7 +131,7 @@ public class Cistern : UpdateManagedBehaviour, ITickable, ISetuppable
 		}
 		// Touch is off until the temporary camera follow ends, when the callback turns it back on.
 		SingleBehaviour<SimplyTouch>.Instance.Deactivate();
-		this._franticDripAmount = 10;
+		this._franticDripAmount = FRANTIC_DROPS_ON_CEIL_SMASH;
 		// Each frantic drop that hits uses one share of the 0.3 raise.
 		this._franticDripCollisionCount = this._franticDripAmount;
 		this._timeToNextDrop = 0.8f;
