@@ -173,11 +173,10 @@ public class CollisionManager : SingleBehaviour<CollisionManager> {
     }
 
     public Vector3 SolveShelfCollision(Vector3 oldPos, Vector3 newPos, bool flying = false) {
-        Vector3 __newPos = newPos;
         RaycastHit info;
         // An upward ray from the new position finds a shelf overhead; only pushing shelves change
         // the result.
-        if (Physics.Raycast(__newPos, Vector3.up, out info, 10f, CollisionManager.Instance.floorLayerMask))
+        if (Physics.Raycast(newPos, Vector3.up, out info, 10f, CollisionManager.Instance.floorLayerMask))
         {
             bool found = false;
             for (var i=0; i<pushingShelfs.Length; i++)
@@ -262,18 +261,18 @@ public class CollisionManager : SingleBehaviour<CollisionManager> {
         r.direction = Vector3.up;
         UpdateWallBoundInfo(r, floorLayerMask, "'Ceiling wall'", 20f);
 
-        bool didIteraction = false;
+        bool hitDepthWall = false;
 
         r.direction = Vector3.forward;
-        didIteraction = UpdateWallBoundInfo(r, wallLayerMask, "'Forward wall'", 0f);
+        hitDepthWall = UpdateWallBoundInfo(r, wallLayerMask, "'Forward wall'", 0f);
 
         r.direction = Vector3.back;
-        didIteraction = UpdateWallBoundInfo(r, wallLayerMask, "'Back wall'", 0f) || didIteraction;
+        hitDepthWall = UpdateWallBoundInfo(r, wallLayerMask, "'Back wall'", 0f) || hitDepthWall;
 
         r.direction = Vector3.down;
         // Floor encapsulation runs only when neither the forward nor the back wall was hit, so the
         // floor collider's own z extent sets the depth instead.
-        UpdateWallBoundInfo(r, floorLayerMask, "'Floor wall'", 0f, !didIteraction);
+        UpdateWallBoundInfo(r, floorLayerMask, "'Floor wall'", 0f, !hitDepthWall);
 
         _wallMax = sceneBounds.max;
         _wallMin = sceneBounds.min;
@@ -291,12 +290,12 @@ public class CollisionManager : SingleBehaviour<CollisionManager> {
             }
 
             if(floorEncapsulation) {
-                Vector3 aux = hit.point;
+                Vector3 edgePoint = hit.point;
                 var theMax = hit.collider.bounds.max;
-                aux.z = theMax.z;
-                sceneBounds.Encapsulate(aux);
-                aux.z = hit.collider.bounds.min.z;
-                sceneBounds.Encapsulate(aux);
+                edgePoint.z = theMax.z;
+                sceneBounds.Encapsulate(edgePoint);
+                edgePoint.z = hit.collider.bounds.min.z;
+                sceneBounds.Encapsulate(edgePoint);
             } else {
                 sceneBounds.Encapsulate(hit.point);
             }
