@@ -62,7 +62,7 @@ public class LabStateSoundController
         if (_lastLandingTime > Time.time - 0.24f || (_curState == CharacterPlant.State.Idle && !_hasPlayedSFX))
             return;
 
-        _pendingSFX = impactMagnitude > 20 ? AudioHub.general.plantLandsHard : AudioHub.general.plantLandsSoft;
+        _pendingSFX = impactMagnitude > MIN_FORCE_FOR_HARD_IMPACT ? AudioHub.general.plantLandsHard : AudioHub.general.plantLandsSoft;
         _pendingVoice = hurtLanding ? CharacterVoice.VoiceEffect.hurtGrunt : CharacterVoice.VoiceEffect.none;
         
         SetState(CharacterPlant.State.Idle);
