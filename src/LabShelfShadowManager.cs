@@ -33,13 +33,13 @@ public class LabShelfShadowManager : MonoBehaviour
                 // Fades out as the plant moves past the shadow in Z, over alphaZFade. It also
                 // fades between alphaYStart and alphaYEnd of height gap, where the plant sits
                 // below the shadow.
-                var delta = Mathf.Lerp(1, 0, (pos.z - shadowPos.z) / alphaZFade);
-                delta *= Mathf.Lerp(1, 0, (shadowPos.y - pos.y - alphaYStart) / (alphaYEnd - alphaYStart));
+                var alpha = Mathf.Lerp(1, 0, (pos.z - shadowPos.z) / alphaZFade);
+                alpha *= Mathf.Lerp(1, 0, (shadowPos.y - pos.y - alphaYStart) / (alphaYEnd - alphaYStart));
                 // The two factors are multiplied before the clamp, so two negative factors give a
-                // positive delta and leave the renderer enabled.
-                r.enabled = delta > 0;
+                // positive alpha and leave the renderer enabled.
+                r.enabled = alpha > 0;
                 // Accessing .material creates a per-renderer material instance.
-                r.material.SetFloat(_AlphaID, Mathf.Clamp01(delta));
+                r.material.SetFloat(_AlphaID, Mathf.Clamp01(alpha));
             }
         }
     }
