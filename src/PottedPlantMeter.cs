@@ -9,7 +9,7 @@ public class PottedPlantMeter : MonoBehaviour
 
 	public float frequency = 0.5f;
 
-	private Vector3 _org;
+	private Vector3 _originalEulerAngles;
 
 	private PottedPlantManager _pottedPlantManager;
 
@@ -17,7 +17,7 @@ public class PottedPlantMeter : MonoBehaviour
 	void Start()
 	{
 		this.trans = base.transform;
-		this._org = this.trans.eulerAngles;
+		this._originalEulerAngles = this.trans.eulerAngles;
 		base.StartCoroutine(this.CustomUpdate());
 	}
 
@@ -50,7 +50,7 @@ public class PottedPlantMeter : MonoBehaviour
 		Vector2 pottedPlantNextGrowingSegment = this._pottedPlantManager.GetPottedPlantNextGrowingSegment();
 		// Progress is x / y. A zero or infinite y, or an infinite x, gives 0, e.g. (3, 4) turns
 		// the dial 270 degrees.
-		float d = (pottedPlantNextGrowingSegment.y == 0f || float.IsInfinity(pottedPlantNextGrowingSegment.y) || float.IsInfinity(pottedPlantNextGrowingSegment.x)) ? 0f : (pottedPlantNextGrowingSegment.x / pottedPlantNextGrowingSegment.y);
-		this.trans.eulerAngles = this._org + Vector3.forward * Mathf.Lerp(0f, 360f, d);
+		float progress = (pottedPlantNextGrowingSegment.y == 0f || float.IsInfinity(pottedPlantNextGrowingSegment.y) || float.IsInfinity(pottedPlantNextGrowingSegment.x)) ? 0f : (pottedPlantNextGrowingSegment.x / pottedPlantNextGrowingSegment.y);
+		this.trans.eulerAngles = this._originalEulerAngles + Vector3.forward * Mathf.Lerp(0f, 360f, progress);
 	}
 }
