@@ -7,11 +7,11 @@ public class SetCollidersFloorable : MonoBehaviour
 {
 	void Start()
 	{
-		Collider[] componentsInChildren = base.GetComponentsInChildren<Collider>();
+		Collider[] colliders = base.GetComponentsInChildren<Collider>();
 		int floorLayer = SingleBehaviour<CollisionManager>.Instance.floorLayer;
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		for (int i = 0; i < colliders.Length; i++)
 		{
-			componentsInChildren[i].gameObject.layer = floorLayer;
+			colliders[i].gameObject.layer = floorLayer;
 		}
 	}
 }
