@@ -14,11 +14,11 @@ public class GroundDeformer : UpdateManagedBehaviour, ISetuppable, ITickable
     public void Setup()
     {
         _distanceID = Shader.PropertyToID("_Distance");
-        _localPosID = Shader.PropertyToID("_DeformWorldPos");
+        _deformWorldPosID = Shader.PropertyToID("_DeformWorldPos");
         // A private copy of the material, so shared floor assets are not changed. The start
         // position is far away so there is no visible bulge before the first target.
         _material = new Material(floorMaterial);
-        _material.SetVector(_localPosID, Vector4.one * 100);
+        _material.SetVector(_deformWorldPosID, Vector4.one * 100);
         _material.SetFloat(_distanceID, 0.01f);
         for (int i = 0; i < affectedRenderers.Length; i++)
         {
@@ -28,7 +28,7 @@ public class GroundDeformer : UpdateManagedBehaviour, ISetuppable, ITickable
     }
 
     Material _material;
-    int _distanceID, _localPosID;
+    int _distanceID, _deformWorldPosID;
 
     [Header("Config")]
     public AnimationCurve distanceToStrengthCurve;
@@ -78,7 +78,7 @@ public class GroundDeformer : UpdateManagedBehaviour, ISetuppable, ITickable
         var pos = transform.position;
         Vector4 materialPos = pos;
         materialPos.w = _strength;
-        _material.SetVector(_localPosID, materialPos);
+        _material.SetVector(_deformWorldPosID, materialPos);
         _material.SetFloat(_distanceID, _distance);
         if (_deflating)
         {
