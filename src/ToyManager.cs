@@ -224,8 +224,7 @@ public class ToyManager : SingleUpdateManagedBehaviour<ToyManager>, ISetuppable,
 			return;
 		}
 		
-		IReusable reusable = _flowers.GetRetainedReusable();
-		AttachingFlower flower = (AttachingFlower) reusable;
+		AttachingFlower flower = _flowers.GetRetainedReusable();
 		
 		flower.transform.position = position;
 		flower.gameObject.SetActive(true);
@@ -301,10 +300,10 @@ public class ToyManager : SingleUpdateManagedBehaviour<ToyManager>, ISetuppable,
 			MushroomInfo info = mushroomInfos[i];
 			
 			// Check distance from mushrooms
-			Vector3 output = info.position - position;
+			Vector3 offset = info.position - position;
 			
 			// Compares squared distances: toys must be at least 2 units apart.
-			if (output.sqrMagnitude < 2.0f * 2.0f)
+			if (offset.sqrMagnitude < 2.0f * 2.0f)
 			{
 				return false;
 			}
