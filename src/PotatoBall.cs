@@ -90,7 +90,7 @@ public class PotatoBall : UpdateManagedBehaviour, ITouchReceiver, ITickable, IFi
 		float dist = Vector3.Distance(transform.position, plant.transform.position);
 		// How long the plant keeps looking at the ball grows with distance: 0 units gives 2 s, 5
 		// gives 3.5 s, 10 or more gives 5 s.
-		float time = Mathf.Lerp(2.0f, 5.0f, dist / 10.0f);
+		float lookTime = Mathf.Lerp(2.0f, 5.0f, dist / 10.0f);
 	
 		_lookAtBallWeight = Mathf.MoveTowards(_lookAtBallWeight, 0.5f, Time.deltaTime * 0.1f);
 		
@@ -105,7 +105,7 @@ public class PotatoBall : UpdateManagedBehaviour, ITouchReceiver, ITickable, IFi
 
 			_rigidbody.detectCollisions = true;
 			
-			plant.AllowEnteringIdle(Time.time + time + 0.5f);
+			plant.AllowEnteringIdle(Time.time + lookTime + 0.5f);
 		}
 		else 
 		{
@@ -114,7 +114,7 @@ public class PotatoBall : UpdateManagedBehaviour, ITouchReceiver, ITickable, IFi
 				plant.characterAnimator.FadeOut();
 			}
 
-			plant.characterReactor.LookAtThenReact(transform, ReactionEnum.None, 0, 50, _lookAtBallWeight, time);
+			plant.characterReactor.LookAtThenReact(transform, ReactionEnum.None, 0, 50, _lookAtBallWeight, lookTime);
 		}
 	}
 
@@ -124,9 +124,9 @@ public class PotatoBall : UpdateManagedBehaviour, ITouchReceiver, ITickable, IFi
 		Vector3 shadowScale = _originalShadowSize;
 		// The shadow width shrinks toward 0.9 as the curve over height rises, keeping the original
 		// height scale.
-		float f = Mathf.LerpUnclamped(0.9f, _originalShadowSize.x, shadowScaleBasedOnBallY.Evaluate(transform.position.y));
-		shadowScale.x = f;
-		shadowScale.z = f;
+		float shadowWidth = Mathf.LerpUnclamped(0.9f, _originalShadowSize.x, shadowScaleBasedOnBallY.Evaluate(transform.position.y));
+		shadowScale.x = shadowWidth;
+		shadowScale.z = shadowWidth;
 		_shadow.shadow.transform.localScale = shadowScale;
 	}
 	
@@ -153,25 +153,25 @@ public class PotatoBall : UpdateManagedBehaviour, ITouchReceiver, ITickable, IFi
 		
 		graphicsTransform.localScale = Vector3.one * pickupScaleCurve.Evaluate(_draggingTime);
 		
-		Vector3 state = _panState.CurrentTransformedPosition;
+		Vector3 target = _panState.CurrentTransformedPosition;
 		// The drag target is kept between heights 0 and 300.
-		state.y = Mathf.Clamp(state.y, 0, 300);
+		target.y = Mathf.Clamp(target.y, 0, 300);
 		
-		Vector3 p = state - _rigidbody.position;
-		float distance = p.magnitude;
+		Vector3 toTarget = target - _rigidbody.position;
+		float distance = toTarget.magnitude;
 
 		// Pull strength rises as the ball nears the target: 5 units or more gives 1, zero distance
 		// gives 7.
-		float mass = Mathf.Lerp(1.0f, 7.0f, Mathf.InverseLerp(5.0f, 0.0f, distance));
+		float pullStrength = Mathf.Lerp(1.0f, 7.0f, Mathf.InverseLerp(5.0f, 0.0f, distance));
 		
 		// When moving well off the target direction, velocity is turned toward it first so the
 		// ball doesn't orbit.
-		if (Vector3.Dot(p.normalized, _rigidbody.velocity.normalized) < 0.9f)
+		if (Vector3.Dot(toTarget.normalized, _rigidbody.velocity.normalized) < 0.9f)
 		{
-			_rigidbody.velocity = Vector3.Slerp(_rigidbody.velocity, p, Time.fixedDeltaTime * 10);
+			_rigidbody.velocity = Vector3.Slerp(_rigidbody.velocity, toTarget, Time.fixedDeltaTime * 10);
 		}
 		
-		_rigidbody.AddForce(p * 20.0f * mass);
+		_rigidbody.AddForce(toTarget * 20.0f * pullStrength);
 		
 		// Extra damping
 		_rigidbody.velocity = Vector3.ClampMagnitude(_rigidbody.velocity, distance * 7.0f);
