@@ -223,8 +223,7 @@ public class PottedPlantSegment : MonoBehaviour
 		// Weight 0 allows only 1 degree of turn; weight 1 allows the blueprint maximum.
 		float maxAngle = Mathf.Lerp(1f, blueprint.maxLookAtRotation, weight);
 
-		Vector3 trueFacing = position - transform.position;
-		Vector3 toTarget = trueFacing;
+		Vector3 toTarget = position - transform.position;
 		// Per-segment random gain of 1–3 on x, so stacked segments bend by different amounts.
 		toTarget.x *= _uniqueRandToTarget;
 
@@ -285,7 +284,7 @@ public class PottedPlantSegment : MonoBehaviour
 		for (int i = 1; i <= levels; i++) {
 			pokeDelay += delay;
 			pokeDelay *= increaseFactor;
-			float pokeSpeed = Mathf.Lerp(1f, 1.5f, (float)i / (float)levels);
+			float pokeSpeed = Mathf.Lerp(1f, 1.5f, (float)i / levels);
 			pottedPlant.GetSegment(this, i).AnimatePoke(pokeSpeed, pokeDelay);
 			pottedPlant.GetSegment(this, -i).AnimatePoke(pokeSpeed, pokeDelay);
 		}
