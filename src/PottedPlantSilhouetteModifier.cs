@@ -61,15 +61,15 @@ public class PottedPlantSilhouetteModifier : PottedPlantModifier
             
 
             // Single-slot array reused so per-segment mode shares the loop below.
-            SidewaysTransform[] chances = new SidewaysTransform[1];
+            SidewaysTransform[] segmentRootOnly = new SidewaysTransform[1];
             for (int i = 0; i < segments.Count; i++)
             {
                 PottedPlantSegment segment = segments[i];
                 SidewaysTransform[] sidewaysTransforms;
                 if (applyCurveOncePerSegment)
                 {
-                    chances[0] = segment.originalTransformInfo;
-                    sidewaysTransforms = chances;
+                    segmentRootOnly[0] = segment.originalTransformInfo;
+                    sidewaysTransforms = segmentRootOnly;
                 }
                 else
                 {
