@@ -219,9 +219,9 @@ public class LabLocomotion : TouchLocomotion
             // the direction is more upward than along x.
             bool shouldByTap = verticalDistance > 1.5f && normalizedDir.y > Mathf.Abs(normalizedDir.x);
 
-            bool lockedByLedge1 = plant.lockedByLedgeTime > 0.3f;
-            bool lockedByLedge2 = plant.lockedByLedgeTimeZ > 0.3f;
-            bool lockedByLedge = lockedByLedge1 ? true : lockedByLedge2;
+            bool lockedByLedgeX = plant.lockedByLedgeTime > 0.3f;
+            bool lockedByLedgeZ = plant.lockedByLedgeTimeZ > 0.3f;
+            bool lockedByLedge = lockedByLedgeX ? true : lockedByLedgeZ;
             bool jumpToGround = false;
 
             bool shouldByLedge = lockedByLedge;
@@ -252,7 +252,7 @@ public class LabLocomotion : TouchLocomotion
 
                             var distanceDir = Vector3Extensions.Sign(ledgeDistance);
 
-                            if (lockedByLedge2)
+                            if (lockedByLedgeZ)
                             {
                                 // Blocked on z: moves at most 1 on z, and moves on x at least a
                                 // quarter of that.
