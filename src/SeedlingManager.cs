@@ -69,8 +69,7 @@ public class SeedlingManager : ITickable, ITouchReceiver, IUpdateManaged
 			// how many appear.
 			for(int i = 0; i < numberOfSeedlings && i < spawnPoints.Length; ++i)
 			{
-				int tmp = i;
-				CharacterPlant seedling = pm.InstantiatePlant(seedlingTypeId, spawnPointList[tmp]);
+				CharacterPlant seedling = pm.InstantiatePlant(seedlingTypeId, spawnPointList[i]);
 				seedling.parentPlant = parentPlant;
 				Transform t = seedling.transform;
 				t.name = t.name + "Seedling" + i;
