@@ -348,13 +348,13 @@ public class SeedlingManager : ITickable, ITouchReceiver, IUpdateManaged
 		lookAtPoint.z += 5f;
 
 		Vector3 playerPosition = lab.currentPlant.transform.position;
-		ReactionEnum lvpReaction = ReactionEnum.None;
+		ReactionEnum playerReaction = ReactionEnum.None;
 		float xDistToPlayer = Math.Abs(lookAtPoint.x - playerPosition.x);
 		if(xDistToPlayer < 10)
-		{lvpReaction = ReactionEnum.StationLike;}
+		{playerReaction = ReactionEnum.StationLike;}
 
 
-		lab.currentPlant.characterReactor.LookAtThenReact(lookAtPoint, lvpReaction, 0, 4.3f, 
+		lab.currentPlant.characterReactor.LookAtThenReact(lookAtPoint, playerReaction, 0, 4.3f, 
 			totalLookAtWeight:Mathf.Lerp(0.5f, 0.1f, (xDistToPlayer-3)/4f), autoStopAfterXSeconds:10);
 
 		// Resets the static count so the next lab visit spawns no seedlings.
