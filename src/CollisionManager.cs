@@ -122,10 +122,10 @@ public class CollisionManager : SingleBehaviour<CollisionManager> {
     public Vector2 ComputeFloorDepthBoundsToScreenPos() {
         Camera c = _mainCamera;
         float minX = 0f;
-        float minZ = 0f;
+        float minY = 0f;
         var theMax = sceneBounds.max;
-        Vector3 backTopPos = c.WorldToScreenPoint(new Vector3(minX, minZ, theMax.z));
-        Vector3 frontTopPos = c.WorldToScreenPoint(new Vector3(minX, minZ, sceneBounds.min.z));
+        Vector3 backTopPos = c.WorldToScreenPoint(new Vector3(minX, minY, theMax.z));
+        Vector3 frontTopPos = c.WorldToScreenPoint(new Vector3(minX, minY, sceneBounds.min.z));
 
         return new Vector2(backTopPos.y, frontTopPos.y);
     }
