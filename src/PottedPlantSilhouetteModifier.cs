@@ -56,7 +56,7 @@ public class PottedPlantSilhouetteModifier : PottedPlantModifier
             if (basedOnSegmentCountScaleMultiplier.Duration() > 0)
             {
                 // Evaluated at segment count over maximum height, usually 0 to 1.
-                scaleMultiplier = basedOnSegmentCountScaleMultiplier.Evaluate((float) segments.Count / (float)pottedPlant.maxPottedPlantGrowHeight);
+                scaleMultiplier = basedOnSegmentCountScaleMultiplier.Evaluate((float) segments.Count / pottedPlant.maxPottedPlantGrowHeight);
             }
             
 
