@@ -893,12 +893,12 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			Vector3 centerPosition = characterPlant.GetCenterPosition();
 			// Characters 4 or more units away horizontally are ignored.
 			if (!(Mathf.Abs(position.x - centerPosition.x) >= 4f)) {
-				Transform transform = characterPlant.transform;
-				if (InterestedIn(transform)) {
+				Transform plantTransform = characterPlant.transform;
+				if (InterestedIn(plantTransform)) {
 					PottedPlantSegment pottedPlantSegment = PositionToSegment(centerPosition, PottedPlantInteractedObject.maxDist * 2f);
 					if (pottedPlantSegment != null) {
 						PottedPlantInteractedObject pottedPlantInteractedObject = new PottedPlantInteractedObject();
-						pottedPlantInteractedObject.Setup(transform, pottedPlantSegment);
+						pottedPlantInteractedObject.Setup(plantTransform, pottedPlantSegment);
 						_interactedObjects.Add(pottedPlantInteractedObject);
 					}
 				}
