@@ -171,17 +171,17 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		}
 
 		public void SetColorSetOnMaterial(Material material, Color32[] colorSet, Color32[] originalColorSet) {
-			Color32[] array = colorSet;
+			Color32[] appliedColorSet = colorSet;
 			// Materials are matched by name because the cache holds instances copied from the
 			// keep-original mouth material. These take the blueprint's original colours instead of
 			// the plant's colour set.
 			if (material.name.Equals(SingleBehaviour<MaterialHub>.Instance.pottedPlantMouthKeepOriginalColorsMaterial.name, StringComparison.Ordinal)) {
-				array = originalColorSet;
+				appliedColorSet = originalColorSet;
 			}
-			material.SetColor(_color1ID, array[0]);
-			material.SetColor(_color2ID, array[1]);
-			material.SetColor(_color3ID, array[2]);
-			material.SetColor(_color4ID, array[3]);
+			material.SetColor(_color1ID, appliedColorSet[0]);
+			material.SetColor(_color2ID, appliedColorSet[1]);
+			material.SetColor(_color3ID, appliedColorSet[2]);
+			material.SetColor(_color4ID, appliedColorSet[3]);
 		}
 
 		public Material Get(Material sharedMaterial, PottedPlantSegmentBlueprint segmentBlueprint) {
@@ -192,9 +192,9 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			if (segmentBlueprint != null) {
 				PottedPlantMaterialBlueprint[] materialConfigs = segmentBlueprint.materialConfigs;
 				// The last blueprint that applies wins when several match.
-				foreach (PottedPlantMaterialBlueprint pottedPlantMaterialBlueprint2 in materialConfigs) {
-					if (pottedPlantMaterialBlueprint2.AppliesTo(sharedMaterial)) {
-						pottedPlantMaterialBlueprint = pottedPlantMaterialBlueprint2;
+				foreach (PottedPlantMaterialBlueprint materialConfig in materialConfigs) {
+					if (materialConfig.AppliesTo(sharedMaterial)) {
+						pottedPlantMaterialBlueprint = materialConfig;
 					}
 				}
 			}
@@ -209,21 +209,20 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			}
 			Material material = new Material(sharedMaterial);
 			material.SetFloat(_plantTimeOffsetID, _plantTimeOffset);
-			float value = 0f;
+			float basePushZ = 0f;
 			// Segment materials add the pot offset to their own _PushZ. Pot renderers, which pass
 			// a null blueprint, start from zero.
 			if (material.HasProperty(_pushZID) && segmentBlueprint != null) {
-				value = material.GetFloat(_pushZID);
+				basePushZ = material.GetFloat(_pushZID);
 			}
-			material.SetFloat(_pushZID, value + _pushZ);
+			material.SetFloat(_pushZID, basePushZ + _pushZ);
 			if (_colorSet != null) {
 				SetColorSetOnMaterial(material, _colorSet, _originalColorSet);
 			}
 			if (pottedPlantMaterialBlueprint != null) {
 				pottedPlantMaterialBlueprint.Apply(material, segmentBlueprint);
 			}
-			MaterialCacheInfo item = new MaterialCacheInfo(sharedMaterial, material, pottedPlantMaterialBlueprint);
-			_materialInfos.Add(item);
+			_materialInfos.Add(new MaterialCacheInfo(sharedMaterial, material, pottedPlantMaterialBlueprint));
 			return material;
 		}
 
@@ -321,7 +320,7 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		segments = new List<PottedPlantSegment>();
 		_materialCache = new MaterialCache();
 		// Each pushZIndex step moves the pot's materials a fixed depth amount.
-		_materialCache.SetPushZ(0.021666666f * (float)pushZIndex);
+		_materialCache.SetPushZ(0.021666666f * pushZIndex);
 		for (int i = 0; i < pushZRenderers.Length; i++) {
 			Renderer renderer = pushZRenderers[i];
 			renderer.sharedMaterial = _materialCache.Get(renderer.sharedMaterial, null);
@@ -348,9 +347,9 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		_potDNA.Setup();
 		_materialCache.Setup(pushZRenderers);
 		Color32[] colorSet = PlantManager.GetColorSets()[_plantSaveData.colorSetIndex];
-		int colorSetSource = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true).colorSetIndex;
-		Color32[] colorSet2 = PlantManager.GetColorSets()[colorSetSource];
-		_materialCache.SetColorSet(colorSet, colorSet2);
+		int originalColorSetIndex = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true).colorSetIndex;
+		Color32[] originalColorSet = PlantManager.GetColorSets()[originalColorSetIndex];
+		_materialCache.SetColorSet(colorSet, originalColorSet);
 		_plantBlueprint = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true);
 		_blueprint = _plantBlueprint.pottedPlantBlueprint;
 		if (!(_blueprint == null)) {
@@ -378,14 +377,14 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	private int SecondsToGrowToNextLevel(int level) {
-		int num = PottedPlantManager.growthInterval;
+		int interval = PottedPlantManager.growthInterval;
 		// Interval multiplies once per level until it reaches the cap. Example: base 60, factor 2,
 		// level 3 gives 480, then it is clamped to growthMaxInterval.
-		while (level > 0 && num < PottedPlantManager.growthMaxInterval) {
-			num *= PottedPlantManager.growthIncreaseFactor;
+		while (level > 0 && interval < PottedPlantManager.growthMaxInterval) {
+			interval *= PottedPlantManager.growthIncreaseFactor;
 			level--;
 		}
-		return Mathf.Min(num, PottedPlantManager.growthMaxInterval);
+		return Mathf.Min(interval, PottedPlantManager.growthMaxInterval);
 	}
 
 	public PlantTypeID GetPottedPlantTypeID() {
@@ -396,8 +395,8 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	private int ComputeMaxGrowHeight(PottedPlantBlueprint blueprint) {
-		float num = SegmentHeight(_blueprint.GetSegmentBlueprint(0).prefab) + SegmentHeight(_blueprint.GetSegmentBlueprint(1).prefab);
-		float num2 = 0f;
+		float baseAndTopHeight = SegmentHeight(_blueprint.GetSegmentBlueprint(0).prefab) + SegmentHeight(_blueprint.GetSegmentBlueprint(1).prefab);
+		float middleHeight = 0f;
 		float factor = 1f;
 		if (_blueprint.silhouetteModifier != null) {
 			factor = _blueprint.silhouetteModifier.GetApproxScaleFactor();
@@ -405,44 +404,43 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		if (_plantSaveData.isCrossBred) {
 			factor *= CrossBreedManager.GetSizeChangeBasedOnInfluenceType(_plantSaveData, InfluenceType.Size, -1f, -1f);
 		}
-		num *= factor;
+		baseAndTopHeight *= factor;
 		PottedPlantSegmentBlueprint segmentBlueprint = _blueprint.GetSegmentBlueprint(2);
 		for (int i = 0; i < segmentBlueprint.prefabs.Length; i++) {
-			num2 = Mathf.Max(SegmentHeight(segmentBlueprint.prefabs[i]), num2);
+			middleHeight = Mathf.Max(SegmentHeight(segmentBlueprint.prefabs[i]), middleHeight);
 		}
-		float num3 = SingleBehaviour<CollisionManager>.Instance.sceneBounds.size.y * 0.92f;
+		float usableHeight = SingleBehaviour<CollisionManager>.Instance.sceneBounds.size.y * 0.92f;
 		// Usable height is 92% of the scene bounds. Base and second segment heights (scaled by
 		// factor) are subtracted, and the rest is divided by the tallest middle prefab. The 2
 		// counts base and top. Example: 10 units of scene gives 9.2; with base+top at 2.2 and a
 		// middle of 1.0 at factor 1, the result is 2 + 7 = 9.
-		return 2 + Mathf.FloorToInt((num3 - num) / (num2 * factor));
+		return 2 + Mathf.FloorToInt((usableHeight - baseAndTopHeight) / (middleHeight * factor));
 	}
 
 	private float SegmentHeight(PottedPlantSegment segment) {
-		float num = 0f;
+		float height = 0f;
 		if (segment.growingPivot != null) {
-			Vector3 vector = segment.growingPivot.position;
-			num = Mathf.Abs(vector.y - segment.transform.position.y) * 1.05f;
+			height = Mathf.Abs(segment.growingPivot.position.y - segment.transform.position.y) * 1.05f;
 		}
 		// Pivots under 0.1 units apart are treated as unusable, and the renderer bounds height is
 		// used instead. The 1.05 factor adds a small margin. This expects at least one child
 		// renderer.
-		if (num < 0.1f) {
-			Renderer[] componentsInChildren = segment.GetComponentsInChildren<Renderer>();
-			Bounds bounds = componentsInChildren[0].bounds;
-			for (int i = 1; i < componentsInChildren.Length; i++) {
-				bounds.Encapsulate(componentsInChildren[i].bounds);
+		if (height < 0.1f) {
+			Renderer[] renderers = segment.GetComponentsInChildren<Renderer>();
+			Bounds bounds = renderers[0].bounds;
+			for (int i = 1; i < renderers.Length; i++) {
+				bounds.Encapsulate(renderers[i].bounds);
 			}
-			num = bounds.size.y;
+			height = bounds.size.y;
 		}
-		return num;
+		return height;
 	}
 
 	private void SetGrowthProgress(int growthProgress) {
-		int growthProgress2 = _saveData.growthProgress;
+		int previousGrowthProgress = _saveData.growthProgress;
 		growthProgress = Mathf.Min(growthProgress, maxPottedPlantGrowHeight);
 		_saveData.SetGrowthProgress(growthProgress);
-		if (growthProgress2 < maxPottedPlantGrowHeight && _saveData.growthProgress >= maxPottedPlantGrowHeight) {
+		if (previousGrowthProgress < maxPottedPlantGrowHeight && _saveData.growthProgress >= maxPottedPlantGrowHeight) {
 			Tracking.SendEvent("[In-App]-Potted Plant Max", "Plant Name", _plantSaveData.baseType.ToString(), "Pot Position", potID + 1 + "");
 		}
 	}
@@ -451,8 +449,7 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		_saveData.ResetProgress();
 		LabController currentSceneController = GameManager.Instance.GetCurrentSceneController<LabController>();
 		for (int i = 0; i < segments.Count; i++) {
-			StrengthBasedParticleSystem strengthBasedParticleSystem = currentSceneController.poofParticles.Get();
-			strengthBasedParticleSystem.Play(segments[i].transform.position, Quaternion.identity, UnityEngine.Random.Range(0.5f, 1f));
+			currentSceneController.poofParticles.Get().Play(segments[i].transform.position, Quaternion.identity, UnityEngine.Random.Range(0.5f, 1f));
 			UnityEngine.Object.Destroy(segments[i].gameObject);
 		}
 		segments.Clear();
@@ -521,20 +518,20 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	private void PerformGrow() {
-		int num = 1;
+		int newSegmentIndex = 1;
 		int count = segments.Count;
 		if (count == 0) {
-			num = 0;
+			newSegmentIndex = 0;
 			_plantDNA.UpdateDNA(_plantSaveData);
 		}
-		PottedPlantSegment newSegment = AddNewSegmentAtIndex(num);
+		PottedPlantSegment newSegment = AddNewSegmentAtIndex(newSegmentIndex);
 		_isShillhoueteModifierAnimating = true;
 		_sillhoueteAnimationTime = 0f;
 		_blueprint.silhouetteModifier.Apply(this);
 		for (int i = 0; i < segments.Count; i++) {
 			segments[i].AnimateSillhouete(0f);
 		}
-		AnimateGrowth(newSegment, num);
+		AnimateGrowth(newSegment, newSegmentIndex);
 	}
 
 	private PottedPlantSegment AddNewSegmentAtIndex(int index) {
@@ -571,16 +568,16 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	private void AnimateGrowth(PottedPlantSegment newSegment, int newSegmentIndex) {
 		AudioManager.PlayEffect(AudioHub.lab.labPottedPlantGrow, newSegment.transform.position, -1f, -1f);
 		newSegment.Grow();
-		int num = 0;
-		int num2 = segments.Count - newSegmentIndex - 1;
+		int reactionIndex = 0;
+		int segmentsAbove = segments.Count - newSegmentIndex - 1;
 		for (int i = newSegmentIndex + 1; i < segments.Count; i++) {
 			// Segments above the new one react with increasing delay and strength. The delay
 			// reaches up to count/10 seconds, and the strength runs from 1 to 2.
-			float num3 = (float)num / (float)num2;
-			num++;
-			float delay = Mathf.Lerp(0f, (float)segments.Count / 10f, num3);
-			float num4 = Mathf.Lerp(1f, 2f, num3);
-			StartCoroutine(segments[i].PlayGrowReaction(delay, num4));
+			float t = (float)reactionIndex / segmentsAbove;
+			reactionIndex++;
+			float delay = Mathf.Lerp(0f, segments.Count / 10f, t);
+			float speed = Mathf.Lerp(1f, 2f, t);
+			StartCoroutine(segments[i].PlayGrowReaction(delay, speed));
 			segments[i].AnimateHappyReaction();
 		}
 		if (_endPrepareGrow) {
@@ -635,17 +632,17 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			return;
 		}
 		_materialCache.Update(growingPivot.position);
-		float num = 0f;
+		float movement = 0f;
 		int i = 0;
 		for (int count = segments.Count; i < count; i++) {
 			segments[i].Tick();
-			num += segments[i].GetMovementRef();
+			movement += segments[i].GetMovementRef();
 		}
 		// The movement loop only plays once summed movement exceeds 1. It is then averaged per
 		// segment and clamped for volume.
-		if (num > 1f) {
-			num /= (float)segments.Count;
-			_movementLoop = AudioManager.PlayLoop(AudioHub.lab.labPottedPlantMoves, _movementLoop, base.transform.position, Mathf.Clamp01(num), 1f);
+		if (movement > 1f) {
+			movement /= segments.Count;
+			_movementLoop = AudioManager.PlayLoop(AudioHub.lab.labPottedPlantMoves, _movementLoop, base.transform.position, Mathf.Clamp01(movement), 1f);
 		}
 		if (_state != State.Growing) {
 			InteractionTick();
@@ -668,84 +665,84 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	private PottedPlantSegment InstantiateSegment(PottedPlantSegmentBlueprint segmentBlueprint) {
-		PottedPlantSegment pottedPlantSegment = null;
+		PottedPlantSegment prefab = null;
 		// The structure pattern applies only to middle segments, cycling through its
 		// comma-separated prefab indices. Entries that cannot be parsed fall back to a seeded
 		// random prefab.
-		int num = segments.Count - 2;
-		if (num >= 0) {
+		int middleIndex = segments.Count - 2;
+		if (middleIndex >= 0) {
 			string pattern = _blueprint.segmentStructureModifier.pattern;
 			if (pattern != null && pattern.Length > 0) {
-				string[] array = pattern.Split(',');
-				num %= array.Length;
-				if (int.TryParse(array[num], out int result)) {
-					result %= segmentBlueprint.prefabs.Length;
-					pottedPlantSegment = segmentBlueprint.prefabs[result];
+				string[] prefabIndices = pattern.Split(',');
+				middleIndex %= prefabIndices.Length;
+				if (int.TryParse(prefabIndices[middleIndex], out int prefabIndex)) {
+					prefabIndex %= segmentBlueprint.prefabs.Length;
+					prefab = segmentBlueprint.prefabs[prefabIndex];
 				}
 			}
 		}
-		if (pottedPlantSegment == null) {
-			pottedPlantSegment = segmentBlueprint.prefabs[random.Next(0, segmentBlueprint.prefabs.Length)];
+		if (prefab == null) {
+			prefab = segmentBlueprint.prefabs[random.Next(0, segmentBlueprint.prefabs.Length)];
 		}
-		PottedPlantSegment pottedPlantSegment2 = UnityEngine.Object.Instantiate(pottedPlantSegment);
-		pottedPlantSegment2.segmentBlueprint = segmentBlueprint;
-		Renderer[] componentsInChildren = pottedPlantSegment2.GetComponentsInChildren<Renderer>();
-		foreach (Renderer renderer in componentsInChildren) {
-			Material material = renderer.material = _materialCache.Get(renderer.sharedMaterial, segmentBlueprint);
+		PottedPlantSegment segment = UnityEngine.Object.Instantiate(prefab);
+		segment.segmentBlueprint = segmentBlueprint;
+		Renderer[] renderers = segment.GetComponentsInChildren<Renderer>();
+		foreach (Renderer renderer in renderers) {
+			renderer.material = _materialCache.Get(renderer.sharedMaterial, segmentBlueprint);
 		}
-		return pottedPlantSegment2;
+		return segment;
 	}
 
 	private void PopulateSegmentWithAccessories(PottedPlantSegment segment, int segmentCount) {
 		float accessoryUsage = _plantDNA.GetAccessoryUsage();
 		// Budget is the plant's usage ratio times the pot's points, less accessories already
 		// placed. Example: usage 0.5, 12 points, 4 placed gives 6 - 4 = 2.
-		int num = Mathf.FloorToInt(accessoryUsage * _potDNA.attachmentPointsCount);
-		int num2 = Mathf.FloorToInt((float)num - _potDNA.accessoriesCount);
+		int targetAccessoryCount = Mathf.FloorToInt(accessoryUsage * _potDNA.attachmentPointsCount);
+		int budget = Mathf.FloorToInt(targetAccessoryCount - _potDNA.accessoriesCount);
 		// Middle segments (beyond base and top) get a randomly reduced budget, sometimes zero,
 		// capped by the blueprint maximum.
 		if (segmentCount > 1) {
-			num2 = Mathf.FloorToInt((float)num2 * Mathf.Lerp(Mathf.Lerp(1f, 0.8f, (float)num2 / 5f), 1f, (float)random.NextDouble()));
-			if (random.NextDouble() > (double)_blueprint.probabilityOfAccessoryInMiddleSegment) {
-				num2 = 0;
+			budget = Mathf.FloorToInt(budget * Mathf.Lerp(Mathf.Lerp(1f, 0.8f, budget / 5f), 1f, (float)random.NextDouble()));
+			if (random.NextDouble() > _blueprint.probabilityOfAccessoryInMiddleSegment) {
+				budget = 0;
 			} else {
-				num2 = Mathf.Min(num2, _blueprint.maxAccessorySpawnInMiddleSegment);
+				budget = Mathf.Min(budget, _blueprint.maxAccessorySpawnInMiddleSegment);
 			}
 		}
-		num2 = Mathf.Min(num2, segment.AttachmentPointsCount());
+		budget = Mathf.Min(budget, segment.AttachmentPointsCount());
 		int attachmentPointsTypeMask = segment.GetAttachmentPointsTypeMask();
-		for (int i = 0; i < num2; i++) {
+		for (int i = 0; i < budget; i++) {
 			List<AccessoryDNA> accessoriesDNA = _plantDNA.accessoriesDNA;
-			AccessoryDNA accessoryDNA = null;
-			float num3 = -1f;
+			AccessoryDNA chosenDNA = null;
+			float bestScore = -1f;
 			for (int j = 0; j < accessoriesDNA.Count; j++) {
-				AccessoryDNA accessoryDNA2 = accessoriesDNA[j];
+				AccessoryDNA candidateDNA = accessoriesDNA[j];
 				// Only accessories whose attachment point type bit is set in the segment's mask
 				// qualify.
-				if ((attachmentPointsTypeMask & (1 << (int)AccessoryIDUtil.AccessoryIDToAttachmentPointType(accessoryDNA2.accessoryID))) != 0) {
+				if ((attachmentPointsTypeMask & (1 << (int)AccessoryIDUtil.AccessoryIDToAttachmentPointType(candidateDNA.accessoryID))) != 0) {
 					// Picks the accessory whose share in the plant's DNA most exceeds its current
 					// share in the pot. The random doubling adds variety, so the most underused
 					// one is not always chosen.
-					float num4 = (float)accessoryDNA2.count / _plantDNA.accessoriesCount;
-					AccessoryDNA accessoryDNA3 = _potDNA.AccessoryIDToDNA(accessoryDNA2.accessoryID);
-					float num5 = 0f;
-					if (accessoryDNA3 != null) {
-						num5 = (float)accessoryDNA3.count / _potDNA.accessoriesCount;
+					float plantShare = candidateDNA.count / _plantDNA.accessoriesCount;
+					AccessoryDNA potDNA = _potDNA.AccessoryIDToDNA(candidateDNA.accessoryID);
+					float potShare = 0f;
+					if (potDNA != null) {
+						potShare = potDNA.count / _potDNA.accessoriesCount;
 					}
-					float num6 = num4 - num5;
-					if (random.NextDouble() > 0.60000002384185791) {
-						num6 *= 2f;
+					float score = plantShare - potShare;
+					if (random.NextDouble() > 0.6f) {
+						score *= 2f;
 					}
-					if (num6 > num3) {
-						accessoryDNA = accessoryDNA2;
-						num3 = num6;
+					if (score > bestScore) {
+						chosenDNA = candidateDNA;
+						bestScore = score;
 					}
 				}
 			}
-			if (accessoryDNA != null) {
-				AttachmentPoint randomAvailableAttachmentPointForAccessory = segment.GetRandomAvailableAttachmentPointForAccessory(accessoryDNA.accessoryID, random);
-				if (randomAvailableAttachmentPointForAccessory != null) {
-					AttachAccessoryToAttachmentPoint(accessoryDNA.accessoryID, randomAvailableAttachmentPointForAccessory, segment);
+			if (chosenDNA != null) {
+				AttachmentPoint attachmentPoint = segment.GetRandomAvailableAttachmentPointForAccessory(chosenDNA.accessoryID, random);
+				if (attachmentPoint != null) {
+					AttachAccessoryToAttachmentPoint(chosenDNA.accessoryID, attachmentPoint, segment);
 				}
 			}
 		}
@@ -755,7 +752,7 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	private void AttachAccessoryToAttachmentPoint(AccessoryID accessoryId, AttachmentPoint attachmentPoint, PottedPlantSegment segment) {
 		Accessory accessory = attachmentPoint.Attach(accessoryId);
 		Material sharedMaterial;
-		Material sharedMaterial2;
+		Material secondarySharedMaterial;
 		PersonalityType personalityType = _plantSaveData.personality;
 		if (personalityType == PersonalityType.None) {
 			PlantBlueprint plantBlueprint = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true);
@@ -764,36 +761,36 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 		if (accessory is EyeAccessory eyeAccessory) {
 			eyeAccessory.SetPersonality(personalityType);
 			sharedMaterial = SingleBehaviour<MaterialHub>.Instance.pottedPlantEyeMaterial;
-			sharedMaterial2 = SingleBehaviour<MaterialHub>.Instance.pottedPlantEyeLidMaterial;
+			secondarySharedMaterial = SingleBehaviour<MaterialHub>.Instance.pottedPlantEyeLidMaterial;
 		} else {
 			PlantBlueprint blueprint = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true);
 			if (accessory is MouthAccessory mouthAccessory) {
 				mouthAccessory.SetPersonality(personalityType);
 				sharedMaterial = ((!SingleBehaviour<AccessoryManager>.Instance.ShouldUseOriginalColorOnMouth(blueprint)) ? SingleBehaviour<MaterialHub>.Instance.pottedPlantMouthMaterial : SingleBehaviour<MaterialHub>.Instance.pottedPlantMouthKeepOriginalColorsMaterial);
-				sharedMaterial2 = null;
+				secondarySharedMaterial = null;
 			} else {
 				sharedMaterial = ((!SingleBehaviour<AccessoryManager>.Instance.ShouldColorSwapAccessory(accessory.blueprint.id, blueprint)) ? SingleBehaviour<MaterialHub>.Instance.pottedPlantAccessoryMaterial : SingleBehaviour<MaterialHub>.Instance.pottedPlantColorSwappedAccessoryMaterial);
-				sharedMaterial2 = SingleBehaviour<MaterialHub>.Instance.pottedPlantTransparentAccessoryMaterial;
+				secondarySharedMaterial = SingleBehaviour<MaterialHub>.Instance.pottedPlantTransparentAccessoryMaterial;
 			}
 		}
-		accessory.SetMaterials(_materialCache.Get(sharedMaterial, segment.segmentBlueprint), _materialCache.Get(sharedMaterial2, segment.segmentBlueprint));
+		accessory.SetMaterials(_materialCache.Get(sharedMaterial, segment.segmentBlueprint), _materialCache.Get(secondarySharedMaterial, segment.segmentBlueprint));
 		_potDNA.AddAccessory(attachmentPoint.accessoryID);
 	}
 
 	private void AttachPrefilled(PottedPlantSegment segment) {
 		PlantBlueprint plantBlueprint = GameManager.Instance.plantHub.IDToBlueprint(_plantSaveData.baseType, true);
-		int num = segment.AttachmentPointsCount();
-		float num2 = UnityEngine.Random.Range(0f, 1f);
+		int attachmentPointsCount = segment.AttachmentPointsCount();
+		float sharedEyeTime = UnityEngine.Random.Range(0f, 1f);
 		EyePlaybacksMode eyePlayback = plantBlueprint.eyePlayback;
-		for (int i = 0; i < num; i++) {
+		for (int i = 0; i < attachmentPointsCount; i++) {
 			AttachmentPoint attachmentPoint = segment.GetAttachmentPoint(i);
-			bool flag = attachmentPoint.prefilled;
+			bool shouldFill = attachmentPoint.prefilled;
 			// Eye points without prefill are filled by probability. Blob points are never
 			// prefilled.
-			if (!flag && attachmentPoint.type == AttachmentPointType.Eye) {
-				flag = ((double)random.NextDouble() < _blueprint.eyePrefilledProbability);
+			if (!shouldFill && attachmentPoint.type == AttachmentPointType.Eye) {
+				shouldFill = (random.NextDouble() < _blueprint.eyePrefilledProbability);
 			} else if (attachmentPoint.type == AttachmentPointType.Blob) {
-				flag = false;
+				shouldFill = false;
 			}
 			if (attachmentPoint.type == AttachmentPointType.Eye) {
 				attachmentPoint.transform.localScale *= _blueprint.eyeScaleMultiplier;
@@ -801,7 +798,7 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 			if (attachmentPoint.type == AttachmentPointType.Mouth) {
 				attachmentPoint.transform.localScale *= _blueprint.mouthScaleMultiplier;
 			}
-			if (!attachmentPoint.HasAccessory() && flag) {
+			if (!attachmentPoint.HasAccessory() && shouldFill) {
 				AccessoryID accessoryID = AccessoryID.None;
 				if (attachmentPoint.type == AttachmentPointType.Eye) {
 					accessoryID = _plantSaveData.eyeID;
@@ -815,17 +812,17 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 					AttachAccessoryToAttachmentPoint(accessoryID, attachmentPoint, segment);
 					EyeAccessory accessory = attachmentPoint.GetAccessory<EyeAccessory>();
 					if (accessory != null) {
-						float num3 = num2;
+						float eyeTime = sharedEyeTime;
 						if (eyePlayback == EyePlaybacksMode.FullRandom) {
-							num3 = UnityEngine.Random.Range(0f, 1f);
+							eyeTime = UnityEngine.Random.Range(0f, 1f);
 						} else if (eyePlayback == EyePlaybacksMode.VerticalOffset) {
 							// VerticalOffset staggers eye animations by a tenth per segment
 							// height, wrapping every 10 segments.
-							num3 = ((float)segments.Count / 10f % 1f);
+							eyeTime = (segments.Count / 10f % 1f);
 						} else if (eyePlayback == EyePlaybacksMode.Individual) {
-							num3 = _pottedPlantRandom;
+							eyeTime = _pottedPlantRandom;
 						}
-						accessory.SetStateNormalizedTime(num3);
+						accessory.SetStateNormalizedTime(eyeTime);
 					}
 				}
 			}
@@ -839,23 +836,23 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	}
 
 	private void UpdateGrowthProgressBasedOnTime() {
-		long num = Timestamp.Now() - _saveData.lastGrownTimestamp;
-		int num2 = Mathf.Max(0, (int)num);
-		int num3 = 0;
-		int num4 = SecondsToGrowToNextLevel(_saveData.growthProgress);
+		long elapsedSeconds = Timestamp.Now() - _saveData.lastGrownTimestamp;
+		int secondsLeft = Mathf.Max(0, (int)elapsedSeconds);
+		int levelsGrown = 0;
+		int interval = SecondsToGrowToNextLevel(_saveData.growthProgress);
 		// Replays offline time level by level, each interval growing by growthIncreaseFactor up to
 		// growthMaxInterval, and stops at max height. Example: interval 60, factor 2, 200s elapsed
 		// at level 0 gives one level (200-60=140), then 140 > 120 gives a second, leaving 20s.
-		while (num2 > num4 && _saveData.growthProgress + num3 < maxPottedPlantGrowHeight) {
-			num3++;
-			num2 -= num4;
-			num4 *= PottedPlantManager.growthIncreaseFactor;
-			num4 = Mathf.Min(num4, PottedPlantManager.growthMaxInterval);
+		while (secondsLeft > interval && _saveData.growthProgress + levelsGrown < maxPottedPlantGrowHeight) {
+			levelsGrown++;
+			secondsLeft -= interval;
+			interval *= PottedPlantManager.growthIncreaseFactor;
+			interval = Mathf.Min(interval, PottedPlantManager.growthMaxInterval);
 		}
-		SetGrowthProgress(_saveData.growthProgress + num3);
+		SetGrowthProgress(_saveData.growthProgress + levelsGrown);
 		// The leftover seconds are carried forward so partial progress toward the next level is
 		// kept rather than dropped.
-		_saveData.lastGrownTimestamp = Timestamp.Now() - num2;
+		_saveData.lastGrownTimestamp = Timestamp.Now() - secondsLeft;
 	}
 
 	public PottedPlantSegment AboveSegment(PottedPlantSegment segment) {
@@ -869,67 +866,67 @@ public class PottedPlant : UpdateManagedBehaviour, ILateSetuppable, ITickable, I
 	public PottedPlantSegment GetSegment(PottedPlantSegment segment, int diff) {
 		for (int i = 0; i < segments.Count; i++) {
 			if (segments[i] == segment) {
-				int num = i + diff;
+				int index = i + diff;
 				// Out-of-range or unknown segments return the manager's null segment rather than
 				// null.
-				return (num >= 0 && num < segments.Count) ? segments[num] : _manager.nullSegment;
+				return (index >= 0 && index < segments.Count) ? segments[index] : _manager.nullSegment;
 			}
 		}
 		return _manager.nullSegment;
 	}
 
 	public void InteractionTick() {
-		Vector3 vector = base.transform.position;
-		int num = 1;
+		Vector3 position = base.transform.position;
+		int plantsToCheckCount = 1;
 		_plantsToCheck[0] = GameManager.Instance.currentSceneController.currentPlant;
 		if (_plantsToCheck[0].collider == null) {
 			return;
 		}
-		float dist = Utils.XZDistance(_plantsToCheck[0].GetCenterPosition(), vector);
+		float dist = Utils.XZDistance(_plantsToCheck[0].GetCenterPosition(), position);
 		// A seedling takes priority only if it is within 70% of the current plant's distance.
-		CharacterPlant closestSeedlingTo = (GameManager.Instance.currentSceneController as LabController).seedlingManager.GetClosestSeedlingTo(vector, dist * 0.7f);
-		if (closestSeedlingTo != null) {
-			_plantsToCheck[0] = closestSeedlingTo;
+		CharacterPlant closestSeedling = (GameManager.Instance.currentSceneController as LabController).seedlingManager.GetClosestSeedlingTo(position, dist * 0.7f);
+		if (closestSeedling != null) {
+			_plantsToCheck[0] = closestSeedling;
 		}
-		for (int i = 0; i < num; i++) {
+		for (int i = 0; i < plantsToCheckCount; i++) {
 			CharacterPlant characterPlant = _plantsToCheck[i];
 			Vector3 centerPosition = characterPlant.GetCenterPosition();
 			// Characters 4 or more units away horizontally are ignored.
-			if (!(Mathf.Abs(vector.x - centerPosition.x) >= 4f)) {
-				Transform transform = characterPlant.transform;
-				if (InterestedIn(transform)) {
+			if (!(Mathf.Abs(position.x - centerPosition.x) >= 4f)) {
+				Transform plantTransform = characterPlant.transform;
+				if (InterestedIn(plantTransform)) {
 					PottedPlantSegment pottedPlantSegment = PositionToSegment(centerPosition, PottedPlantInteractedObject.maxDist * 2f);
 					if (pottedPlantSegment != null) {
 						PottedPlantInteractedObject pottedPlantInteractedObject = new PottedPlantInteractedObject();
-						pottedPlantInteractedObject.Setup(transform, pottedPlantSegment);
+						pottedPlantInteractedObject.Setup(plantTransform, pottedPlantSegment);
 						_interactedObjects.Add(pottedPlantInteractedObject);
 					}
 				}
 			}
 		}
 		// Iterates backward so removal does not skip entries.
-		for (int num2 = _interactedObjects.Count - 1; num2 >= 0; num2--) {
-			PottedPlantInteractedObject pottedPlantInteractedObject2 = _interactedObjects[num2];
-			if (!pottedPlantInteractedObject2.Tick()) {
-				pottedPlantInteractedObject2.UnSetup();
-				_interactedObjects.RemoveAt(num2);
+		for (int j = _interactedObjects.Count - 1; j >= 0; j--) {
+			PottedPlantInteractedObject interactedObject = _interactedObjects[j];
+			if (!interactedObject.Tick()) {
+				interactedObject.UnSetup();
+				_interactedObjects.RemoveAt(j);
 			}
 		}
 	}
 
 	private PottedPlantSegment PositionToSegment(Vector3 pos, float minDist = 666f) {
-		int num = -1;
+		int closestIndex = -1;
 		int i = 0;
 		for (int count = segments.Count; i < count; i++) {
 			PottedPlantSegment pottedPlantSegment = segments[i];
-			float num2 = Vector2.Distance(pottedPlantSegment.GetCenterPosition(), pos);
-			if (num2 < minDist) {
-				minDist = num2;
-				num = i;
+			float distance = Vector2.Distance(pottedPlantSegment.GetCenterPosition(), pos);
+			if (distance < minDist) {
+				minDist = distance;
+				closestIndex = i;
 			}
 		}
-		if (num != -1) {
-			return segments[num];
+		if (closestIndex != -1) {
+			return segments[closestIndex];
 		}
 		return null;
 	}

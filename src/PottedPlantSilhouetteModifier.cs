@@ -56,20 +56,20 @@ public class PottedPlantSilhouetteModifier : PottedPlantModifier
             if (basedOnSegmentCountScaleMultiplier.Duration() > 0)
             {
                 // Evaluated at segment count over maximum height, usually 0 to 1.
-                scaleMultiplier = basedOnSegmentCountScaleMultiplier.Evaluate((float) segments.Count / (float)pottedPlant.maxPottedPlantGrowHeight);
+                scaleMultiplier = basedOnSegmentCountScaleMultiplier.Evaluate((float) segments.Count / pottedPlant.maxPottedPlantGrowHeight);
             }
             
 
             // Single-slot array reused so per-segment mode shares the loop below.
-            SidewaysTransform[] chances = new SidewaysTransform[1];
+            SidewaysTransform[] segmentRootOnly = new SidewaysTransform[1];
             for (int i = 0; i < segments.Count; i++)
             {
                 PottedPlantSegment segment = segments[i];
                 SidewaysTransform[] sidewaysTransforms;
                 if (applyCurveOncePerSegment)
                 {
-                    chances[0] = segment.originalTransformInfo;
-                    sidewaysTransforms = chances;
+                    segmentRootOnly[0] = segment.originalTransformInfo;
+                    sidewaysTransforms = segmentRootOnly;
                 }
                 else
                 {

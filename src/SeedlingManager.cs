@@ -69,8 +69,7 @@ public class SeedlingManager : ITickable, ITouchReceiver, IUpdateManaged
 			// how many appear.
 			for(int i = 0; i < numberOfSeedlings && i < spawnPoints.Length; ++i)
 			{
-				int tmp = i;
-				CharacterPlant seedling = pm.InstantiatePlant(seedlingTypeId, spawnPointList[tmp]);
+				CharacterPlant seedling = pm.InstantiatePlant(seedlingTypeId, spawnPointList[i]);
 				seedling.parentPlant = parentPlant;
 				Transform t = seedling.transform;
 				t.name = t.name + "Seedling" + i;
@@ -349,13 +348,13 @@ public class SeedlingManager : ITickable, ITouchReceiver, IUpdateManaged
 		lookAtPoint.z += 5f;
 
 		Vector3 playerPosition = lab.currentPlant.transform.position;
-		ReactionEnum lvpReaction = ReactionEnum.None;
+		ReactionEnum playerReaction = ReactionEnum.None;
 		float xDistToPlayer = Math.Abs(lookAtPoint.x - playerPosition.x);
 		if(xDistToPlayer < 10)
-		{lvpReaction = ReactionEnum.StationLike;}
+		{playerReaction = ReactionEnum.StationLike;}
 
 
-		lab.currentPlant.characterReactor.LookAtThenReact(lookAtPoint, lvpReaction, 0, 4.3f, 
+		lab.currentPlant.characterReactor.LookAtThenReact(lookAtPoint, playerReaction, 0, 4.3f, 
 			totalLookAtWeight:Mathf.Lerp(0.5f, 0.1f, (xDistToPlayer-3)/4f), autoStopAfterXSeconds:10);
 
 		// Resets the static count so the next lab visit spawns no seedlings.
