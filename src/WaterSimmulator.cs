@@ -89,15 +89,15 @@ public class WaterSimmulator : UpdateManagedBehaviour, ISetuppable, ITickable, I
 			Vector3 origin = ray.origin;
 			origin.z = position.z;
 			Vector3 from = position - origin;
-			float num = Mathf.Abs(from.x);
-			float num2 = 3.5f;
-			float t = num / num2;
+			float horizontalDistance = Mathf.Abs(from.x);
+			float falloffDistance = 3.5f;
+			float t = horizontalDistance / falloffDistance;
 			// Falloff is linear to zero at 3.5 units horizontal distance, for each object on its own.
 			float objectForce = force * Mathf.Lerp(1f, 0f, t);
 			if (objectForce > 0f)
 			{
-				Vector3 force2 = Vector3.Slerp(ray.direction, from, t).normalized * objectForce;
-				waterAffectedObject.rigidbody.AddForceAtPosition(force2, origin);
+				Vector3 pushForce = Vector3.Slerp(ray.direction, from, t).normalized * objectForce;
+				waterAffectedObject.rigidbody.AddForceAtPosition(pushForce, origin);
 			}
 		}
 	}
@@ -143,66 +143,66 @@ public class WaterSimmulator : UpdateManagedBehaviour, ISetuppable, ITickable, I
 			Rigidbody rigid = waterAffectedObject.rigidbody;
 			BoxCollider collider = waterAffectedObject.collider;
 			Transform transform = rigid.transform;
-			bool _bellowWater = waterLevelWorldY - collider.bounds.min.y > 0f;
-			if (waterAffectedObject.bellowWater != _bellowWater || _bellowWater)
+			bool isBelowWater = waterLevelWorldY - collider.bounds.min.y > 0f;
+			if (waterAffectedObject.bellowWater != isBelowWater || isBelowWater)
 			{
 				// Crossing into water adds full weight, leaving adds 0.05, and staying under adds
 				// 0.4 per second.
-				float num = (waterAffectedObject.bellowWater == _bellowWater) ? (0.4f * Time.deltaTime) : (_bellowWater ? 1f : 0.05f);
-				float num2 = rigid.velocity.magnitude / 5f;
-				AddWaveIntensity(num2 * num);
-				if (num2 > 0.5f)
+				float waveWeight = (waterAffectedObject.bellowWater == isBelowWater) ? (0.4f * Time.deltaTime) : (isBelowWater ? 1f : 0.05f);
+				float speedFactor = rigid.velocity.magnitude / 5f;
+				AddWaveIntensity(speedFactor * waveWeight);
+				if (speedFactor > 0.5f)
 				{
 					MoveWaveRotationPivotTo(rigid.position);
 				}
 				// Splashes play only when the water is above its starting level.
-				if (waterAffectedObject.bellowWater != _bellowWater && _waterTank.waterLevel > _waterTank.startingWaterLevel)
+				if (waterAffectedObject.bellowWater != isBelowWater && _waterTank.waterLevel > _waterTank.startingWaterLevel)
 				{
 					Vector3 position = rigid.position;
 					position.y = waterLevelWorldY;
-					_waterTank.plantSplashFx.Play(position, Quaternion.identity, Mathf.Lerp(0f, 1f, num2 / 5f));
+					_waterTank.plantSplashFx.Play(position, Quaternion.identity, Mathf.Lerp(0f, 1f, speedFactor / 5f));
 					AudioManager.PlayEffect(AudioHub.waterTank.waterSplash, position, -1f, -1f);
 				}
 			}
-			waterAffectedObject.bellowWater = _bellowWater;
-			Vector3 vector = collider.size * 0.5f;
+			waterAffectedObject.bellowWater = isBelowWater;
+			Vector3 halfSize = collider.size * 0.5f;
 			// floatingPointPercentage 0.5 puts the sample corners at the box middle; 1 moves them
 			// up half the box height.
-			float num3 = vector.y * (waterAffectedObject.floatingPointPercentage - 0.5f);
-			vector.y = 0f;
-			Vector3 vector2 = vector;
-			vector2.z *= -1f;
-			Vector3 vector3 = Vector3.up * num3;
-			_corners[0] = transform.TransformPoint(collider.center + vector + vector3);
-			_corners[1] = transform.TransformPoint(collider.center - vector + vector3);
-			_corners[2] = transform.TransformPoint(collider.center + vector2 + vector3);
-			_corners[3] = transform.TransformPoint(collider.center - vector2 + vector3);
-			Vector3 vector4 = _corners[0] - _corners[2];
-			Vector3 vector5 = _corners[1] - _corners[3];
+			float floatingPointOffset = halfSize.y * (waterAffectedObject.floatingPointPercentage - 0.5f);
+			halfSize.y = 0f;
+			Vector3 mirroredHalfSize = halfSize;
+			mirroredHalfSize.z *= -1f;
+			Vector3 floatingPointLift = Vector3.up * floatingPointOffset;
+			_corners[0] = transform.TransformPoint(collider.center + halfSize + floatingPointLift);
+			_corners[1] = transform.TransformPoint(collider.center - halfSize + floatingPointLift);
+			_corners[2] = transform.TransformPoint(collider.center + mirroredHalfSize + floatingPointLift);
+			_corners[3] = transform.TransformPoint(collider.center - mirroredHalfSize + floatingPointLift);
+			Vector3 diagonalA = _corners[0] - _corners[2];
+			Vector3 diagonalB = _corners[1] - _corners[3];
 			// The corner diagonals are flattened unless nearly vertical in the xz plane, keeping
 			// area from tilt.
-			if (new Vector3(vector5.x, 0f, vector5.z).sqrMagnitude > 0.5f)
+			if (new Vector3(diagonalB.x, 0f, diagonalB.z).sqrMagnitude > 0.5f)
 			{
-				vector5.y = 0f;
+				diagonalB.y = 0f;
 			}
-			if (new Vector3(vector4.x, 0f, vector4.z).sqrMagnitude > 0.5f)
+			if (new Vector3(diagonalA.x, 0f, diagonalA.z).sqrMagnitude > 0.5f)
 			{
-				vector4.y = 0f;
+				diagonalA.y = 0f;
 			}
-			float num4 = 1f;
+			float liftScale = 1f;
 			if (rigid.mass > 0f)
 			{
 				// Lift scales with footprint area over mass, so heavier bodies sink deeper.
-				num4 = 1f / (rigid.mass / (vector4.magnitude * vector5.magnitude));
+				liftScale = 1f / (rigid.mass / (diagonalA.magnitude * diagonalB.magnitude));
 			}
 			waterAffectedObject.hasAppliedWaterForce = false;
 			for (int j = 0; j < _corners.Length; j++)
 			{
 				// Lift per corner is 1 at the water line and reaches 0 at floatHeight above it.
-				float num5 = 1f - (_corners[j].y - waterLevelWorldY) / floatHeight;
-				if (num5 > 0f)
+				float lift = 1f - (_corners[j].y - waterLevelWorldY) / floatHeight;
+				if (lift > 0f)
 				{
-					Vector3 force = Vector3.up * (num5 * num4 - rigid.velocity.y * bounceDamp);
+					Vector3 force = Vector3.up * (lift * liftScale - rigid.velocity.y * bounceDamp);
 					rigid.AddForceAtPosition(force, _corners[j]);
 					waterAffectedObject.hasAppliedWaterForce = true;
 				}
@@ -224,30 +224,30 @@ public class WaterSimmulator : UpdateManagedBehaviour, ISetuppable, ITickable, I
 			}
 			waterAffectedObject.isCorrectingUpsideDownness = true;
 			waterAffectedObject.correctingUpsideDownnessTime += Time.fixedDeltaTime;
-			Vector3 vector6 = rotation * Vector3.forward;
-			vector6.y = 0f;
+			Vector3 heading = rotation * Vector3.forward;
+			heading.y = 0f;
 			// The flip back to upright with the same heading takes 0.5 seconds, eased by
 			// SmoothStep.
-			float num7 = waterAffectedObject.correctingUpsideDownnessTime / 0.5f;
-			Quaternion quaternion = Quaternion.Slerp(waterAffectedObject.correctingRotationStart, Quaternion.LookRotation(vector6, Vector3.up), Mathf.SmoothStep(0f, 1f, num7));
-			if (num7 > 1f)
+			float correctionProgress = waterAffectedObject.correctingUpsideDownnessTime / 0.5f;
+			Quaternion correctedRotation = Quaternion.Slerp(waterAffectedObject.correctingRotationStart, Quaternion.LookRotation(heading, Vector3.up), Mathf.SmoothStep(0f, 1f, correctionProgress));
+			if (correctionProgress > 1f)
 			{
 				waterAffectedObject.isCorrectingUpsideDownness = false;
 			}
-			waterAffectedObject.rigidbody.MoveRotation(quaternion);
+			waterAffectedObject.rigidbody.MoveRotation(correctedRotation);
 		}
 	}
 
 	private void ApplyCorrectingTorqueToRigidbody(Vector3 axis, Rigidbody rigid, float lerp)
 	{
-		Vector3 vector = Vector3.Cross(rigid.transform.rotation * axis, axis);
-		float num = Mathf.Asin(vector.magnitude);
-		Vector3 vector2 = vector.normalized * num / Time.fixedDeltaTime;
-		Quaternion quaternion = base.transform.rotation * rigid.inertiaTensorRotation;
-		Vector3 vector3 = quaternion * Vector3.Scale(rigid.inertiaTensor, Quaternion.Inverse(quaternion) * vector2);
-		if (!vector3.IsNaN())
+		Vector3 tiltAxis = Vector3.Cross(rigid.transform.rotation * axis, axis);
+		float tiltAngle = Mathf.Asin(tiltAxis.magnitude);
+		Vector3 angularVelocity = tiltAxis.normalized * tiltAngle / Time.fixedDeltaTime;
+		Quaternion inertiaRotation = base.transform.rotation * rigid.inertiaTensorRotation;
+		Vector3 torque = inertiaRotation * Vector3.Scale(rigid.inertiaTensor, Quaternion.Inverse(inertiaRotation) * angularVelocity);
+		if (!torque.IsNaN())
 		{
-			rigid.AddTorque(vector3 * lerp, ForceMode.Impulse);
+			rigid.AddTorque(torque * lerp, ForceMode.Impulse);
 		}
 	}
 }

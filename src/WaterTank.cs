@@ -75,17 +75,17 @@ public class WaterTank : UpdateManagedBehaviour, ISetuppable, ITickable, IFixedT
 
         // All over-water renderers are made to share the first renderer's material instance so one
         // SetFloat updates them all.
-        Material testMaterial = null;
+        Material sharedMaterial = null;
         for(int i = 0, count = overWaterRenderersToPushZ.Length; i < count; ++i ) {
             Renderer overWaterRender = overWaterRenderersToPushZ[i];
-            if(testMaterial == null) {
-                testMaterial = overWaterRender.material;
+            if(sharedMaterial == null) {
+                sharedMaterial = overWaterRender.material;
             }
-            overWaterRender.sharedMaterial = testMaterial;
+            overWaterRender.sharedMaterial = sharedMaterial;
         }
         const float default_pushZ = -.2f;
-        if(testMaterial != null) {
-            testMaterial.SetFloat("_PushZ", default_pushZ);
+        if(sharedMaterial != null) {
+            sharedMaterial.SetFloat("_PushZ", default_pushZ);
         }
         // Global push value is reset to 0 on Destroy so other scenes do not inherit it.
         Shader.SetGlobalFloat(_waterPushZID, default_pushZ);
@@ -128,8 +128,8 @@ public class WaterTank : UpdateManagedBehaviour, ISetuppable, ITickable, IFixedT
         if(!_addedWater) {
             // Open sink drains 40 times faster: with timeToEmptyTank 10, a full tank empties in
             // 0.5s open versus 20s closed.
-            float desiredEmptyTime = sink.IsOpen()?20.0f:0.5f;
-            waterLevel = Mathf.MoveTowards(waterLevel, 0f, Time.deltaTime * desiredEmptyTime / timeToEmptyTank);
+            float drainSpeed = sink.IsOpen()?20.0f:0.5f;
+            waterLevel = Mathf.MoveTowards(waterLevel, 0f, Time.deltaTime * drainSpeed / timeToEmptyTank);
             // The first frame without added water ends the fill loop, and the end sound plays only
             // if enough water remains to be heard.
             if(_playingAudioLoop) {
