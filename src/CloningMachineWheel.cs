@@ -143,12 +143,12 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 		// stays null.
 		for (int j = 0; j < rubberRenderers.Length; j++)
 		{
-			Renderer renderer2 = rubberRenderers[j];
+			Renderer rubberRenderer = rubberRenderers[j];
 			if (_rubberMaterial == null)
 			{
-				_rubberMaterial = new Material(renderer2.sharedMaterial);
+				_rubberMaterial = new Material(rubberRenderer.sharedMaterial);
 			}
-			renderer2.sharedMaterial = _rubberMaterial;
+			rubberRenderer.sharedMaterial = _rubberMaterial;
 		}
 		_intensityID = Shader.PropertyToID("_Intensity");
 		_maxRubberBandIntensity = _rubberMaterial.GetFloat(_intensityID);
@@ -176,31 +176,31 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 		float normAngularSpeed = GetNormalizedAngularSpeed();
 		if (absAngularSpeed > 0f)
 		{
-			float num = _angularSpeed * Time.deltaTime;
-			rotationPivot.Rotate(0f, 0f, num);
+			float deltaAngle = _angularSpeed * Time.deltaTime;
+			rotationPivot.Rotate(0f, 0f, deltaAngle);
 			// Volume scales linearly up to 500 deg/s; pitch is speed/600 held to 0.45..1.1, e.g.
 			// 300 deg/s gives volume 0.6 times the fade level and pitch 0.5.
-			float num2 = Mathf.InverseLerp(0f, 500f, absAngularSpeed) * _controller.GetFadingSoundLevel();
+			float volume = Mathf.InverseLerp(0f, 500f, absAngularSpeed) * _controller.GetFadingSoundLevel();
 			float pitch = Mathf.Clamp(absAngularSpeed / 600f, 0.45f, 1.1f);
-			_loopingSource = AudioManager.PlayLoop(AudioHub.cloningMachine.cloningWheelSpin, _loopingSource, 0f, num2, pitch);
-			cogRotationPivot.Rotate(0f, 0f, num * cogRotationFactor);
+			_loopingSource = AudioManager.PlayLoop(AudioHub.cloningMachine.cloningWheelSpin, _loopingSource, 0f, volume, pitch);
+			cogRotationPivot.Rotate(0f, 0f, deltaAngle * cogRotationFactor);
 			cogRotationPivot.GetChild(0).localPosition = Vector3.Lerp(Vector3.zero, Vector3.up * Mathf.Sin(Time.time * Mathf.Lerp(1f, 5f, normAngularSpeed)) * 0.02f, normAngularSpeed / 0.5f);
 			// One pump cycle per degree of rotation divided by pumpFactor; the phase is wrapped
 			// into 0..1 in either spin direction, and each wrap starts a new water level and a
 			// bubble burst.
-			_pumpTime += Mathf.Abs(num) * pumpFactor;
-			bool flag = false;
+			_pumpTime += Mathf.Abs(deltaAngle) * pumpFactor;
+			bool pumpCycled = false;
 			if (_pumpTime > 1f)
 			{
 				_pumpTime -= 1f;
-				flag = true;
+				pumpCycled = true;
 			}
 			else if (_pumpTime < 0f)
 			{
 				_pumpTime += 1f;
-				flag = true;
+				pumpCycled = true;
 			}
-			if (flag)
+			if (pumpCycled)
 			{
 				// Range takes its bounds in either order, so the level lands between -0.4 and
 				// -0.2.
@@ -209,43 +209,43 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 			}
 			float t = pumpUpAndDownCurve.Evaluate(_pumpTime);
 			pumpTransform.localScale = new Vector3(1f, Mathf.LerpUnclamped(0.3f, 1f, t), 1f);
-			float t2 = pumpWaterUpAndDownCurve.Evaluate(_pumpTime);
-			waterInPumpTransform.localPosition = Vector3.up * Mathf.LerpUnclamped(_pumpWaterLevel, 0f, 1f - t2);
-			Vector3 b = _pumpVibratorOriginalPos + Utils.RandomDirection() * Mathf.Lerp(0f, 0.02f, GetNormalizedAngularSpeed() - 0.1f);
+			float waterLerp = pumpWaterUpAndDownCurve.Evaluate(_pumpTime);
+			waterInPumpTransform.localPosition = Vector3.up * Mathf.LerpUnclamped(_pumpWaterLevel, 0f, 1f - waterLerp);
+			Vector3 vibratorTarget = _pumpVibratorOriginalPos + Utils.RandomDirection() * Mathf.Lerp(0f, 0.02f, GetNormalizedAngularSpeed() - 0.1f);
 			// Only x jitters; y and z stay at the rest position.
-			b.z = _pumpVibratorOriginalPos.z;
-			b.y = _pumpVibratorOriginalPos.y;
-			pumpVibratorPivot.localPosition = Vector3.Lerp(pumpVibratorPivot.localPosition, b, Time.deltaTime * 10f);
-			Vector3 a = Utils.RandomDirection();
+			vibratorTarget.z = _pumpVibratorOriginalPos.z;
+			vibratorTarget.y = _pumpVibratorOriginalPos.y;
+			pumpVibratorPivot.localPosition = Vector3.Lerp(pumpVibratorPivot.localPosition, vibratorTarget, Time.deltaTime * 10f);
+			Vector3 tilt = Utils.RandomDirection();
 			// Stretching y before normalising through the lerp keeps the tilt mostly upright, with
 			// small sideways wobble at high speed.
-			a.y *= 2000f;
-			a.x *= 0.2f;
-			a.z *= 0.2f;
-			a.y = Mathf.Abs(a.y);
-			a = Vector3.Lerp(Vector3.up, a, normAngularSpeed);
-			pumpVibratorPivot.up = Vector3.Lerp(pumpVibratorPivot.up, a, Time.deltaTime * 5f);
-			float num3 = Shader.GetGlobalFloat("_waveSpeed");
-			num3 = Mathf.Lerp(num3, Mathf.Lerp(3.5f, 10.5f, normAngularSpeed), Time.deltaTime * 5f);
-			Shader.SetGlobalFloat("_waveSpeed", num3);
+			tilt.y *= 2000f;
+			tilt.x *= 0.2f;
+			tilt.z *= 0.2f;
+			tilt.y = Mathf.Abs(tilt.y);
+			tilt = Vector3.Lerp(Vector3.up, tilt, normAngularSpeed);
+			pumpVibratorPivot.up = Vector3.Lerp(pumpVibratorPivot.up, tilt, Time.deltaTime * 5f);
+			float waveSpeed = Shader.GetGlobalFloat("_waveSpeed");
+			waveSpeed = Mathf.Lerp(waveSpeed, Mathf.Lerp(3.5f, 10.5f, normAngularSpeed), Time.deltaTime * 5f);
+			Shader.SetGlobalFloat("_waveSpeed", waveSpeed);
 			// Glow ramps from 20% to 100% of 0.3*maxSpeed; shake and shrink start at 60% of that
 			// range. Lerp clamps, so out-of-range values are harmless.
-			float num4 = absAngularSpeed / (maxSpeed * 0.3f);
-			num4 = (num4 - 0.2f) / 0.8f;
-			_rubberMaterial.SetFloat(_intensityID, Mathf.Lerp(0f, _maxRubberBandIntensity, num4));
-			float num5 = (num4 - 0.5f) / 0.5f;
-			Vector3 b2 = Utils.RandomDirection() * Mathf.Lerp(0f, 0.02f, num5);
-			b2.z = 0f;
-			rubberBandPivot.localPosition = b2;
-			rubberBandPivot.localScale = Vector3.one * Mathf.Lerp(1f, 0.96f, num5);
+			float rubberIntensity = absAngularSpeed / (maxSpeed * 0.3f);
+			rubberIntensity = (rubberIntensity - 0.2f) / 0.8f;
+			_rubberMaterial.SetFloat(_intensityID, Mathf.Lerp(0f, _maxRubberBandIntensity, rubberIntensity));
+			float rubberShake = (rubberIntensity - 0.5f) / 0.5f;
+			Vector3 rubberOffset = Utils.RandomDirection() * Mathf.Lerp(0f, 0.02f, rubberShake);
+			rubberOffset.z = 0f;
+			rubberBandPivot.localPosition = rubberOffset;
+			rubberBandPivot.localScale = Vector3.one * Mathf.Lerp(1f, 0.96f, rubberShake);
 			// Hysteresis: blur turns on above blurStart and only turns off below 0.9*blurStart, so
 			// it does not flicker at the threshold.
-			bool flag2 = normAngularSpeed > (_blurring ? 0.9f : 1f) * blurStart;
-			if (flag2 != _blurring)
+			bool shouldBlur = normAngularSpeed > (_blurring ? 0.9f : 1f) * blurStart;
+			if (shouldBlur != _blurring)
 			{
 				_blurFadeTime = 0f;
 				_blurAlphaBase = _blurredMaterial.GetFloat(_alphaID);
-				_blurring = flag2;
+				_blurring = shouldBlur;
 				blurredRenderers[0].enabled = true;
 				// Assumes at least three blurred renderers: index 0 always, then 1 or 2 by spin
 				// direction.
@@ -253,19 +253,19 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 			}
 			if (_blurFadeTime >= 0f)
 			{
-				float num6 = _blurring ? 1f : 0f;
-				float num7 = 0.5f;
+				float targetAlpha = _blurring ? 1f : 0f;
+				float fadeRate = 0.5f;
 				if (!_blurring)
 				{
 					// Fading out runs faster the slower the wheel: rate 10.5 at rest down to 0.5
 					// at full speed.
-					num7 += Mathf.Lerp(10f, 0f, normAngularSpeed);
+					fadeRate += Mathf.Lerp(10f, 0f, normAngularSpeed);
 				}
-				float num8 = Mathf.Lerp(_blurredMaterial.GetFloat(_alphaID), num6, Time.deltaTime * num7);
-				_blurredMaterial.SetFloat(_alphaID, num8);
+				float alpha = Mathf.Lerp(_blurredMaterial.GetFloat(_alphaID), targetAlpha, Time.deltaTime * fadeRate);
+				_blurredMaterial.SetFloat(_alphaID, alpha);
 				// Renderers are disabled only once the fade-out has reached zero, so hidden blur
 				// costs no draw.
-				if (Mathf.Abs(num8 - num6) < 0.001f)
+				if (Mathf.Abs(alpha - targetAlpha) < 0.001f)
 				{
 					if (!_blurring)
 					{
@@ -278,8 +278,8 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 				}
 			}
 			// Converts this frame's degrees into turns.
-			num /= 360f;
-			wheelSpins += num;
+			deltaAngle /= 360f;
+			wheelSpins += deltaAngle;
 			if (_panState == null)
 			{
 				_angularSpeed = Mathf.Lerp(_angularSpeed, 0f, Time.deltaTime * deceleration);
@@ -297,9 +297,9 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 			// deg/s; if the finger moves again it fades out quickly.
 			if (_notMovedTouchTime > 0.2f)
 			{
-				float num9 = Mathf.Lerp(0f, _breakSource.VolumeMultiplier, Mathf.Abs(_angularSpeed) / 400f);
-				_breakSource.Source.volume = num9;
-				if (num9 <= 0f || (_breakSource.Source != null && !_breakSource.Source.isPlaying))
+				float breakVolume = Mathf.Lerp(0f, _breakSource.VolumeMultiplier, Mathf.Abs(_angularSpeed) / 400f);
+				_breakSource.Source.volume = breakVolume;
+				if (breakVolume <= 0f || (_breakSource.Source != null && !_breakSource.Source.isPlaying))
 				{
 					_breakSource = null;
 				}
@@ -314,28 +314,28 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 
 	private void OnTouchStart(PanState panState)
 	{
-		Vector3 vector = panState.PreviousTransformedPosition - base.transform.position;
-		_prevAngle = Mathf.Atan2(vector.y, vector.x) * 180f / (float)Math.PI;
+		Vector3 fromCenter = panState.PreviousTransformedPosition - base.transform.position;
+		_prevAngle = Mathf.Atan2(fromCenter.y, fromCenter.x) * 180f / (float)Math.PI;
 	}
 
 	private void OnTouchUpdate(PanState panState)
 	{
-		float num = PanStateToDeltaAngle(panState);
+		float deltaAngle = PanStateToDeltaAngle(panState);
 		if (panState.GetTranslation().sqrMagnitude > 0f)
 		{
 			_movedTouchTime += Time.deltaTime;
 			_notMovedTouchTime = Mathf.Lerp(_notMovedTouchTime, 0f, Time.deltaTime * 50f);
-			if ((double)_notMovedTouchTime < 0.01)
+			if (_notMovedTouchTime < 0.01)
 			{
 				_hasPlayedBreakSound = false;
 			}
 			// Dragging against the current spin counts 1.5 times, so reversing is quicker than
 			// speeding up.
-			if (Mathf.Sign(_angularSpeed) != Mathf.Sign(0f - num))
+			if (Mathf.Sign(_angularSpeed) != Mathf.Sign(0f - deltaAngle))
 			{
-				num *= 1.5f;
+				deltaAngle *= 1.5f;
 			}
-			IncreaseAngularSpeed((0f - num) * Time.deltaTime * speed * (1f + timeToSpeedMultiplierCurve.Evaluate(_movedTouchTime)));
+			IncreaseAngularSpeed((0f - deltaAngle) * Time.deltaTime * speed * (1f + timeToSpeedMultiplierCurve.Evaluate(_movedTouchTime)));
 			_maxWheelSpinsAchieved = wheelSpins;
 		}
 		else
@@ -361,22 +361,22 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 	{
 		if (panState.Touch.Slided)
 		{
-			float num = PanStateToDeltaAngle(panState);
+			float deltaAngle = PanStateToDeltaAngle(panState);
 			// A flick on release adds a fixed 100 deg/s in the drag's direction, whatever its
 			// length.
-			IncreaseAngularSpeed(Mathf.Sign(num) * -100f);
+			IncreaseAngularSpeed(Mathf.Sign(deltaAngle) * -100f);
 			_maxWheelSpinsAchieved = wheelSpins;
 		}
 	}
 
 	private float PanStateToDeltaAngle(PanState panState)
 	{
-		Vector3 vector = panState.PreviousTransformedPosition - base.transform.position;
-		float num = Mathf.Atan2(vector.y, vector.x) * 180f / (float)Math.PI;
+		Vector3 fromCenter = panState.PreviousTransformedPosition - base.transform.position;
+		float angle = Mathf.Atan2(fromCenter.y, fromCenter.x) * 180f / (float)Math.PI;
 		// Signed shortest angle from the new position to the previous one, so crossing the ±180
 		// seam gives a small step, not nearly 360.
-		float result = Mathf.DeltaAngle(num, _prevAngle);
-		_prevAngle = num;
+		float result = Mathf.DeltaAngle(angle, _prevAngle);
+		_prevAngle = angle;
 		return result;
 	}
 
@@ -416,8 +416,8 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 			return false;
 		}
 		// Accepts only touches within the wheel radius of 5 units, and only while no drag is held.
-		Vector3 vector = TouchToPosition(touch);
-		return Vector3.Distance(vector, base.transform.position) < 5f;
+		Vector3 touchPosition = TouchToPosition(touch);
+		return Vector3.Distance(touchPosition, base.transform.position) < wheel_radius;
 	}
 
 	public void ReceiveTouch(STTouch touch)
@@ -432,7 +432,7 @@ public class CloningMachineWheel : UpdateManagedBehaviour, ISetuppable, ITickabl
 		return touch.Position.PositionAtZPerspective(0f);
 	}
 
-	private Vector3 TouchOffset(Vector3 touch)
+	private Vector3 TouchOffset(Vector3 touchPosition)
 	{
 		return Vector3.zero;
 	}
