@@ -113,14 +113,14 @@ public class BreedAttributesContainer
 	public float GetHash()
 	{
 		Array enumVals = Enum.GetValues(typeof(InfluenceType));
-		float val = 0f;
+		float sum = 0f;
 
 		for(int i = 0; i < enumVals.Length; ++i)
 		{
-			val += GetInfluenceFactor((InfluenceType)enumVals.GetValue(i));
+			sum += GetInfluenceFactor((InfluenceType)enumVals.GetValue(i));
 		}
 
-		return val;
+		return sum;
 	}
 
 	public float GetInfluenceFactor(InfluenceType influence)

@@ -120,15 +120,15 @@ public class CrossBreedLever : UpdateManagedBehaviour, ISetuppable, ITickable, I
 		{
 			if (!_touched)
 			{
-				float num = Time.time - _interactionHintLastTime;
-				float num2 = 3f;
+				float idleTime = Time.time - _interactionHintLastTime;
+				float hintDelay = TIME_TO_DO_LEVER_HINT;
 				// The first hint comes after 3 s idle, the second after 15 s, and later ones every
 				// 3 s.
 				if (_interactionHintCount == 1)
 				{
-					num2 = 15f;
+					hintDelay = PAUSE_AFTER_FIRST_HINT;
 				}
-				if (num > num2)
+				if (idleTime > hintDelay)
 				{
 					DoInteractionHint();
 				}
@@ -136,16 +136,16 @@ public class CrossBreedLever : UpdateManagedBehaviour, ISetuppable, ITickable, I
 			if (_panState == null && !_pulled)
 			{
 				_pullLerp = Mathf.Lerp(_pullLerp, 0f, Time.deltaTime * 4f);
-				float to = Mathf.Lerp(-70f, 70f, _pullLerp);
-				_prevEuler = Mathf.Lerp(_prevEuler, to, Time.deltaTime * 20f);
+				float targetEuler = Mathf.Lerp(-70f, 70f, _pullLerp);
+				_prevEuler = Mathf.Lerp(_prevEuler, targetEuler, Time.deltaTime * 20f);
 				_transform.localEulerAngles = Vector3.forward * _prevEuler;
 				_transform.localScale = Vector3.Lerp(_transform.localScale, Vector3.one, Time.deltaTime * 10f);
 			}
 			else if (_pulled)
 			{
 				_finalLerp += Time.deltaTime * 3f;
-				float to2 = Mathf.LerpUnclamped(-70f, 70f, finalSnapCurve.Evaluate(_finalLerp));
-				_prevEuler = Mathf.Lerp(_prevEuler, to2, Time.deltaTime * 30f);
+				float targetEuler = Mathf.LerpUnclamped(-70f, 70f, finalSnapCurve.Evaluate(_finalLerp));
+				_prevEuler = Mathf.Lerp(_prevEuler, targetEuler, Time.deltaTime * 30f);
 				_transform.localEulerAngles = Vector3.forward * _prevEuler;
 				_transform.localScale = Vector3.Lerp(_transform.localScale, Vector3.one * finalSnapSizeCurve.Evaluate(_finalLerp), Time.deltaTime * 50f);
 			}
@@ -155,8 +155,8 @@ public class CrossBreedLever : UpdateManagedBehaviour, ISetuppable, ITickable, I
 				// Drag to the left increases the pull: one dragLength of movement covers the full
 				// range.
 				_pullLerp = ((!_pulled) ? (_pullLerp - _panState.GetTranslation().x / dragLength) : 1f);
-				float to3 = Mathf.Lerp(-70f, 70f, resistanceOverLength.Evaluate(_pullLerp));
-				_prevEuler = Mathf.Lerp(_prevEuler, to3, Time.deltaTime * 25f);
+				float targetEuler = Mathf.Lerp(-70f, 70f, resistanceOverLength.Evaluate(_pullLerp));
+				_prevEuler = Mathf.Lerp(_prevEuler, targetEuler, Time.deltaTime * 25f);
 				_transform.localEulerAngles = Vector3.forward * _prevEuler;
 				_transform.localScale = Vector3.LerpUnclamped(Vector3.one, baseHoldScale * scaleOverLength.Evaluate(_pullLerp), holdScaleCurve.Evaluate(_holdLerp)) * (1f + UnityEngine.Random.value * 0.02f * vibrationOverLength.Evaluate(_pullLerp));
 				if (_pullLerp >= 1f && !_pulled)

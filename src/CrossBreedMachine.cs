@@ -92,9 +92,9 @@ public class CrossBreedMachine : UpdateManagedBehaviour, ISetuppable, ITickable,
 	{
 		_bulgeTransformA = new GameObject("deformA").transform;
 		_bulgeTransformB = new GameObject("deformB").transform;
-		_bulgeProperty = Shader.PropertyToID("_BulgePosition");
-		_skewPosProperty = Shader.PropertyToID("_SkewPosition");
-		_skewProperty = Shader.PropertyToID("_SkewForce");
+		_bulgeProperty = Shader.PropertyToID(BULGE_PROPERTY_NAME);
+		_skewPosProperty = Shader.PropertyToID(SKEW_POSITION_NAME);
+		_skewProperty = Shader.PropertyToID(SKEW_PROPERTY_NAME);
 		_deformMaterialA = UnityEngine.Object.Instantiate(SingleBehaviour<MaterialHub>.Instance.pipeDeformMaterial);
 		for (int i = 0; i < deformRenderersA.Length; i++)
 		{
@@ -132,13 +132,13 @@ public class CrossBreedMachine : UpdateManagedBehaviour, ISetuppable, ITickable,
 	{
 		// The bulge position is written every frame, even when idle, with its y scale carried in w
 		// as the bulge size.
-		Vector4 vector = _bulgeTransformA.position;
+		Vector4 bulge = _bulgeTransformA.position;
 		Vector3 localScale = _bulgeTransformA.localScale;
-		vector.w = localScale.y;
-		_deformMaterialA.SetVector(_bulgeProperty, vector);
-		vector = _bulgeTransformB.position;
-		vector.w = _bulgeTransformB.localScale.y;
-		_deformMaterialB.SetVector(_bulgeProperty, vector);
+		bulge.w = localScale.y;
+		_deformMaterialA.SetVector(_bulgeProperty, bulge);
+		bulge = _bulgeTransformB.position;
+		bulge.w = _bulgeTransformB.localScale.y;
+		_deformMaterialB.SetVector(_bulgeProperty, bulge);
 		if (!_isAnimating)
 		{
 			return;
@@ -149,20 +149,20 @@ public class CrossBreedMachine : UpdateManagedBehaviour, ISetuppable, ITickable,
 		float t = _animationTimer / animationTime;
 		_bulgeTransformA.position = splineA.GetPoint(Mathf.Clamp01(splineAnimCurveA.Evaluate(t)));
 		_bulgeTransformB.position = splineB.GetPoint(Mathf.Clamp01(splineAnimCurveB.Evaluate(t)));
-		float num = grinderSpeedCurve.Evaluate(_animationTimer);
-		grinder.Rotate(Vector3.forward * num * Time.deltaTime);
+		float grinderSpeed = grinderSpeedCurve.Evaluate(_animationTimer);
+		grinder.Rotate(Vector3.forward * grinderSpeed * Time.deltaTime);
 		// The oscilloscope speed and frequency rise up to 20x and 10x as grinder speed nears 600.
-		_oscilloscopeTime += Time.deltaTime * _oscilloscopeSpeed * Mathf.Lerp(1f, 20f, num / 600f);
+		_oscilloscopeTime += Time.deltaTime * _oscilloscopeSpeed * Mathf.Lerp(1f, 20f, grinderSpeed / 600f);
 		_oscilloscopeMaterial.SetFloat(_timeID, _oscilloscopeTime);
-		_oscilloscopeMaterial.SetFloat(_frequencyID, _oscilloscopeOriginalFrequency * Mathf.Lerp(1f, 10f, num / 600f));
+		_oscilloscopeMaterial.SetFloat(_frequencyID, _oscilloscopeOriginalFrequency * Mathf.Lerp(1f, 10f, grinderSpeed / 600f));
 		// Once the timer passes doorOpenTime, the lit door is swapped for the unlit one and it
 		// swings open along the curve.
 		if (_animationTimer > doorOpenTime)
 		{
 			litDoor.gameObject.SetActive(false);
 			unlitDoor.gameObject.SetActive(true);
-			float t2 = _animationTimer - doorOpenTime;
-			unlitDoor.localEulerAngles = new Vector3(openingCurve.Evaluate(t2), 0f, -90f);
+			float doorTime = _animationTimer - doorOpenTime;
+			unlitDoor.localEulerAngles = new Vector3(openingCurve.Evaluate(doorTime), 0f, -90f);
 		}
 		// Different noise offsets keep the two pipes from shaking in step.
 		SetSkew(_deformMaterialA, Time.time * 10f + 0.7f, t, shakeAnimCurveA, shakeAnimSizeCurveA, _bulgeTransformA);
@@ -171,12 +171,12 @@ public class CrossBreedMachine : UpdateManagedBehaviour, ISetuppable, ITickable,
 
 	private void SetSkew(Material mat, float timeValue, float t, AnimationCurve intensityCurve, AnimationCurve sizeCurve, Transform bulgeTransform)
 	{
-		float num = intensityCurve.Evaluate(t);
-		Vector3 vector = new Vector3(-0.5f + Mathf.PerlinNoise(timeValue, timeValue + 0.5f), -0.5f + Mathf.PerlinNoise(timeValue + 0.2f, timeValue + 0.7f), -0.5f + Mathf.PerlinNoise(timeValue - 0.2f, timeValue + 0.3f));
+		float intensity = intensityCurve.Evaluate(t);
+		Vector3 noise = new Vector3(-0.5f + Mathf.PerlinNoise(timeValue, timeValue + 0.5f), -0.5f + Mathf.PerlinNoise(timeValue + 0.2f, timeValue + 0.7f), -0.5f + Mathf.PerlinNoise(timeValue - 0.2f, timeValue + 0.3f));
 		Vector4 value = bulgeTransform.position;
 		value.w = sizeCurve.Evaluate(t);
 		mat.SetVector(_skewPosProperty, value);
-		mat.SetVector(_skewProperty, vector * num);
+		mat.SetVector(_skewProperty, noise * intensity);
 	}
 
 	public void StartAnimation(float charOneSize, float charTwoSize)

@@ -11,12 +11,12 @@ public class CrossBreedSeedReceiver : MonoBehaviour
 
 	public void OnTriggerEnter(Collider col)
 	{
-		CrossBreedSeed component = col.GetComponent<CrossBreedSeed>();
-		if (!component)
+		CrossBreedSeed seed = col.GetComponent<CrossBreedSeed>();
+		if (!seed)
 		{
 			return;
 		}
-		OnSeedImpacted(component);
+		OnSeedImpacted(seed);
 	}
 
 	public void OnSeedImpacted(CrossBreedSeed seed)

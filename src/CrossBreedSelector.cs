@@ -61,26 +61,26 @@ public class CrossBreedSelector : UpdateManagedBehaviour, ISetuppable, ITickable
 	{
 		_blueprints = GameManager.Instance.plantManager.GetBlueprintsOfUnlockedPlants();
 		_blueprints.Shuffle();
-		int num = Mathf.Min(_blueprints.Count, BOXES_COUNT);
-		float num2 = 0f;
-		float num3 = 5f;
-		if (num <= 2)
+		int boxCount = Mathf.Min(_blueprints.Count, BOXES_COUNT);
+		float rowOffset = 0f;
+		float boxSpacing = BOX_DISTANCE;
+		if (boxCount <= 2)
 		{
 			// With one or two plants the spacing grows (9 or 7) and the row is offset so the boxes
 			// sit near the centre.
-			num3 += (float)((num != 1) ? 2 : 4);
-			num2 = num3 * ((num != 1) ? 0.3f : 0.6f);
+			boxSpacing += (boxCount != 1) ? 2 : 4;
+			rowOffset = boxSpacing * ((boxCount != 1) ? 0.3f : 0.6f);
 		}
-		else if (num == 3)
+		else if (boxCount == 3)
 		{
-			num2 = 0.25f;
+			rowOffset = 0.25f;
 		}
 		CrossBreedController currentSceneController = GameManager.Instance.GetCurrentSceneController<CrossBreedController>();
 		PlantTypeID plantTypeID = currentSceneController.currentPlant.GetPlantType();
-		int num4 = 0;
+		int firstBoxIndex = 0;
 		int i;
 		PlantTypeID type;
-		// Picks the first shuffled blueprint not matching the current plant as partner; num4
+		// Picks the first shuffled blueprint not matching the current plant as partner; firstBoxIndex
 		// counts the leading matches so the boxes start there.
 		for (i = 0; i < _blueprints.Count; i++)
 		{
@@ -90,38 +90,38 @@ public class CrossBreedSelector : UpdateManagedBehaviour, ISetuppable, ITickable
 				plantTypeID = type;
 				break;
 			}
-			num4++;
+			firstBoxIndex++;
 		}
 		currentSceneController.SetCrossBreedPlant(plantTypeID);
 		// Integer division: 5 boxes give ceil(3)=3, so LOOP_DISTANCE is 15 at spacing 5.
-		LOOP_DISTANCE = num3 * (float)Mathf.CeilToInt((num + 1) / 2);
-		int num5 = 0 * Mathf.Min(INTRO_SCROLL_BOXES, _blueprints.Count - num);
-		for (int j = 0; j < num; j++)
+		LOOP_DISTANCE = boxSpacing * Mathf.CeilToInt((boxCount + 1) / 2);
+		int introScrollOffset = 0 * Mathf.Min(INTRO_SCROLL_BOXES, _blueprints.Count - boxCount);
+		for (int j = 0; j < boxCount; j++)
 		{
-			CrossBreedSelectorBox component = Object.Instantiate(selectorBoxPrefab, selectorBoxParent).GetComponent<CrossBreedSelectorBox>();
-			component.Setup(this);
-			int num6 = num4 + j - num5;
+			CrossBreedSelectorBox box = Object.Instantiate(selectorBoxPrefab, selectorBoxParent).GetComponent<CrossBreedSelectorBox>();
+			box.Setup(this);
+			int blueprintIndex = firstBoxIndex + j - introScrollOffset;
 			// Wraps the index into the blueprint list both ways, since the offset can exceed the
 			// count.
-			num6 %= _blueprints.Count;
-			if (num6 < 0)
+			blueprintIndex %= _blueprints.Count;
+			if (blueprintIndex < 0)
 			{
-				num6 += _blueprints.Count;
+				blueprintIndex += _blueprints.Count;
 			}
-			component.SetPlant(_blueprints[num6]);
-			_selectorBoxes.Add(component);
-			component.transform.localPosition = Vector3.left * (num3 * (float)j + num2);
+			box.SetPlant(_blueprints[blueprintIndex]);
+			_selectorBoxes.Add(box);
+			box.transform.localPosition = Vector3.left * (boxSpacing * j + rowOffset);
 		}
 		// Pinned rope anchors sit one spacing outside the first and last box.
-		_rightLoopPosition = _selectorBoxes[num - 1].transform.localPosition + Vector3.left * num3;
-		_leftLoopPosition = _selectorBoxes[0].transform.localPosition + Vector3.right * num3;
+		_rightLoopPosition = _selectorBoxes[boxCount - 1].transform.localPosition + Vector3.left * boxSpacing;
+		_leftLoopPosition = _selectorBoxes[0].transform.localPosition + Vector3.right * boxSpacing;
 		AddRopeEnds(_rightLoopPosition, "RightEnd").SetAsLastSibling();
 		AddRopeEnds(_leftLoopPosition, "LeftEnd").SetAsFirstSibling();
-		_leftLoopInt = -1 + num4 - num5;
-		_rightLoopInt = num + num4 - num5;
+		_leftLoopInt = -1 + firstBoxIndex - introScrollOffset;
+		_rightLoopInt = boxCount + firstBoxIndex - introScrollOffset;
 		_seedPool = new ReusePool<CrossBreedSeed>(5, 15, CreateReusableSeed);
 		rope.Init(this);
-		if (num > 4)
+		if (boxCount > 4)
 		{
 			LoopLeft();
 		}
@@ -129,12 +129,12 @@ public class CrossBreedSelector : UpdateManagedBehaviour, ISetuppable, ITickable
 
 	private Transform AddRopeEnds(Vector3 pos, string name)
 	{
-		GameObject obj = new GameObject(name);
-		obj.transform.transform.parent = selectorBoxParent;
-		CrossBreedSelectorBox obj2 = obj.AddComponent<CrossBreedSelectorBox>();
-		obj2.pinned = true;
-		obj.transform.localPosition = pos;
-		return obj.transform;
+		GameObject ropeEnd = new GameObject(name);
+		ropeEnd.transform.parent = selectorBoxParent;
+		CrossBreedSelectorBox box = ropeEnd.AddComponent<CrossBreedSelectorBox>();
+		box.pinned = true;
+		ropeEnd.transform.localPosition = pos;
+		return ropeEnd.transform;
 	}
 
 	public void Tick()
@@ -155,10 +155,10 @@ public class CrossBreedSelector : UpdateManagedBehaviour, ISetuppable, ITickable
 		position.x = 0f - LOOP_DISTANCE;
 		if (_selectorBoxes.Count > 3 && !_doingIntro)
 		{
-			Vector3 position2 = _selectorBoxes[_selectorBoxes.Count - 1].transform.position;
+			Vector3 lastBoxPosition = _selectorBoxes[_selectorBoxes.Count - 1].transform.position;
 			// Keeps the boxes wrapping endlessly: a box past either edge moves to the other end
 			// with the next plant.
-			if (position2.x < 0f - LOOP_DISTANCE)
+			if (lastBoxPosition.x < 0f - LOOP_DISTANCE)
 			{
 				LoopLeft();
 			}
@@ -176,8 +176,8 @@ public class CrossBreedSelector : UpdateManagedBehaviour, ISetuppable, ITickable
 
 	public BoxCollider GetRailColliderBellowPosition(Vector3 position)
 	{
-		float num = float.PositiveInfinity;
-		int num2 = -1;
+		float closestDistance = float.PositiveInfinity;
+		int closestIndex = -1;
 		for (int i = 0; i < railColliders.Length; i++)
 		{
 			BoxCollider boxCollider = railColliders[i];
@@ -186,29 +186,29 @@ public class CrossBreedSelector : UpdateManagedBehaviour, ISetuppable, ITickable
 			{
 				return railColliders[i];
 			}
-			float num3 = Vector3.Distance(position, boxCollider.ClosestPointOnBounds(position));
-			if (num3 < num)
+			float distance = Vector3.Distance(position, boxCollider.ClosestPointOnBounds(position));
+			if (distance < closestDistance)
 			{
-				num = num3;
-				num2 = i;
+				closestDistance = distance;
+				closestIndex = i;
 			}
 		}
 		// No rail spans the x position, so the nearest one by bounds distance is used; with no
 		// rails the index stays -1.
-		return railColliders[num2];
+		return railColliders[closestIndex];
 	}
 
 	private void LoopLeft()
 	{
-		CrossBreedSelectorBox item = _selectorBoxes[_selectorBoxes.Count - 1];
+		CrossBreedSelectorBox box = _selectorBoxes[_selectorBoxes.Count - 1];
 		_selectorBoxes.RemoveAt(_selectorBoxes.Count - 1);
-		_selectorBoxes.Insert(0, item);
+		_selectorBoxes.Insert(0, box);
 		// Plant indices wrap so the loop cycles through every blueprint, not only the shown boxes.
 		if (_leftLoopInt < 0)
 		{
 			_leftLoopInt += _blueprints.Count;
 		}
-		item.SetPlant(_blueprints[_leftLoopInt]);
+		box.SetPlant(_blueprints[_leftLoopInt]);
 		_leftLoopInt--;
 		_rightLoopInt--;
 		if (_rightLoopInt < 0)
@@ -216,19 +216,19 @@ public class CrossBreedSelector : UpdateManagedBehaviour, ISetuppable, ITickable
 			_rightLoopInt += _blueprints.Count;
 		}
 		_rightLoopPosition = rope.LoopLeft(_leftLoopPosition);
-		_leftLoopPosition += Vector3.right * 5f;
+		_leftLoopPosition += Vector3.right * BOX_DISTANCE;
 	}
 
 	private void LoopRight()
 	{
-		CrossBreedSelectorBox item = _selectorBoxes[0];
+		CrossBreedSelectorBox box = _selectorBoxes[0];
 		_selectorBoxes.RemoveAt(0);
-		_selectorBoxes.Add(item);
+		_selectorBoxes.Add(box);
 		if (_rightLoopInt >= _blueprints.Count)
 		{
 			_rightLoopInt %= _blueprints.Count;
 		}
-		item.SetPlant(_blueprints[_rightLoopInt]);
+		box.SetPlant(_blueprints[_rightLoopInt]);
 		_rightLoopInt++;
 		_leftLoopInt++;
 		if (_leftLoopInt >= _blueprints.Count)
@@ -236,7 +236,7 @@ public class CrossBreedSelector : UpdateManagedBehaviour, ISetuppable, ITickable
 			_leftLoopInt %= _blueprints.Count;
 		}
 		_leftLoopPosition = rope.LoopRight(_rightLoopPosition);
-		_rightLoopPosition += Vector3.left * 5f;
+		_rightLoopPosition += Vector3.left * BOX_DISTANCE;
 	}
 
 	public bool IsStationary()
