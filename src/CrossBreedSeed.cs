@@ -89,7 +89,7 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 	/// Shared by every seed: the durations are read from the first seed's curves once, with -1
 	/// meaning not yet read.
 	/// </summary>
-	private static float PRESSED_OFFSET_CURVE = -1f;
+	private static float PRESSED_OFFSET_DURATION = -1f;
 
 	private static float APPEAR_SCALE_DURATION = -1f;
 
@@ -108,10 +108,10 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 		if (APPEAR_SCALE_DURATION == -1f)
 		{
 			APPEAR_SCALE_DURATION = onAppearScaleCurve.Duration();
-			PRESSED_OFFSET_CURVE = pressedOffsetCurve.Duration();
+			PRESSED_OFFSET_DURATION = pressedOffsetCurve.Duration();
 		}
 		_appearDuration = APPEAR_SCALE_DURATION;
-		_pressedDuration = PRESSED_OFFSET_CURVE;
+		_pressedDuration = PRESSED_OFFSET_DURATION;
 		_crossBreedSelector = currentSceneController.crossBreedSelector;
 	}
 
@@ -200,22 +200,22 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 	/// </summary>
 	public void Appear(float appearWeight)
 	{
-		float num = Time.time - _appearTime;
+		float elapsed = Time.time - _appearTime;
 		if (_fallAfterAppear)
 		{
 			// A fall requested mid-appear plays the rest of the animation 2.5 times faster before
 			// the drop.
-			num *= 2.5f;
+			elapsed *= 2.5f;
 		}
-		if (num > ((!_pressed) ? _appearDuration : _pressedDuration))
+		if (elapsed > ((!_pressed) ? _appearDuration : _pressedDuration))
 		{
 			_appearWeight = Mathf.Lerp(_appearWeight, appearWeight, Time.deltaTime * 20f);
 		}
 		_transform.rotation = _appearPivot.rotation;
-		_transform.localScale = ((!_pressed) ? onAppearScaleCurve : pressedScaleCurve).Evaluate(num) + pulledScaleCurve.Evaluate(_appearWeight);
-		float num2 = ((!_pressed) ? onAppearOffsetCurve : pressedOffsetCurve).Evaluate(num) + pulledOffsetCurve.Evaluate(_appearWeight);
-		_transform.position = _appearPivot.position + -_appearPivot.up * num2;
-		if (_fallAfterAppear && num > ((!_pressed) ? _appearDuration : _pressedDuration))
+		_transform.localScale = ((!_pressed) ? onAppearScaleCurve : pressedScaleCurve).Evaluate(elapsed) + pulledScaleCurve.Evaluate(_appearWeight);
+		float offset = ((!_pressed) ? onAppearOffsetCurve : pressedOffsetCurve).Evaluate(elapsed) + pulledOffsetCurve.Evaluate(_appearWeight);
+		_transform.position = _appearPivot.position + -_appearPivot.up * offset;
+		if (_fallAfterAppear && elapsed > ((!_pressed) ? _appearDuration : _pressedDuration))
 		{
 			FallStart(forceFall: true);
 		}
@@ -223,12 +223,12 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 
 	private void HideTick()
 	{
-		Vector3 vector = (_transform.localScale = Vector3.Lerp(_transform.localScale, Vector3.zero, Time.deltaTime * 5f));
+		Vector3 scale = (_transform.localScale = Vector3.Lerp(_transform.localScale, Vector3.zero, Time.deltaTime * 5f));
 		_transform.rotation = _appearPivot.rotation;
 		_hideLocalToPivotPosition.y = Mathf.Lerp(_hideLocalToPivotPosition.y, 2f, Time.deltaTime * 2f);
 		_transform.position = _appearPivot.TransformPoint(_hideLocalToPivotPosition);
 		// Stops once squared scale drops below 0.1, roughly a scale of 0.18 on each axis.
-		if (vector.sqrMagnitude < 0.1f)
+		if (scale.sqrMagnitude < 0.1f)
 		{
 			ReadyForRelease();
 		}
@@ -254,7 +254,7 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 		_appearPivot = null;
 		_velocity = Vector3.zero;
 		_collided = false;
-		_lifeTimer = 2f;
+		_lifeTimer = LIFETIME;
 		_rigidbody.isKinematic = false;
 		_fallingVelocity = Vector3.down * 20f;
 		_rigidbody.maxAngularVelocity = 20f;
@@ -280,32 +280,32 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 		{
 			// Stays 1 for 0.3 s after entering the bottle, then drops to 0 over the next 0.3 s,
 			// pulling x onto the target and spinning the seed about the x axis.
-			float num = 1f - Mathf.Clamp01((Time.time - _goingInsideBottleTime - 0.3f) / 0.3f);
-			Vector3 vector = _transform.position + _velocity * Time.deltaTime;
-			vector.z = Mathf.Lerp(vector.z, _targetPosition.z, Time.deltaTime * 20f);
-			vector.x = Mathf.Lerp(_targetPosition.x, vector.x, num);
-			float num2 = _targetPosition.y - vector.y;
+			float freeWeight = 1f - Mathf.Clamp01((Time.time - _goingInsideBottleTime - 0.3f) / 0.3f);
+			Vector3 nextPosition = _transform.position + _velocity * Time.deltaTime;
+			nextPosition.z = Mathf.Lerp(nextPosition.z, _targetPosition.z, Time.deltaTime * 20f);
+			nextPosition.x = Mathf.Lerp(_targetPosition.x, nextPosition.x, freeWeight);
+			float heightToTarget = _targetPosition.y - nextPosition.y;
 			if (_velocity.y < 0f)
 			{
 				// On the way down x snaps to the target as the seed nears it: weight 1 when 1
 				// below the target, 0 when 1.5 below.
-				vector.x = Mathf.Lerp(vector.x, _targetPosition.x, (num2 + 1.5f) / 0.5f);
+				nextPosition.x = Mathf.Lerp(nextPosition.x, _targetPosition.x, (heightToTarget + 1.5f) / 0.5f);
 			}
-			if (_velocity.y < 0f && _targetPosition.y - vector.y > -1f && !_hasPlayedBottleTapAnimation)
+			if (_velocity.y < 0f && _targetPosition.y - nextPosition.y > -1f && !_hasPlayedBottleTapAnimation)
 			{
 				_crossBreedSelector.bottleTapAnimation.PlayAnimation();
 				_hasPlayedBottleTapAnimation = true;
 			}
-			_transform.position = vector;
+			_transform.position = nextPosition;
 			_velocity.y += _fallingVelocity.y * Physics.gravity.y * Time.deltaTime;
 			_velocity.x += Time.deltaTime * _fallingVelocity.x;
 			_fallingVelocity.x = Mathf.Lerp(_fallingVelocity.x, 0f, Time.deltaTime);
 			_angularVelocity = Vector3.Lerp(_angularVelocity, Vector3.zero, Time.deltaTime);
 			_transform.Rotate(_angularVelocity * 2f * Time.deltaTime, Space.World);
-			_transform.rotation = Quaternion.Lerp(Quaternion.AngleAxis(Time.time * 2000f, Vector3.right), _transform.rotation, num);
+			_transform.rotation = Quaternion.Lerp(Quaternion.AngleAxis(Time.time * 2000f, Vector3.right), _transform.rotation, freeWeight);
 			_transform.localScale = Vector3.Lerp(_transform.localScale, Vector3.one * 0.6f, Time.deltaTime * 10f);
 			// Falling more than 6 units under the target ends the seed's life at once.
-			if (_targetPosition.y - vector.y > 6f)
+			if (_targetPosition.y - nextPosition.y > 6f)
 			{
 				_lifeTimer = -1f;
 			}
@@ -314,38 +314,38 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 		{
 			if (_collided)
 			{
-				Vector3 vector2 = _containerTarget.position - base.transform.position;
-				float num3 = Mathf.Sign(vector2.x);
+				Vector3 toContainer = _containerTarget.position - base.transform.position;
+				float containerSide = Mathf.Sign(toContainer.x);
 				_velocity.x = Mathf.Lerp(_velocity.x, 15f, Time.deltaTime * 5f);
 				Vector3 angularVelocity = _rigidbody.angularVelocity;
 				angularVelocity.z = _angularVelocity.z;
 				_rigidbody.angularVelocity = angularVelocity;
 				Vector3 position = base.transform.position;
 				// Rolls along the rail's right axis toward a point 15 units past where it landed.
-				Vector3 position2 = Vector3.MoveTowards(position, _railStartPosition + _railDirection * 15f, Time.deltaTime * _velocity.x * 5f);
-				bool flag = false;
-				if (_crossBreedSelector.seedBottleReceiver.receiverCollider.bounds.Contains(position2))
+				Vector3 rolledPosition = Vector3.MoveTowards(position, _railStartPosition + _railDirection * 15f, Time.deltaTime * _velocity.x * 5f);
+				bool reachedReceiver = false;
+				if (_crossBreedSelector.seedBottleReceiver.receiverCollider.bounds.Contains(rolledPosition))
 				{
-					flag = true;
+					reachedReceiver = true;
 				}
 				else
 				{
-					Vector3 vector3 = position2 - position;
+					Vector3 step = rolledPosition - position;
 					// The ray starts ten steps back so a fast seed that skips over the receiver in
 					// one frame still hits it.
-					Vector3 origin = position - vector3 * 10f;
-					vector3 = position2 - origin;
-					Ray ray = new Ray(origin, vector3);
-					if (_crossBreedSelector.seedBottleReceiver.receiverCollider.Raycast(ray, out var hitInfo, vector3.magnitude))
+					Vector3 origin = position - step * 10f;
+					step = rolledPosition - origin;
+					Ray ray = new Ray(origin, step);
+					if (_crossBreedSelector.seedBottleReceiver.receiverCollider.Raycast(ray, out var hitInfo, step.magnitude))
 					{
-						position2 = hitInfo.point;
+						rolledPosition = hitInfo.point;
 						_rigidbody.velocity *= 0.1f;
-						flag = true;
+						reachedReceiver = true;
 						_crossBreedSelector.bottleTapAnimation.PlayAnimation();
 					}
 				}
-				base.transform.position = position2;
-				if (flag)
+				base.transform.position = rolledPosition;
+				if (reachedReceiver)
 				{
 					_crossBreedSelector.seedBottleReceiver.OnSeedImpacted(this);
 				}
@@ -353,29 +353,29 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 			else
 			{
 				_fallingVelocity += Physics.gravity * _rigidbody.mass * Time.deltaTime;
-				Vector3 position3 = base.transform.position;
+				Vector3 previousPosition = base.transform.position;
 				base.transform.Translate(_fallingVelocity * Time.deltaTime, Space.World);
-				Vector3 position4 = base.transform.position;
-				if (!_railPlane.GetSide(position4))
+				Vector3 newPosition = base.transform.position;
+				if (!_railPlane.GetSide(newPosition))
 				{
-					Vector3 vector4 = position4 - position3;
+					Vector3 step = newPosition - previousPosition;
 					// Ray from ten steps above the last position along the step so the crossing
 					// point on the plane is always found; z is then snapped to the rail.
-					Ray ray2 = new Ray(position3 - vector4 * 10f, vector4 * 40f);
-					if (_railPlane.Raycast(ray2, out var enter))
+					Ray stepRay = new Ray(previousPosition - step * 10f, step * 40f);
+					if (_railPlane.Raycast(stepRay, out var enter))
 					{
-						Vector3 point = ray2.GetPoint(enter);
-						Vector3 position5 = _railCollider.transform.position;
-						point.z = position5.z;
+						Vector3 point = stepRay.GetPoint(enter);
+						Vector3 railPosition = _railCollider.transform.position;
+						point.z = railPosition.z;
 						base.transform.position = point;
 					}
 					OnRailCollision(_railCollider.transform);
 				}
 			}
-			float num4 = Time.time - _appearTime;
-			if (num4 < ((!_pressed) ? _appearDuration : _pressedDuration))
+			float elapsed = Time.time - _appearTime;
+			if (elapsed < ((!_pressed) ? _appearDuration : _pressedDuration))
 			{
-				_transform.localScale = onAppearScaleCurve.Evaluate(num4);
+				_transform.localScale = onAppearScaleCurve.Evaluate(elapsed);
 			}
 			else
 			{
@@ -400,10 +400,10 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 			Vector3 position = base.transform.position;
 			position.z = pos.z;
 			base.transform.position = position;
-			Vector3 vector = pos - base.transform.position;
-			float num = Mathf.Sign(vector.x);
-			float num2 = Mathf.Lerp(1f, 1.2f, Mathf.Abs(_velocity.x) / 30f);
-			_fallingVelocity.x = num * Random.Range(1f, 3f);
+			Vector3 toTarget = pos - base.transform.position;
+			float direction = Mathf.Sign(toTarget.x);
+			float speedScale = Mathf.Lerp(1f, 1.2f, Mathf.Abs(_velocity.x) / 30f);
+			_fallingVelocity.x = direction * Random.Range(1f, 3f);
 			_fallingVelocity.y = Random.Range(10f, 15f);
 			_fallingVelocity.z = 0f;
 			_angularVelocity.z *= 0.5f;
@@ -413,7 +413,7 @@ public class CrossBreedSeed : UpdateManagedBehaviour, ITickable, IReusable
 			_velocity.z = 0f;
 			// Horizontal speed grows 3.5 per unit of x distance to the target and is unclamped, so
 			// far seeds jump faster.
-			_velocity.x = num * Mathf.LerpUnclamped(0f, 3.5f, Mathf.Abs(vector.x) / 1f);
+			_velocity.x = direction * Mathf.LerpUnclamped(0f, 3.5f, Mathf.Abs(toTarget.x) / 1f);
 			_rigidbody.isKinematic = true;
 			_lifeTimer = 1f;
 			_goingInsideBottleTime = Time.time;
