@@ -127,9 +127,9 @@ public class ShakeableContainer : UpdateManagedBehaviour, ISetuppable, ITickable
 			_animator.SetBool("active", false);
 		}
 
-		bool flag = panState != null && panState.IsHeld();
+		bool isHeld = panState != null && panState.IsHeld();
 
-		if (flag)
+		if (isHeld)
 		{
 			DraggingTick();
 		}
@@ -152,20 +152,20 @@ public class ShakeableContainer : UpdateManagedBehaviour, ISetuppable, ITickable
 
 	private void DraggingTick()
 	{
-		Vector3 vector = panState.CurrentTransformedPosition - panState.StartOffset;
+		Vector3 targetPosition = panState.CurrentTransformedPosition - panState.StartOffset;
 		// Pulls the dragged container to a fixed depth of 4.5 in front of the shelf.
-		vector.z = 4.5f;
-		vector = Vector3.Lerp(_transform.position, vector, Time.deltaTime * dragSpeed);
-		Vector3 vector2 = vector - base.transform.position;
+		targetPosition.z = DRAGGING_Z_POSITION;
+		targetPosition = Vector3.Lerp(_transform.position, targetPosition, Time.deltaTime * dragSpeed);
+		Vector3 frameMove = targetPosition - base.transform.position;
 		if (_shakeCooldown < 0f)
 		{
 			// Shake value eases toward vertical speed per second, and only after the 0.25 s pickup
 			// cooldown so the grab itself does not sprinkle.
-			_shakeValue = Mathf.Lerp(_shakeValue, Mathf.Abs(vector2.y) / Time.deltaTime, Time.deltaTime * 2f);
+			_shakeValue = Mathf.Lerp(_shakeValue, Mathf.Abs(frameMove.y) / Time.deltaTime, Time.deltaTime * 2f);
 		}
 		// A reversal sharper than 120 degrees against last frame's motion doubles the value, so
 		// quick up-down shakes spawn sooner.
-		if (Vector3.Dot(_prevFrameShakeVector.normalized, vector2.normalized) < -0.5)
+		if (Vector3.Dot(_prevFrameShakeVector.normalized, frameMove.normalized) < -0.5)
 		{
 			_shakeValue *= 2f;
 		}
@@ -173,13 +173,13 @@ public class ShakeableContainer : UpdateManagedBehaviour, ISetuppable, ITickable
 		{
 			SpawnNutrient();
 		}
-		_prevFrameShakeVector = vector2;
+		_prevFrameShakeVector = frameMove;
 		_shakeCooldown -= Time.deltaTime;
-		Vector3 vector3 = _shakeLookDirection;
+		Vector3 lookDirection = _shakeLookDirection;
 		// Tilt follows horizontal speed, limited to plus or minus 0.07 on x of the look direction.
-		vector3.x += Mathf.Clamp((vector - _transform.position).x / Time.smoothDeltaTime * 0.01f, -0.07f, 0.07f);
-		_transform.up = Vector3.Slerp(_transform.up, vector3, Time.deltaTime * flipSpeed);
-		_transform.position = vector;
+		lookDirection.x += Mathf.Clamp((targetPosition - _transform.position).x / Time.smoothDeltaTime * 0.01f, -0.07f, 0.07f);
+		_transform.up = Vector3.Slerp(_transform.up, lookDirection, Time.deltaTime * flipSpeed);
+		_transform.position = targetPosition;
 		_transform.localScale = Vector3.Lerp(_transform.localScale, Vector3.one * dragSize, Time.deltaTime * scaleUpWhenDraggingSpeed);
 		meshTransform.localEulerAngles = Vector3.Slerp(meshTransform.localEulerAngles, Vector3.up * _targetMeshRotation, Time.deltaTime * 7f);
 		_curZPush = Mathf.Lerp(_curZPush, maxZ, Time.deltaTime * 4f);
@@ -190,10 +190,10 @@ public class ShakeableContainer : UpdateManagedBehaviour, ISetuppable, ITickable
 		_returnTimer += Time.deltaTime / _returnTime;
 		// A separate curve is used when released above the rest spot, since the path then comes
 		// down instead of going up.
-		float b = (!(_releasePosition.y > _originalPosition.y)) ? yReturnCurve.Evaluate(_returnTimer) : yReturnCurveWhenAboveTarget.Evaluate(_returnTimer);
-		float p = Mathf.LerpUnclamped(_releasePosition.x, _originalPosition.x, xReturnCurve.Evaluate(_returnTimer));
-		float b2 = Mathf.LerpUnclamped(_releasePosition.y, _originalPosition.y, b);
-		_transform.position = new Vector3(p, b2, Mathf.Lerp(_releasePosition.z, _originalPosition.z, _returnTimer));
+		float yLerp = (!(_releasePosition.y > _originalPosition.y)) ? yReturnCurve.Evaluate(_returnTimer) : yReturnCurveWhenAboveTarget.Evaluate(_returnTimer);
+		float x = Mathf.LerpUnclamped(_releasePosition.x, _originalPosition.x, xReturnCurve.Evaluate(_returnTimer));
+		float y = Mathf.LerpUnclamped(_releasePosition.y, _originalPosition.y, yLerp);
+		_transform.position = new Vector3(x, y, Mathf.Lerp(_releasePosition.z, _originalPosition.z, _returnTimer));
 		// Orientation stays in the pour pose for the first half of the return, then rotates back
 		// over the second half.
 		_transform.up = Vector3.Slerp(_shakeLookDirection, _originalUp, (_returnTimer - 0.5f) * 2f);
@@ -215,8 +215,8 @@ public class ShakeableContainer : UpdateManagedBehaviour, ISetuppable, ITickable
 		{
 			_introAnimTimer += Time.deltaTime / introWobbleTime;
 			float x = Mathf.Lerp(positionOffsetForIntro, 0f, xIntroMove.Evaluate(_introAnimTimer));
-			float a = yIntroMove.Evaluate(_introAnimTimer);
-			_transform.position = _originalPosition + new Vector3(x, a, 0f);
+			float y = yIntroMove.Evaluate(_introAnimTimer);
+			_transform.position = _originalPosition + new Vector3(x, y, 0f);
 			// Unclamped slerp lets the curve overshoot past upright for a wobble.
 			_transform.up = Vector3.SlerpUnclamped(_originalUp, Vector3.up, yIntroMove.Evaluate(_introAnimTimer) * 2f);
 		}
@@ -232,15 +232,15 @@ public class ShakeableContainer : UpdateManagedBehaviour, ISetuppable, ITickable
 	private void SpawnNutrient()
 	{
 		PlayShakeAudio();
-		Transform transform = nutrientSpawnPositions[UnityEngine.Random.Range(0, nutrientSpawnPositions.Length)];
-		NutrientPiece retainedReusable = _nutrientPool.GetRetainedReusable();
-		retainedReusable.transform.position = transform.position;
-		Rigidbody rigidbody = retainedReusable.GetRigidbody();
+		Transform spawnPoint = nutrientSpawnPositions[UnityEngine.Random.Range(0, nutrientSpawnPositions.Length)];
+		NutrientPiece piece = _nutrientPool.GetRetainedReusable();
+		piece.transform.position = spawnPoint.position;
+		Rigidbody rigidbody = piece.GetRigidbody();
 		// Stops fresh pieces from hitting the container they spawn from.
-		Physics.IgnoreCollision(touchCollider, retainedReusable.GetComponent<Collider>());
+		Physics.IgnoreCollision(touchCollider, piece.GetComponent<Collider>());
 		// Impulse is at least the threshold, doubled, along the chosen spawn point's up axis.
-		rigidbody.AddForce(transform.up * Mathf.Max(_shakeValue, shakeThreshold) * 2f, ForceMode.Impulse);
-		retainedReusable.type = nutrientType;
+		rigidbody.AddForce(spawnPoint.up * Mathf.Max(_shakeValue, shakeThreshold) * 2f, ForceMode.Impulse);
+		piece.type = nutrientType;
 		// Reset so each piece needs the shake value to build past the threshold again.
 		_shakeValue = 0f;
 	}
