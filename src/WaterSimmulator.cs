@@ -142,7 +142,7 @@ public class WaterSimmulator : UpdateManagedBehaviour, ISetuppable, ITickable, I
 			}
 			Rigidbody rigid = waterAffectedObject.rigidbody;
 			BoxCollider collider = waterAffectedObject.collider;
-			Transform transform = rigid.transform;
+			Transform bodyTransform = rigid.transform;
 			bool isBelowWater = waterLevelWorldY - collider.bounds.min.y > 0f;
 			if (waterAffectedObject.bellowWater != isBelowWater || isBelowWater)
 			{
@@ -173,10 +173,10 @@ public class WaterSimmulator : UpdateManagedBehaviour, ISetuppable, ITickable, I
 			Vector3 mirroredHalfSize = halfSize;
 			mirroredHalfSize.z *= -1f;
 			Vector3 floatingPointLift = Vector3.up * floatingPointOffset;
-			_corners[0] = transform.TransformPoint(collider.center + halfSize + floatingPointLift);
-			_corners[1] = transform.TransformPoint(collider.center - halfSize + floatingPointLift);
-			_corners[2] = transform.TransformPoint(collider.center + mirroredHalfSize + floatingPointLift);
-			_corners[3] = transform.TransformPoint(collider.center - mirroredHalfSize + floatingPointLift);
+			_corners[0] = bodyTransform.TransformPoint(collider.center + halfSize + floatingPointLift);
+			_corners[1] = bodyTransform.TransformPoint(collider.center - halfSize + floatingPointLift);
+			_corners[2] = bodyTransform.TransformPoint(collider.center + mirroredHalfSize + floatingPointLift);
+			_corners[3] = bodyTransform.TransformPoint(collider.center - mirroredHalfSize + floatingPointLift);
 			Vector3 diagonalA = _corners[0] - _corners[2];
 			Vector3 diagonalB = _corners[1] - _corners[3];
 			// The corner diagonals are flattened unless nearly vertical in the xz plane, keeping
@@ -212,7 +212,7 @@ public class WaterSimmulator : UpdateManagedBehaviour, ISetuppable, ITickable, I
 				continue;
 			}
 			// Rotation is corrected only while the body is upside down and underwater.
-			if (!(transform.up.y < 0f))
+			if (!(bodyTransform.up.y < 0f))
 			{
 				continue;
 			}

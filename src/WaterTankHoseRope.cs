@@ -86,12 +86,12 @@ public class WaterTankHoseRope : UpdateManagedBehaviour,  ISetuppable
 
 		public void PinEndTo (Vector3 pos, Quaternion rot)
 		{
-				Vector3 vector = pos - _originalStartPos;
+				Vector3 anchorOffset = pos - _originalStartPos;
 				// Vertical movement only ever raises the anchor, by 30% of the absolute change.
 				// Horizontal movement follows at 70%.
-				vector.y = Mathf.Max (0f, Mathf.Abs (vector.y) * 0.3f);
-				vector.x *= 0.7f;
-				_verletPoints [0].trans.parent.position = _originalEndPos + vector;
+				anchorOffset.y = Mathf.Max (0f, Mathf.Abs (anchorOffset.y) * 0.3f);
+				anchorOffset.x *= 0.7f;
+				_verletPoints [0].trans.parent.position = _originalEndPos + anchorOffset;
 				_verletPoints [_verletPoints.Length - 1].trans.rotation = rot;
 				_verletPoints [_verletPoints.Length - 1].MoveTo (pos);
 		}

@@ -163,7 +163,7 @@ public class WaterTankHoseWaterStream
 				}
 				for (int i = 0; i < point; i++) {
 						StreamPoint streamPoint = stream._streamPoints [i];
-						float velocityFactor = Mathf.Lerp (0.5f, 0.1f, (float)i / (float)point);
+						float velocityFactor = Mathf.Lerp (0.5f, 0.1f, (float)i / point);
 						AddStreamPoint (streamPoint.position, streamPoint.velocity * velocityFactor);
 				}
 				streamStrength = stream.streamStrength;
@@ -184,7 +184,7 @@ public class WaterTankHoseWaterStream
 				}
 				// Keeps last tick's impact state so that a new hit can be detected after this tick
 				// is evaluated.
-				bool isImpactingOnPlant = this.isImpactingOnPlant;
+				bool wasImpactingOnPlant = this.isImpactingOnPlant;
 				if (_streamed) {
 						_overallWidth = _hose.waterStreamWidthBasedOnStrength.Evaluate (streamStrength / _hose.maxStreamStrength);
 				}
@@ -210,7 +210,7 @@ public class WaterTankHoseWaterStream
 				int followedDownFromRayIndex = -1;
 				// By default water stops at the water surface. A plant hit lowers this to half the
 				// plant's extents below the ray hit, and the next tick uses it as the floor.
-				float ableToBeWet = _hose.waterTank.waterLevelPosition.y;
+				float nextImpactY = _hose.waterTank.waterLevelPosition.y;
 				bool shouldntJumpToOtherSides = !_ignorePlantCollision && _streamed;
 				if (!skipPosUpdate) {
 						Bounds bounds = _hose.waterTank.tankBounds;
@@ -268,11 +268,11 @@ public class WaterTankHoseWaterStream
 														followedDownFromRayIndex = pointIndex;
 												}
 										}
-										if (isImpactingOnPlant && hitsPlant) {
+										if (wasImpactingOnPlant && hitsPlant) {
 												heldByPlant = true;
-												if (isImpactingOnPlant) {
+												if (wasImpactingOnPlant) {
 														_waterSprayPlantLoopSource = AudioManager.PlayLoop (AudioHub.waterTank.waterSprayPlant, _waterSprayPlantLoopSource, rchit.point);
-														ableToBeWet = rchit.point.y - plantBounds.extents.y * 0.5f;
+														nextImpactY = rchit.point.y - plantBounds.extents.y * 0.5f;
 														if (plant.characterVoice.Available (0f)) {
 																if (plant.nurtureEffects.WillEvolve (NurtureEffectType.Wet)) {
 																		plant.characterVoice.PlayVoice (CharacterVoice.VoiceEffect.happyEvolution);
@@ -324,7 +324,7 @@ public class WaterTankHoseWaterStream
 				// There must be continuous contact for more than 0.05 s before an impact
 				// registers, which filters out single-frame grazes.
 				this.isImpactingOnPlant = _impactingOnPlantTime > 0.05f;
-				_maxImpactOnCharacterY = ableToBeWet;
+				_maxImpactOnCharacterY = nextImpactY;
 				if (this.isImpactingOnPlant) {
 						// When an impact is active, at least one point exists, because
 						// hitPlantThisTick needs two points.
@@ -335,7 +335,7 @@ public class WaterTankHoseWaterStream
 				}
 				// The hose is only told to cut the stream when an impact starts, and only when the
 				// hit point is past the first one.
-				if (!isImpactingOnPlant && this.isImpactingOnPlant && followedDownFromRayIndex > 0 && followedDownFromRayIndex < _streamPoints.Count) {
+				if (!wasImpactingOnPlant && this.isImpactingOnPlant && followedDownFromRayIndex > 0 && followedDownFromRayIndex < _streamPoints.Count) {
 						_hose.OnStreamCutDueToImpactOnPlant (followedDownFromRayIndex);
 				}
 				bool attachToHose = _streamed || _streamPoints.Count == 0;
@@ -352,7 +352,7 @@ public class WaterTankHoseWaterStream
 										// offsets range from -0.1 to +0.1 along the hose's up
 										// axis. For example, with 10 slots and 6 points, the
 										// factors are 0.25, 0.5, 0.75 and 1.
-										float fillFactor = (float)(i + 1 - _streamPoints.Count) / (float)((float)_hose.streamPoints - (float)_streamPoints.Count);
+										float fillFactor = (float)(i + 1 - _streamPoints.Count) / ((float)_hose.streamPoints - (float)_streamPoints.Count);
 										linePosition += hoseDown * (0f - Mathf.Lerp (-0.1f, 0.1f, fillFactor));
 								}
 						}
