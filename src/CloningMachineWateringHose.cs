@@ -305,16 +305,16 @@ public class CloningMachineWateringHose : UpdateManagedBehaviour, ISetuppable, I
                     // A bulge shrinks to nothing over 0.07 of path time, starting 0.15 before its
                     // reach limit.
                     var deformDistValue = Mathf.Lerp(point.bulgeSize, 0, (point.time - maxWaterTimeReach + 0.15f) / 0.07f);
-                    Vector4 val = p;
-                    val.w = deformDistValue;
+                    Vector4 deformValue = p;
+                    deformValue.w = deformDistValue;
                     if (point.time >= 1 || deformDistValue <= 0) {
                         point.time = -1;
                         // A finished bulge is moved far off so the shader stops deforming, and its
                         // slot is freed.
-                        val.y = -42;
+                        deformValue.y = -42;
                     }
                     
-                    _deformValues[i] = val;
+                    _deformValues[i] = deformValue;
                     point.time += point.speed * Time.deltaTime;
                 }
             }
