@@ -53,10 +53,10 @@ public static class CrossBreedManager
 			for (int j = 0; j < modifications[i].constraints.Length; j++)
 			{
 				JointModicationInfo joint = modifications[i].constraints[j];
-				Transform transform = plant.transform.FindRecursively(joint.jointName);
-				if (transform != null)
+				Transform jointTransform = plant.transform.FindRecursively(joint.jointName);
+				if (jointTransform != null)
 				{
-					ModifyJoint(transform, joint.constraint, joint.counterModification ? -influence : influence);
+					ModifyJoint(jointTransform, joint.constraint, joint.counterModification ? -influence : influence);
 				}
 			}
 		}

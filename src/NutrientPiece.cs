@@ -71,10 +71,10 @@ public class NutrientPiece : UpdateManagedBehaviour, ITickable, ISetuppable, IRe
 
 	private void OnCollisionEnter(Collision col)
 	{
-		GameObject gameObject = col.gameObject;
+		GameObject hitObject = col.gameObject;
 		// Only the "Default" layer counts as floor, so hitting a mouth or container on another
 		// layer does not decay the piece.
-		if (gameObject.layer == _floorLayer)
+		if (hitObject.layer == _floorLayer)
 		{
 			Decay();
 		}
