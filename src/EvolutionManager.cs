@@ -413,9 +413,9 @@ public class EvolutionManager : SingleBehaviour<EvolutionManager>, ITouchReceive
 		}
 
 		// Remaps t from 0.1–1 onto 0–1, so at t = 0.55 the curves are read at 0.5.
-		float FINAL_UPSCALE_FORCE = Mathf.InverseLerp(0.1f, 1, t);
-		_curPlant.transform.localScale = new Vector3(plantScaleUpCurveX.Evaluate(FINAL_UPSCALE_FORCE), plantScaleUpCurveY.Evaluate(FINAL_UPSCALE_FORCE),
-			plantScaleUpCurveX.Evaluate(FINAL_UPSCALE_FORCE));
+		float scaleUpT = Mathf.InverseLerp(0.1f, 1, t);
+		_curPlant.transform.localScale = new Vector3(plantScaleUpCurveX.Evaluate(scaleUpT), plantScaleUpCurveY.Evaluate(scaleUpT),
+			plantScaleUpCurveX.Evaluate(scaleUpT));
 
 		//Scale down patch
 		if (dirtPatch)
