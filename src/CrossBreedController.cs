@@ -257,9 +257,9 @@ public class CrossBreedController : WorkStationController, ITickable
 
                 if (normalizedState > 1)
                 {
-                    var newPlantObject = GameManager.Instance.plantManager.GetPlantIdForType(_targetId);
+                    var newPlantId = GameManager.Instance.plantManager.GetPlantIdForType(_targetId);
 
-                    SetCrossBreedPlant(newPlantObject);
+                    SetCrossBreedPlant(newPlantId);
                     SwitchState(State.SwitchingTargetIn);
                     AudioManager.PlayEffect(AudioHub.crossBreed.breedSeedToPlant, crossBreedCharacterAttachPoint.position);
                 }
@@ -389,7 +389,7 @@ public class CrossBreedController : WorkStationController, ITickable
         }
 
         // Cycles the partner through plant types in the order the plant hub gives.
-        _targetId = (PlantTypeID)GameManager.Instance.plantHub.GetNextPlantType(crossBreedPlant.GetPlantType());
+        _targetId = GameManager.Instance.plantHub.GetNextPlantType(crossBreedPlant.GetPlantType());
 
         SwitchState(State.SwitchingTargetOut);
     }
@@ -460,13 +460,13 @@ public class CrossBreedController : WorkStationController, ITickable
     {
         string sourcePlantA = currentPlant.GetPlantType().ToString();
         string sourcePlantB = crossBreedPlant.GetPlantType().ToString();
-        string resultPlant = currentPlant.GetPlantType().ToString();
+        string plantName = currentPlant.GetPlantType().ToString();
 
         Tracking.SendEvent("[In-App]-Plant Crossbreeding Success", new string[]
         {
             "Source A",     sourcePlantA,
             "Source B",     sourcePlantB,
-            "Plant Name",   resultPlant
+            "Plant Name",   plantName
         });
         
         SetResultPlant(_resultId);
