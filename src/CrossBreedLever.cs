@@ -67,7 +67,7 @@ public class CrossBreedLever : UpdateManagedBehaviour, ISetuppable, ITickable, I
 		_transform = base.transform;
 		_pullTransform = new GameObject("pull").transform;
 		_pullTransform.parent = base.transform;
-		_prevEuler = -70f;
+		_prevEuler = -DRAG_ROTATION_CLAMP;
 		_interactionHintDuration = interactionHintCurve.Duration();
 		// A negative hint time means no hint is playing; -42 is only an idle marker.
 		_interactionHintTime = -42f;
@@ -108,7 +108,7 @@ public class CrossBreedLever : UpdateManagedBehaviour, ISetuppable, ITickable, I
 		if (_interactionHintTime >= 0f)
 		{
 			_interactionHintTime += Time.deltaTime;
-			_prevEuler = -70f + interactionHintCurve.Evaluate(_interactionHintTime);
+			_prevEuler = -DRAG_ROTATION_CLAMP + interactionHintCurve.Evaluate(_interactionHintTime);
 			_transform.localEulerAngles = Vector3.forward * _prevEuler;
 			if (_interactionHintTime > _interactionHintDuration)
 			{
@@ -136,7 +136,7 @@ public class CrossBreedLever : UpdateManagedBehaviour, ISetuppable, ITickable, I
 			if (_panState == null && !_pulled)
 			{
 				_pullLerp = Mathf.Lerp(_pullLerp, 0f, Time.deltaTime * 4f);
-				float targetEuler = Mathf.Lerp(-70f, 70f, _pullLerp);
+				float targetEuler = Mathf.Lerp(-DRAG_ROTATION_CLAMP, DRAG_ROTATION_CLAMP, _pullLerp);
 				_prevEuler = Mathf.Lerp(_prevEuler, targetEuler, Time.deltaTime * 20f);
 				_transform.localEulerAngles = Vector3.forward * _prevEuler;
 				_transform.localScale = Vector3.Lerp(_transform.localScale, Vector3.one, Time.deltaTime * 10f);
@@ -144,7 +144,7 @@ public class CrossBreedLever : UpdateManagedBehaviour, ISetuppable, ITickable, I
 			else if (_pulled)
 			{
 				_finalLerp += Time.deltaTime * 3f;
-				float targetEuler = Mathf.LerpUnclamped(-70f, 70f, finalSnapCurve.Evaluate(_finalLerp));
+				float targetEuler = Mathf.LerpUnclamped(-DRAG_ROTATION_CLAMP, DRAG_ROTATION_CLAMP, finalSnapCurve.Evaluate(_finalLerp));
 				_prevEuler = Mathf.Lerp(_prevEuler, targetEuler, Time.deltaTime * 30f);
 				_transform.localEulerAngles = Vector3.forward * _prevEuler;
 				_transform.localScale = Vector3.Lerp(_transform.localScale, Vector3.one * finalSnapSizeCurve.Evaluate(_finalLerp), Time.deltaTime * 50f);
@@ -155,7 +155,7 @@ public class CrossBreedLever : UpdateManagedBehaviour, ISetuppable, ITickable, I
 				// Drag to the left increases the pull: one dragLength of movement covers the full
 				// range.
 				_pullLerp = ((!_pulled) ? (_pullLerp - _panState.GetTranslation().x / dragLength) : 1f);
-				float targetEuler = Mathf.Lerp(-70f, 70f, resistanceOverLength.Evaluate(_pullLerp));
+				float targetEuler = Mathf.Lerp(-DRAG_ROTATION_CLAMP, DRAG_ROTATION_CLAMP, resistanceOverLength.Evaluate(_pullLerp));
 				_prevEuler = Mathf.Lerp(_prevEuler, targetEuler, Time.deltaTime * 25f);
 				_transform.localEulerAngles = Vector3.forward * _prevEuler;
 				_transform.localScale = Vector3.LerpUnclamped(Vector3.one, baseHoldScale * scaleOverLength.Evaluate(_pullLerp), holdScaleCurve.Evaluate(_holdLerp)) * (1f + UnityEngine.Random.value * 0.02f * vibrationOverLength.Evaluate(_pullLerp));
