@@ -385,7 +385,7 @@ public class EvolutionManager : SingleBehaviour<EvolutionManager>, ITouchReceive
 		if (_nextBeat <= Time.time)
 		{
 			// Adding 1 to the old time keeps the pulse on a fixed grid even when frames slip.
-			_nextBeat += 1f;
+			_nextBeat += SEED_HEARTBEAT_RATE;
 			AudioManager.PlayEffect(AudioHub.general.evoSeedPulse, _seed.transform.position);
 		}
 	}

@@ -41,7 +41,7 @@ public class UnderWaterMouthBubbles
 			if (position.y < waterLevelPosition.y)
 			{
 				// Each mouth keeps its own timer, reset while that mouth is above water.
-				_underWaterTimes[i] = Mathf.MoveTowards(_underWaterTimes[i], 1f, Time.deltaTime / 42f);
+				_underWaterTimes[i] = Mathf.MoveTowards(_underWaterTimes[i], 1f, Time.deltaTime / TIME_TO_MAX_BUBBLES);
 				// The emit point is offset one unit along z.
 				_bubbleParticles.Emit(position + Vector3.forward, Quaternion.identity, _underWaterTimes[i]);
 			}
