@@ -77,7 +77,7 @@ public class WaterTankObjectManipulator : UpdateManagedBehaviour,  ISetuppable, 
 		public Vector3 TouchToPosition (STTouch touch)
 		{
 				// Touches are projected onto the z = 0 plane.
-				return SimplyTouch.PositionAtZPerspective ((Vector3)touch.Position, 0f, null);
+				return SimplyTouch.PositionAtZPerspective (touch.Position, 0f, null);
 		}
 
 		public Vector3 TouchOffset (Vector3 touchPos)
