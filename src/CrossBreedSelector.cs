@@ -76,7 +76,7 @@ public class CrossBreedSelector : UpdateManagedBehaviour, ISetuppable, ITickable
 			rowOffset = 0.25f;
 		}
 		CrossBreedController currentSceneController = GameManager.Instance.GetCurrentSceneController<CrossBreedController>();
-		PlantTypeID partnerType = currentSceneController.currentPlant.GetPlantType();
+		PlantTypeID plantTypeID = currentSceneController.currentPlant.GetPlantType();
 		int firstBoxIndex = 0;
 		int i;
 		PlantTypeID type;
@@ -85,14 +85,14 @@ public class CrossBreedSelector : UpdateManagedBehaviour, ISetuppable, ITickable
 		for (i = 0; i < _blueprints.Count; i++)
 		{
 			type = _blueprints[i].type;
-			if (type != partnerType)
+			if (type != plantTypeID)
 			{
-				partnerType = type;
+				plantTypeID = type;
 				break;
 			}
 			firstBoxIndex++;
 		}
-		currentSceneController.SetCrossBreedPlant(partnerType);
+		currentSceneController.SetCrossBreedPlant(plantTypeID);
 		// Integer division: 5 boxes give ceil(3)=3, so LOOP_DISTANCE is 15 at spacing 5.
 		LOOP_DISTANCE = boxSpacing * Mathf.CeilToInt((boxCount + 1) / 2);
 		int introScrollOffset = 0 * Mathf.Min(INTRO_SCROLL_BOXES, _blueprints.Count - boxCount);
